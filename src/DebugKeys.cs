@@ -64,7 +64,7 @@ public class DebugKeys : MonoBehaviour
         // frame.
         if (autoUseCards && UnityEngine.Random.Range (0, 5) == 0) {
             MatchController mc = Singleton<GameContext> .Instance.mc;
-            if (mc && mc.GetResult () == MatchResult.Normal) {
+            if (mc && mc.GetResult () == MatchController.GameResult.None) {
                 MatchProcessor mp;
                 if (useCardsAllPlayers) {
                     // With useCardsAllPlayers on, a random player is picked each time, so the AI

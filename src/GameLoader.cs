@@ -101,8 +101,8 @@ using UnityEngine;
                 Singleton<GameContext>.Instance.ui.OnBackToMenu();
             }
 
-			// The match loading screen is shown for both Started and Canceled.
-			if (status == Network.MatchStatus.Started || status == Network.MatchStatus.Canceled)
+			// The match loading screen is shown for both Started and Waiting: both start the game.
+			if (status == Network.MatchStatus.Started || status == Network.MatchStatus.Waiting)
 			{
 				loadingMatchScreen.SetActive (true);
 				loadingGameScreen.SetActive (false);

@@ -113,8 +113,8 @@ public class MatchRewardsVisuals: MonoBehaviour
     yield return new WaitForSeconds(1.5f);
       // The explosion appears only on the Library window with no popup and no matchmaking popup
       // open; either way the component is disabled afterwards.
-      if (PopupController.main.currentPopup == PopupMenu.None &&
-          WindowController.main.currentWindow == Window.Library &&
+      if (PopupController.main.currentPopup == PopupType.Main &&
+          WindowController.main.currentWindow == WindowType.Library &&
           !GameContext.Instance.ui.searchingForMatchPopup.activeSelf)
       {
       var go = Instantiate(skullSafeExplosionPrefab, parent, false);

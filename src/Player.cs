@@ -110,7 +110,7 @@ public class Player {
 	private bool initialized = false;
 
 	private bool oldUser;
-    private MatchController.AIDifficultyABTest aiDifficultyABTest = MatchController.AIDifficultyABTest.None;
+    private MatchController.AIDifficultyABTest aiDifficultyABTest = MatchController.AIDifficultyABTest.NotInitialized;
     private List<string> friendInvites = new List<string>();
 	private List<string> rewardedFriendInvites = new List<string>();
 	private List<string> rewardedAchievements = new List<string>();
@@ -150,7 +150,7 @@ public class Player {
 
 		CheckReputation(false);
 
-        if (aiDifficultyABTest == MatchController.AIDifficultyABTest.None)
+        if (aiDifficultyABTest == MatchController.AIDifficultyABTest.NotInitialized)
         {
             if (oldUser)
             {

@@ -33,7 +33,7 @@ public class ReturnToMainMenuPopup : MonoBehaviour
 		}
 
 		loadingScreen.SetActive(true);
-        LanleRoSceneManager.active.LoadScene("menu", false);
+        GoonSquadSceneManager.active.LoadScene("menu", false);
 		// The FTUE flow is restarted every time the player returns to the menu.
 		Singleton<FtueFlow>.Instance.Start();
 		Destroy(gameObject);

@@ -1,0 +1,6 @@
+public enum CardType
+{
+    Unit,
+    Building,
+    Spell
+}

@@ -1,0 +1,12 @@
+using Lockstep;
+
+// A lasting area that also hits for damageOnImpact when it lands.
+public class DirtyBombSpell : AreaLastingSpell
+{
+    public long damageOnImpact = FixedMath.Create(100);
+
+    protected override void OnCast()
+    {
+        DamageEnemies(Boosted(damageOnImpact));
+    }
+}

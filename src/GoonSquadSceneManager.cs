@@ -1,0 +1,473 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+
+// Loads the game's scenes by name. The scene files are not shipped, so a load makes the scene's roots:
+// the objects the code finds by name, the components that run in the scene, and the values the
+// scene holds. A scene's roots are made inactive and switched on when complete, so every Awake sees
+// the whole scene, as in a loaded one.
+public class GoonSquadSceneManager
+{
+    private static GoonSquadSceneManager instance;
+
+    public static GoonSquadSceneManager active
+    {
+        get { return instance ?? (instance = new GoonSquadSceneManager()); }
+    }
+
+    // Popups under "Popups" by PopupType name: the object's name and its components.
+    private static readonly Dictionary<string, KeyValuePair<string, Type[]>> popups = new Dictionary<string, KeyValuePair<string, Type[]>>
+    {
+        { "Profile", Popup("PlayerProfilePopup", typeof(PlayerProfile)) },
+        { "UnitInfo", Popup("UnitInfoPopup", typeof(CrewInfoPopup)) },
+        { "IAP", Popup("IAPConfirmationPopup", typeof(IAPConfirmationPopup)) },
+        { "NameChange", Popup("NameChangePanel", typeof(NameChange)) },
+        { "SearchForUser", Popup("SearchUserPopup", typeof(SearchUserPopup)) },
+        { "Leaderboards", Popup("Leaderboards", typeof(LeaderboardsPopup)) },
+        { "SquadLeaderboards", Popup("SquadLeaderboards", typeof(SquadLeaderboardPopup)) },
+        { "GoonLeaderboards", Popup("GoonLeaderboards", typeof(GoonLeaderboardPopup)) },
+        { "SafePopup", Popup("SafePopup", typeof(SafePopup)) },
+        { "LevelUpWindow", Popup("LevelUpPopup", typeof(LevelUpPopup)) },
+        { "TapjoyCurrencyReward", Popup("TapjoyCurrencyRewardPopup", typeof(TapjoyCurrencyRewardPopup)) },
+        { "UnclaimedCashTax", Popup("UnclaimedCashTaxPopup", typeof(UnclaimedCashTaxPopup)) },
+        { "GodfatherLog", Popup("GodfatherLogPopup", typeof(GodfatherLogPopup)) },
+        { "ExitConfirmation", Popup("ExitPopup", typeof(ExitPopup)) },
+        { "FriendInviteReward", Popup("FriendInviteRewardPopup", typeof(FriendsInvite)) },
+        { "ConsecutiveLogins", Popup("ConsecutiveLoginsPopup", typeof(ConsecutiveLoginsPopup)) },
+        { "NotEnoughCash", Popup("NotEnoughCashPopup", typeof(NotEnoughCashPopup)) },
+        { "ResourceConfirmation", Popup("ResourceConfirmationPopup", typeof(ResourceConfirmationPopup)) },
+        { "UnitLevelUp", Popup("UnitLevelUp") }
+    };
+
+    public void LoadScene(string name, bool additive)
+    {
+        // The scenes a single load replaces are switched off while whole, then unloaded.
+        foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+        {
+            if (!additive && t.parent == null && t.gameObject.scene.name != "DontDestroyOnLoad")
+            {
+                t.gameObject.SetActive(false);
+            }
+        }
+        SceneManager.LoadScene(name, additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
+        switch (name)
+        {
+            case "menu":
+                MakeMenu();
+                break;
+            case "game":
+                MakeBattle(MatchController.GameType.Versus);
+                break;
+            case "deathmatch":
+                MakeBattle(MatchController.GameType.Deathmatch);
+                break;
+            case "coop":
+                MakeBattle(MatchController.GameType.Coop);
+                break;
+            case "ftue_intro":
+                MakeTutorial(typeof(FtueIntro));
+                break;
+            case "ftue_card_upgrade":
+                MakeTutorial(typeof(FtueCardUpgrade));
+                break;
+            case "ftue_slots":
+                MakeTutorial(typeof(FtueSlots));
+                break;
+            default:
+                // The tutorial battles ("ftue_battle_N") hold no component of the game's code.
+                break;
+        }
+    }
+
+    private static void MakeMenu()
+    {
+        GameContext context = Singleton<GameContext>.Instance;
+        context.matchType = MatchController.MatchType.Offline;
+
+        GameObject audio = Root("AudioManager", typeof(AudioSource), typeof(AudioSource), typeof(AudioManager));
+
+        GameObject entry = Root("EntryCanvas", typeof(Canvas));
+        Make(entry, "InfoPanel");
+        Hidden(Make(entry, "FPS", typeof(Text)));
+        Hidden(Make(entry, "ReloginPopup", typeof(ReloginPopup)));
+        Hidden(Make(entry, "ForceReloginPopup", typeof(ForceReloginPopup)));
+        Hidden(Make(entry, "ForceUpdatePopup", typeof(ForceUpdatePopup)));
+
+        GameObject controllers = Root("MenuControllers", typeof(FreeGreenChipsTracker), typeof(ConsecutiveLoginsController),
+            typeof(FriendsInviteInstallCheck), typeof(DebugKeys), typeof(RecordingController));
+
+        GameObject canvas = Root("Canvas", typeof(Canvas), typeof(UI), typeof(MatchRewardsVisuals));
+        GameObject mainMenu = Make(canvas, "MainMenu", typeof(CanvasGroup));
+        GameObject scroll = Make(mainMenu, "ScrollView", typeof(ScrollRectEx), typeof(ScrollSnap), typeof(MenuHider));
+        GameObject pages = Make(scroll, "Content");
+        Make(pages, "ShopBG", typeof(CanvasGroup), typeof(MenuContent));
+        Make(pages, "CrewBG", typeof(CanvasGroup), typeof(MenuContent));
+        Make(pages, "BattleBG", typeof(CanvasGroup), typeof(MenuBattleContent));
+        Make(pages, "SlotsBG", typeof(CanvasGroup), typeof(MenuSlotsContent));
+        Make(pages, "GodfatherBG", typeof(CanvasGroup), typeof(MenuContent));
+
+        // The crew's "ViewPort" comes before the shop's: "ViewPort/CrewPanel" is looked up globally.
+        Make(pages, "CrewBG/Crew", typeof(ScrollRectEx));
+        Make(pages, "CrewBG/Crew/ViewPort/CrewPanel", typeof(CrewPanel));
+        Make(pages, "ShopBG/Shop", typeof(ScrollRectEx));
+        Make(pages, "ShopBG/Shop/ViewPort/Content/Cards", typeof(CardShop));
+        Make(pages, "ShopBG/Shop/ViewPort/Content/Safes", typeof(SafeShop));
+        Make(pages, "ShopBG/Shop/ViewPort/Content/Chips", typeof(ChipShop));
+        Make(pages, "ShopBG/Shop/ViewPort/Content/Cash", typeof(CashShop));
+
+        GameObject battle = Make(pages, "BattleBG/Battle");
+        Make(battle, "CulledPanel/ParticlesDust");
+        Make(battle, "CulledPanel/BottomDesk/NameText", typeof(Text));
+        Make(battle, "CulledPanel/BottomDesk/DM/Unlock/Particles");
+        Make(battle, "CulledPanel/BottomDesk/Coop/Unlock/Particles");
+        Make(battle, "Arena/Online", typeof(Button));
+        Make(battle, "SafePanel");
+        Make(battle, "SafeProgressPanel");
+        Make(battle, "SkullSafeBottom");
+        Make(battle, "SkullSafe", typeof(SafeSkull));
+        Hidden(Make(battle, "TapJoySpeedUpButton", typeof(Button)));
+
+        GameObject slots = Make(pages, "SlotsBG/Slots");
+        // Five reels, each showing five symbols from top to bottom.
+        for (int i = 0; i < 5; i++)
+        {
+            GameObject reel = Make(slots, "Reels/Reel" + (i + 1), typeof(SlotReel));
+            for (int j = 0; j < 5; j++)
+            {
+                Make(reel, "Item" + j, typeof(Image)).transform.localPosition = new Vector3(0f, -55f * j, 0f);
+            }
+        }
+        for (int i = 0; i < SlotLines; i++)
+        {
+            Make(slots, "Lines/Line" + (i + 1), typeof(SlotLine));
+        }
+        Make(slots, "Box/Frame/Lights", typeof(Animator));
+        foreach (string button in new[] { "Spin Now Btn", "Bet Btn Plus", "Bet Btn Minus", "Lines Btn Plus", "Lines Btn Minus" })
+        {
+            Make(slots, "Box/Buttons/" + button, typeof(Button), typeof(Animator));
+        }
+        foreach (string popup in new[] { "Reward Popup", "NotEnoughChipsPopup", "NotEnoughGoldenChipsPopup", "SpinRejectionPopup" })
+        {
+            Hidden(Make(slots, popup));
+        }
+        Hidden(Make(slots, "GreenChipsBank", typeof(GreenChipsController)));
+        Make(slots, "", typeof(AudioSource), typeof(Slots5Reels));
+
+        GameObject godfather = Make(pages, "GodfatherBG/Godfather");
+        Make(godfather, "Content/Godfather", typeof(ScrollRectEx));
+        Hidden(Make(godfather, "SendCardsPanel", typeof(SendCardsController)));
+        Hidden(Make(godfather, "Chat", typeof(ChatController)));
+        GodfatherUI godfatherUI = Make(godfather, "", typeof(GodfatherUI)).GetComponent<GodfatherUI>();
+        godfatherUI.chat = godfather.transform.Find("Chat").GetComponent<ChatController>();
+        godfatherUI.sendCardsController = godfather.transform.Find("SendCardsPanel").GetComponent<SendCardsController>();
+
+        Make(mainMenu, "HudTop/CashPanel/CashText", typeof(Text), typeof(TextIncrementer));
+        Make(mainMenu, "HudTop/ChipsPanel/ChipsText", typeof(Text), typeof(TextIncrementer));
+        Make(mainMenu, "HudTop/XpSlider", typeof(Slider));
+        Make(mainMenu, "HudTop/XpSlider/XpText", typeof(Text));
+        Make(mainMenu, "HudTop/XpIcon/LevelText", typeof(Text));
+        Make(mainMenu, "HudTop/PlayerProfilePanel", typeof(Button), typeof(ProfileButton));
+        Make(mainMenu, "HudTop/PlayerProfilePanel/NameText", typeof(Text));
+        Make(mainMenu, "HudTop/LeaderboardBtn", typeof(Button), typeof(LeaderboardButton));
+
+        // The bottom buttons in the order of MenuButtons.MenuPages, each with its badge.
+        GameObject bottom = Make(canvas, "HudBottomLayout");
+        foreach (MenuButtons.MenuPages page in Enum.GetValues(typeof(MenuButtons.MenuPages)))
+        {
+            Make(bottom, page + "Button", typeof(Button), typeof(Animator));
+            Hidden(Make(bottom, page + "Button/Notifs"));
+        }
+        Hidden(Make(bottom, "CrewButton/NotifsRed"));
+        Hidden(Make(bottom, "BattleButton/NotifsGreen"));
+        Hidden(Make(bottom, "SlotsButton/NotifsGold"));
+        Hidden(Make(bottom, "ClansButton/ChatNotifs"));
+        Make(bottom, "", typeof(MenuButtons)).GetComponent<MenuButtons>().snap = scroll.GetComponent<ScrollSnap>();
+
+        GameObject popupRoot = Make(canvas, "Popups");
+        foreach (PopupType type in Enum.GetValues(typeof(PopupType)))
+        {
+            if (type == PopupType.Main)
+            {
+                continue;
+            }
+            KeyValuePair<string, Type[]> made;
+            if (!popups.TryGetValue(type.ToString(), out made))
+            {
+                made = Popup(type + "Popup");
+            }
+            GameObject popup = Hidden(Make(popupRoot, made.Key, typeof(Popup)));
+            popup.GetComponent<Popup>().type = type;
+            Make(popup, "", made.Value);
+        }
+        popupRoot.AddComponent<PopupController>();
+
+        GameObject windows = Make(canvas, "Windows");
+        Hidden(Make(windows, "Cutscenes"));
+        Hidden(Make(windows, "LevelInfoWindow", typeof(ExPanel), typeof(ArenaListController)));
+        Hidden(Make(windows, "SafeOpeningWindow", typeof(ExPanel), typeof(SafeLootPopup)));
+        windows.AddComponent<WindowController>();
+
+        Hidden(Make(canvas, "Spinner", typeof(SpinnerAutoDisable)));
+        GameObject searching = Hidden(Make(canvas, "SearchingForOpponent", typeof(SearchingOpponents)));
+        Make(searching, "WindowPanel/ArenaImage", typeof(Image));
+        Make(searching, "WindowPanel/ArenaNameText", typeof(Text));
+        if (Debug.isDebugBuild)
+        {
+            Make(canvas, "MenuDebugPanel", typeof(MenuDebugPanel));
+            Make(canvas, "GFTesting", typeof(GFTesting));
+        }
+
+        scroll.GetComponent<ScrollSnap>().currentPage = (int)MenuButtons.MenuPages.Battle;
+        scroll.GetComponent<ScrollRectEx>().horizontalNormalizedPosition = 0.5f;
+        Slots5Reels slots5 = slots.GetComponent<Slots5Reels>();
+        slots5.betAmounts = new[] { 10, 20, 50, 100 };
+        slots5.goldenBetAmounts = new[] { 1, 2, 5 };
+        foreach (SlotReel reel in slots.GetComponentsInChildren<SlotReel>(true))
+        {
+            reel.objects = Sprites("Symbols/symbol_");
+            reel.blurredObjects = Sprites("Symbols/symbol_blur_");
+            reel.goldenObjects = Sprites("Symbols/golden_symbol_");
+            reel.blurredGoldenObjects = Sprites("Symbols/golden_symbol_blur_");
+        }
+        UI ui = canvas.GetComponent<UI>();
+        ui.mainMenu = mainMenu;
+        ui.godfatherUI = godfatherUI;
+
+        AudioManager audioManager = audio.GetComponent<AudioManager>();
+        var tracks = new List<AudioManager.MusicTrackEntry>();
+        foreach (AudioManager.MusicTrack track in Enum.GetValues(typeof(AudioManager.MusicTrack)))
+        {
+            tracks.Add(new AudioManager.MusicTrackEntry { musicTrack = track, music = GSResources.Load<AudioClip>("Audio/Music/" + track) });
+        }
+        audioManager.musicTracks = tracks.ToArray();
+        var sounds = new List<AudioManager.SoundClipEntry>();
+        foreach (AudioManager.SoundClip clip in Enum.GetValues(typeof(AudioManager.SoundClip)))
+        {
+            var sound = ScriptableObject.CreateInstance<BasicSoundEvent>();
+            sound.clip = GSResources.Load<AudioClip>("Audio/Sounds/" + clip);
+            sounds.Add(new AudioManager.SoundClipEntry { soundClip = clip, sound = sound });
+        }
+        audioManager.soundClips = sounds.ToArray();
+
+        Activate(audio, entry, controllers, canvas);
+
+        if (context.Player.IsInitialized() && context.Startup)
+        {
+            context.Startup.StartCoroutine(context.Startup.SetupMenu());
+        }
+    }
+
+    private const int SlotSymbols = 10;
+    private const int SlotLines = 9;
+
+    private static void MakeBattle(MatchController.GameType type)
+    {
+        GameObject cameraObject = Root("Main Camera", typeof(Camera), typeof(CameraManager), typeof(CameraShake));
+        cameraObject.tag = "MainCamera";
+        cameraObject.transform.position = new Vector3(0f, 0f, -10f);
+
+        GameObject mapObject = Root("Map", typeof(Map));
+        Make(mapObject, "BG");
+        Hidden(Make(mapObject, "PlacementZone", typeof(SpriteRenderer)));
+
+        GameObject mapObjects = Root("MapObjects");
+        var crowns = new List<KeyValuePair<GameObject, int>>();
+        int seats = type == MatchController.GameType.Versus ? 2 : 4;
+        for (int seat = 0; seat < seats; seat++)
+        {
+            Vector2[] places = CrownPlaces(type, seat);
+            for (int i = 0; i < places.Length; i++)
+            {
+                GameObject crown = Make(mapObjects, (i == 0 ? "Headquarters" : "Tower" + i) + "_" + seat, typeof(CrownBuilding));
+                crown.transform.position = places[i];
+                crowns.Add(new KeyValuePair<GameObject, int>(crown, seat));
+            }
+        }
+
+        GameObject info = Root("InfoCanvas", typeof(Canvas));
+
+        GameObject canvas = Root("Canvas", typeof(Canvas));
+        for (int p = 1; p <= 2; p++)
+        {
+            GameObject panel = Make(canvas, "Panel_Player_" + p);
+            for (int i = 0; i < 4; i++)
+            {
+                Make(panel, "Card" + i);
+            }
+            Make(panel, "NextCard", typeof(Image));
+            Make(panel, "EnergyText", typeof(Text));
+            Make(panel, "", typeof(HandController));
+        }
+        Make(canvas, "Panel_Player_1/EmoteButton", typeof(Button));
+        GameObject emotes = Make(canvas, "EmotePanel");
+        Hidden(Make(emotes, "Panel"));
+        for (int i = 0; i < 4; i++)
+        {
+            Hidden(Make(emotes, "Emote" + i));
+        }
+        Make(emotes, "", typeof(EmoteController));
+        Make(canvas, "SkullController", typeof(SkullController), typeof(CoopSkullsController));
+        Hidden(Make(canvas, "1V1Info"));
+        Make(canvas, "1V1Info/OpponentInfo", typeof(EnemyInfo));
+        Make(canvas, "1V1Info/OpponentSkulls");
+        Hidden(Make(canvas, "2V2Info", typeof(CoopEnemyInfo)));
+        Hidden(Make(canvas, "2V2Info/OpponentSkulls"));
+        Make(canvas, "Menu");
+        Make(canvas, "MenuShadow");
+        Hidden(Make(canvas, "ReturnToMainMenuPopup", typeof(ReturnToMainMenuPopup)));
+        Hidden(Make(canvas, "DesyncPopup"));
+        Hidden(Make(canvas, "DisconnectPopup"));
+        Make(canvas, "LostConnectionMessage", typeof(LostConnectionMessage));
+
+        GameObject matchObject = Root("MatchController", typeof(SimStepManager), typeof(MatchController));
+
+        foreach (KeyValuePair<GameObject, int> crown in crowns)
+        {
+            CrownBuilding building = crown.Key.GetComponent<CrownBuilding>();
+            building.team = crown.Value;
+            building.headquarters = crown.Key.name.StartsWith("Headquarters");
+        }
+        canvas.transform.Find("SkullController").GetComponent<CoopSkullsController>().enabled = false;
+        cameraObject.GetComponent<CameraShake>().shakeSettings = new[]
+        {
+            new CameraShake.CameraShakeSettings { strength = 0.2f, duration = 0.2f, vibrato = 10 },
+            new CameraShake.CameraShakeSettings { strength = 0.5f, duration = 0.4f, vibrato = 20 }
+        };
+
+        MatchController mc = matchObject.GetComponent<MatchController>();
+        mc.map = mapObject.GetComponent<Map>();
+        mc.player1Controller = canvas.transform.Find("Panel_Player_1").GetComponent<HandController>();
+        mc.player2Controller = canvas.transform.Find("Panel_Player_2").GetComponent<HandController>();
+        mc.players = new MatchProcessor[seats];
+        for (int i = 0; i < seats; i++)
+        {
+            mc.players[i] = new MatchProcessor();
+        }
+        Activate(cameraObject, mapObject, mapObjects, info, canvas, matchObject);
+    }
+
+    // The crown buildings of a seat, headquarters first. Versus: a headquarters and two towers on
+    // the seat's half. Coop: a headquarters and three towers on the team's half, a seat on each
+    // side. Deathmatch: a headquarters and three towers in the seat's band at its edge.
+    private static Vector2[] CrownPlaces(MatchController.GameType type, int seat)
+    {
+        Vector2[] places;
+        if (type == MatchController.GameType.Versus)
+        {
+            places = new[] { new Vector2(0f, -12f), new Vector2(-5.5f, -9f), new Vector2(5.5f, -9f) };
+        }
+        else if (type == MatchController.GameType.Coop)
+        {
+            float x = seat == 0 || seat == 1 ? -7f : 7f;
+            places = new[] { new Vector2(x, -12f), new Vector2(x - 4f, -9f), new Vector2(x + 4f, -9f), new Vector2(x, -6f) };
+        }
+        else
+        {
+            places = new[] { new Vector2(0f, -13f), new Vector2(-5f, -10f), new Vector2(5f, -10f), new Vector2(0f, -8f) };
+        }
+        int side = GameUtil.Instance.GetTeamIdForCamera(seat, type);
+        for (int i = 0; i < places.Length; i++)
+        {
+            Vector2 v = places[i];
+            places[i] = side == 1 ? new Vector2(v.y, v.x) : side == 2 ? new Vector2(v.x, -v.y) : side == 3 ? new Vector2(-v.y, v.x) : v;
+        }
+        return places;
+    }
+
+    // A tutorial part: its controller and the "FtueCanvas" with a popup for each of the controller's
+    // PopupId values, hidden until the controller shows it.
+    private static void MakeTutorial(Type controller)
+    {
+        GameObject canvas = Root("FtueCanvas", typeof(Canvas));
+        Type ids = controller.GetNestedType("PopupId", BindingFlags.NonPublic);
+        var popupIds = new List<KeyValuePair<GameObject, int>>();
+        foreach (object id in Enum.GetValues(ids))
+        {
+            if ((int)id >= 0)
+            {
+                string name = "Ftue " + Regex.Replace(id.ToString(), "(?<=[a-z0-9])(?=[A-Z])", " ");
+                popupIds.Add(new KeyValuePair<GameObject, int>(Hidden(Make(canvas, name, typeof(FtuePopup))), (int)id));
+            }
+        }
+        foreach (KeyValuePair<GameObject, int> popup in popupIds)
+        {
+            popup.Key.GetComponent<FtuePopup>().popupId = popup.Value;
+        }
+        Activate(canvas, Root(controller.Name, controller));
+    }
+
+    private static KeyValuePair<string, Type[]> Popup(string name, params Type[] components)
+    {
+        return new KeyValuePair<string, Type[]>(name, components);
+    }
+
+    private static Sprite[] Sprites(string path)
+    {
+        var sprites = new Sprite[SlotSymbols];
+        for (int i = 0; i < SlotSymbols; i++)
+        {
+            sprites[i] = GSResources.Load<Sprite>("Textures/Slots/" + path + i);
+        }
+        return sprites;
+    }
+
+    // A new root of the scene, off until the scene is complete.
+    private static GameObject Root(string name, params Type[] components)
+    {
+        var root = new GameObject(name);
+        root.SetActive(false);
+        return Make(root, "", components);
+    }
+
+    private static void Activate(params GameObject[] roots)
+    {
+        foreach (GameObject root in roots)
+        {
+            root.SetActive(true);
+        }
+    }
+
+    // The object at path below parent ("" is parent itself), made where missing, with the
+    // components it lacks.
+    private static GameObject Make(GameObject parent, string path, params Type[] components)
+    {
+        Transform t = parent.transform;
+        foreach (string part in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+        {
+            Transform next = null;
+            foreach (Transform child in t)
+            {
+                if (child.name == part)
+                {
+                    next = child;
+                    break;
+                }
+            }
+            if (next == null)
+            {
+                next = new GameObject(part).transform;
+                next.SetParent(t, false);
+            }
+            t = next;
+        }
+        for (int i = 0; i < components.Length; i++)
+        {
+            if (t.gameObject.GetComponents(components[i]).Length < Array.FindAll(components, c => c == components[i]).Length)
+            {
+                t.gameObject.AddComponent(components[i]);
+            }
+        }
+        return t.gameObject;
+    }
+
+    private static GameObject Hidden(GameObject go)
+    {
+        go.SetActive(false);
+        return go;
+    }
+}

@@ -1,0 +1,106 @@
+using System;
+using Lockstep;
+using UnityEngine;
+using UnityEngine.UI;
+
+// A seat's hand on "Panel_Player_N": the cards "Card0".."Card3" (Draggable), the next card, the energy shown.
+public class HandController : MonoBehaviour
+{
+    public bool isHandShown;
+
+    private Draggable[] hand = new Draggable[0];
+    private MatchProcessor player;
+    private int selected = -1;
+
+    public void Init(MatchProcessor player, int playerId)
+    {
+        this.player = player;
+        foreach (var card in player.deck)
+            PrepareCardPrefabs(card);
+
+        hand = new Draggable[player.hand.Length];
+        for (int i = 0; i < hand.Length; i++)
+        {
+            hand[i] = transform.Find("Card" + i).GetComponent<Draggable>();
+            hand[i].handIndex = i;
+            hand[i].Init(this, player, playerId);
+        }
+        OnEnergyGained(0);
+    }
+
+    public Draggable[] GetHand()
+    {
+        return hand;
+    }
+
+    public void ShowHand(float delay)
+    {
+        CancelInvoke("Show");
+        Invoke("Show", delay);
+    }
+
+    public void HideHand()
+    {
+        CancelInvoke("Show");
+        Deselect();
+        isHandShown = false;
+    }
+
+    public void UpdateHand(int handId)
+    {
+        hand[handId].UpdateCard();
+    }
+
+    public void Next(Card card)
+    {
+        transform.Find("NextCard").GetComponent<Image>().sprite = card.GetIcon();
+    }
+
+    public void Select(int handIndex)
+    {
+        if (selected >= 0 && selected != handIndex)
+            hand[selected].OnDeselected();
+        selected = handIndex;
+    }
+
+    public void Deselect()
+    {
+        if (selected >= 0)
+            hand[selected].OnDeselected();
+        selected = -1;
+    }
+
+    public void OnEnergyGained(long energy)
+    {
+        transform.Find("EnergyText").GetComponent<Text>().text = player.energy.ToInt().ToString();
+    }
+
+    public void OnEnergyUsed(long energy)
+    {
+        transform.Find("EnergyText").GetComponent<Text>().text = player.GetAvailableEnergy().ToInt().ToString();
+    }
+
+    public void OnPlayerDestroyed()
+    {
+        HideHand();
+        gameObject.SetActive(false);
+    }
+
+    private void Show()
+    {
+        isHandShown = true;
+    }
+
+    // Card prefabs are not shipped, so a blank one gets the kind its card plays (a spell card's the plain damage spell),
+    // as the prefab held.
+    private static void PrepareCardPrefabs(Card card)
+    {
+        Type kind = card.type == CardType.Unit ? typeof(Unit) : card.type == CardType.Building ? typeof(Building) : typeof(DamageSpell);
+        foreach (var prefab in card.data.variations)
+        {
+            MapObject existing;
+            if (prefab && !prefab.TryGetComponent(out existing))
+                prefab.AddComponent(kind);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+public enum HqStat
+{
+    Hp,
+    Range,
+    AttackSpeed,
+    Damage
+}

@@ -1,0 +1,5 @@
+// What a game event adds to an achievement's progress.
+public interface IAchievementProgressValue
+{
+    int GetAmount();
+}

@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+using Lockstep;
+using UnityEngine;
+
+// Something of a seat on the field: health scaled by level and godfather boost, damage, death. Acts once deployed.
+public abstract class MapObject : SimObject
+{
+    public static Vector3 depthVector = Vector3.up;
+
+    public int team = -1;
+    public int level = 1;
+    public float ghostInfoOffset;
+    public long health;
+    public bool deployed;
+    public bool dead;
+
+    protected Map map;
+    protected long boost = FixedMath.One;
+    protected long tokenValue;
+    protected SpineAnimator animator;
+
+    public AudioSource audioSource
+    {
+        get { return GetComponent<AudioSource>(); }
+    }
+
+    // +10% per level above the first.
+    public static long BoostByLevel(long value, int level)
+    {
+        return value.Mul(FixedMath.One + (level - 1) * FixedMath.One / 10);
+    }
+
+    // Screen up in the world, for depth ordering; it turns with the camera.
+    public static void ResetDepthVector()
+    {
+        depthVector = Camera.main.transform.rotation * Vector3.up;
+    }
+
+    public abstract long GetMaxHealth();
+
+    public virtual long GetRadius()
+    {
+        return FixedMath.Half;
+    }
+
+    public void InitStats(int level)
+    {
+        InitStats(level, FixedMath.One);
+    }
+
+    public virtual void InitStats(int level, long boost)
+    {
+        this.level = level;
+        this.boost = boost;
+        health = Boosted(GetMaxHealth());
+    }
+
+    public long Boosted(long value)
+    {
+        return BoostByLevel(value, level).Mul(boost);
+    }
+
+    public virtual void Setup(Vector2d position, Map map, int team)
+    {
+        this.position = position;
+        this.map = map;
+        this.team = team;
+        if (health <= 0)
+            health = Boosted(GetMaxHealth());
+        UpdateTransform();
+
+        var animators = GetComponentsInChildren<SpineAnimator>(true);
+        if (animators.Length > 0)
+        {
+            animator = animators[0];
+            animator.Setup(this);
+        }
+    }
+
+    public virtual void Deploy()
+    {
+        deployed = true;
+    }
+
+    public void SetTokenValue(long value)
+    {
+        tokenValue = value;
+    }
+
+    public long GetTokenValue()
+    {
+        return tokenValue;
+    }
+
+    public SpriteRenderer GetRenderer()
+    {
+        return GetComponent<SpriteRenderer>();
+    }
+
+    public bool IsOnSameTeam(int playerId)
+    {
+        return GameUtil.Instance.AreTeammates(team, playerId);
+    }
+
+    public bool IsEnemy(MapObject other)
+    {
+        return team >= 0 && other.team >= 0 && !GameUtil.Instance.AreTeammates(team, other.team);
+    }
+
+    public virtual bool IsTargetable()
+    {
+        return deployed && !dead;
+    }
+
+    public void TakeDamage(long amount, int attacker)
+    {
+        if (dead)
+            return;
+        health -= amount;
+        if (health <= 0)
+            Die(attacker);
+    }
+
+    public virtual void TakeSpellDamage(long amount, int attacker)
+    {
+        TakeDamage(amount, attacker);
+    }
+
+    protected virtual void Die(int killer)
+    {
+        dead = true;
+        health = 0;
+        Remove();
+    }
+
+    // The nearest enemy within range (edge to edge), or with crownsOnly the nearest standing enemy crown building anywhere.
+    public MapObject FindNearestEnemy(long range, bool crownsOnly = false)
+    {
+        MapObject best = null;
+        long bestDistance = long.MaxValue;
+        foreach (var o in simulator.Objects)
+        {
+            var m = o as MapObject;
+            if (m == null || m == this || !m.IsTargetable() || !IsEnemy(m) || (crownsOnly && !(m is CrownBuilding)))
+                continue;
+            long d = Vector2d.Distance(position, m.position) - m.GetRadius();
+            if ((crownsOnly || d <= range) && d < bestDistance)
+            {
+                best = m;
+                bestDistance = d;
+            }
+        }
+        return best;
+    }
+
+    // Targetable objects whose edge is within radius of center; enemies of this one (and neutral ones) or its allies.
+    public List<MapObject> FindInRadius(Vector2d center, long radius, bool allies)
+    {
+        var list = new List<MapObject>();
+        foreach (var o in simulator.Objects)
+        {
+            var m = o as MapObject;
+            if (m == null || m == this || !m.IsTargetable())
+                continue;
+            bool ally = m.team >= 0 && IsOnSameTeam(m.team);
+            if (ally != allies)
+                continue;
+            if (Vector2d.Distance(center, m.position) - m.GetRadius() <= radius)
+                list.Add(m);
+        }
+        return list;
+    }
+
+    public override long GetChecksum()
+    {
+        return unchecked(base.GetChecksum() * 17 + health);
+    }
+}

@@ -1,0 +1,8 @@
+public enum Rarity
+{
+    Common,
+    Rare,
+    Epic,
+    Legendary,
+    Unique
+}

@@ -1,0 +1,5 @@
+// Switches for test runs of the game.
+public static class Testing
+{
+    public static bool playingReplay = false;
+}

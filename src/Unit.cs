@@ -1,0 +1,66 @@
+using Lockstep;
+
+// Walks to the nearest enemy in sight, else to the nearest standing enemy crown building, and hits it with its AttackModule.
+public class Unit : MapObject
+{
+    public long maxHealth = FixedMath.Create(300);
+    public long speed = FixedMath.Create(1.2);
+    public long sightRange = FixedMath.Create(6);
+
+    private long speedModifier = FixedMath.One;
+    private long speedModifierTime;
+    private AttackModule attack;
+
+    public override long GetMaxHealth()
+    {
+        return maxHealth;
+    }
+
+    public AttackModule GetAttackModule()
+    {
+        return GetComponent<AttackModule>();
+    }
+
+    public SummonModule GetSummonModule()
+    {
+        SummonModule module;
+        TryGetComponent(out module);
+        return module;
+    }
+
+    // Speed times multiplier for a while (buffs, slows; 0 stops the unit).
+    public void SetSpeedModifier(long multiplier, long duration)
+    {
+        speedModifier = multiplier;
+        speedModifierTime = duration;
+    }
+
+    public override void Setup(Vector2d position, Map map, int team)
+    {
+        base.Setup(position, map, team);
+        attack = GetAttackModule();
+    }
+
+    public override void Simulate(long delta)
+    {
+        if (!deployed || dead)
+            return;
+
+        if (speedModifierTime > 0)
+        {
+            speedModifierTime -= delta;
+            if (speedModifierTime <= 0)
+                speedModifier = FixedMath.One;
+        }
+
+        var target = FindNearestEnemy(sightRange) ?? FindNearestEnemy(0, true);
+        if (attack.Simulate(this, target, delta) || target == null)
+            return;
+
+        long reach = attack.attackRange + GetRadius() + target.GetRadius();
+        long step = speed.Mul(speedModifier).Mul(delta);
+        long gap = Vector2d.Distance(position, target.position) - reach;
+        position = MoveTowards(position, target.position, step.Min(gap.Max(0)));
+        UpdateTransform();
+    }
+}

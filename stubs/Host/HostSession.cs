@@ -1,0 +1,200 @@
+// Stand-in for the Unity player and a person's taps: starts the game's first scene with the stand-in server, runs frames,
+// and carries out the host's typed commands (tree, click, call, type, key, wait, quit).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using SocketIO;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host;
+
+public class HostSession
+{
+    public const float MinSettle = 1f, MaxSettle = 10f;
+    public GameServer Server { get; private set; }
+    public bool Done { get; private set; }
+
+    public string Start(string dataDir, bool debugBuild)
+    {
+        dataDir = Path.GetFullPath(dataDir);
+        Directory.CreateDirectory(dataDir);
+        var output = new StringBuilder();
+        Guard(output, () =>
+        {
+            EngineHost.Reset(dataDir, debugBuild);
+            Done = false;
+            string configFile = Path.Combine(AppContext.BaseDirectory, "config.json");
+            Server = new GameServer(File.Exists(configFile) ? File.ReadAllText(configFile) : "{\"custom\":{}}", dataDir);
+            SocketIOComponent.server = Server;
+            var go = new GameObject("Startup");
+            var startup = Type.GetType("Startup, Game");
+            if (startup == null || !typeof(Component).IsAssignableFrom(startup))
+                output.AppendLine("no Startup component in the game yet");
+            else
+                typeof(GameObject).GetMethods().First(m => m.Name == "AddComponent" && m.IsGenericMethodDefinition)
+                    .MakeGenericMethod(startup).Invoke(go, null);
+        });
+        Guard(output, () => Settle());
+        return output.ToString();
+    }
+
+    public void Settle(float min = MinSettle)
+    {
+        if (min > 0) EngineHost.Run(min);
+        for (float t = min; SocketIOComponent.PendingCount > 0 && t < MaxSettle; t += 1f / 30f) EngineHost.Frame();
+        if (EngineHost.QuitRequested) Done = true;
+    }
+
+    public string Execute(string line)
+    {
+        var output = new StringBuilder();
+        var (cmd, rest) = Head(line.Trim());
+        if (cmd.Length == 0) return "";
+        Guard(output, () => Run(cmd.ToLowerInvariant(), rest, output));
+        return output.ToString();
+    }
+
+    void Run(string cmd, string rest, StringBuilder output)
+    {
+        switch (cmd)
+        {
+            case "quit":
+                Done = true;
+                return;
+            case "tree":
+                if (rest.Length == 0)
+                    foreach (var root in EngineHost.Roots().Where(r => r && r.activeInHierarchy)) Tree(root, 0, output);
+                else if (Resolve(rest, output) is GameObject at) Tree(at, 0, output);
+                return;
+            case "click":
+                if (Resolve(rest, output) is not GameObject clicked) return;
+                var button = Find<Button>(clicked, rest, output);
+                if (button == null) return;
+                if (!button.interactable) output.AppendLine("button " + rest + " is not interactable");
+                else button.onClick.Invoke();
+                break;
+            case "call":
+                var args = Tokens(rest);
+                if (args.Count < 2 || !args[1].Contains('.')) throw new ArgumentException("usage: call PATH Component.Method [args]");
+                if (Resolve(args[0], output) is not GameObject target) return;
+                Call(target, args[0], args[1], args.Skip(2).ToArray(), output);
+                break;
+            case "type":
+                var (path, text) = Head(rest);
+                if (Resolve(path, output) is not GameObject typed) return;
+                var field = Find<InputField>(typed, path, output);
+                if (field == null) return;
+                field.text = Unquote(text);
+                field.onEndEdit.Invoke(field.text);
+                break;
+            case "key":
+                EngineHost.PressKey(Enum.Parse<KeyCode>(rest, true));
+                EngineHost.Frame();
+                break;
+            case "wait":
+                EngineHost.Run(float.Parse(rest, CultureInfo.InvariantCulture));
+                Settle(0);
+                return;
+            default:
+                output.AppendLine("unknown command " + cmd + " (tree, click, call, type, key, wait, quit)");
+                return;
+        }
+        Settle();
+    }
+
+    static void Guard(StringBuilder output, Action action)
+    {
+        try { action(); }
+        catch (Exception e)
+        {
+            while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+            output.AppendLine("error: " + e);
+        }
+    }
+
+    static T Find<T>(GameObject go, string path, StringBuilder output) where T : Component
+    {
+        var c = go.GetComponents<Component>().OfType<T>().FirstOrDefault();
+        if (c == null) output.AppendLine("no " + typeof(T).Name + " on " + path);
+        return c;
+    }
+
+    static IEnumerable<GameObject> Children(GameObject go)
+    {
+        for (int i = 0; i < go.transform.childCount; i++)
+        {
+            var child = go.transform.GetChild(i).gameObject;
+            if (child && child.activeInHierarchy) yield return child;
+        }
+    }
+
+    public static GameObject Resolve(string path, StringBuilder output = null)
+    {
+        var names = Unquote(path).Split('/', StringSplitOptions.RemoveEmptyEntries);
+        GameObject Walk(GameObject go, int i) =>
+            go.name != names[i] ? null : i == names.Length - 1 ? go : Children(go).Select(c => Walk(c, i + 1)).FirstOrDefault(f => f != null);
+        var found = names.Length == 0 ? null
+            : EngineHost.Roots().Where(r => r && r.activeInHierarchy).Select(r => Walk(r, 0)).FirstOrDefault(f => f != null);
+        if (found == null) output?.AppendLine("no object " + path);
+        return found;
+    }
+
+    static void Tree(GameObject go, int depth, StringBuilder output)
+    {
+        output.Append(new string(' ', depth * 2)).Append(go.name);
+        var comps = go.GetComponents<Component>().Where(c => c && !(c is Transform)).ToList();
+        if (comps.Count > 0) output.Append(" (").Append(string.Join(", ", comps.Select(c => c.GetType().Name))).Append(')');
+        foreach (var c in comps)
+        {
+            if (c is Text t) output.Append(" \"").Append(t.text).Append('"');
+            else if (c is InputField f) output.Append(" input \"").Append(f.text).Append('"');
+        }
+        output.AppendLine();
+        foreach (var child in Children(go)) Tree(child, depth + 1, output);
+    }
+
+    static void Call(GameObject go, string path, string spec, string[] args, StringBuilder output)
+    {
+        int dot = spec.LastIndexOf('.');
+        string compName = spec.Substring(0, dot), methodName = spec.Substring(dot + 1);
+        var comp = go.GetComponents<Component>().FirstOrDefault(c => c && (c.GetType().Name == compName || c.GetType().FullName == compName));
+        if (comp == null) { output.AppendLine("no " + compName + " on " + path); return; }
+        var method = comp.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+            .Where(m => m.Name == methodName)
+            .FirstOrDefault(m => m.GetParameters().Length >= args.Length && m.GetParameters().Count(p => !p.IsOptional) <= args.Length);
+        if (method == null) { output.AppendLine("no public method " + methodName + " with " + args.Length + " args on " + compName); return; }
+        var values = method.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+        var result = method.Invoke(method.IsStatic ? null : comp, values);
+        if (method.ReturnType != typeof(void)) output.AppendLine("=> " + (result ?? "null"));
+    }
+
+    static object Convert(string s, Type type)
+    {
+        if (type == typeof(string)) return s;
+        if (type.IsEnum) return Enum.Parse(type, s, true);
+        if (type == typeof(bool)) return bool.Parse(s);
+        return System.Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
+    }
+
+    static string Unquote(string s) => s.Length >= 2 && s[0] == '"' && s[^1] == '"' ? s[1..^1] : s;
+
+    static (string head, string rest) Head(string s)
+    {
+        s = s.Trim();
+        int end = s.StartsWith('"') ? s.IndexOf('"', 1) + 1 : s.IndexOfAny(new[] { ' ', '\t' });
+        if (end <= 0) end = s.Length;
+        return (Unquote(s.Substring(0, end)), s.Substring(end).Trim());
+    }
+
+    static List<string> Tokens(string s)
+    {
+        var list = new List<string>();
+        for (var (head, rest) = Head(s); head.Length > 0 || rest.Length > 0; (head, rest) = Head(rest)) list.Add(head);
+        return list;
+    }
+}

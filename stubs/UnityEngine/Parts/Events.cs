@@ -1,0 +1,41 @@
+// Stand-in for UnityEngine.Events: UnityEvent and UnityAction; no persistent (scene-wired) listeners, their call state is kept.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        internal readonly List<Delegate> calls = new List<Delegate>();
+        readonly Dictionary<int, UnityEventCallState> persistentStates = new Dictionary<int, UnityEventCallState>();
+
+        public void SetPersistentListenerState(int index, UnityEventCallState state) { persistentStates[index] = state; }
+        public void RemoveAllListeners() { calls.Clear(); }
+        internal void Add(Delegate d) { calls.Add(d); }
+        internal void Remove(Delegate d) { calls.Remove(d); }
+        internal Delegate[] Snapshot() { return calls.ToArray(); }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) { Add(call); }
+        public void RemoveListener(UnityAction call) { Remove(call); }
+        public void Invoke() { foreach (var d in Snapshot()) ((UnityAction)d)(); }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { Remove(call); }
+        public void Invoke(T0 arg0) { foreach (var d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
+    }
+}
