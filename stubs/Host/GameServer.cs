@@ -13,7 +13,7 @@ using SocketIO;
 
 namespace Host;
 
-public class GameServer : ISocketServer
+public partial class GameServer : ISocketServer
 {
     public class User
     {
@@ -27,6 +27,14 @@ public class GameServer : ISocketServer
     public readonly Dictionary<string, User> Users = new();
     readonly Dictionary<SocketIOComponent, User> sessions = new();
     public readonly List<(string ev, JSONObject data)> Received = new();
+    // Handlers of the other areas (GameServer.<Area>.cs): the event, the asking socket and its user, the request.
+    readonly Dictionary<string, Action<SocketIOComponent, User, JSONObject>> handlers = new();
+    partial void AddMatchHandlers();
+    partial void AddSlotsHandlers();
+    partial void AddGangHandlers();
+    partial void AddMenuHandlers();
+    partial void AddOnlineHandlers();
+    partial void AddServicesHandlers();
 
     public GameServer(string configText, string dataDir)
     {
@@ -34,6 +42,12 @@ public class GameServer : ISocketServer
         file = Path.Combine(dataDir, "server.json");
         if (File.Exists(file))
             foreach (var u in JsonSerializer.Deserialize<List<User>>(File.ReadAllText(file), Json)) Users[u.userid] = u;
+        AddMatchHandlers();
+        AddSlotsHandlers();
+        AddGangHandlers();
+        AddMenuHandlers();
+        AddOnlineHandlers();
+        AddServicesHandlers();
     }
 
     void Save() => File.WriteAllText(file, JsonSerializer.Serialize(Users.Values, Json));
@@ -97,7 +111,8 @@ public class GameServer : ISocketServer
                 socket.Deliver("phrasePurified", Obj(("phrase", phrase.Length > 32 ? phrase.Substring(0, 32) : phrase)));
                 break;
             default:
-                Console.WriteLine("server: unhandled " + ev);
+                if (handlers.TryGetValue(ev, out var handle)) handle(socket, user, data);
+                else Console.WriteLine("server: unhandled " + ev);
                 break;
         }
     }
