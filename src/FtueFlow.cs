@@ -66,6 +66,10 @@ public class FtueFlow : Singleton<FtueFlow>
 			{
 				GoonSquadSceneManager.active.LoadScene("ftue_slots", true);
 			}
+			else if(IsCompleted(FtuePart.Battle3) && !IsCompleted(FtuePart.Godfather))
+			{
+				GoonSquadSceneManager.active.LoadScene("ftue_godfather", true);
+			}
 		}
 	}
 

@@ -37,7 +37,6 @@ public class GoonSquadSceneManager
         { "UnclaimedCashTax", Popup("UnclaimedCashTaxPopup", typeof(UnclaimedCashTaxPopup)) },
         { "GodfatherLog", Popup("GodfatherLogPopup", typeof(GodfatherLogPopup)) },
         { "ExitConfirmation", Popup("ExitPopup", typeof(ExitPopup)) },
-        { "FriendInviteReward", Popup("FriendInviteRewardPopup", typeof(FriendsInvite)) },
         { "ConsecutiveLogins", Popup("ConsecutiveLoginsPopup", typeof(ConsecutiveLoginsPopup)) },
         { "NotEnoughCash", Popup("NotEnoughCashPopup", typeof(NotEnoughCashPopup)) },
         { "ResourceConfirmation", Popup("ResourceConfirmationPopup", typeof(ResourceConfirmationPopup)) },
@@ -47,9 +46,9 @@ public class GoonSquadSceneManager
     public void LoadScene(string name, bool additive)
     {
         // The scenes a single load replaces are switched off while whole, then unloaded.
-        foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+        foreach (Transform t in additive ? new Transform[0] : UnityEngine.Object.FindObjectsOfType<Transform>())
         {
-            if (!additive && t.parent == null && t.gameObject.scene.name != "DontDestroyOnLoad")
+            if (t.parent == null && t.gameObject.scene.name != "DontDestroyOnLoad")
             {
                 t.gameObject.SetActive(false);
             }
@@ -78,6 +77,9 @@ public class GoonSquadSceneManager
             case "ftue_slots":
                 MakeTutorial(typeof(FtueSlots));
                 break;
+            case "ftue_godfather":
+                MakeTutorial(typeof(FtueGodfather));
+                break;
             default:
                 // The tutorial battles ("ftue_battle_N") hold no component of the game's code.
                 break;
@@ -89,7 +91,11 @@ public class GoonSquadSceneManager
         GameContext context = Singleton<GameContext>.Instance;
         context.matchType = MatchController.MatchType.Offline;
 
-        GameObject audio = Root("AudioManager", typeof(AudioSource), typeof(AudioSource), typeof(AudioManager));
+        // The AudioManager keeps itself across loads; a later copy would only destroy itself.
+        if (!AudioManager.Instance)
+        {
+            Activate(MakeAudioManager());
+        }
 
         GameObject entry = Root("EntryCanvas", typeof(Canvas));
         Make(entry, "InfoPanel");
@@ -98,8 +104,8 @@ public class GoonSquadSceneManager
         Hidden(Make(entry, "ForceReloginPopup", typeof(ForceReloginPopup)));
         Hidden(Make(entry, "ForceUpdatePopup", typeof(ForceUpdatePopup)));
 
-        GameObject controllers = Root("MenuControllers", typeof(FreeGreenChipsTracker), typeof(ConsecutiveLoginsController),
-            typeof(FriendsInviteInstallCheck), typeof(DebugKeys), typeof(RecordingController));
+        GameObject controllers = Root("MenuControllers", typeof(ConsecutiveLoginsController),
+            typeof(FriendsInvite), typeof(FriendsInviteInstallCheck), typeof(DebugKeys), typeof(RecordingController));
 
         GameObject canvas = Root("Canvas", typeof(Canvas), typeof(UI), typeof(MatchRewardsVisuals));
         GameObject mainMenu = Make(canvas, "MainMenu", typeof(CanvasGroup));
@@ -108,12 +114,14 @@ public class GoonSquadSceneManager
         Make(pages, "ShopBG", typeof(CanvasGroup), typeof(MenuContent));
         Make(pages, "CrewBG", typeof(CanvasGroup), typeof(MenuContent));
         Make(pages, "BattleBG", typeof(CanvasGroup), typeof(MenuBattleContent));
-        Make(pages, "SlotsBG", typeof(CanvasGroup), typeof(MenuSlotsContent));
+        Make(pages, "SlotsBG", typeof(CanvasGroup), typeof(MenuSlotsContent), typeof(FreeGreenChipsTracker));
         Make(pages, "GodfatherBG", typeof(CanvasGroup), typeof(MenuContent));
 
         // The crew's "ViewPort" comes before the shop's: "ViewPort/CrewPanel" is looked up globally.
-        Make(pages, "CrewBG/Crew", typeof(ScrollRectEx));
-        Make(pages, "CrewBG/Crew/ViewPort/CrewPanel", typeof(CrewPanel));
+        ScrollRectEx crewScroll = Make(pages, "CrewBG/Crew", typeof(ScrollRectEx)).GetComponent<ScrollRectEx>();
+        CrewPanel crewPanel = Make(pages, "CrewBG/Crew/ViewPort/CrewPanel", typeof(CrewPanel)).GetComponent<CrewPanel>();
+        crewPanel.crewScrollRect = crewScroll;
+        crewScroll.content = (RectTransform)crewPanel.transform;
         Make(pages, "ShopBG/Shop", typeof(ScrollRectEx));
         Make(pages, "ShopBG/Shop/ViewPort/Content/Cards", typeof(CardShop));
         Make(pages, "ShopBG/Shop/ViewPort/Content/Safes", typeof(SafeShop));
@@ -156,7 +164,8 @@ public class GoonSquadSceneManager
             Hidden(Make(slots, popup));
         }
         Hidden(Make(slots, "GreenChipsBank", typeof(GreenChipsController)));
-        Make(slots, "", typeof(AudioSource), typeof(Slots5Reels));
+        Make(slots, "", typeof(AudioSource), typeof(SlotsWinAnimation), typeof(SlotsRewardProvider5Reels), typeof(WinSummary),
+            typeof(SlotsWinParticles), typeof(Slots5Reels));
 
         GameObject godfather = Make(pages, "GodfatherBG/Godfather");
         Make(godfather, "Content/Godfather", typeof(ScrollRectEx));
@@ -204,6 +213,7 @@ public class GoonSquadSceneManager
             popup.GetComponent<Popup>().type = type;
             Make(popup, "", made.Value);
         }
+        MakeMenuPopups(popupRoot);
         popupRoot.AddComponent<PopupController>();
 
         GameObject windows = Make(canvas, "Windows");
@@ -238,6 +248,27 @@ public class GoonSquadSceneManager
         ui.mainMenu = mainMenu;
         ui.godfatherUI = godfatherUI;
 
+        Activate(entry, controllers, canvas);
+
+        if (context.Player.IsInitialized() && context.Startup)
+        {
+            context.Startup.StartCoroutine(context.Startup.SetupMenu());
+        }
+    }
+
+    // The scene values of the menu's popups: the profile's crew slots, one a deck card.
+    private static void MakeMenuPopups(GameObject popupRoot)
+    {
+        for (int i = 0; i < 8; i++)
+        {
+            Make(popupRoot, "PlayerProfilePopup/CrewGrid/Card" + i, typeof(Image));
+        }
+    }
+
+    // Music per track and a sound per clip, from Resources "Audio/Music/<track>", "Audio/Sounds/<clip>".
+    private static GameObject MakeAudioManager()
+    {
+        GameObject audio = Root("AudioManager", typeof(AudioSource), typeof(AudioSource), typeof(AudioManager));
         AudioManager audioManager = audio.GetComponent<AudioManager>();
         var tracks = new List<AudioManager.MusicTrackEntry>();
         foreach (AudioManager.MusicTrack track in Enum.GetValues(typeof(AudioManager.MusicTrack)))
@@ -253,13 +284,7 @@ public class GoonSquadSceneManager
             sounds.Add(new AudioManager.SoundClipEntry { soundClip = clip, sound = sound });
         }
         audioManager.soundClips = sounds.ToArray();
-
-        Activate(audio, entry, controllers, canvas);
-
-        if (context.Player.IsInitialized() && context.Startup)
-        {
-            context.Startup.StartCoroutine(context.Startup.SetupMenu());
-        }
+        return audio;
     }
 
     private const int SlotSymbols = 10;
@@ -276,16 +301,17 @@ public class GoonSquadSceneManager
         Hidden(Make(mapObject, "PlacementZone", typeof(SpriteRenderer)));
 
         GameObject mapObjects = Root("MapObjects");
-        var crowns = new List<KeyValuePair<GameObject, int>>();
         int seats = type == MatchController.GameType.Versus ? 2 : 4;
         for (int seat = 0; seat < seats; seat++)
         {
             Vector2[] places = CrownPlaces(type, seat);
             for (int i = 0; i < places.Length; i++)
             {
-                GameObject crown = Make(mapObjects, (i == 0 ? "Headquarters" : "Tower" + i) + "_" + seat, typeof(CrownBuilding));
-                crown.transform.position = places[i];
-                crowns.Add(new KeyValuePair<GameObject, int>(crown, seat));
+                GameObject crownObject = Make(mapObjects, (i == 0 ? "Headquarters" : "Tower" + i) + "_" + seat, typeof(CrownBuilding));
+                crownObject.transform.position = places[i];
+                CrownBuilding crown = crownObject.GetComponent<CrownBuilding>();
+                crown.team = seat;
+                crown.headquarters = i == 0;
             }
         }
 
@@ -326,12 +352,6 @@ public class GoonSquadSceneManager
 
         GameObject matchObject = Root("MatchController", typeof(SimStepManager), typeof(MatchController));
 
-        foreach (KeyValuePair<GameObject, int> crown in crowns)
-        {
-            CrownBuilding building = crown.Key.GetComponent<CrownBuilding>();
-            building.team = crown.Value;
-            building.headquarters = crown.Key.name.StartsWith("Headquarters");
-        }
         canvas.transform.Find("SkullController").GetComponent<CoopSkullsController>().enabled = false;
         cameraObject.GetComponent<CameraShake>().shakeSettings = new[]
         {
@@ -380,23 +400,22 @@ public class GoonSquadSceneManager
     }
 
     // A tutorial part: its controller and the "FtueCanvas" with a popup for each of the controller's
-    // PopupId values, hidden until the controller shows it.
+    // PopupId values, hidden until the controller shows it; a tap on a popup closes it, the delay
+    // blocker closes itself.
     private static void MakeTutorial(Type controller)
     {
         GameObject canvas = Root("FtueCanvas", typeof(Canvas));
         Type ids = controller.GetNestedType("PopupId", BindingFlags.NonPublic);
-        var popupIds = new List<KeyValuePair<GameObject, int>>();
         foreach (object id in Enum.GetValues(ids))
         {
             if ((int)id >= 0)
             {
                 string name = "Ftue " + Regex.Replace(id.ToString(), "(?<=[a-z0-9])(?=[A-Z])", " ");
-                popupIds.Add(new KeyValuePair<GameObject, int>(Hidden(Make(canvas, name, typeof(FtuePopup))), (int)id));
+                GameObject popup = Hidden(Make(canvas, name, typeof(FtuePopup), typeof(Button)));
+                popup.GetComponent<FtuePopup>().popupId = (int)id;
+                popup.GetComponent<FtuePopup>().autoDisableTimer = id.ToString() == "DelayBlocker" ? 1.5f : -1f;
+                popup.GetComponent<Button>().onClick.AddListener(() => popup.SetActive(false));
             }
-        }
-        foreach (KeyValuePair<GameObject, int> popup in popupIds)
-        {
-            popup.Key.GetComponent<FtuePopup>().popupId = popup.Value;
         }
         Activate(canvas, Root(controller.Name, controller));
     }

@@ -1,11 +1,8 @@
 using System;
 
-// What a grid Node is: flags combine.
+// What a grid Node is; flags combine. The game names no flag but None.
 [Flags]
 public enum NodeFlags
 {
-    None = 0,
-    Walkable = 1 << 0,
-    Blocked = 1 << 1,
-    Placeable = 1 << 2
+    None = 0
 }

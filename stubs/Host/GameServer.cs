@@ -19,6 +19,7 @@ public partial class GameServer : ISocketServer
     {
         public string userid, secret, code, deviceid, ts = "0";
         public JsonObject state = new JsonObject();
+        public Gang gang = new Gang();
     }
 
     static readonly JsonSerializerOptions Json = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, IncludeFields = true };

@@ -19,7 +19,8 @@ public class HostSession
     public GameServer Server { get; private set; }
     public bool Done { get; private set; }
 
-    public string Start(string dataDir, bool debugBuild)
+    // A given server keeps its users: another device of the same server.
+    public string Start(string dataDir, bool debugBuild, GameServer server = null)
     {
         dataDir = Path.GetFullPath(dataDir);
         Directory.CreateDirectory(dataDir);
@@ -29,7 +30,7 @@ public class HostSession
             EngineHost.Reset(dataDir, debugBuild);
             Done = false;
             string configFile = Path.Combine(AppContext.BaseDirectory, "config.json");
-            Server = new GameServer(File.Exists(configFile) ? File.ReadAllText(configFile) : "{\"custom\":{}}", dataDir);
+            Server = server ?? new GameServer(File.Exists(configFile) ? File.ReadAllText(configFile) : "{\"custom\":{}}", dataDir);
             SocketIOComponent.server = Server;
             var go = new GameObject("Startup");
             var startup = Type.GetType("Startup, Game");

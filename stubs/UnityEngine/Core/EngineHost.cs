@@ -35,7 +35,7 @@ namespace UnityEngine
             objects.Clear(); comps.Clear(); routines.Clear(); invokes.Clear(); destroyQueue.Clear();
             deadObjects = deadComps = 0;
             pendingKeys.Clear(); keysDown.Clear(); keysHeld.Clear();
-            time = unscaledTime = 0; frameCount = 0; Time.timeScale = 1f;
+            time = unscaledTime = 0; frameCount = 0; Input.touchFrame = -1; Time.timeScale = 1f;
             DataDir = dataDir; DebugBuild = debugBuild; QuitRequested = false;
             Directory.CreateDirectory(dataDir);
             SceneManager.ResetScenes();

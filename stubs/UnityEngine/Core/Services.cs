@@ -137,9 +137,11 @@ namespace UnityEngine
     {
         public static bool GetKey(KeyCode key) { return EngineHost.keysHeld.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return EngineHost.keysDown.Contains(key); }
-        public static int touchCount { get { return 0; } }
+        // A pointer event (PointerEventData) stands for a finger on the screen during the frame it is made in.
+        internal static int touchFrame = -1;
+        public static int touchCount { get { return touchFrame == EngineHost.frameCount ? 1 : 0; } }
         public static bool touchPressureSupported { get { return false; } }
-        public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
+        public static Touch GetTouch(int index) { if (index >= touchCount) throw new ArgumentException("Index out of bounds."); return new Touch(); }
     }
 
     public enum KeyCode

@@ -37,7 +37,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { Input.touchFrame = Time.renderedFrameCount; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
     }

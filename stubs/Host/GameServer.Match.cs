@@ -1,0 +1,104 @@
+// Stand-in for the game server's matches without the relay: a fake match against AI seats (getFakeMatch),
+// leaving a search (leftMatch) and the results a client saves (saveMatch).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using SocketIO;
+
+namespace Host;
+
+public partial class GameServer
+{
+    // Saved match results by match id: the players' entries the client sent and its data.
+    public readonly Dictionary<string, JSONObject> SavedMatches = new();
+
+    partial void AddMatchHandlers()
+    {
+        // The player's seat is drawn; the other seats are AI players near the player's level, rating and cards.
+        handlers["getFakeMatch"] = (socket, user, data) =>
+        {
+            if (user == null) return;
+            int type = data?["type"] == null ? 1 : (int)data["type"].n;
+            int seats = type == 1 ? 2 : 4, mine = Random.Shared.Next(seats);
+            var players = new JSONObject(JSONObject.Type.ARRAY);
+            var initdata = new JSONObject();
+            var me = SeatData(user, type);
+            for (int i = 0; i < seats; i++)
+            {
+                string id = i == mine ? user.userid : "ai" + Hex(8);
+                players.Add(id);
+                initdata.AddField(id, i == mine ? me : AISeatData(me, (int?)user.state["currentCity"] ?? 0));
+            }
+            var info = new JSONObject();
+            info.AddField("status", 1);
+            info.AddField("matchid", Hex(12));
+            info.AddField("type", type);
+            info.AddField("players", players);
+            info.AddField("created_ts", Now());
+            info.AddField("initdata", initdata);
+            socket.Deliver("fakeMatchInfo", info);
+        };
+        // Matches are paired at once, so no search is left waiting.
+        handlers["leftMatch"] = (socket, user, data) => { };
+        handlers["saveMatch"] = (socket, user, data) =>
+        {
+            string id = Str(data, "matchid");
+            if (user != null && id != null) SavedMatches[id] = data;
+        };
+
+        // A seat's match data from the user's saved state: the active deck's cards, level, the game type's rating, name, godfather.
+        JSONObject SeatData(User user, int type)
+        {
+            var s = user.state;
+            var cards = new JSONObject(JSONObject.Type.ARRAY);
+            int deck = (int?)s["activeDeck"] ?? 0;
+            foreach (var id in s["decks"]?.AsArray()[deck]?.AsArray() ?? new JsonArray())
+            {
+                var card = new JSONObject();
+                card.AddField("id", (string)id);
+                card.AddField("level", (int?)s["cards"]?[(string)id]?["level"] ?? 1);
+                cards.Add(card);
+            }
+            string gfid = (string)s["godfather"]?["gfid"] ?? "";
+            var gf = new JSONObject();
+            gf.AddField("reputation", Users.TryGetValue(gfid, out var g) ? (int?)g.state["reputation"] ?? 0 : 0);
+            var o = new JSONObject();
+            o.AddField("cards", cards);
+            o.AddField("level", (int?)s["level"] ?? 1);
+            o.AddField("rating", (int?)s[type == 3 ? "reputationDm" : type == 2 ? "reputationCoop" : "reputation"] ?? 0);
+            o.AddField("name", (string)s["name"] ?? "");
+            o.AddField("godfather", gf);
+            return o;
+        }
+
+        // An AI seat like the player: the same level, a rating within 50, eight cards of the player's city and those before at the player's card levels.
+        JSONObject AISeatData(JSONObject me, int city)
+        {
+            var rnd = Random.Shared;
+            string[] names = { "Vito", "Sal", "Nicky", "Carmine", "Frankie", "Rocco", "Tony", "Luca", "Paulie", "Benny" };
+            int rating = Math.Max(0, (int)me["rating"].n + rnd.Next(-50, 51)), level = (int)me["level"].n;
+            var mine = me["cards"].list;
+            int cardLevel = mine.Count == 0 ? 1 : (int)mine.Average(c => c["level"].n);
+            var pool = JsonNode.Parse(configText)["cards"]?.AsArray().Where(c => (string)c["enabled"] != "false"
+                && int.Parse((string)c["city"] ?? "0") <= city).Select(c => (string)c["id"]).ToList() ?? new List<string>();
+            var cards = new JSONObject(JSONObject.Type.ARRAY);
+            foreach (var id in pool.OrderBy(_ => rnd.Next()).Take(8))
+            {
+                var card = new JSONObject();
+                card.AddField("id", id);
+                card.AddField("level", cardLevel);
+                cards.Add(card);
+            }
+            var gf = new JSONObject();
+            gf.AddField("reputation", 0);
+            var o = new JSONObject();
+            o.AddField("cards", cards);
+            o.AddField("level", level);
+            o.AddField("rating", rating);
+            o.AddField("name", names[rnd.Next(names.Length)] + rnd.Next(10, 100));
+            o.AddField("godfather", gf);
+            return o;
+        }
+    }
+}
