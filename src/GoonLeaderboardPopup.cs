@@ -227,7 +227,7 @@ public class GoonLeaderboardPopup : SmartContentAdapter
         }
         int position = (int)data["position"].n;
         int count = (int)data["wins"].n;
-        int cards = (int)data["wins"].n;
+        int cards = (int)data["cards"].n;
         int cash = (int)data["cash"].n;
         string userid = data.GetField("userid").str;
         int level = 1;

@@ -40,6 +40,7 @@ public class GoonSquadSceneManager
         { "ConsecutiveLogins", Popup("ConsecutiveLoginsPopup", typeof(ConsecutiveLoginsPopup)) },
         { "NotEnoughCash", Popup("NotEnoughCashPopup", typeof(NotEnoughCashPopup)) },
         { "ResourceConfirmation", Popup("ResourceConfirmationPopup", typeof(ResourceConfirmationPopup)) },
+        { "FreeGreenChips", Popup("FreeGreenChipsPopup", typeof(FreeGreenChips)) },
         { "UnitLevelUp", Popup("UnitLevelUp") }
     };
 
@@ -122,6 +123,12 @@ public class GoonSquadSceneManager
         CrewPanel crewPanel = Make(pages, "CrewBG/Crew/ViewPort/CrewPanel", typeof(CrewPanel)).GetComponent<CrewPanel>();
         crewPanel.crewScrollRect = crewScroll;
         crewScroll.content = (RectTransform)crewPanel.transform;
+        crewScroll.content.sizeDelta = new Vector2(700f, 2600f);
+        ((RectTransform)crewScroll.transform).sizeDelta = new Vector2(700f, 1000f);
+        // A selected card's buttons come from a prefab.
+        crewPanel.selectionLayoutPrefab = GSResources.Load<GameObject>("Prefabs/UI/Crew/SelectionLayout");
+        crewPanel.selectionLayoutPrefab.GetComponent<SelectionLayout>();
+        Make(crewPanel.gameObject, "SortBtn/Text", typeof(Text)).GetComponent<Text>().text = "Sort by name";
         Make(pages, "ShopBG/Shop", typeof(ScrollRectEx));
         Make(pages, "ShopBG/Shop/ViewPort/Content/Cards", typeof(CardShop));
         Make(pages, "ShopBG/Shop/ViewPort/Content/Safes", typeof(SafeShop));
@@ -163,7 +170,10 @@ public class GoonSquadSceneManager
         {
             Hidden(Make(slots, popup));
         }
-        Hidden(Make(slots, "GreenChipsBank", typeof(GreenChipsController)));
+        // The exchange screen opens from "MoreGreenChips" and closes with its "ReturnButton".
+        GameObject bank = Hidden(Make(slots, "GreenChipsBank", typeof(GreenChipsController)));
+        Make(slots, "MoreGreenChips", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => bank.SetActive(true));
+        Make(bank, "ReturnButton", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => bank.SetActive(false));
         Make(slots, "", typeof(AudioSource), typeof(SlotsWinAnimation), typeof(SlotsRewardProvider5Reels), typeof(WinSummary),
             typeof(SlotsWinParticles), typeof(Slots5Reels));
 
@@ -171,6 +181,7 @@ public class GoonSquadSceneManager
         Make(godfather, "Content/Godfather", typeof(ScrollRectEx));
         Hidden(Make(godfather, "SendCardsPanel", typeof(SendCardsController)));
         Hidden(Make(godfather, "Chat", typeof(ChatController)));
+        Make(godfather, "Chat/InputField", typeof(InputField));
         GodfatherUI godfatherUI = Make(godfather, "", typeof(GodfatherUI)).GetComponent<GodfatherUI>();
         godfatherUI.chat = godfather.transform.Find("Chat").GetComponent<ChatController>();
         godfatherUI.sendCardsController = godfather.transform.Find("SendCardsPanel").GetComponent<SendCardsController>();
@@ -229,7 +240,7 @@ public class GoonSquadSceneManager
         if (Debug.isDebugBuild)
         {
             Make(canvas, "MenuDebugPanel", typeof(MenuDebugPanel));
-            Make(canvas, "GFTesting", typeof(GFTesting));
+            Hidden(Make(canvas, "GodFatherTest", typeof(GFTesting)));
         }
 
         scroll.GetComponent<ScrollSnap>().currentPage = (int)MenuButtons.MenuPages.Battle;
@@ -256,17 +267,37 @@ public class GoonSquadSceneManager
         }
     }
 
-    // The scene values of the menu's popups: the profile's crew slots, one a deck card.
+    // The scene values of the menu's popups: the profile's crew slots, one a deck card; the leaderboards'
+    // vertical lists (eleven rows in view) and their row prefabs; the name field's wiring.
     private static void MakeMenuPopups(GameObject popupRoot)
     {
         for (int i = 0; i < 8; i++)
         {
             Make(popupRoot, "PlayerProfilePopup/CrewGrid/Card" + i, typeof(Image));
         }
+        foreach (string board in new[] { "Leaderboards", "SquadLeaderboards", "GoonLeaderboards" })
+        {
+            ScrollRectEx scroll = Make(popupRoot, board + "/ScrollList", typeof(ScrollRectEx)).GetComponent<ScrollRectEx>();
+            scroll.horizontal = false;
+            ((RectTransform)scroll.transform).sizeDelta = new Vector2(600f, 990f);
+            SmartScrollContent list = Make(popupRoot, board + "/ScrollList/Content", typeof(SmartScrollContent)).GetComponent<SmartScrollContent>();
+            list.cellSize = new Vector2(600f, 90f);
+            list.columns = 1;
+        }
+        GameObject row = GSResources.Load<GameObject>("Prefabs/UI/LeaderboardElement");
+        row.GetComponent<LeaderboardsItem>();
+        GameObject squadRow = GSResources.Load<GameObject>("Prefabs/UI/SquadLeaderboardElement");
+        squadRow.GetComponent<SquadLeaderboardItem>();
+        popupRoot.GetComponentInChildren<LeaderboardsPopup>(true).leaderboardElement = row;
+        popupRoot.GetComponentInChildren<SquadLeaderboardPopup>(true).leaderboardElement = squadRow;
+        popupRoot.GetComponentInChildren<GoonLeaderboardPopup>(true).leadearboardElement = squadRow;
+        // The name field hands the edited text to NameChange.
+        NameChange nameChange = popupRoot.GetComponentInChildren<NameChange>(true);
+        Make(nameChange.gameObject, "InputField", typeof(InputField)).GetComponent<InputField>().onEndEdit.AddListener(nameChange.SetName);
     }
 
     // Music per track and a sound per clip, from Resources "Audio/Music/<track>", "Audio/Sounds/<clip>".
-    private static GameObject MakeAudioManager()
+    internal static GameObject MakeAudioManager()
     {
         GameObject audio = Root("AudioManager", typeof(AudioSource), typeof(AudioSource), typeof(AudioManager));
         AudioManager audioManager = audio.GetComponent<AudioManager>();
@@ -336,7 +367,8 @@ public class GoonSquadSceneManager
         {
             Hidden(Make(emotes, "Emote" + i));
         }
-        Make(emotes, "", typeof(EmoteController));
+        EmoteController emoteController = Make(emotes, "", typeof(EmoteController)).GetComponent<EmoteController>();
+        canvas.transform.Find("Panel_Player_1/EmoteButton").GetComponent<Button>().onClick.AddListener(emoteController.TogglePanelVisible);
         Make(canvas, "SkullController", typeof(SkullController), typeof(CoopSkullsController));
         Hidden(Make(canvas, "1V1Info"));
         Make(canvas, "1V1Info/OpponentInfo", typeof(EnemyInfo));
@@ -349,6 +381,7 @@ public class GoonSquadSceneManager
         Hidden(Make(canvas, "DesyncPopup"));
         Hidden(Make(canvas, "DisconnectPopup"));
         Make(canvas, "LostConnectionMessage", typeof(LostConnectionMessage));
+        Make(canvas, "DebugMessage", typeof(Text)).tag = "DebugMessage";
 
         GameObject matchObject = Root("MatchController", typeof(SimStepManager), typeof(MatchController));
 
@@ -366,14 +399,16 @@ public class GoonSquadSceneManager
         mc.players = new MatchProcessor[seats];
         for (int i = 0; i < seats; i++)
         {
-            mc.players[i] = new MatchProcessor();
+            // An offline seat starts with the deck's first four cards in hand (online hands are dealt).
+            mc.players[i] = new MatchProcessor { hand = new[] { 0, 1, 2, 3 } };
         }
         Activate(cameraObject, mapObject, mapObjects, info, canvas, matchObject);
     }
 
     // The crown buildings of a seat, headquarters first. Versus: a headquarters and two towers on
     // the seat's half. Coop: a headquarters and three towers on the team's half, a seat on each
-    // side. Deathmatch: a headquarters and three towers in the seat's band at its edge.
+    // side. Deathmatch: a headquarters and three towers in the seat's band at its edge, out of the
+    // neighbours' towers' reach.
     private static Vector2[] CrownPlaces(MatchController.GameType type, int seat)
     {
         Vector2[] places;
@@ -388,7 +423,7 @@ public class GoonSquadSceneManager
         }
         else
         {
-            places = new[] { new Vector2(0f, -13f), new Vector2(-5f, -10f), new Vector2(5f, -10f), new Vector2(0f, -8f) };
+            places = new[] { new Vector2(0f, -13f), new Vector2(-4f, -11f), new Vector2(4f, -11f), new Vector2(0f, -9f) };
         }
         int side = GameUtil.Instance.GetTeamIdForCamera(seat, type);
         for (int i = 0; i < places.Length; i++)

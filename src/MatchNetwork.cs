@@ -138,7 +138,7 @@ public class MatchNetwork
             // Do nothing. exception being thrown here prevents offline matches from running in the editor
         }
 
-        udpClient = new UdpClient();
+        udpClient = new UdpClient(0);
         udpClient.BeginReceive(ReceiveUdpData, this);
 
         // Authenticate

@@ -63,6 +63,11 @@ public class Startup : MonoBehaviour
 
         context.Network.Initialize();
         Singleton<NotificationCenter>.Instance.Initialize();
+        // The first scene's sound player, kept through every scene: the player's load may already sound.
+        if (!AudioManager.Instance)
+        {
+            GoonSquadSceneManager.MakeAudioManager().SetActive(true);
+        }
         // The first scene; its objects come with the player (LoadPlayer).
         SceneManager.LoadScene("menu");
     }

@@ -130,6 +130,10 @@ public class UI : MonoBehaviour {
             return;
         }
 
+        if (Input.GetKeyDown(KeyCode.Escape)) {
+            HandleBackButton();
+        }
+
         timer += Time.deltaTime;
         // Subtracting one second instead of resetting to zero keeps the overshoot, so SecUpdate
         // runs on average once per real second; a long frame of 2.5 seconds still triggers only

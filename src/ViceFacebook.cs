@@ -12,7 +12,10 @@ public class ViceFacebook
     public event Action<IEnumerable<string>> onFriendsInvited;
     public event Action<List<string>> onFriendsUsingApp;
 
-    public string avatarUrl { get; private set; }
+    public string avatarUrl
+    {
+        get { return isLoggedIn ? "https://graph.facebook.com/" + AccessToken.CurrentAccessToken.UserId + "/picture?type=large" : null; }
+    }
 
     public bool isLoggedIn
     {
@@ -77,7 +80,6 @@ public class ViceFacebook
         if (success)
         {
             string userId = AccessToken.CurrentAccessToken.UserId;
-            avatarUrl = "https://graph.facebook.com/" + userId + "/picture?type=large";
             FB.API("/me?fields=name", HttpMethod.GET, me =>
             {
                 object name = null;

@@ -52,7 +52,8 @@ public partial class GameServer
         handlers["getGangInfo"] = (socket, user, data) =>
         {
             string id = Str(data, "userid");
-            if (user != null) socket.Deliver("gangInfo", GangInfo(id != null && Users.TryGetValue(id, out var u) ? u : user, id != null));
+            var of = id == null ? user : Users.GetValueOrDefault(id);
+            if (user != null && of != null) socket.Deliver("gangInfo", GangInfo(of, id != null));
         };
         handlers["leftGang"] = (socket, user, data) =>
         {

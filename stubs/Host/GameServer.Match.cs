@@ -23,7 +23,7 @@ public partial class GameServer
             int seats = type == 1 ? 2 : 4, mine = Random.Shared.Next(seats);
             var players = new JSONObject(JSONObject.Type.ARRAY);
             var initdata = new JSONObject();
-            var me = SeatData(user, type);
+            var me = Seat(user, type);
             for (int i = 0; i < seats; i++)
             {
                 string id = i == mine ? user.userid : "ai" + Hex(8);
@@ -41,36 +41,12 @@ public partial class GameServer
         };
         // Matches are paired at once, so no search is left waiting.
         handlers["leftMatch"] = (socket, user, data) => { };
+        // Kept as sent: the client changes its object after the emit.
         handlers["saveMatch"] = (socket, user, data) =>
         {
             string id = Str(data, "matchid");
-            if (user != null && id != null) SavedMatches[id] = data;
+            if (user != null && id != null) SavedMatches[id] = data.Copy();
         };
-
-        // A seat's match data from the user's saved state: the active deck's cards, level, the game type's rating, name, godfather.
-        JSONObject SeatData(User user, int type)
-        {
-            var s = user.state;
-            var cards = new JSONObject(JSONObject.Type.ARRAY);
-            int deck = (int?)s["activeDeck"] ?? 0;
-            foreach (var id in s["decks"]?.AsArray()[deck]?.AsArray() ?? new JsonArray())
-            {
-                var card = new JSONObject();
-                card.AddField("id", (string)id);
-                card.AddField("level", (int?)s["cards"]?[(string)id]?["level"] ?? 1);
-                cards.Add(card);
-            }
-            string gfid = (string)s["godfather"]?["gfid"] ?? "";
-            var gf = new JSONObject();
-            gf.AddField("reputation", Users.TryGetValue(gfid, out var g) ? (int?)g.state["reputation"] ?? 0 : 0);
-            var o = new JSONObject();
-            o.AddField("cards", cards);
-            o.AddField("level", (int?)s["level"] ?? 1);
-            o.AddField("rating", (int?)s[type == 3 ? "reputationDm" : type == 2 ? "reputationCoop" : "reputation"] ?? 0);
-            o.AddField("name", (string)s["name"] ?? "");
-            o.AddField("godfather", gf);
-            return o;
-        }
 
         // An AI seat like the player: the same level, a rating within 50, eight cards of the player's city and those before at the player's card levels.
         JSONObject AISeatData(JSONObject me, int city)
@@ -85,19 +61,13 @@ public partial class GameServer
             var cards = new JSONObject(JSONObject.Type.ARRAY);
             foreach (var id in pool.OrderBy(_ => rnd.Next()).Take(8))
             {
-                var card = new JSONObject();
-                card.AddField("id", id);
+                var card = Obj(("id", id));
                 card.AddField("level", cardLevel);
                 cards.Add(card);
             }
-            var gf = new JSONObject();
-            gf.AddField("reputation", 0);
-            var o = new JSONObject();
-            o.AddField("cards", cards);
+            var o = Obj(("name", names[rnd.Next(names.Length)] + rnd.Next(10, 100)), ("cards", cards));
             o.AddField("level", level);
             o.AddField("rating", rating);
-            o.AddField("name", names[rnd.Next(names.Length)] + rnd.Next(10, 100));
-            o.AddField("godfather", gf);
             return o;
         }
     }

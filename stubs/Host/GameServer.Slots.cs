@@ -38,27 +38,27 @@ public partial class GameServer
     };
     static readonly Dictionary<string, int> JackpotSeeds = new() { ["slot5"] = 5000, ["slot3"] = 1000 };
 
-    class SlotsData
+    public class SlotsData
     {
         public Dictionary<string, int> jackpots = new(JackpotSeeds), goldenChips = new();
     }
 
-    SlotsData slots;
+    public SlotsData Slots;
     public Random SlotRandom = new();
 
     string SlotsFile => Path.Combine(Path.GetDirectoryName(file), "slots.json");
-    int GoldenChipsOf(User user) => user != null && slots.goldenChips.TryGetValue(user.userid, out var g) ? g : 0;
+    int GoldenChipsOf(User user) => user != null && Slots.goldenChips.TryGetValue(user.userid, out var g) ? g : 0;
     static int SlotInt(JSONObject data, string key) => data?[key] == null ? 0 : (int)data[key].n;
 
     partial void AddSlotsHandlers()
     {
-        slots = File.Exists(SlotsFile) ? JsonSerializer.Deserialize<SlotsData>(File.ReadAllText(SlotsFile), Json) : new SlotsData();
+        Slots = File.Exists(SlotsFile) ? JsonSerializer.Deserialize<SlotsData>(File.ReadAllText(SlotsFile), Json) : new SlotsData();
         handlers["spinRoll5"] = SpinRoll5;
         handlers["spinRoll3"] = SpinRoll3;
         handlers["getJP"] = (socket, user, data) =>
         {
             var reply = new JSONObject();
-            reply.AddField("amount", slots.jackpots[Str(data, "type") == "slot3" ? "slot3" : "slot5"]);
+            reply.AddField("amount", Slots.jackpots[Str(data, "type") == "slot3" ? "slot3" : "slot5"]);
             socket.Deliver("jackpot", reply);
         };
         handlers["getGChips"] = (socket, user, data) =>
@@ -75,15 +75,15 @@ public partial class GameServer
         };
     }
 
-    int[] SlotStrip(string key) =>
-        JsonNode.Parse(JsonNode.Parse(configText)["custom"][key]["value"].GetValue<string>()).AsArray().Select(n => (int)n).ToArray();
+    string SlotCustom(string key) => JsonNode.Parse(configText)["custom"][key]["value"].GetValue<string>();
+    int[] SlotStrip(string key) => JsonNode.Parse(SlotCustom(key)).AsArray().Select(n => (int)n).ToArray();
 
     void SpinRoll5(SocketIOComponent socket, User user, JSONObject data)
     {
         bool golden = data?["golden"] != null && data["golden"].b;
         int lines = SlotInt(data, "lines"), multiplier = SlotInt(data, "multiplier");
         string prefix = golden ? "golden_slots_" : "slots_";
-        int cost = lines * multiplier * int.Parse(JsonNode.Parse(configText)["custom"][prefix + "line_cost"]["value"].GetValue<string>());
+        int cost = lines * multiplier * int.Parse(SlotCustom(prefix + "line_cost"));
         string refused = user == null ? "Not logged in" : lines < 1 || lines > SlotLines.Length || multiplier < 1 ? "Invalid bet"
             : golden && GoldenChipsOf(user) < cost ? "You haven't golden chips" : null;
         if (refused != null)
@@ -91,8 +91,8 @@ public partial class GameServer
             SlotRefuse(socket, "spinRoll5", refused);
             return;
         }
-        if (golden) slots.goldenChips[user.userid] = GoldenChipsOf(user) - cost;
-        slots.jackpots["slot5"] += lines * multiplier;
+        if (golden) Slots.goldenChips[user.userid] = GoldenChipsOf(user) - cost;
+        Slots.jackpots["slot5"] += lines * multiplier;
 
         var window = new int[3][];
         for (int row = 0; row < 3; row++) window[row] = new int[5];
@@ -120,7 +120,7 @@ public partial class GameServer
         var wheels = new JSONObject(JSONObject.Type.ARRAY);
         foreach (int[] row in window) wheels.Add(SlotNumbers(row));
         reply.AddField("wheels", wheels);
-        reply.AddField("current_jp", slots.jackpots["slot5"]);
+        reply.AddField("current_jp", Slots.jackpots["slot5"]);
         if (golden) reply.AddField("gchips", GoldenChipsOf(user));
         SaveSlots();
         socket.Deliver("spinRoll5", reply);
@@ -135,7 +135,7 @@ public partial class GameServer
             SlotRefuse(socket, "spinRoll3", user == null ? "Not logged in" : "Invalid bet");
             return;
         }
-        slots.jackpots["slot3"] += multiplier;
+        Slots.jackpots["slot3"] += multiplier;
         var stops = Enumerable.Range(1, 3).Select(i => SlotStrip("slots_wheel" + i)).Select(s => s[SlotRandom.Next(s.Length)]).ToArray();
         var wins = new JSONObject(JSONObject.Type.ARRAY);
         if (stops.Distinct().Count() == 1 && stops[0] >= 0 && stops[0] < SlotPay.Length)
@@ -146,7 +146,7 @@ public partial class GameServer
         reply.AddField("multiplier", multiplier);
         reply.AddField("wins", wins);
         reply.AddField("wheels", SlotNumbers(stops));
-        reply.AddField("current_jp", slots.jackpots["slot3"]);
+        reply.AddField("current_jp", Slots.jackpots["slot3"]);
         SaveSlots();
         socket.Deliver("spinRoll3", reply);
     }
@@ -156,15 +156,14 @@ public partial class GameServer
     {
         string[] pay = table[symbol][count - 3].Split(' ');
         string key = pay[0] == "jackpot" ? "rchips" : pay[0];
-        int amount = pay[0] == "jackpot" ? Math.Max(1, slots.jackpots[jackpot] / multiplier) : int.Parse(pay[1]);
-        if (pay[0] == "jackpot") slots.jackpots[jackpot] = JackpotSeeds[jackpot];
-        if (key == "gchips") slots.goldenChips[user.userid] = GoldenChipsOf(user) + amount * multiplier;
+        int amount = pay[0] == "jackpot" ? Math.Max(1, Slots.jackpots[jackpot] / multiplier) : int.Parse(pay[1]);
+        if (pay[0] == "jackpot") Slots.jackpots[jackpot] = JackpotSeeds[jackpot];
+        if (key == "gchips") Slots.goldenChips[user.userid] = GoldenChipsOf(user) + amount * multiplier;
         var won = new JSONObject();
         won.AddField(key, amount);
         var win = new JSONObject();
         win.AddField("line", line);
         win.AddField("symbolid", symbol);
-        win.AddField("entries", count);
         win.AddField("won", won);
         return win;
     }
@@ -183,5 +182,5 @@ public partial class GameServer
         socket.Deliver(ev, reply);
     }
 
-    void SaveSlots() => File.WriteAllText(SlotsFile, JsonSerializer.Serialize(slots, Json));
+    void SaveSlots() => File.WriteAllText(SlotsFile, JsonSerializer.Serialize(Slots, Json));
 }

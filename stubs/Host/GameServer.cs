@@ -20,6 +20,7 @@ public partial class GameServer : ISocketServer
         public string userid, secret, code, deviceid, ts = "0";
         public JsonObject state = new JsonObject();
         public Gang gang = new Gang();
+        public List<string> socnets = new();
     }
 
     static readonly JsonSerializerOptions Json = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, IncludeFields = true };
@@ -88,6 +89,7 @@ public partial class GameServer : ISocketServer
                     socket.Deliver("err", Obj(("type", "InvalidCreds")));
                     break;
                 }
+                LogOutOtherDevices(socket, user);
                 sessions[socket] = user;
                 socket.Deliver("loggedIn", Obj(("config", Obj(("data", B64(configText)))), ("current_ts", Now()),
                     ("userData", Obj(("code", user.code)))));

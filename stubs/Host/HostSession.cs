@@ -77,7 +77,12 @@ public class HostSession
                 var button = Find<Button>(clicked, rest, output);
                 if (button == null) return;
                 if (!button.interactable) output.AppendLine("button " + rest + " is not interactable");
-                else button.onClick.Invoke();
+                else
+                {
+                    // A tap selects the button first, as Unity's pointer handling does.
+                    UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(button.gameObject);
+                    button.onClick.Invoke();
+                }
                 break;
             case "call":
                 var args = Tokens(rest);
@@ -137,10 +142,15 @@ public class HostSession
     public static GameObject Resolve(string path, StringBuilder output = null)
     {
         var names = Unquote(path).Split('/', StringSplitOptions.RemoveEmptyEntries);
-        GameObject Walk(GameObject go, int i) =>
-            go.name != names[i] ? null : i == names.Length - 1 ? go : Children(go).Select(c => Walk(c, i + 1)).FirstOrDefault(f => f != null);
-        var found = names.Length == 0 ? null
-            : EngineHost.Roots().Where(r => r && r.activeInHierarchy).Select(r => Walk(r, 0)).FirstOrDefault(f => f != null);
+        // "NAME#k": the k-th (from 0) of the active siblings named NAME.
+        GameObject Walk(IEnumerable<GameObject> gos, int i)
+        {
+            var part = names[i].Split('#');
+            var named = gos.Where(g => g.name == part[0]);
+            if (part.Length > 1) named = named.Skip(int.Parse(part[1])).Take(1);
+            return named.Select(g => i == names.Length - 1 ? g : Walk(Children(g), i + 1)).FirstOrDefault(f => f != null);
+        }
+        var found = names.Length == 0 ? null : Walk(EngineHost.Roots().Where(r => r && r.activeInHierarchy), 0);
         if (found == null) output?.AppendLine("no object " + path);
         return found;
     }
@@ -178,6 +188,11 @@ public class HostSession
     {
         if (type == typeof(string)) return s;
         if (type.IsEnum) return Enum.Parse(type, s, true);
+        if (type == typeof(UnityEngine.EventSystems.PointerEventData))
+        {
+            var xy = s.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+            return new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = new Vector2(xy[0], xy[1]) };
+        }
         if (type == typeof(bool)) return bool.Parse(s);
         return System.Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
     }

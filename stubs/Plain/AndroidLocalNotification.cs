@@ -1,4 +1,4 @@
-// Stand-in for the AndroidLocalNotification plugin: the phone's local notifications; scheduled ones are kept for inspection.
+// Stand-in for the AndroidLocalNotification plugin: the phone's local notifications; scheduled ones are logged and kept for inspection.
 using System.Collections.Generic;
 
 public static class AndroidLocalNotification
@@ -17,6 +17,7 @@ public static class AndroidLocalNotification
     {
         Scheduled.RemoveAll(n => n.id == id);
         Scheduled.Add(new Notification { id = id, delay = delay, title = title, message = message });
+        UnityEngine.Debug.Log("Local notification " + id + " in " + delay + " s: " + title + ": " + message);
     }
 
     public static void CancelAllNotifications() { Scheduled.Clear(); }

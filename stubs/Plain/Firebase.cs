@@ -1,4 +1,5 @@
-// Stand-in for Firebase (FirebaseApp) and Firebase.Messaging: the push service is a plain stand-in; it never sends a token or a message.
+// Stand-in for Firebase (FirebaseApp) and Firebase.Messaging: the push service is a plain stand-in; it hands each new token
+// subscriber this device's registration token and never sends a message.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -36,7 +37,11 @@ namespace Firebase.Messaging
 
     public static class FirebaseMessaging
     {
-        public static event EventHandler<TokenReceivedEventArgs> TokenReceived;
+        public static event EventHandler<TokenReceivedEventArgs> TokenReceived
+        {
+            add { value(null, new TokenReceivedEventArgs("fcm-" + UnityEngine.SystemInfo.deviceUniqueIdentifier)); }
+            remove { }
+        }
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
     }
 }

@@ -54,7 +54,8 @@ namespace SocketIO
                 Debug.Log("SocketIO: not connected, dropped '" + ev + "'");
                 return;
             }
-            server.OnEmit(this, ev, data);
+            // Sent as text, as over the wire: the server gets its own copy.
+            server.OnEmit(this, ev, data == null ? null : new JSONObject(data.ToString()));
         }
 
         public void On(string ev, Action<SocketIOEvent> callback)

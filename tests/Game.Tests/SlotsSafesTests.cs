@@ -1,19 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Host;
+using SocketIO;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests;
 
-// J21-J28: slots, safes, shops, green chips.
+// J21-J28: the slot machines, safes, shops and the green chips exchange.
 public class SlotsSafesTests
 {
     const string SlotsPath = "Canvas/MainMenu/ScrollView/Content/SlotsBG/Slots";
+    const string BattlePath = "Canvas/MainMenu/ScrollView/Content/BattleBG/Battle", SafesPath = BattlePath + "/SafePanel/SafeItem(Clone)0";
+    const string ShopPath = "Canvas/MainMenu/ScrollView/Content/ShopBG/Shop/ViewPort/Content";
+    const string LootPath = "Canvas/Windows/SafeOpeningWindow";
+    const string Machine = "call " + SlotsPath + " Slots5Reels.", Spin = Machine + "OnSpin";
     static GameContext Context => Singleton<GameContext>.Instance;
     static Player Player => Context.Player;
-    readonly ITestOutputHelper log;
-    public SlotsSafesTests(ITestOutputHelper log) { this.log = log; }
+    static Slots5Reels Slots => Context.ui.slots5Reels;
 
     // A player past the tutorial, started again.
     static GameRun Veteran()
@@ -25,22 +32,367 @@ public class SlotsSafesTests
         return new GameRun(first.DataDir);
     }
 
+    static void Do(GameRun run, string command) => Assert.DoesNotContain("error:", run.Do(command));
+    static GameObject At(string path) => HostSession.Resolve(path);
+    static string TextAt(string path) => At(path).GetComponent<Text>().text;
+
+    // What the player holds of a slot reward key.
+    static int Held(string key) => key switch
+    {
+        "cash" => Player.cash,
+        "rchips" => Player.chips,
+        "gchips" => Slots.goldenChips,
+        _ when key.StartsWith("card_") => Player.cards.Values.Where(c => c.data.rarity.ToString().ToLower() == key.Substring(5)).Sum(c => c.count),
+        _ => Player.safeController.safes.Count(s => s.type.ToString().ToLower() == key.Substring(5)),
+    };
+
+    static List<JSONObject> Answers(string ev)
+    {
+        var answers = new List<JSONObject>();
+        Context.Network.socket.On(ev, e => answers.Add(e.data));
+        return answers;
+    }
+
+    // Spins (with the double reward used up unless kept) until the server's answer has a won line; returns the
+    // answer and what the player held of each won key when it came.
+    static (JSONObject answer, Dictionary<string, int> before) SpinUntilWon(GameRun run, List<JSONObject> answers, bool doubled = false, int minWins = 1)
+    {
+        while (true)
+        {
+            var before = new Dictionary<string, int>();
+            Player.lastDoubleSlotsRewardTimestamp = doubled ? 0 : Context.Time;
+            Do(run, Spin);
+            var answer = answers.Last();
+            foreach (var w in answer["wins"].list) before[w["won"].keys[0]] = Held(w["won"].keys[0]);
+            if (answer["wins"].Count >= minWins) return (answer, before);
+            Do(run, "wait 6");
+        }
+    }
+
+    static int Won(JSONObject answer, string key) =>
+        (int)answer["multiplier"].n * answer["wins"].list.Where(w => w["won"][key] != null).Sum(w => (int)w["won"][key].n);
+
     [Fact]
-    public void Explore()
+    public void J21_SpinChargesStopsOnServerWheelsGivesRewardsAndNeedsChips()
     {
         using var run = Veteran();
-        var answers = new List<JSONObject>();
-        Context.Network.socket.On("spinRoll5", e => answers.Add(e.data));
-        run.Server.SlotRandom = new Random(1);
-        var t = DateTime.Now;
-        log.WriteLine(run.Do("call " + SlotsPath + " Slots5Reels.SetMaxBet"));
-        for (int i = 0; i < 10; i++)
+        var answers = Answers("spinRoll5");
+        run.Server.SlotRandom = new System.Random(1);
+        Do(run, Machine + "SetMaxBet");
+        int green = Player.greenChips, cash = Player.cash, xp = Player.xp;
+        var (answer, before) = SpinUntilWon(run, answers);
+        Do(run, "wait 8");
+
+        Assert.True(Slots.isSpinDone);
+        Assert.Equal(green - answers.Count * 9 * 10 * 10, Player.greenChips);
+        Assert.True(Player.cash > cash && Player.xp != xp);
+        var request = run.Server.Received.Last(r => r.ev == "spinRoll5").data;
+        Assert.Equal((9, 10, 1), ((int)request["lines"].n, (int)request["multiplier"].n, (int)request["city"].n));
+        var reels = Slots.GetComponentsInChildren<SlotReel>();
+        for (int row = 0; row < 3; row++)
+            for (int reel = 0; reel < 5; reel++)
+                Assert.True(reels[reel].IsItem((int)answer["wheels"][row][reel].n, row + 1));
+        foreach (var key in before.Keys) Assert.Equal(before[key] + Won(answer, key), Held(key));
+
+        Player.greenChips = 10;
+        Do(run, Spin);
+        Assert.True(At(SlotsPath + "/NotEnoughChipsPopup").activeSelf);
+        Assert.Equal(10, Player.greenChips);
+        Assert.Equal(answers.Count, run.Server.Received.Count(r => r.ev == "spinRoll5"));
+    }
+
+    [Fact]
+    public void J22_GoldenMachineSpendsTheServersGoldenChipsAndShowsTheJackpot()
+    {
+        using var run = Veteran();
+        string user = run.Server.Users.Keys.Single();
+        var answers = Answers("spinRoll5");
+        Do(run, "wait 1");
+        Assert.Equal("5000", TextAt(SlotsPath + "/Jackpot Info/Jackpot Amount Label"));
+        Do(run, Machine + "SwitchType");
+        run.Server.Slots.goldenChips[user] = 50;
+        Context.Network.GetGoldenChips();
+        run.Session.Settle();
+        Assert.Equal("50", TextAt(SlotsPath + "/Golden Balance Info/Amount"));
+
+        int green = Player.greenChips;
+        Do(run, Spin);
+        Do(run, "wait 8");
+        Assert.True(run.Server.Received.Last(r => r.ev == "spinRoll5").data["golden"].b);
+        Assert.Equal(47, run.Server.Slots.goldenChips[user]);
+        Assert.Equal(47, Slots.goldenChips);
+        Assert.Equal(green, Player.greenChips);
+        Assert.Equal(((int)answers.Last()["current_jp"].n).ToString(), TextAt(SlotsPath + "/Jackpot Info/Jackpot Amount Label"));
+
+        run.Server.Slots.goldenChips[user] = 1;
+        Do(run, Spin);
+        Do(run, "wait 6");
+        Assert.Equal("You haven't golden chips", answers.Last()["reason"].str);
+        Assert.True(At(SlotsPath + "/NotEnoughGoldenChipsPopup").activeSelf);
+        Assert.Equal(1, Slots.goldenChips);
+        Assert.True(Slots.isSpinDone);
+    }
+
+    [Fact]
+    public void LinesAndBetAreKeptAcrossStarts()
+    {
+        using var first = Veteran();
+        Do(first, Machine + "IncreaseLinesNumber");
+        Do(first, Machine + "IncreaseLinesNumber");
+        Do(first, Machine + "IncreaseBetAmount");
+        using var run = new GameRun(first.DataDir);
+        Assert.Equal(("5", "20", "100"), (TextAt(SlotsPath + "/Lines Indicator/Number"), TextAt(SlotsPath + "/Bet Indicator/Number"), TextAt(SlotsPath + "/TotalBet")));
+        Do(run, Machine + "SetMaxBet");
+        Do(run, Machine + "DecreaseBetAmount");
+        Do(run, Machine + "DecreaseLinesNumber");
+        Assert.Equal(("8", "50"), (TextAt(SlotsPath + "/Lines Indicator/Number"), TextAt(SlotsPath + "/Bet Indicator/Number")));
+        Assert.Equal((8, 2), (PlayerPrefs.GetInt("slots_num_lines"), PlayerPrefs.GetInt("slots_num_bets")));
+    }
+
+    [Fact]
+    public void DailyDoubleRewardDoublesTheWinOnceADay()
+    {
+        using var run = Veteran();
+        var answers = Answers("spinRoll5");
+        run.Server.SlotRandom = new System.Random(1);
+        Do(run, Machine + "SetMaxBet");
+        Assert.True(Slots.IsDoubleRewardAvailable());
+        var (answer, before) = SpinUntilWon(run, answers, doubled: true);
+        Do(run, "wait 8");
+        foreach (var key in before.Keys) Assert.Equal(before[key] + 2 * Won(answer, key), Held(key));
+        Assert.InRange(Context.Time - Player.lastDoubleSlotsRewardTimestamp, 8, 10);
+        Assert.False(Slots.IsDoubleRewardAvailable());
+    }
+
+    // Swallows the spins, as a server that does not answer.
+    class Mute : ISocketServer
+    {
+        public ISocketServer Server;
+        public void OnEmit(SocketIOComponent socket, string ev, JSONObject data) { if (ev != "spinRoll5") Server.OnEmit(socket, ev, data); }
+    }
+
+    [Fact]
+    public void UnansweredSpinRefundsItsCostAfterTheTimeout()
+    {
+        using var run = Veteran();
+        int green = Player.greenChips;
+        SocketIOComponent.server = new Mute { Server = run.Server };
+        Do(run, Spin);
+        Assert.Equal(green - 30, Player.greenChips);
+        Do(run, "wait 8");
+        Assert.True(At(SlotsPath + "/TimeoutPopup").activeSelf);
+        Assert.Equal(green, Player.greenChips);
+        Assert.True(Slots.isSpinDone);
+    }
+
+    [Fact]
+    public void SpinningDuringTheWinAnimationRushesItAndSpinsAgain()
+    {
+        using var run = Veteran();
+        var answers = Answers("spinRoll5");
+        run.Server.SlotRandom = new System.Random(3);
+        Do(run, Machine + "SetMaxBet");
+        var (answer, before) = SpinUntilWon(run, answers, minWins: 2);
+        bool started = false;
+        Slots.GetComponent<SlotsWinAnimation>().OnStartRewardAnimation += r => started = true;
+        while (!started) Do(run, "wait 0.1");
+        int spins = answers.Count;
+        Do(run, Spin);
+        foreach (var key in before.Keys) Assert.Equal(before[key] + Won(answer, key), Held(key));
+        Assert.True(At(SlotsPath + "/RushSummary").activeSelf);
+        Assert.Equal(spins + 1, answers.Count);
+    }
+
+    [Fact]
+    public void J23_FreeGreenChipsOncePerIntervalDoubledAfterAVideo()
+    {
+        using var run = Veteran();
+        const string Tracker = "call Canvas/MainMenu/ScrollView/Content/SlotsBG FreeGreenChipsTracker.";
+        int green = Player.greenChips;
+        Do(run, Tracker + "TakeFreeGreenChips false");
+        Do(run, Tracker + "TakeFreeGreenChips true");
+        Assert.Equal(green + 100, Player.greenChips);
+        Assert.Equal(Player.lastFreeGreenChipsCollection, (int)run.Server.Users.Values.Single().state["lastFreeGreenChipsCollection"]);
+        int next = At("Canvas/MainMenu/ScrollView/Content/SlotsBG").GetComponent<FreeGreenChipsTracker>().GetTimeUntilNextFreeGreenChips();
+        Context.SetServerTime(Context.Time + next);
+        Do(run, Tracker + "TakeFreeGreenChips true");
+        Assert.Equal(green + 300, Player.greenChips);
+    }
+
+    [Fact]
+    public void J24_ThreeReelAnswersAndJackpotReachSlots3Reels()
+    {
+        using var run = Veteran();
+        var answers = Answers("spinRoll3");
+        run.Server.SlotRandom = new System.Random(2);
+        int cash = Player.cash, chips = Player.chips;
+        do
         {
-            int green = Player.greenChips, cash = Player.cash, chips = Player.chips;
-            log.WriteLine(run.Do("call " + SlotsPath + " Slots5Reels.OnSpin"));
-            log.WriteLine(run.Do("wait 8"));
-            log.WriteLine($"{answers.Last()} green {Player.greenChips - green} cash {Player.cash - cash} chips {Player.chips - chips} safes {Player.safeController.safes.Count} done {Context.ui.slots5Reels.isSpinDone}");
+            Context.Network.SpinSlots3Reel(1);
+            run.Session.Settle(0);
+        } while (!answers.Last()["won"].b);
+        var machine = At("Slots3Reel").GetComponent<Slots3Reels>();
+        var answer = answers.Last();
+        Assert.Equal(answer["wheels"].list.Select(w => (int)w.n), machine.stops);
+        Assert.Equal((int)answer["current_jp"].n, machine.jackpot);
+        Assert.Equal(1000 + 2 * answers.Count, machine.jackpot);
+        string key = answer["wins"][0]["won"].keys[0];
+        Assert.True(Held(key) > (key == "cash" ? cash : key == "rchips" ? chips : 0));
+    }
+
+    [Fact]
+    public void J25_SafeStartsUnlockingOpensNowForChipsAndRevealsItsLoot()
+    {
+        using var run = Veteran();
+        var safe = Player.safeController.ReceiveRandomSafe(1);
+        var item = At(SafesPath).GetComponent<SafeItem>();
+        Assert.Same(safe, item.safe);
+        Do(run, "call " + SafesPath + " SafeItem.OnClick");
+        Assert.Equal(Safe.Status.Unlocking, safe.status);
+        Context.SetServerTime(Context.Time + 60);
+        Do(run, "wait 1");
+        Assert.Equal(SafeUtils.GetPrettyTime(safe.GetRemainingUnlockTime()), item.safeProgress.transform.FindDeepChild("UnlockTime").GetComponent<Text>().text);
+
+        int chips = Player.chips, cost = safe.GetChipsUnlockCost();
+        Do(run, "call " + SafesPath + " SafeItem.OnClick");
+        Do(run, "click Canvas/Popups/SafePopup/UnlockButton");
+        Assert.Equal((Safe.Status.Unlocked, chips - cost), (safe.status, Player.chips));
+
+        int cash = Player.cash, cards = Player.cards.Values.Sum(c => c.count);
+        Do(run, "call " + SafesPath + " SafeItem.OnClick");
+        Assert.Empty(Player.safeController.safes);
+        Assert.Null(item.safe);
+        var gold = SafeUtils.GetMinMaxGoldInSafe(safe.type, safe.city);
+        Assert.InRange(Player.cash - cash, gold.Key, gold.Value);
+        Assert.True(Player.cards.Values.Sum(c => c.count) > cards);
+        Assert.Equal(WindowType.SafeOpenWindow, WindowController.main.currentWindow);
+
+        var loot = At(LootPath).GetComponent<SafeLootPopup>();
+        Do(run, "call " + LootPath + " SafeLootPopup.OnDismiss");
+        loot.StartAnimatingCards();
+        Do(run, "wait 1");
+        var deck = loot.GetComponentsInChildren<SafeOpeningCard>(true);
+        Assert.Contains(deck, c => c.GetValue() == Player.cash - cash);
+        for (int taps = 0; WindowController.main.currentWindow != WindowType.Main; taps++)
+        {
+            Assert.True(taps <= 2 * deck.Length);
+            Do(run, "call " + LootPath + " SafeLootPopup.OnDismiss");
         }
-        log.WriteLine((DateTime.Now - t).ToString());
+        Assert.All(deck, c => Assert.True(c.IsDismissed()));
+    }
+
+    [Fact]
+    public void SafeUnlocksByTimeOneAtATime()
+    {
+        using var run = Veteran();
+        var first = Player.safeController.ReceiveRandomSafe(1);
+        var second = Player.safeController.ReceiveRandomSafe(1);
+        Do(run, "call " + SafesPath + " SafeItem.OnClick");
+        Do(run, "call " + BattlePath + "/SafePanel/SafeItem(Clone)1 SafeItem.OnClick");
+        Assert.Equal((Safe.Status.Unlocking, Safe.Status.Locked), (first.status, second.status));
+        Assert.Equal(PopupType.SafePopup, PopupController.main.currentPopup);
+        Context.SetServerTime(Context.Time + first.unlockTime);
+        Do(run, "wait 1");
+        Assert.Equal(Safe.Status.Unlocked, first.status);
+        Assert.Equal("Open", TextAt(SafesPath + "/Open"));
+    }
+
+    [Fact]
+    public void J26_SkullsFillTheSkullSafeWhichOpensForChipsThenCoolsDown()
+    {
+        using var run = Veteran();
+        const string Skull = "call " + BattlePath + "/SkullSafe SafeSkull.OnClick";
+        Player.AddSkulls(4);
+        Context.ui.GetComponent<MatchRewardsVisuals>().Launch();
+        Do(run, "wait 4");
+        Assert.Equal("4/10", TextAt(BattlePath + "/SkullSafeBottom/ChestSlider/SkullText"));
+        Do(run, Skull);
+        Assert.Equal(PopupType.SafePopup, PopupController.main.currentPopup);
+        Player.AddSkulls(8);
+        Context.ui.GetComponent<MatchRewardsVisuals>().Launch();
+        Do(run, "wait 6");
+        int chips = Player.chips;
+        Do(run, Skull);
+        Assert.Equal(0, Player.skulls);
+        Assert.InRange(Player.chips - chips, 2, 6);
+        Assert.Equal(WindowType.SafeOpenWindow, WindowController.main.currentWindow);
+
+        var skull = Player.safeController.skullSafe;
+        Assert.Equal(Safe.Status.Unlocking, skull.status);
+        Player.AddSkulls(3);
+        Assert.Equal(0, Player.skulls);
+        Context.SetServerTime(Context.Time + 6 * 3600);
+        Do(run, "wait 1");
+        Assert.Equal(Safe.Status.Locked, skull.status);
+    }
+
+    [Fact]
+    public void J27_ShopSellsSafesForChipsCashForChipsAndChipsOnlyWhenPaid()
+    {
+        using var run = Veteran();
+        int chips = Player.chips, price = SafeUtils.GetSafePrice(Safe.Type.Titanium, Player.currentCity);
+        At(ShopPath + "/Safes").GetComponentInChildren<SafeShopItem>().OnClick();
+        Do(run, "click Canvas/Popups/SafePopup/UnlockButton");
+        Assert.Equal(chips - price, Player.chips);
+        Assert.Equal(WindowType.SafeOpenWindow, WindowController.main.currentWindow);
+        Assert.Empty(Player.safeController.safes);
+
+        chips = Player.chips;
+        int cash = Player.cash;
+        At(ShopPath + "/Cash").GetComponentInChildren<ShopItem>().OnClick();
+        Do(run, "call Canvas/Popups/ResourceConfirmationPopup ResourceConfirmationPopup.OnPurchase");
+        Assert.Equal((chips - 10, cash + 100), (Player.chips, Player.cash));
+
+        chips = Player.chips;
+        At(ShopPath + "/Chips").GetComponentInChildren<ChipShopItem>().OnClick();
+        Assert.Equal(PopupType.IAP, PopupController.main.currentPopup);
+        Do(run, "call Canvas/Popups/IAPConfirmationPopup IAPConfirmationPopup.OnPurchase");
+        Assert.Equal(chips, Player.chips);
+        Assert.DoesNotContain(run.Server.Received, r => r.ev == "iap");
+    }
+
+    [Fact]
+    public void PaidStorePurchaseIsVerifiedByTheServerWhichAnswersUnpaid()
+    {
+        using var run = Veteran();
+        int chips = Player.chips;
+        UnityPurchasing.TestPaid = true;
+        try
+        {
+            At(ShopPath + "/Chips").GetComponentInChildren<ChipShopItem>().OnClick();
+            Do(run, "call Canvas/Popups/IAPConfirmationPopup IAPConfirmationPopup.OnPurchase");
+        }
+        finally { UnityPurchasing.TestPaid = false; }
+        Assert.Equal("chips_pack_1", run.Server.Received.Single(r => r.ev == "iap").data["transaction"]["product_id"].str);
+        Assert.Equal(chips, Player.chips);
+    }
+
+    [Fact]
+    public void J28_ChipsCardsAndSafesExchangeForGreenChips()
+    {
+        using var run = Veteran();
+        const string Bank = SlotsPath + "/GreenChipsBank";
+        var safe = Player.safeController.ReceiveRandomSafe(1);
+        Player.cards.Values.First(c => c.enabled).AddCards(3);
+        Do(run, "click " + SlotsPath + "/MoreGreenChips");
+        int green = Player.greenChips, chips = Player.chips;
+        Do(run, "call " + Bank + " GreenChipsController.OnExchangeChips 5");
+        Assert.Equal((chips - 5, green + 100), (Player.chips, Player.greenChips));
+
+        var card = At(Bank).GetComponentsInChildren<CardInfo>()[0];
+        int count = card.card.count;
+        green = Player.greenChips;
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(card.transform.Find("ExchangeButton").gameObject);
+        Do(run, "call " + Bank + " GreenChipsController.OnExchangeCards 1");
+        Assert.Equal(count - 1, card.card.count);
+        Assert.Equal(green + Slots.greenChipsBank.GetCardExchangeRate(card.card), Player.greenChips);
+
+        green = Player.greenChips;
+        int rate = Slots.greenChipsBank.GetSafeExchangeRate(safe);
+        Do(run, "click " + Bank + "/SafeExchangeButtons/SafeExchangeButton(Clone)");
+        Assert.Empty(Player.safeController.safes);
+        Assert.Equal(green + rate, Player.greenChips);
+        Do(run, "click " + Bank + "/ReturnButton");
+        Assert.False(At(SlotsPath).transform.Find("GreenChipsBank").gameObject.activeSelf);
     }
 }

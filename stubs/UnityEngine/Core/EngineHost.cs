@@ -204,7 +204,7 @@ namespace UnityEngine
             {
                 var c = comps[i];
                 if (c.destroyed || c.go.asset || !type.IsInstanceOfType(c)) continue;
-                if (!includeInactive && (!c.go.activeH || !c.enabledState)) continue;
+                if (!includeInactive && !c.go.activeH) continue;
                 yield return c;
             }
         }

@@ -1,0 +1,306 @@
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using Lockstep;
+using SocketIO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using GameResult = MatchController.GameResult;
+using GameType = MatchController.GameType;
+using MatchType = MatchController.MatchType;
+
+namespace Game.Tests;
+
+// J11, J12, J14-J18, J20: training, offline versus, fake matches, deathmatch and coop, card plays, rewards, emotes.
+public class BattleTests
+{
+    static GameContext Context => Singleton<GameContext>.Instance;
+    static MatchController Mc => Context.mc;
+    static string Scene => SceneManager.GetActiveScene().name;
+    static string[] Events(GameRun run) => run.Server.Received.Select(r => r.ev).ToArray();
+    static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
+
+    // No opponent is found: getMatch stays unanswered, so the search times out.
+    sealed class NoOpponents : ISocketServer
+    {
+        readonly GameServer server;
+        public NoOpponents(GameServer server) { this.server = server; SocketIOComponent.server = this; }
+        public void OnEmit(SocketIOComponent socket, string ev, JSONObject data)
+        {
+            if (ev == "getMatch") server.Received.Add((ev, data));
+            else server.OnEmit(socket, ev, data);
+        }
+    }
+
+    // A player past the tutorial, for whom no opponent is found.
+    static GameRun Veteran()
+    {
+        var run = new GameRun();
+        Singleton<FtueFlow>.Instance.currentPart = FtueFlow.FtuePart.Finished;
+        new NoOpponents(run.Server);
+        return run;
+    }
+
+    // A finger drags the hand card onto the field at world (x, y) and lets go, as the card's pointer handlers see it.
+    static Draggable Drag(string panel, int card, float x, float y)
+    {
+        var cam = Camera.main;
+        float unit = 2f * cam.orthographicSize / Screen.height;
+        var o = Quaternion.Inverse(cam.transform.rotation) * (new Vector3(x, y, 0f) - cam.transform.position);
+        var at = new PointerEventData(EventSystem.current)
+            { position = new Vector2(o.x / unit + Screen.width / 2f, o.y / unit + Screen.height / 2f - Screen.height / 15) };
+        var d = GameObject.Find("Canvas/" + panel + "/Card" + card).GetComponent<Draggable>();
+        d.OnPointerDown(at);
+        d.OnBeginDrag(at);
+        d.OnDrag(at);
+        d.OnEndDrag(at);
+        return d;
+    }
+
+    static List<MapObject> Spawned()
+    {
+        var list = new List<MapObject>();
+        Mc.onUnitSpawned += u => list.Add(u);
+        Mc.onBuildingSpawned += b => list.Add(b);
+        Mc.onSpellSpawned += s => list.Add(s);
+        return list;
+    }
+
+    // The search times out into a fake match of the type against AI seats; the player then wins it.
+    static JSONObject WinFakeMatch(GameRun run, GameType type)
+    {
+        run.Do("call Canvas UI.OnSetGameType " + type);
+        run.Do("call Canvas UI.OnBattleButton false");
+        run.Do("wait 11");
+        Assert.Equal(MatchType.FakeOnline, Context.matchType);
+        run.Do("wait 5");
+        run.Do("call MatchController MatchController.DebugWinGame");
+        run.Do("wait 5");
+        return run.Server.SavedMatches[Context.Match["matchId"].str];
+    }
+
+    [Fact]
+    public void J11_TrainingAgainstTheAIEndsWithResultsAndGoesBackToTheMenu()
+    {
+        using var run = new GameRun();
+        run.Do("call Canvas UI.OnTraining");
+        Assert.Equal("game", Scene);
+        Assert.Equal(MatchType.Training, Context.matchType);
+        Assert.All(Mc.players, p => Assert.Equal(4, p.hand.Distinct().Count()));
+        Assert.Equal(1, Assert.Single(Object.FindObjectsOfType<AIController>()).teamId);
+        run.Do("wait 250");
+        Assert.True(Mc.players[1].GetCardUsage().Values.Sum() > 0);
+        Assert.NotEqual(GameResult.None, Mc.GetResult());
+        Assert.Contains(Text("Canvas/GameOverPanel(Clone)/ResultText"), new[] { "Defeat!", "Draw!" });
+        Assert.DoesNotContain("saveMatch", Events(run));
+        run.Do("call Canvas/GameOverPanel(Clone) GameOverPanel.OnContinue");
+        Assert.Equal("menu", Scene);
+        Assert.True(Context.ui);
+        Assert.Equal(0, Context.Player.skulls);
+    }
+
+    [Fact]
+    public void J12_OfflineVersusGivesEachSeatAHandOnOneScreen()
+    {
+        using var run = new GameRun();
+        run.Do("call Canvas UI.OnBattleButton true");
+        Assert.Equal(MatchType.Offline, Context.matchType);
+        Assert.True(GameObject.Find("Canvas/Panel_Player_2").activeSelf);
+        Assert.Empty(Object.FindObjectsOfType<AIController>());
+        run.Do("wait 2");
+        var spawned = Spawned();
+        Drag("Panel_Player_1", 0, 0f, -6f);
+        Drag("Panel_Player_2", 1, 2f, 6f);
+        run.Do("wait 1");
+        Assert.Equal(new[] { 0, 1 }, spawned.Select(m => m.team).Distinct().OrderBy(t => t));
+        run.Do("wait 250");
+        Assert.NotEqual(GameResult.None, Mc.GetResult());
+        Assert.True(GameObject.Find("Canvas/GameOverPanel(Clone)"));
+        run.Do("call Canvas/GameOverPanel(Clone) GameOverPanel.OnContinue");
+        Assert.Equal("menu", Scene);
+        Assert.DoesNotContain("saveMatch", Events(run));
+    }
+
+    [Fact]
+    public void J14_SearchTimesOutIntoAFakeMatchSavedWithoutTheAI()
+    {
+        using var run = Veteran();
+        string me = run.Server.Users.Keys.Single();
+        run.Do("call Canvas UI.OnBattleButton false");
+        Assert.True(Context.ui.searchingForMatchPopup.activeSelf);
+        run.Do("wait 11");
+        Assert.Equal(new[] { "getMatch", "leftMatch", "getFakeMatch" }, Events(run).SkipWhile(e => e != "getMatch").Take(3));
+        Assert.Equal(MatchType.FakeOnline, Context.matchType);
+        var ai = Assert.Single(Object.FindObjectsOfType<AIController>());
+        Assert.Equal(1 - Mc.myPlayer, ai.teamId);
+        run.Do("wait 5");
+        run.Do("call MatchController MatchController.DebugWinGame");
+        run.Do("wait 5");
+        var saved = Assert.Single(run.Server.SavedMatches.Values);
+        var entry = Assert.Single(saved["players"].list);
+        Assert.Equal(me, entry["userid"].str);
+        Assert.True(entry["winner"].b);
+        Assert.Equal((int)entry["rating"].n, Context.Player.reputation);
+        Assert.True(Context.Player.reputation > 0);
+        Assert.Equal((1, 1), (Context.Player.fakeMatches, Context.Player.fakeMatchWins));
+        Assert.Equal("Victory!", Text("Canvas/GameOverPanel(Clone)/ResultText"));
+    }
+
+    [Fact]
+    public void J15_CancelledSearchLeavesTheMatchAndStaysInTheMenu()
+    {
+        using var run = Veteran();
+        run.Do("call Canvas UI.OnBattleButton false");
+        run.Do("call Canvas UI.OnCancelSearchingForMatchButton");
+        Assert.Equal("leftMatch", Events(run).Last());
+        run.Do("wait 15");
+        Assert.DoesNotContain("getFakeMatch", Events(run));
+        Assert.Equal("menu", Scene);
+        Assert.False(Context.ui.searchingForMatchPopup.activeSelf);
+    }
+
+    [Fact]
+    public void J16_DeathmatchUnlocksByLevelAndAWinIsFirstPlace()
+    {
+        using var run = Veteran();
+        var player = Context.Player;
+        Assert.False(Context.ui.IsGameTypeUnlocked(GameType.Deathmatch));
+        player.AddXp(player.GetRequiredXp());
+        Assert.True(Context.ui.IsGameTypeUnlocked(GameType.Deathmatch));
+        Assert.False(Context.ui.IsGameTypeUnlocked(GameType.Coop));
+        var saved = WinFakeMatch(run, GameType.Deathmatch);
+        Assert.Equal(3, Object.FindObjectsOfType<AIController>().Length);
+        Assert.Equal("You got 1st place", Mc.gameNotificationResult);
+        var entry = Assert.Single(saved["players"].list);
+        Assert.True(entry["winner"].b);
+        Assert.Equal(MatchController.POINTS_FOR_DEATHMATCH[0], player.reputationDm);
+        Mc.GetSkullsFromMatch(out var skulls, 4, GameType.Deathmatch);
+        Assert.Equal(3, skulls[Mc.myPlayer]);
+        Assert.Equal(3, player.skulls);
+    }
+
+    [Fact]
+    public void J17_DraggedCardIsPaidAndSpawnsAtTheNextStep_AnOffFieldDropOrTooLittleEnergyIsRefused()
+    {
+        using var run = new GameRun();
+        var p = Context.Player;
+        string[] deck = { "Bulldozer", "ATM", "AirStrike", "TheBlade", "Hounds", "Freeze", "VinnyTheBat", "JohnyTheFlame" };
+        for (int i = 0; i < deck.Length; i++) p.decks[p.activeDeck, i] = deck[i];
+        run.Do("call Canvas UI.OnTraining");
+        run.Do("wait 2");
+        var me = Mc.players[0];
+        var spawned = Spawned();
+
+        me.energy = FixedMath.One;
+        Drag("Panel_Player_1", 0, 0f, -6f);
+        Assert.Equal("Not enough Goon Power!", Text("Canvas/DebugMessage"));
+        me.energy = me.maxEnergy;
+        Drag("Panel_Player_1", 1, 12f, -6f);
+        Assert.Equal(0L, me.reservedEnergy);
+        run.Do("wait 1");
+        Assert.DoesNotContain(spawned, m => m.team == 0);
+
+        me.energy = me.maxEnergy;
+        Drag("Panel_Player_1", 0, 2.3f, -6.2f);
+        Assert.Equal(FixedMath.Create(5), me.reservedEnergy);
+        Assert.Equal("5", Text("Canvas/Panel_Player_1/EnergyText"));
+        Assert.DoesNotContain(spawned, m => m.team == 0);
+        run.Do("wait 0.2");
+        var unit = Assert.Single(spawned, m => m.team == 0);
+        Assert.IsType<Unit>(unit);
+        Assert.Equal(new Vector2d(new Vector2(2.5f, -6f)), unit.position);
+        Assert.Equal(0L, me.reservedEnergy);
+        Assert.True(me.energy < FixedMath.Create(6));
+
+        me.energy = me.maxEnergy;
+        Drag("Panel_Player_1", 1, -3f, -4f);
+        Drag("Panel_Player_1", 2, 0f, 9f);
+        run.Do("wait 0.2");
+        Assert.Single(spawned, m => m.team == 0 && m is Building);
+        Assert.Single(spawned, m => m.team == 0 && m is Spell && m.position == new Vector2d(0, 9));
+        Assert.Equal(new[] { "ATM", "AirStrike", "Bulldozer" }, me.GetCardUsage().Keys.OrderBy(k => k, System.StringComparer.Ordinal));
+    }
+
+    [Fact]
+    public void J18_AWonMatchsSkullsFlyToTheSkullSafeAndItsSafeIntoASlot()
+    {
+        using var run = Veteran();
+        WinFakeMatch(run, GameType.Versus);
+        var safe = Context.Player.safeGotLastMatch;
+        Assert.NotNull(safe);
+        Assert.Equal(3, Context.Player.delayedSkulls);
+        run.Do("call Canvas/GameOverPanel(Clone) GameOverPanel.OnContinue");
+        Assert.Equal("menu", Scene);
+        var slot = Object.FindObjectsOfType<SafeItem>().Single(s => s.safe == safe);
+        Assert.False(slot.transform.Find("Active").gameObject.activeSelf);
+        run.Do("wait 5");
+        Assert.Equal(0, Context.Player.delayedSkulls);
+        Assert.Equal("3/10", Text("SkullSafeBottom/ChestSlider/SkullText"));
+        Assert.True(slot.transform.Find("Active").gameObject.activeSelf);
+        Assert.Contains(safe, Context.Player.safeController.safes);
+    }
+
+    [Fact]
+    public void J20_AnEmoteGoesOutAsACommandAndShowsOverTheSeatForAWhile()
+    {
+        using var run = new GameRun();
+        run.Do("call Canvas UI.OnBattleButton true");
+        run.Do("click Canvas/Panel_Player_1/EmoteButton");
+        Assert.True(GameObject.Find("Canvas/EmotePanel/Panel").activeSelf);
+        var emotes = GameObject.Find("Canvas/EmotePanel").GetComponent<EmoteController>();
+        emotes.SendEmote(3);
+        Assert.False(GameObject.Find("Canvas/EmotePanel/Panel").activeSelf);
+        var bubble = GameObject.Find("Canvas/EmotePanel").transform.Find("Emote0").gameObject;
+        Assert.False(bubble.activeSelf);
+        run.Do("wait 0.2");
+        Assert.True(bubble.activeSelf);
+        Assert.Equal("3", bubble.GetComponent<Text>().text);
+        run.Do("wait 3");
+        Assert.False(bubble.activeSelf);
+    }
+
+    [Fact]
+    public void VersusOvertimeGoesToTheSeatWithMoreTowersStanding()
+    {
+        using var run = new GameRun();
+        run.Do("call Canvas UI.OnBattleButton true");
+        GameObject.Find("MapObjects/Tower1_1").GetComponent<CrownBuilding>().DebugForceDie(0);
+        run.Do("wait 170");
+        Assert.Equal(GameResult.None, Mc.GetResult());
+        run.Do("wait 15");
+        Assert.Equal(GameResult.Player0Won, Mc.GetResult());
+        Assert.True(Mc.IsOvertime);
+        Assert.Equal("You won!", Mc.gameNotificationResult);
+    }
+
+    [Fact]
+    public void DeathmatchAtTimeOutTiesTheStandingSeatsAndSplitsTheSkulls()
+    {
+        using var run = new GameRun();
+        run.Do("call Canvas UI.OnDeathmatchButton true");
+        run.Do("wait 245");
+        Assert.Equal((GameResult)15, Mc.GetResult());
+        Assert.Equal("You are tied!", Mc.gameNotificationResult);
+        Mc.GetSkullsFromMatch(out var skulls, 4, GameType.Deathmatch);
+        Assert.Equal(new[] { 1, 1, 1, 1 }, skulls);
+    }
+
+    [Fact]
+    public void CoopWinIsTheTeamsAndRatesItAgainstTheOtherTeam()
+    {
+        using var run = Veteran();
+        var saved = WinFakeMatch(run, GameType.Coop);
+        int me = Mc.myPlayer, mate = GameUtil.Instance.GetTeammateId(me);
+        var enemies = GameUtil.Instance.GetEnemyTeamIds(me);
+        int Rating(int seat) => (int)Context.Match["initdata"][Context.Match["players"].list[seat].str]["rating"].n;
+        int expected = Player.CalculateRating((Rating(me) + Rating(mate)) / 2, (Rating(enemies.Key) + Rating(enemies.Value)) / 2, 1);
+        Assert.True(Context.Player.HasWonCoopMatch(Mc.GetResult(), me));
+        Assert.True(Assert.Single(saved["players"].list)["winner"].b);
+        Assert.Equal(expected, Context.Player.reputationCoop);
+        Mc.GetSkullsFromMatch(out var skulls, 4, GameType.Coop);
+        Assert.Equal((3, 3), (skulls[me], skulls[mate]));
+    }
+}

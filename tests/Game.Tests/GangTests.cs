@@ -1,0 +1,268 @@
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests;
+
+// J32-J37: the gang page, joining and leaving, tax and gifts, sending cards, the chat, double goon rewards.
+public class GangTests
+{
+    const string G = "Canvas/MainMenu/ScrollView/Content/GodfatherBG/Godfather";
+    const string ToGangPage = "call Canvas/HudBottomLayout MenuButtons.ChangePage 4";
+    static GameContext Context => Singleton<GameContext>.Instance;
+    static Player Player => Context.Player;
+    static GFNetwork Gf => Context.Network.gfNetwork;
+    static string TextAt(string path) => HostSession.Resolve(path).GetComponent<Text>().text;
+
+    // Two devices of one server, Ann and Bob, past the tutorial; AsAnn / AsBob start that device again.
+    sealed class Two : IDisposable
+    {
+        public readonly GameRun Run = new GameRun();
+        readonly string bobDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        public readonly GameServer.User Ann, Bob;
+
+        public Two()
+        {
+            Ann = Run.Server.Users.Values.Single();
+            Run.Session.Start(bobDir, false, Run.Server);
+            Bob = Run.Server.Users.Values.Single(u => u != Ann);
+            foreach (var (u, name) in new[] { (Ann, "Ann"), (Bob, "Bob") })
+            {
+                u.state["currentFtuePart"] = (int)FtueFlow.FtuePart.Finished;
+                u.state["name"] = name;
+            }
+        }
+
+        public void AsAnn() => Run.Session.Start(Run.DataDir, false, Run.Server);
+        public void AsBob() => Run.Session.Start(bobDir, false, Run.Server);
+        public string Do(string command) => Run.Do(command);
+        public GameServer.Note LastNote(GameServer.User u) => u.gang.notes.Last();
+
+        // Ann asks for Bob's protection and Bob accepts; Bob's device is on.
+        public Two Join()
+        {
+            AsAnn();
+            Gf.PostNotification(Bob.userid, GFNetwork.Notifications.GangRequest);
+            AsBob();
+            Gf.JoinGang(LastNote(Bob).id);
+            Run.Session.Settle();
+            return this;
+        }
+
+        public void Dispose()
+        {
+            Run.Dispose();
+            try { Directory.Delete(bobDir, true); } catch (IOException) { }
+        }
+    }
+
+    // Ann, a goon, opens a safe: the godfather's cut goes to Bob as tax; returns the cut.
+    static int OpenSafeWithCut(Two two)
+    {
+        two.AsAnn();
+        int cash = Player.cash;
+        Player.safeController.OpenSafe(new Safe(Safe.Type.Regular, 1, Safe.Status.Unlocked));
+        Player.SaveState();
+        two.Run.Session.Settle();
+        var tax = two.LastNote(two.Bob);
+        Assert.Equal("GangTax", tax.type);
+        int cut = (int)JSONObject.Create(NetworkUtils.DecodeBase64(tax.payload))["cash"].n;
+        Assert.Equal(GodfatherUtil.GetGodfatherCut(Player.cash - cash + cut), cut);
+        return cut;
+    }
+
+    [Fact]
+    public void J32_GangPageShowsSquadProtectorAndLogWithBadges()
+    {
+        using var two = new Two().Join();
+        two.AsBob();
+        Assert.Equal("1", TextAt("Canvas/HudBottomLayout/ClansButton/Notifs/Text"));
+        two.Do(ToGangPage);
+        Assert.Contains("\"Ann\"", two.Do("tree " + G + "/GoonsPanel"));
+        two.Do("call " + G + " GodfatherUI.ShowLog");
+        Assert.Equal("Joined your gang!", TextAt(G + "/Content/NotificationsLog/Viewport/Content/logMessagePrefab(Clone)/Message"));
+        two.Do("call " + G + " GodfatherUI.TestChangeTabMySquad");
+        Assert.False(HostSession.Resolve("Canvas/HudBottomLayout/ClansButton/Notifs"));
+
+        two.AsAnn();
+        two.Do(ToGangPage);
+        two.Do("call " + G + " GodfatherUI.TestChangeTabGfSquad");
+        Assert.Equal("My Protector", TextAt(G + "/GodfatherFrame/TitleNote/Text"));
+        Assert.Equal("Bob", TextAt(G + "/GodfatherFrame/NamePlate/NameText"));
+    }
+
+    [Fact]
+    public void J33_SearchRequestProtectionAcceptAndLeave()
+    {
+        using var two = new Two();
+        two.AsAnn();
+        two.Do(ToGangPage);
+        two.Do("call " + G + " GodfatherUI.TestChangeTabGfSquad");
+        two.Do("call " + G + " GodfatherUI.OnGodfatherClick");
+        two.Do("type Canvas/Popups/SearchUserPopup/InputField bo");
+        two.Do("call Canvas/Popups/SearchUserPopup SearchUserPopup.OnSearch");
+        Assert.Equal("Bob", TextAt("Canvas/Popups/SearchUserPopup/Content/SearchResult(Clone)/NameText"));
+        two.Do("click Canvas/Popups/SearchUserPopup/Content/SearchResult(Clone)/Button");
+        Assert.Equal("Bob", TextAt("Canvas/Popups/PlayerProfilePopup/NicknameText"));
+        two.Do("call Canvas/Popups/PlayerProfilePopup PlayerProfile.OnRequestProtection");
+        Assert.Equal(("GangRequest", two.Ann.userid), (two.LastNote(two.Bob).type, two.LastNote(two.Bob).userid));
+
+        two.AsBob();
+        two.Do(ToGangPage);
+        two.Do("call " + G + " GodfatherUI.ShowLog");
+        two.Do("call " + G + "/Content/NotificationsLog/Viewport/Content/logMessagePrefab(Clone) LogMessage.OnYes");
+        Assert.Equal(two.Bob.userid, two.Ann.gang.gfid);
+        Assert.Equal(new[] { two.Ann.userid }, Player.gf.gangIds);
+        Assert.Equal("GangRequestAccepted", two.LastNote(two.Ann).type);
+
+        two.AsAnn();
+        Assert.Equal(two.Bob.userid, Player.gf.GetGodfatherId());
+        two.Do(ToGangPage);
+        two.Do("call " + G + " GodfatherUI.TestChangeTabGfSquad");
+        two.Do("call " + G + " GodfatherUI.OnGodfatherClick");
+        two.Do("call Canvas/Popups/PlayerProfilePopup PlayerProfile.OnLeaveGang");
+        Assert.False(Player.gf.HasGodfather());
+        Assert.Equal("", two.Ann.gang.gfid);
+        Assert.Equal("GangMemberLeft", two.LastNote(two.Bob).type);
+    }
+
+    [Fact]
+    public void DeclinedInviteMakesNoGangAndTellsTheSender()
+    {
+        using var two = new Two();
+        two.AsBob();
+        Gf.PostNotification(two.Ann.userid, GFNetwork.Notifications.GangInvite);
+        two.AsAnn();
+        two.Do(ToGangPage);
+        two.Do("call " + G + " GodfatherUI.ShowLog");
+        Assert.Equal("Asks if you want certain protection... :)))", TextAt(G + "/Content/NotificationsLog/Viewport/Content/logMessagePrefab(Clone)/Message"));
+        two.Do("call " + G + "/Content/NotificationsLog/Viewport/Content/logMessagePrefab(Clone) LogMessage.OnNo");
+        Assert.Equal("", two.Ann.gang.gfid);
+        Assert.Empty(two.Ann.gang.notes);
+        Assert.Equal("GangInviteCanceled", two.LastNote(two.Bob).type);
+    }
+
+    [Fact]
+    public void GodfatherKicksAGoon()
+    {
+        using var two = new Two().Join();
+        two.Do(ToGangPage);
+        two.Do("call " + G + "/GoonsPanel/GoonsGridPanel/GoonsGrid/goonPrefab(Clone) GoonCard.OnClick");
+        two.Do("call Canvas/Popups/PlayerProfilePopup PlayerProfile.OnKick");
+        Assert.Empty(Player.gf.gangIds);
+        Assert.Equal("", two.Ann.gang.gfid);
+        Assert.Equal("GangLeft", two.LastNote(two.Ann).type);
+    }
+
+    [Fact]
+    public void J34_GodfathersCutOfSafeCashIsClaimedAsTax()
+    {
+        using var two = new Two().Join();
+        int cut = OpenSafeWithCut(two);
+        two.AsBob();
+        Assert.Equal(cut.ToString(), TextAt("Canvas/Popups/UnclaimedCashTaxPopup/AmountPanel/AmountText"));
+        int cash = Player.cash;
+        two.Do("call Canvas/Popups/UnclaimedCashTaxPopup UnclaimedCashTaxPopup.OnClick");
+        Assert.Equal(cash + cut, Player.cash);
+        Assert.DoesNotContain(two.Bob.gang.notes, n => n.type == "GangTax");
+        two.Do(ToGangPage);
+        Assert.Equal(cut.ToString(), TextAt(G + "/PerWeekGoons/CashIcon/CashText"));
+    }
+
+    [Fact]
+    public void ChipsGiftOfAPurchaseIsClaimedFromTheGoonsCard()
+    {
+        using var two = new Two().Join();
+        two.AsAnn();
+        Player.gf.SetUnsentChipsGift(50);
+        two.Run.Session.Settle();
+        two.AsBob();
+        two.Do(ToGangPage);
+        Assert.True(HostSession.Resolve(G + "/ButtonMyGoons/Notifs"));
+        two.Do("call " + G + "/GoonsPanel/GoonsGridPanel/GoonsGrid/goonPrefab(Clone) GoonCard.OnClick");
+        Assert.Equal("Ann shared with you:", TextAt("Canvas/Popups/UnclaimedCashTaxPopup/DescriptionText"));
+        int chips = Player.chips;
+        two.Do("call Canvas/Popups/UnclaimedCashTaxPopup UnclaimedCashTaxPopup.OnClick");
+        Assert.Equal(chips + 50, Player.chips);
+    }
+
+    [Fact]
+    public void ExpiredCashTaxIsNotOfferedAndIsDismissed()
+    {
+        using var two = new Two().Join();
+        OpenSafeWithCut(two);
+        two.LastNote(two.Bob).ts = (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 25 * 3600).ToString();
+        two.AsBob();
+        Assert.Null(HostSession.Resolve("Canvas/Popups/UnclaimedCashTaxPopup"));
+        Assert.DoesNotContain(two.Bob.gang.notes, n => n.type == "GangTax");
+    }
+
+    [Fact]
+    public void J35_SendCardsToAGangMemberRewardsAndStartsCooldown()
+    {
+        using var two = new Two().Join();
+        two.AsAnn();
+        var card = Player.cards.Values.First(c => c.unlocked && c.data.rarity == Rarity.Common);
+        card.count = 12;
+        int cash = Player.cash;
+        two.Do(ToGangPage);
+        two.Do("call " + G + " GodfatherUI.TestChangeTabGfSquad");
+        two.Do("call " + G + " GodfatherUI.OnGodfatherClick");
+        two.Do("call Canvas/Popups/PlayerProfilePopup PlayerProfile.OnSendCards");
+        Assert.Equal("Ready", TextAt(G + "/SendCardsPanel/InfoPanel/TimerText"));
+        var send = HostSession.Resolve(G + "/SendCardsPanel").GetComponentsInChildren<CardInfo>().Single(i => i.card == card).transform.Find("SendButton");
+        // A tap on the card's send button.
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(send.gameObject);
+        two.Do("call " + G + "/SendCardsPanel SendCardsController.OnSendCards");
+        Assert.Equal(2, card.count);
+        Assert.Equal(cash + 10, Player.cash);
+        Assert.StartsWith("7h 59m", TextAt(G + "/SendCardsPanel/InfoPanel/TimerText"));
+        Assert.All(HostSession.Resolve(G + "/SendCardsPanel/Cards").GetComponentsInChildren<Button>().Where(b => b.name == "SendButton"), b => Assert.False(b.interactable));
+        Assert.Equal("GiftCards", two.LastNote(two.Bob).type);
+
+        two.AsBob();
+        int held = Player.cards[card.id].count;
+        two.Do(ToGangPage);
+        Assert.Equal(held + 10, Player.cards[card.id].count);
+    }
+
+    [Fact]
+    public void J36_GangChatReachesTheSquad()
+    {
+        using var two = new Two().Join();
+        two.Do(ToGangPage);
+        two.Do("call " + G + " GodfatherUI.ShowChat");
+        two.Do("type " + G + "/Chat/InputField \"hello goons\"");
+        two.Do("call " + G + "/Chat ChatController.OnSend");
+        Assert.Contains("MessageText (Text) \"hello goons\"", two.Do("tree " + G + "/Chat"));
+
+        two.AsAnn();
+        two.Do(ToGangPage);
+        two.Do("call " + G + " GodfatherUI.TestChangeTabGfSquad");
+        two.Do("call " + G + " GodfatherUI.ShowChat");
+        two.Do("type " + G + "/Chat/InputField \"yes boss\"");
+        two.Do("call " + G + "/Chat ChatController.OnSend");
+        var lines = HostSession.Resolve(G + "/Chat/Content").GetComponentsInChildren<Text>();
+        Assert.Equal(new[] { "Bob", "hello goons", "You", "yes boss" }, lines.Where(t => t.name is "NameText" or "MessageText").Select(t => t.text));
+        Assert.Equal(new[] { "hello goons", "yes boss" }, two.Bob.gang.chat.Select(m => m.msg));
+    }
+
+    [Fact]
+    public void J37_DoubleGoonRewardDoublesClaimedTax()
+    {
+        using var two = new Two().Join();
+        int cut = OpenSafeWithCut(two);
+        two.AsBob();
+        // What the double-goon-rewards video grants when dismissed (TapjoyManager.HandlePlacementContentDismiss).
+        Player.gf.GrantDoubleGoonReward();
+        two.Do(ToGangPage);
+        Assert.StartsWith("3:59:", TextAt(G + "/DoubleRewardsPanel/RemainingTime"));
+        int cash = Player.cash;
+        two.Do("call Canvas/Popups/UnclaimedCashTaxPopup UnclaimedCashTaxPopup.OnClick");
+        Assert.Equal(cash + 2 * cut, Player.cash);
+    }
+}

@@ -1,0 +1,302 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+using Part = FtueFlow.FtuePart;
+
+namespace Game.Tests;
+
+// J38-J43: the tutorial, invites, video currency, notifications, achievements and logins, the debug build.
+public class TutorialServicesTests
+{
+    static GameContext Context => Singleton<GameContext>.Instance;
+    static Player Player => Context.Player;
+    static FtueFlow Ftue => Singleton<FtueFlow>.Instance;
+    static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
+
+    // The first active object of that name, breadth first over the scene.
+    static GameObject Named(string name)
+    {
+        var queue = new Queue<Transform>(EngineHost.Roots().Where(r => r && r.activeInHierarchy).Select(r => r.transform));
+        while (queue.Count > 0)
+        {
+            var t = queue.Dequeue();
+            if (t.name == name) return t.gameObject;
+            foreach (Transform c in t) if (c.gameObject.activeSelf) queue.Enqueue(c);
+        }
+        throw new InvalidOperationException("no active " + name);
+    }
+
+    static void Tap(GameRun run, GameObject go) { go.GetComponent<Button>().onClick.Invoke(); run.Session.Settle(); }
+    static void Tap(GameRun run, params string[] names) { foreach (var n in names) Tap(run, Named(n)); }
+    static void Do<T>(GameRun run, Action<T> action) where T : Object { action(Find<T>()); run.Session.Settle(); }
+    static Part Saved(GameRun run) => (Part)(int)run.Server.Users.Values.Single().state["currentFtuePart"];
+
+    static void WinTutorialBattle(GameRun run)
+    {
+        Tap(run, "Online");
+        Do<UI>(run, ui => ui.OnBattleButton(false));
+        run.Do("wait 5");
+        Do<MatchController>(run, mc => mc.DebugWinGame());
+        run.Do("wait 8");
+        Do<GameOverPanel>(run, p => p.OnContinue());
+        run.Do("wait 5");
+    }
+
+    static GameRun WithFacebook(string account, string dir = null)
+    {
+        dir ??= Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "facebook.json"), account);
+        return new GameRun(dir);
+    }
+
+    [Fact]
+    public void J38_TutorialPartsRunInOrderAndEachIsSaved()
+    {
+        using var run = new GameRun();
+        run.Do("wait 4");
+        Assert.True(Named("Ftue Goto Battle1").activeSelf);
+        WinTutorialBattle(run);
+        Assert.Equal(Part.CardUpgrade, Saved(run));
+
+        Tap(run, Named("SafePanel").transform.GetChild(0).Find("Active").gameObject);
+        var safe = Named("SafePanel").transform.GetChild(0).GetComponent<SafeItem>();
+        safe.OnClick();
+        run.Do("wait 6");
+        safe.OnClick();
+        Do<SafeLootPopup>(run, p => p.ClosePopup());
+        Tap(run, "CrewButton", "Ftue Received Cards", "BattleCrewSlot3");
+        Named("BattleCrewSlot3").GetComponentInChildren<CardInfo>().OnClick();
+        Do<SelectionLayout>(run, s => s.OnInfo());
+        Do<CrewInfoPopup>(run, p => p.OnUpgrade());
+        Do<PopupController>(run, p => p.Pop());
+        Tap(run, "Ftue Return");
+        Do<NameChange>(run, n => { n.SetName("Tony"); n.OnConfirm(); });
+        Assert.True(Named("Ftue Goto Battle2").activeSelf);
+        WinTutorialBattle(run);
+        Assert.Equal(2, Player.cards["ConnyAndHyde"].level);
+        Assert.Equal(Part.Slots, Saved(run));
+
+        Tap(run, "SlotsButton");
+        Do<Slots5Reels>(run, s => s.OnSpin());
+        Tap(run, "Spin Now Btn");
+        run.Do("wait 8");
+        Tap(run, "Ftue Congrats", "MoreGreenChips", "ReturnButton", "Ftue Free Casino Chips", "Ftue End");
+        Assert.Equal(Part.Battle3, Saved(run));
+        WinTutorialBattle(run);
+        Assert.Equal(Part.Godfather, Saved(run));
+
+        Tap(run, "CoopButton", "ClaimButton", "Ftue Your Goons");
+        var grid = Named("GoonsGrid").transform;
+        Tap(run, grid.GetChild(2).Find("BG").gameObject);
+        grid.GetChild(2).GetComponent<GoonCard>().OnAddNew();
+        Do<GoonSelectionLayout>(run, g => g.OnSearch());
+        grid.GetChild(2).GetComponent<GoonCard>().OnAddNew();
+        Tap(run, Named("GoonSelectionLayout").transform.Find("Search").gameObject);
+        var content = Named("SearchUserPopup").transform.Find("Content");
+        Tap(run, content.GetChild(content.childCount - 1).Find("Button").gameObject);
+        Tap(run, Named("ButtonPanel").transform.Find("Invite").gameObject);
+        Tap(run, "Ftue Goon Kick Intro");
+        Tap(run, grid.GetChild(0).Find("BG").gameObject);
+        Tap(run, Named("LeaveButtonsPanel").transform.Find("Kick").gameObject);
+        Tap(run, "ButtonMyGF", "Ftue Your Godfather", "Ftue Kick Godfather Intro", "GodfatherFrame");
+        Tap(run, Named("LeaveButtonsPanel").transform.Find("LeaveGang").gameObject);
+        Tap(run, "Ftue Goon IAP", "Ftue Godfather Outro", "Ftue The End");
+        Assert.Equal(Part.Finished, Saved(run));
+        Assert.True(Player.deathmatchUnlocked);
+    }
+
+    [Fact]
+    public void J38_HoldingSkipFiveSecondsFinishesTheTutorial()
+    {
+        using var run = new GameRun();
+        var intro = Find<FtueIntro>();
+        intro.OnSkipButton();
+        run.Do("wait 2");
+        intro.SkipFtue();
+        run.Session.Settle();
+        Assert.Equal(Part.Intro, Ftue.currentPart);
+        intro.OnSkipButton();
+        run.Do("wait 6");
+        intro.SkipFtue();
+        run.Session.Settle();
+        Assert.Equal(Part.Finished, Saved(run));
+        Assert.Null(Find<FtueController>());
+    }
+
+    [Fact]
+    public void TutorialStartResumesThePartWhereThePlayerStands()
+    {
+        using var run = new GameRun();
+        Ftue.currentPart = Part.Godfather;
+        Player.SaveState();
+        run.Session.Settle();
+        new GameRun(run.DataDir);
+        Assert.IsType<FtueGodfather>(Find<FtueController>());
+        Ftue.currentPart = Part.Battle3;
+        Player.SaveState();
+        run.Session.Settle();
+        new GameRun(run.DataDir);
+        Assert.Null(Find<FtueController>());
+    }
+
+    [Fact]
+    public void J39_InvitedFriendsPayChipsAndTheirInstallPaysOnNextStart()
+    {
+        const string account = "{\"id\":\"fb1\",\"name\":\"Ann\",\"friends\":[{\"id\":\"fb2\"},{\"id\":\"fb3\"}]}";
+        using var run = WithFacebook(account);
+        int chips = Player.chips;
+        Do<FriendsInvite>(run, f => f.SendFriendInvites());
+        Assert.True(Context.FB.isLoggedIn);
+        Assert.Equal(chips + 4, Player.chips);
+        Assert.Contains(run.Server.Received, r => r.ev == "connectSocnet" && r.data["uid"].str == "fb1");
+        Player.SaveState();
+        run.Session.Settle();
+
+        using var again = WithFacebook(account.Replace("\"fb2\"", "\"fb2\",\"installed\":true"), run.DataDir);
+        Assert.Equal(chips + 4 + 10, Player.chips);
+        Assert.Contains("10 chips", PopupController.main.GetFirstPopup(PopupType.FriendInviteReward).GetComponentInChildren<Text>().text);
+        Assert.False(Player.IsPendingFriendInvite("fb2"));
+        Assert.True(Player.IsPendingFriendInvite("fb3"));
+    }
+
+    [Fact]
+    public void InvitesNeedAFacebookLoginAndPayOnlyNewFriends()
+    {
+        using var run = new GameRun();
+        int chips = Player.chips;
+        Do<FriendsInvite>(run, f => f.SendFriendInvites());
+        Assert.False(Context.FB.isLoggedIn);
+        Assert.Equal(PopupType.Default, PopupController.main.currentPopup);
+        File.WriteAllText(Path.Combine(run.DataDir, "facebook.json"), "{\"id\":\"fb1\",\"name\":\"Ann\",\"friends\":[{\"id\":\"fb2\"}]}");
+        Do<FriendsInvite>(run, f => f.SendFriendInvites());
+        Do<FriendsInvite>(run, f => f.SendFriendInvites());
+        Assert.Equal(chips + 2, Player.chips);
+        Assert.Contains("0 chips", PopupController.main.GetFirstPopup(PopupType.FriendInviteReward).GetComponentInChildren<Text>().text);
+    }
+
+    [Fact]
+    public void J40_VideoCurrencyHeldByTheServerIsCreditedWithAPopup()
+    {
+        using var run = new GameRun();
+        string id = run.Server.Users.Keys.Single();
+        run.Server.CreditTapjoyCurrency(id, "cash", 30);
+        run.Server.CreditTapjoyCurrency(id, "bluechips", 5);
+        int cash = Player.cash, green = Player.greenChips, asked = run.Server.Received.Count(r => r.ev == "getTapjoyCurrency");
+        var menu = Context.ui.GetMenuButtons();
+        menu.ChangePage(3);
+        menu.ChangePage(2);
+        run.Session.Settle();
+        Assert.Equal(asked, run.Server.Received.Count(r => r.ev == "getTapjoyCurrency"));
+        run.Do("wait 61");
+        menu.ChangePage(3);
+        menu.ChangePage(2);
+        run.Session.Settle();
+        Assert.Equal((cash + 30, green + 5), (Player.cash, Player.greenChips));
+        Assert.Equal((0, 0), (run.Server.TapjoyCurrencyHeld(id, "cash"), run.Server.TapjoyCurrencyHeld(id, "bluechips")));
+        Assert.Equal(PopupType.TapjoyCurrencyReward, PopupController.main.currentPopup);
+        Assert.Equal("5", Named("AmountText").GetComponent<Text>().text);
+        Assert.Equal(cash + 30, (int)run.Server.Users[id].state["cash"]);
+    }
+
+    [Fact]
+    public void J41_PushTokenIsRegisteredAndExitSchedulesReminders()
+    {
+        using var run = new GameRun();
+        Assert.Equal("fcm-" + SystemInfo.deviceUniqueIdentifier, run.Server.PushTokens[run.Server.Users.Keys.Single()]);
+        long untilReset = 86400 - Context.Time % 86400;
+        PopupController.main.Show(PopupType.ExitConfirmation).GetComponent<ExitPopup>().OnExit();
+        run.Session.Settle();
+        var scheduled = AndroidLocalNotification.Scheduled;
+        Assert.Equal(new[] { 4, 1, 2 }, scheduled.Select(n => n.id));
+        Assert.Equal(untilReset, scheduled[0].delay);
+        Assert.Equal(new long[] { 86400, 604800 }, scheduled.Skip(1).Select(n => n.delay));
+        Assert.True(run.Session.Done);
+    }
+
+    [Fact]
+    public void RemindersTellOfTheSafeBeingUnlocked()
+    {
+        using var run = new GameRun();
+        var safes = Player.safeController;
+        safes.StartUnlockSafe(safes.ReceiveRandomSafe(1));
+        Singleton<NotificationCenter>.Instance.ScheduleNotifications();
+        Singleton<NotificationCenter>.Instance.ScheduleNotifications();
+        var reminder = Assert.Single(AndroidLocalNotification.Scheduled, n => n.id == (int)NotificationCenter.LNTypes.Safe);
+        Assert.Equal(safes.GetSafeBeingUnlocked().GetRemainingUnlockTime(), reminder.delay);
+        Assert.Equal(4, AndroidLocalNotification.Scheduled.Count);
+    }
+
+    [Fact]
+    public void J42_AchievementTierIsRewardedOnceAtTheNextLogin()
+    {
+        using var run = new GameRun();
+        var card = Player.cards["ConnyAndHyde"];
+        card.count = 100;
+        card.Upgrade();
+        card.Upgrade();
+        int chips = Player.chips;
+        Player.SaveState();
+        run.Session.Settle();
+        var again = new GameRun(run.DataDir);
+        Assert.Equal(chips + 5, Player.chips);
+        Assert.True(Player.IsAchievementRewarded("card_upgrade_0"));
+        Assert.False(Player.IsAchievementRewarded("card_upgrade_1"));
+        Player.SaveState();
+        again.Session.Settle();
+        new GameRun(run.DataDir);
+        Assert.Equal(chips + 5, Player.chips);
+    }
+
+    [Fact]
+    public void ConsecutiveLoginsPayMoreEachDayInARowAndRestartAfterABreak()
+    {
+        using var run = new GameRun();
+        Ftue.CompletePart(Part.Finished);
+        int chips = Player.chips;
+        foreach (var (days, reward) in new[] { (0, 5), (1, 10), (2, 5) })
+        {
+            Context.SetServerTime(Context.Time + days * 86400);
+            run.Session.Settle();
+            Assert.Equal(PopupType.ConsecutiveLogins, PopupController.main.currentPopup);
+            Find<ConsecutiveLoginsPopup>().Close();
+            Assert.Equal(chips += reward, Player.chips);
+            Assert.Equal(Context.Time / 86400, Player.loginLastDay);
+        }
+        run.Session.Settle();
+        Assert.NotEqual(PopupType.ConsecutiveLogins, PopupController.main.currentPopup);
+    }
+
+    [Fact]
+    public void J43_DebugBuildHasKeysAndPanelsThatOtherBuildsLack()
+    {
+        var session = new HostSession();
+        string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        session.Start(dir, true);
+        int safes = Player.safeController.safes.Count;
+        session.Execute("key S");
+        Assert.Equal(safes, Player.safeController.safes.Count);
+        session.Execute("key Equals");
+        session.Execute("key S");
+        Assert.Equal(safes + 1, Player.safeController.safes.Count);
+        session.Execute("key G");
+        Assert.Equal(Context.Network.GetCredentials().userid, Named("MyId").GetComponent<InputField>().text);
+        int chips = Player.chips;
+        Find<MenuDebugPanel>().AddPinkChips(7);
+        Assert.Equal(chips + 7, Player.chips);
+        Directory.Delete(dir, true);
+
+        using var run = new GameRun();
+        run.Do("key Equals");
+        run.Do("key S");
+        Assert.Empty(Player.safeController.safes);
+        Assert.Null(Find<MenuDebugPanel>());
+        Assert.Null(Find<GFTesting>());
+    }
+}
