@@ -22,5 +22,6 @@ public enum PopupType
     FriendInviteReward,
     ConsecutiveLogins,
     NotEnoughCash,
-    ResourceConfirmation
+    ResourceConfirmation,
+    FreeGreenChips
 }

@@ -1,5 +1,6 @@
 // Stand-in for the game server's online matches: getMatch seats the player beside idle seats on the UDP match relay
-// (MatchRelay.cs), or back in the player's running match; getMatchStatus; a saved match ends on the relay.
+// (MatchRelay.cs), back in the player's running match, or answers the saved result of the player's match; getMatchStatus;
+// a saved match (SavedMatches, GameServer.Match.cs) ends on the relay.
 using System.Linq;
 using System.Text.Json.Nodes;
 using SocketIO;
@@ -18,11 +19,12 @@ public partial class GameServer
             if (user == null) return;
             Relay ??= new MatchRelay();
             var m = Relay.Running(user.userid);
-            if (m == null && Relay.Matches.TryGetValue((string)user.state["activeMatchId"] ?? "", out var saved))
+            string active = (string)user.state["activeMatchId"] ?? "";
+            if (m == null && Relay.Matches.TryGetValue(active, out var ended) && SavedMatches.TryGetValue(active, out var saved))
             {
-                var done = Obj(("data", saved.data));
+                var done = Obj(("data", saved["data"].str));
                 done.AddField("status", 2);
-                done.AddField("type", saved.type);
+                done.AddField("type", ended.type);
                 socket.Deliver("matchInfo", done);
                 return;
             }
@@ -55,14 +57,14 @@ public partial class GameServer
             MatchRelay.Match m = null;
             Relay?.Matches.TryGetValue(Str(data, "matchid") ?? "", out m);
             var status = new JSONObject();
-            status.AddField("status", m == null ? 3 : m.data != null ? 2 : m.started ? 1 : 0);
+            status.AddField("status", m == null ? 3 : m.saved ? 2 : m.over ? 3 : m.started ? 1 : 0);
             socket.Deliver("matchStatus", status);
         };
         handlers.TryGetValue("saveMatch", out var save);
         handlers["saveMatch"] = (socket, user, data) =>
         {
             save?.Invoke(socket, user, data);
-            Relay?.Finish(Str(data, "matchid"), Str(data, "data"));
+            Relay?.Finish(Str(data, "matchid"));
         };
     }
 

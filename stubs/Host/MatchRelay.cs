@@ -20,16 +20,15 @@ public sealed class MatchRelay : IDisposable
 {
     public sealed class Match
     {
-        public string id, created, data;
+        public string id, created;
         public int type, step;
         public string[] players;
         public JSONObject initdata;
-        public bool started;
+        public bool started, over, saved;
         public float clock;
         public readonly List<CommandPack> next = new();
         public readonly Dictionary<int, List<CommandPack>> steps = new();
         public readonly Dictionary<(int seat, int step), long> sums = new();
-        public readonly HashSet<int> desynced = new();
         public int[] ports;
     }
 
@@ -53,7 +52,6 @@ public sealed class MatchRelay : IDisposable
 
     public MatchRelay()
     {
-        Current?.Dispose();
         Current = this;
         EngineHost.OnTweens += Pump;
     }
@@ -72,19 +70,20 @@ public sealed class MatchRelay : IDisposable
         return m;
     }
 
-    public Match Running(string userid) => Matches.Values.FirstOrDefault(m => m.data == null && m.players.Contains(userid));
+    public Match Running(string userid) => Matches.Values.FirstOrDefault(m => !m.over && m.players.Contains(userid));
 
-    public void Finish(string id, string data)
+    public void Finish(string id)
     {
-        if (id != null && Matches.TryGetValue(id, out var m)) m.data = data ?? "";
+        if (id != null && Matches.TryGetValue(id, out var m)) m.over = m.saved = true;
     }
 
-    // A seat's checksum of a step; the seats that differ get Checksum (an idle seat reports only what a caller gives it).
+    // A seat's checksum of a step: seats that differ get Checksum and the match is not rejoined (an idle seat reports what it is given).
     public void Report(Match m, int seat, int step, long checksum)
     {
         m.sums[(seat, step)] = checksum;
         var known = Enumerable.Range(0, m.players.Length).Where(s => m.sums.ContainsKey((s, step))).Select(s => m.sums[(s, step)]);
-        if (known.Distinct().Count() < 2 || !m.desynced.Add(step)) return;
+        if (known.Distinct().Count() < 2 || m.over) return;
+        m.over = true;
         var pack = new CommandPack { Command = Command.Checksum, Msg = new ChecksumCommand { Step = step, Checksum = checksum }.ToByteString() };
         foreach (int port in m.ports.Where(p => p > 0)) Send(port, new ServerMessage { Step = step, Pack = { pack } }, mc => mc.desynced);
     }
@@ -96,14 +95,14 @@ public sealed class MatchRelay : IDisposable
         clientPort = 0;
         try { if (client != null && ((UdpClient)Udp.GetValue(client))?.Client?.LocalEndPoint is IPEndPoint local) clientPort = local.Port; }
         catch (ObjectDisposedException) { }
-        if (!SpinWait.SpinUntil(() =>
+        SpinWait.SpinUntil(() =>
         {
             var from = new IPEndPoint(IPAddress.Any, 0);
             try { while (udp.Available > 0) Handle(udp.Receive(ref from), from.Port); }
             catch (SocketException) { }
             return clientPort == 0 || lastIds.GetValueOrDefault(clientPort) >= (int)Issued.GetValue(client);
-        }, Wait)) Console.WriteLine("DIAG recv timeout " + clientPort + " " + lastIds.GetValueOrDefault(clientPort) + " " + Issued.GetValue(client));
-        foreach (var m in Matches.Values.Where(m => m.started && m.data == null))
+        }, Wait);
+        foreach (var m in Matches.Values.Where(m => m.started && !m.saved))
             for (m.clock += dt; m.clock >= stepTime; m.clock -= stepTime)
             {
                 m.step++;
@@ -122,7 +121,7 @@ public sealed class MatchRelay : IDisposable
         if (cmd == Command.Auth)
         {
             var auth = AuthCommand.Parser.ParseFrom(msg);
-            if (!Matches.TryGetValue(auth.MatchId, out var am) || am.data != null || Array.IndexOf(am.players, auth.Token) < 0) return;
+            if (!Matches.TryGetValue(auth.MatchId, out var am) || am.over || Array.IndexOf(am.players, auth.Token) < 0) return;
             if (!peers.TryGetValue(port, out var known) || known.match != am)
                 peers[port] = new Peer { match = am, seat = Array.IndexOf(am.players, auth.Token) };
             am.ports[peers[port].seat] = port;
@@ -177,6 +176,6 @@ public sealed class MatchRelay : IDisposable
         body.CopyTo(bytes, 2);
         try { udp.Send(bytes, bytes.Length, new IPEndPoint(IPAddress.Loopback, port)); }
         catch (SocketException) { return; }
-        if (port == clientPort && !SpinWait.SpinUntil(() => taken(client.GetMatchController()), Wait)) Console.WriteLine("DIAG send timeout " + message);
+        if (port == clientPort) SpinWait.SpinUntil(() => taken(client.GetMatchController()), Wait);
     }
 }

@@ -37,20 +37,18 @@ public class OnlineTests
         Assert.True(mc.simulator.Started);
         Assert.InRange(mc.stepManager.SimStep, (uint)match.step - 1, (uint)match.step);
 
-        var card = mc.player1Controller.GetHand().First(d => mc.players[0].GetCardFromHand(d.handIndex).GetSummonCost() <= mc.players[0].energy);
-        int objects = mc.simulator.Objects.Count();
-        card.TryToSpawn(new Vector3(0f, -5f, 0f));
-        Assert.Equal(objects, mc.simulator.Objects.Count());
+        mc.player1Controller.GetHand()[0].TryToSpawn(new Vector3(0f, -5f, 0f));
+        Assert.Empty(mc.players[0].GetCardUsage());
         run.Do("wait 1");
         Assert.Contains(match.steps.Values, s => s.Any(p => p.Command == Command.UseCard));
-        Assert.True(mc.simulator.Objects.Count() > objects);
+        Assert.Single(mc.players[0].GetCardUsage());
 
         int skulls = Context.Player.skulls, safes = Context.Player.safeController.safes.Count(s => s != null);
         mc.DebugWinGame();
         run.Do("wait 5");
         var save = run.Server.Received.Last(r => r.ev == "saveMatch").data;
         Assert.Equal(match.id, save["matchid"].str);
-        Assert.NotNull(match.data);
+        Assert.True(match.saved);
         Assert.Contains("\"Victory!\"", run.Do("tree Canvas"));
         Assert.Equal(skulls + 3, Context.Player.skulls);
         Assert.True(Context.Player.reputation > 0);
@@ -70,6 +68,7 @@ public class OnlineTests
         run.Server.Relay.Report(match, 1, step + 1, match.sums[(0, step + 1)] + 1);
         run.Do("wait 1");
         Assert.True(Context.mc.desynced);
+        Assert.True(match.over);
         Assert.Contains("DesyncPopup", run.Do("tree Canvas"));
         Assert.Equal("", Context.Player.activeMatchId);
     }
@@ -79,8 +78,7 @@ public class OnlineTests
     {
         using var run = StartOnline();
         var mc = Context.mc;
-        mc.player1Controller.GetHand().First(d => mc.players[0].GetCardFromHand(d.handIndex).GetSummonCost() <= mc.players[0].energy)
-            .TryToSpawn(new Vector3(0f, -5f, 0f));
+        mc.player1Controller.GetHand()[0].TryToSpawn(new Vector3(0f, -5f, 0f));
         run.Do("wait 1");
         int played = Match(run).steps.First(s => s.Value.Any(p => p.Command == Command.UseCard)).Key;
         Context.Network.socket.Drop();
@@ -129,7 +127,24 @@ public class OnlineTests
         run.Do("click Canvas/ReturnToMainMenuPopup/ConfirmButton");
         Assert.Equal("menu", SceneManager.GetActiveScene().name);
         Assert.Equal(MatchController.MatchType.Offline, Context.matchType);
-        Assert.Null(Match(run).data);
+        Assert.False(Match(run).over);
         Assert.Equal(Match(run).id, Context.Player.activeMatchId);
+    }
+
+    [Fact]
+    public void J19_AMatchSavedBeforeARestartShowsItsResultInTheMenu()
+    {
+        using var run = StartOnline();
+        Context.mc.DebugWinGame();
+        run.Do("wait 1");
+        Assert.True(Match(run).saved);
+        int skulls = Context.Player.skulls;
+        Context.Restart();
+        run.Do("wait 3");
+        StartOnline(run);
+        Assert.Equal("menu", SceneManager.GetActiveScene().name);
+        Assert.Contains("\"Victory!\"", run.Do("tree Canvas"));
+        Assert.Equal(skulls + 3, Context.Player.skulls);
+        Assert.Equal("", Context.Player.activeMatchId);
     }
 }
