@@ -172,8 +172,8 @@ public class GoonSquadSceneManager
         }
         // The exchange screen opens from "MoreGreenChips" and closes with its "ReturnButton".
         GameObject bank = Hidden(Make(slots, "GreenChipsBank", typeof(GreenChipsController)));
-        Make(slots, "MoreGreenChips", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => bank.SetActive(true));
-        Make(bank, "ReturnButton", typeof(Button)).GetComponent<Button>().onClick.AddListener(() => bank.SetActive(false));
+        Make(slots, "MoreGreenChips", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(() => bank.SetActive(true));
+        Make(bank, "ReturnButton", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(() => bank.SetActive(false));
         Make(slots, "", typeof(AudioSource), typeof(SlotsWinAnimation), typeof(SlotsRewardProvider5Reels), typeof(WinSummary),
             typeof(SlotsWinParticles), typeof(Slots5Reels));
 
@@ -293,7 +293,7 @@ public class GoonSquadSceneManager
         popupRoot.GetComponentInChildren<GoonLeaderboardPopup>(true).leadearboardElement = squadRow;
         // The name field hands the edited text to NameChange.
         NameChange nameChange = popupRoot.GetComponentInChildren<NameChange>(true);
-        Make(nameChange.gameObject, "InputField", typeof(InputField)).GetComponent<InputField>().onEndEdit.AddListener(nameChange.SetName);
+        Make(nameChange.gameObject, "InputField", typeof(InputField)).GetComponent<InputField>().onEndEdit.AddPersistentListener(nameChange.SetName);
     }
 
     // Music per track and a sound per clip, from Resources "Audio/Music/<track>", "Audio/Sounds/<clip>".
@@ -368,7 +368,7 @@ public class GoonSquadSceneManager
             Hidden(Make(emotes, "Emote" + i));
         }
         EmoteController emoteController = Make(emotes, "", typeof(EmoteController)).GetComponent<EmoteController>();
-        canvas.transform.Find("Panel_Player_1/EmoteButton").GetComponent<Button>().onClick.AddListener(emoteController.TogglePanelVisible);
+        canvas.transform.Find("Panel_Player_1/EmoteButton").GetComponent<Button>().onClick.AddPersistentListener(emoteController.TogglePanelVisible);
         Make(canvas, "SkullController", typeof(SkullController), typeof(CoopSkullsController));
         Hidden(Make(canvas, "1V1Info"));
         Make(canvas, "1V1Info/OpponentInfo", typeof(EnemyInfo));
@@ -449,7 +449,7 @@ public class GoonSquadSceneManager
                 GameObject popup = Hidden(Make(canvas, name, typeof(FtuePopup), typeof(Button)));
                 popup.GetComponent<FtuePopup>().popupId = (int)id;
                 popup.GetComponent<FtuePopup>().autoDisableTimer = id.ToString() == "DelayBlocker" ? 1.5f : -1f;
-                popup.GetComponent<Button>().onClick.AddListener(() => popup.SetActive(false));
+                popup.GetComponent<Button>().onClick.AddPersistentListener(() => popup.SetActive(false));
             }
         }
         Activate(canvas, Root(controller.Name, controller));

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Events: UnityEvent and UnityAction; no persistent (scene-wired) listeners, their call state is kept.
+// Stand-in for UnityEngine.Events: UnityEvent and UnityAction. Persistent listeners are the scene's wiring (made by the
+// game's scene building through AddPersistentListener); RemoveAllListeners keeps them, their call state turns them off.
 using System;
 using System.Collections.Generic;
 
@@ -14,19 +15,31 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> calls = new List<Delegate>();
+        internal readonly List<Delegate> persistent = new List<Delegate>();
         readonly Dictionary<int, UnityEventCallState> persistentStates = new Dictionary<int, UnityEventCallState>();
 
         public void SetPersistentListenerState(int index, UnityEventCallState state) { persistentStates[index] = state; }
         public void RemoveAllListeners() { calls.Clear(); }
         internal void Add(Delegate d) { calls.Add(d); }
         internal void Remove(Delegate d) { calls.Remove(d); }
-        internal Delegate[] Snapshot() { return calls.ToArray(); }
+        internal Delegate[] Snapshot()
+        {
+            var all = new List<Delegate>();
+            for (int i = 0; i < persistent.Count; i++)
+            {
+                UnityEventCallState state;
+                if (!persistentStates.TryGetValue(i, out state) || state != UnityEventCallState.Off) all.Add(persistent[i]);
+            }
+            all.AddRange(calls);
+            return all.ToArray();
+        }
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { Add(call); }
+        public void AddPersistentListener(UnityAction call) { persistent.Add(call); }
         public void RemoveListener(UnityAction call) { Remove(call); }
         public void Invoke() { foreach (var d in Snapshot()) ((UnityAction)d)(); }
     }
@@ -35,6 +48,7 @@ namespace UnityEngine.Events
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { Add(call); }
+        public void AddPersistentListener(UnityAction<T0> call) { persistent.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { Remove(call); }
         public void Invoke(T0 arg0) { foreach (var d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
     }
