@@ -1,15 +1,10 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using LocalizedString;
 
-// Shop of single cards for cash: each day a few of the player's unlocked cards that can still be
-// upgraded, at their rarity's card-to-cash value times priceFactor.
+// Shop of single cards for cash: the player's unlocked cards, at their rarity's card-to-cash value.
 public class CardShop : Shop {
-  public int offers = 3;
-  public int priceFactor = 10;
-
   private Transform grid;
   private Transform pricePlateGrid;
   private Object pricePlate;
@@ -71,18 +66,12 @@ public class CardShop : Shop {
     Singleton<GameContext>.Instance.ui.Refresh();
   }
 
-  // The day's offers: the same cards all day, another pick the next day.
   private void InitDefaultItems() {
     content.Clear();
 
     Player player = Singleton<GameContext>.Instance.Player;
-    List<Card> candidates = player.cards.Values
-      .Where(c => c.enabled && c.unlocked && c.GetCountToMaxUpgrade() > c.count)
-      .OrderBy(c => c.id)
-      .ToList();
-    System.Random random = new System.Random(Singleton<GameContext>.Instance.Time / 86400);
-    foreach (Card card in candidates.OrderBy(c => random.Next()).Take(offers)) {
-      int price = UpgradeUtils.CardToCashConversion[card.data.rarity] * priceFactor;
+    foreach (Card card in player.cards.Values.Where(c => c.enabled && c.unlocked).OrderBy(c => c.id)) {
+      int price = UpgradeUtils.CardToCashConversion[card.data.rarity];
       content.Add(new ShopItem.Content(card.id, card.GetName(), CardDisplayUtil.GetRarityName(card.data.rarity), 1,
         price.ToString(), price, card.id));
     }

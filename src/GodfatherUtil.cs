@@ -48,7 +48,6 @@ public class GodfatherUtil
     string chipsGiftSender;
     int unclaimedCashTax;
     Dictionary<string, int> chipsGifts = new Dictionary<string, int>();
-    HashSet<string> requestedStates = new HashSet<string>();
     Dictionary<string, GoonWeekData> gangWeekData = new Dictionary<string, GoonWeekData>();
     Dictionary<string, GoonWeekData> gfGangWeekData = new Dictionary<string, GoonWeekData>();
 
@@ -169,7 +168,7 @@ public class GodfatherUtil
         foreach (JSONObject n in notifications)
         {
             string id = Sender(n);
-            if (!string.IsNullOrEmpty(id) && !Context.Network.playerStates.ContainsKey(id) && requestedStates.Add(id))
+            if (!string.IsNullOrEmpty(id) && !Context.Network.playerStates.ContainsKey(id))
             {
                 ids.Add(id);
             }

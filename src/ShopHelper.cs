@@ -5,9 +5,6 @@ using UnityEngine;
 // not-enough-cash popup, chips in the shop.
 public class ShopHelper
 {
-    private int notEnoughCashShown;
-    private int notEnoughChipsShown;
-
     public bool HaveCash(int amount, bool showNotEnough)
     {
         Player player = Singleton<GameContext>.Instance.Player;
@@ -27,7 +24,6 @@ public class ShopHelper
         UI ui = Singleton<GameContext>.Instance.ui;
         if (showNotEnough && ui != null)
         {
-            notEnoughChipsShown++;
             ui.ShowMessage("Not enough chips, Boss!".T("NOT_ENOUGH_CHIPS"));
             ui.GoToChips();
         }
@@ -44,7 +40,6 @@ public class ShopHelper
         if (popups.Length == 0)
             return;
 
-        notEnoughCashShown++;
         int cashPerChip = Singleton<GameContext>.Instance.Config.GetCustomInt("cash_per_chip");
         int price = Mathf.CeilToInt(missing / (float)cashPerChip);
         PopupController.main.Show(popups[0].GetComponent<Popup>().type);
@@ -53,18 +48,10 @@ public class ShopHelper
 
     public JSONObject Serialize()
     {
-        JSONObject data = new JSONObject(JSONObject.Type.OBJECT);
-        data.AddField("notEnoughCashShown", notEnoughCashShown);
-        data.AddField("notEnoughChipsShown", notEnoughChipsShown);
-        return data;
+        return new JSONObject(JSONObject.Type.OBJECT);
     }
 
     public void Deserialize(JSONObject data)
     {
-        if (data == null)
-            return;
-
-        data.GetField(ref notEnoughCashShown, "notEnoughCashShown");
-        data.GetField(ref notEnoughChipsShown, "notEnoughChipsShown");
     }
 }

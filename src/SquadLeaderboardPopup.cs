@@ -26,8 +26,6 @@ public class SquadLeaderboardPopup : SmartContentAdapter
         public int level;
         public string userid;
         public int cash;
-        public Filter filter;
-        public bool me;
 
         public PlayerInfo(string name, int rank, int cards, int wins, int level, string userid, int cash, Filter filter, bool me)
         {
@@ -43,8 +41,6 @@ public class SquadLeaderboardPopup : SmartContentAdapter
             this.level = level;
             this.userid = userid;
             this.cash = cash;
-            this.filter = filter;
-            this.me = me;
         }
     }
 

@@ -13,7 +13,6 @@ public class Startup : MonoBehaviour
     [Serializable]
     public class Pinger
     {
-        public string[] hosts = { "localhost" };
         public float[] pings = { 0f };
 
         public int GetBestHostIndex()
@@ -88,15 +87,6 @@ public class Startup : MonoBehaviour
         }
     }
 
-    // Back in the game: the server's clock again.
-    private void OnApplicationPause(bool paused)
-    {
-        if (!paused && Singleton<GameContext>.Instance.Player.IsInitialized())
-        {
-            Singleton<GameContext>.Instance.Network.RequestServerTime();
-        }
-    }
-
     public void DelayedLogin()
     {
         Invoke("Login", LoginDelay);
@@ -139,10 +129,6 @@ public class Startup : MonoBehaviour
         if (!context.ui)
         {
             yield break;
-        }
-        if (context.ui.slots5Reels.greenChipsBank == null)
-        {
-            context.ui.slots5Reels.greenChipsBank = new GreenChipsBank();
         }
         context.ui.Setup();
         context.GameLoader.loadingGameScreen.SetActive(false);

@@ -4,16 +4,11 @@ using UnityEngine;
 // the reports are written to the log.
 public class ViceSocial : Singleton<ViceSocial>
 {
-    public bool isSignedIn { get; private set; }
-
-    private int wins;
-    private int spins;
+    private bool isSignedIn;
 
     public void Init()
     {
         isSignedIn = true;
-        wins = 0;
-        spins = 0;
         Debug.Log("Social: signed in");
     }
 
@@ -24,12 +19,12 @@ public class ViceSocial : Singleton<ViceSocial>
 
     public void RecordWin()
     {
-        Report("wins", ++wins);
+        Report("win", 1);
     }
 
     public void RecordSpin()
     {
-        Report("spins", ++spins);
+        Report("spin", 1);
     }
 
     public void RecordProgress(ViceAchievements.Type type, double progress)
