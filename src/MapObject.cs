@@ -143,7 +143,7 @@ public abstract class MapObject : SimObject
             var m = o as MapObject;
             if (m == null || m == this || !m.IsTargetable() || !IsEnemy(m) || (crownsOnly && !(m is CrownBuilding)))
                 continue;
-            long d = Vector2d.Distance(position, m.position) - m.GetRadius();
+            long d = Vector2d.Distance(position, m.position) - m.GetRadius() - GetRadius();
             if ((crownsOnly || d <= range) && d < bestDistance)
             {
                 best = m;

@@ -3,7 +3,7 @@ using Lockstep;
 // Walks to the nearest enemy in sight, else to the nearest standing enemy crown building, and hits it with its AttackModule.
 public class Unit : MapObject
 {
-    public long maxHealth = FixedMath.Create(300);
+    public long maxHealth = FixedMath.Create(450);
     public long speed = FixedMath.Create(1.2);
     public long sightRange = FixedMath.Create(6);
 
@@ -60,7 +60,8 @@ public class Unit : MapObject
         long reach = attack.attackRange + GetRadius() + target.GetRadius();
         long step = speed.Mul(speedModifier).Mul(delta);
         long gap = Vector2d.Distance(position, target.position) - reach;
-        position = MoveTowards(position, target.position, step.Min(gap.Max(0)));
+        // A hair past the gap: fixed-point rounding would otherwise leave it short of range for good.
+        position = MoveTowards(position, target.position, step.Min(gap + FixedMath.One / 32));
         UpdateTransform();
     }
 }

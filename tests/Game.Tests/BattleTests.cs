@@ -103,6 +103,19 @@ public class BattleTests
     }
 
     [Fact]
+    public void J11_TheAIsCardsBringAnIdleSeatsTowersAndHeadquartersDownBeforeOvertime()
+    {
+        using var run = new GameRun();
+        run.Do("call Canvas UI.OnTraining");
+        var mine = Mc.defaultBuildings.Select(b => b.GetComponent<CrownBuilding>()).Where(c => c.team == 0).ToArray();
+        run.Do("wait 150");
+        Assert.Equal(GameResult.Player1Won, Mc.GetResult());
+        Assert.False(Mc.IsOvertime);
+        Assert.All(mine, c => Assert.Equal((false, 1), (c.alive, c.capturedBy)));
+        Assert.Equal("Defeat!", Text("Canvas/GameOverPanel(Clone)/ResultText"));
+    }
+
+    [Fact]
     public void J12_OfflineVersusGivesEachSeatAHandOnOneScreen()
     {
         using var run = new GameRun();
