@@ -28,7 +28,7 @@ public class Startup : MonoBehaviour
 
     private const float LoginDelay = 0.5f;
     private const float RestartDelay = 1f;
-    private const string StoreUrl = "market://details?id=com.goonsquad";
+    private const string StoreUrl = "market://details?id=com.example.game";
 
     // Counts the starts of the program; Singleton instances belong to one start.
     internal static int starts;
