@@ -1,18 +1,7 @@
 using Lockstep;
 
-// Hurts the enemies within its radius by damagePerSecond for as long as it lasts.
+// A lasting area's values, as the card stats show them (spell prefabs are not shipped: cast spells are DamageSpells).
 public class AreaLastingSpell : Spell
 {
     public long damagePerSecond = FixedMath.Create(40);
-    public long duration = FixedMath.Create(5);
-
-    protected override long GetDuration()
-    {
-        return duration;
-    }
-
-    protected override void OnTick(long delta)
-    {
-        DamageEnemies(Boosted(damagePerSecond).Mul(delta));
-    }
 }

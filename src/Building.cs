@@ -1,16 +1,13 @@
 using Lockstep;
 using UnityEngine;
 
-// Stands where it is placed and works through its modules; one with none is a turret (an AttackModule of range 5).
+// Stands where it is placed; with an AttackModule it shoots the nearest enemy in range. Its modules hold what the card stats show.
 public class Building : MapObject
 {
     public long maxHealth = FixedMath.Create(800);
     public Vector2d halfSize = new Vector2d(1, 1);
 
     protected AttackModule attack;
-    private EnergyModule energy;
-    private SummonModule summon;
-    private SpeedModule speedModule;
 
     public override long GetMaxHealth()
     {
@@ -54,14 +51,6 @@ public class Building : MapObject
     {
         base.Setup(position, map, team);
         attack = GetAttackModule();
-        energy = GetEnergyModule();
-        summon = GetSummonModule();
-        speedModule = GetSpeedModule();
-        if (!attack && !energy && !summon && !speedModule)
-        {
-            attack = gameObject.AddComponent<AttackModule>();
-            attack.attackRange = FixedMath.Create(5);
-        }
     }
 
     public override void Simulate(long delta)
@@ -71,11 +60,5 @@ public class Building : MapObject
 
         if (attack)
             attack.Simulate(this, FindNearestEnemy(attack.attackRange), delta);
-        if (energy)
-            energy.Simulate(this, delta);
-        if (summon)
-            summon.Simulate(this, delta);
-        if (speedModule)
-            speedModule.Simulate(this, delta);
     }
 }

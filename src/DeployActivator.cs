@@ -29,9 +29,4 @@ public class DeployActivator : SimObject
         }
         Remove();
     }
-
-    public override long GetChecksum()
-    {
-        return unchecked(base.GetChecksum() * 13 + elapsed);
-    }
 }

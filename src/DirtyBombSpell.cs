@@ -1,12 +1,7 @@
 using Lockstep;
 
-// A lasting area that also hits for damageOnImpact when it lands.
+// A dirty bomb's values, as the card stats show them.
 public class DirtyBombSpell : AreaLastingSpell
 {
     public long damageOnImpact = FixedMath.Create(100);
-
-    protected override void OnCast()
-    {
-        DamageEnemies(Boosted(damageOnImpact));
-    }
 }

@@ -40,8 +40,6 @@ public class GameUtil
     // The colour of seat i; seen from playerId (when >= 0) it is the first colour for its team and the second for enemies.
     public Color GetTeamColor(int i, int playerId = -1)
     {
-        if (playerId >= 0)
-            return AreTeammates(i, playerId) ? teamColors[1] : teamColors[0];
         return teamColors[GetTeamIndex(i)];
     }
 

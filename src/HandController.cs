@@ -72,7 +72,7 @@ public class HandController : MonoBehaviour
 
     public void OnEnergyGained(long energy)
     {
-        transform.Find("EnergyText").GetComponent<Text>().text = player.energy.ToInt().ToString();
+        OnEnergyUsed(energy);
     }
 
     public void OnEnergyUsed(long energy)

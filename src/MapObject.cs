@@ -14,7 +14,6 @@ public abstract class MapObject : SimObject
     public bool deployed;
     public bool dead;
 
-    protected Map map;
     protected long boost = FixedMath.One;
     protected long tokenValue;
     protected SpineAnimator animator;
@@ -63,7 +62,6 @@ public abstract class MapObject : SimObject
     public virtual void Setup(Vector2d position, Map map, int team)
     {
         this.position = position;
-        this.map = map;
         this.team = team;
         if (health <= 0)
             health = Boosted(GetMaxHealth());
@@ -85,11 +83,6 @@ public abstract class MapObject : SimObject
     public void SetTokenValue(long value)
     {
         tokenValue = value;
-    }
-
-    public long GetTokenValue()
-    {
-        return tokenValue;
     }
 
     public SpriteRenderer GetRenderer()
@@ -171,8 +164,4 @@ public abstract class MapObject : SimObject
         return list;
     }
 
-    public override long GetChecksum()
-    {
-        return unchecked(base.GetChecksum() * 17 + health);
-    }
 }

@@ -1,25 +1,6 @@
 using Lockstep;
 
-// Sacrifices the seat's own units within its (level-scaled) radius and gives their energy back to the seat.
+// A sacrifice spell, as the card stats tell it apart (spell prefabs are not shipped: cast spells are DamageSpells).
 public class SacrificeSpell : Spell
 {
-    public override long GetRadius()
-    {
-        return BoostByLevel(radius, level);
-    }
-
-    protected override void OnCast()
-    {
-        long energy = 0;
-        foreach (var m in FindInRadius(position, GetRadius(), true))
-        {
-            if (m is Unit)
-            {
-                energy += m.GetTokenValue();
-                m.TakeDamage(m.health, team);
-            }
-        }
-        if (energy > 0)
-            GameContext.Instance.mc.players[team].AddEnergy(energy);
-    }
 }

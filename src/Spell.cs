@@ -1,11 +1,9 @@
 using Lockstep;
 
-// A card's effect on an area: it acts on what is within its radius when cast, and for its duration if it lasts.
+// A card's effect on an area: it acts on what is within its radius when cast.
 public abstract class Spell : MapObject
 {
     public long radius = FixedMath.Create(3);
-
-    protected long elapsed;
 
     public override long GetMaxHealth()
     {
@@ -33,26 +31,11 @@ public abstract class Spell : MapObject
         if (dead)
             return;
 
-        if (elapsed == 0)
-            OnCast();
-        elapsed += delta;
-
-        if (elapsed >= GetDuration())
-            Die(team);
-        else
-            OnTick(delta);
-    }
-
-    protected virtual long GetDuration()
-    {
-        return 0;
+        OnCast();
+        Die(team);
     }
 
     protected virtual void OnCast()
-    {
-    }
-
-    protected virtual void OnTick(long delta)
     {
     }
 

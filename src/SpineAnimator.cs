@@ -23,7 +23,6 @@ public class SpineAnimator : MonoBehaviour
     public Material ghostMaterial;
 
     protected SkeletonAnimation skeletonAnimation;
-    protected MapObject owner;
 
     protected virtual void Awake()
     {
@@ -32,7 +31,6 @@ public class SpineAnimator : MonoBehaviour
 
     public virtual void Setup(MapObject owner)
     {
-        this.owner = owner;
         SetSkin(owner.team);
     }
 

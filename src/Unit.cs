@@ -7,8 +7,6 @@ public class Unit : MapObject
     public long speed = FixedMath.Create(1.2);
     public long sightRange = FixedMath.Create(6);
 
-    private long speedModifier = FixedMath.One;
-    private long speedModifierTime;
     private AttackModule attack;
 
     public override long GetMaxHealth()
@@ -28,13 +26,6 @@ public class Unit : MapObject
         return module;
     }
 
-    // Speed times multiplier for a while (buffs, slows; 0 stops the unit).
-    public void SetSpeedModifier(long multiplier, long duration)
-    {
-        speedModifier = multiplier;
-        speedModifierTime = duration;
-    }
-
     public override void Setup(Vector2d position, Map map, int team)
     {
         base.Setup(position, map, team);
@@ -46,19 +37,12 @@ public class Unit : MapObject
         if (!deployed || dead)
             return;
 
-        if (speedModifierTime > 0)
-        {
-            speedModifierTime -= delta;
-            if (speedModifierTime <= 0)
-                speedModifier = FixedMath.One;
-        }
-
         var target = FindNearestEnemy(sightRange) ?? FindNearestEnemy(0, true);
         if (attack.Simulate(this, target, delta) || target == null)
             return;
 
         long reach = attack.attackRange + GetRadius() + target.GetRadius();
-        long step = speed.Mul(speedModifier).Mul(delta);
+        long step = speed.Mul(delta);
         long gap = Vector2d.Distance(position, target.position) - reach;
         // A hair past the gap: fixed-point rounding would otherwise leave it short of range for good.
         position = MoveTowards(position, target.position, step.Min(gap + FixedMath.One / 32));
