@@ -25,13 +25,6 @@ namespace DG.Tweening
             return n;
         }
 
-        public static int KillAll(bool complete = false)
-        {
-            Tween[] all = tweens.ToArray();
-            foreach (Tween t in all) t.Kill(complete);
-            return all.Length;
-        }
-
         internal static void Add(Tween t)
         {
             EngineHost.OnTweens -= Update;

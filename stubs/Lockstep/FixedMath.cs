@@ -8,7 +8,6 @@ namespace Lockstep
         public const int SHIFT_AMOUNT = 16;
         public const long One = 1L << SHIFT_AMOUNT;
         public const long Half = One >> 1;
-        public const long Zero = 0;
 
         public static long Create(int i) { return (long)i << SHIFT_AMOUNT; }
         public static long Create(float f) { return (long)Math.Round(f * (double)One); }
@@ -16,10 +15,7 @@ namespace Lockstep
 
         public static long Mul(this long a, long b) { return (a * b) >> SHIFT_AMOUNT; }
         public static long Div(this long a, long b) { return (a << SHIFT_AMOUNT) / b; }
-        public static long Abs(this long a) { return a < 0 ? -a : a; }
         public static long Floor(this long a) { return (a >> SHIFT_AMOUNT) << SHIFT_AMOUNT; }
-        public static long Ceil(this long a) { return Floor(a + One - 1); }
-        public static long Round(this long a) { return Floor(a + Half); }
         public static long Min(this long a, long b) { return a < b ? a : b; }
         public static long Max(this long a, long b) { return a > b ? a : b; }
         public static long Clamp(this long a, long min, long max) { return a < min ? min : a > max ? max : a; }

@@ -11,7 +11,6 @@ namespace Lockstep
         public long y;
 
         public static readonly Vector2d zero = new Vector2d(0L, 0L);
-        public static readonly Vector2d one = new Vector2d(FixedMath.One, FixedMath.One);
 
         public Vector2d(long xFixed, long yFixed) { x = xFixed; y = yFixed; }
         public Vector2d(int xInt, int yInt) { x = FixedMath.Create(xInt); y = FixedMath.Create(yInt); }
@@ -21,25 +20,12 @@ namespace Lockstep
         public long sqrMagnitude { get { return x.Mul(x) + y.Mul(y); } }
         public long magnitude { get { return sqrMagnitude.Sqrt(); } }
 
-        public Vector2d normalized { get { Vector2d v = this; v.Normalize(); return v; } }
-
-        public void Normalize()
-        {
-            long m = magnitude;
-            if (m == 0) { x = 0; y = 0; return; }
-            x = x.Div(m);
-            y = y.Div(m);
-        }
-
-        public static long Dot(Vector2d a, Vector2d b) { return a.x.Mul(b.x) + a.y.Mul(b.y); }
         public static long Distance(Vector2d a, Vector2d b) { return (a - b).magnitude; }
 
-        public Vector2 ToVector2() { return new Vector2(x.ToFloat(), y.ToFloat()); }
         public Vector3 ToVector3(float z = 0f) { return new Vector3(x.ToFloat(), y.ToFloat(), z); }
 
         public static Vector2d operator +(Vector2d a, Vector2d b) { return new Vector2d(a.x + b.x, a.y + b.y); }
         public static Vector2d operator -(Vector2d a, Vector2d b) { return new Vector2d(a.x - b.x, a.y - b.y); }
-        public static Vector2d operator -(Vector2d a) { return new Vector2d(-a.x, -a.y); }
         public static Vector2d operator *(Vector2d a, long f) { return new Vector2d(a.x.Mul(f), a.y.Mul(f)); }
         public static Vector2d operator /(Vector2d a, long f) { return new Vector2d(a.x.Div(f), a.y.Div(f)); }
         public static bool operator ==(Vector2d a, Vector2d b) { return a.x == b.x && a.y == b.y; }

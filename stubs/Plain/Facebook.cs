@@ -12,38 +12,33 @@ namespace Facebook.Unity
     public delegate void InitDelegate();
     public delegate void HideUnityDelegate(bool isUnityShown);
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
-    public enum HttpMethod { GET, POST, DELETE }
+    public enum HttpMethod { GET }
 
     public interface IResult
     {
         string Error { get; }
         IDictionary<string, object> ResultDictionary { get; }
-        string RawResult { get; }
         bool Cancelled { get; }
     }
-    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
-    public interface IAppRequestResult : IResult { string RequestID { get; } IEnumerable<string> To { get; } }
-    public interface IGraphResult : IResult { IList<object> ResultList { get; } }
+    public interface ILoginResult : IResult { }
+    public interface IAppRequestResult : IResult { IEnumerable<string> To { get; } }
+    public interface IGraphResult : IResult { }
 
     class Result : ILoginResult, IAppRequestResult, IGraphResult
     {
         public string Error { get; set; }
         public IDictionary<string, object> ResultDictionary { get; set; }
-        public string RawResult { get; set; }
         public bool Cancelled { get; set; }
-        public AccessToken AccessToken { get { return AccessToken.CurrentAccessToken; } }
-        public string RequestID { get; set; }
         public IEnumerable<string> To { get; set; }
-        public IList<object> ResultList { get { return new List<object>(); } }
 
         public static Result Cancel()
         {
-            return new Result { Cancelled = true, RawResult = "{\"cancelled\":true}", ResultDictionary = new Dictionary<string, object> { { "cancelled", true } } };
+            return new Result { Cancelled = true, ResultDictionary = new Dictionary<string, object> { { "cancelled", true } } };
         }
 
         public static Result Of(JSONObject json)
         {
-            return new Result { RawResult = json.ToString(), ResultDictionary = (Dictionary<string, object>)MiniJSON.Json.Deserialize(json.ToString()) };
+            return new Result { ResultDictionary = (Dictionary<string, object>)MiniJSON.Json.Deserialize(json.ToString()) };
         }
     }
 
@@ -89,10 +84,6 @@ namespace Facebook.Unity
             if (onInitComplete != null) onInitComplete();
         }
 
-        public static void ActivateApp() { }
-        public static void LogOut() { PlayerPrefs.SetString(TokenKey, ""); }
-        public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null) { }
-
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
             JSONObject account = Account();
@@ -102,11 +93,6 @@ namespace Facebook.Unity
                 PlayerPrefs.SetString(TokenKey + "_permissions", string.Join(",", permissions ?? new string[0]));
             }
             if (callback != null) callback(account == null ? Result.Cancel() : Result.Of(JSONObject.Create("{\"user_id\":\"" + account["id"].str + "\"}")));
-        }
-
-        public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
-        {
-            if (callback != null) callback(Result.Cancel());
         }
 
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
@@ -122,7 +108,7 @@ namespace Facebook.Unity
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
             if (callback == null) return;
-            if (!IsLoggedIn) { callback(new Result { Error = "not logged in", RawResult = "", ResultDictionary = new Dictionary<string, object>() }); return; }
+            if (!IsLoggedIn) { callback(new Result { Error = "not logged in", ResultDictionary = new Dictionary<string, object>() }); return; }
             JSONObject answer = Account().Copy();
             if (query.StartsWith("/me/friends"))
             {

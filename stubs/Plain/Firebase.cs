@@ -1,7 +1,6 @@
 // Stand-in for Firebase (FirebaseApp) and Firebase.Messaging: the push service is a plain stand-in; it hands each new token
 // subscriber this device's registration token and never sends a message.
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Firebase
@@ -20,7 +19,6 @@ namespace Firebase.Messaging
     public class FirebaseMessage
     {
         public string From { get; set; }
-        public IDictionary<string, string> Data { get; set; }
     }
 
     public class TokenReceivedEventArgs : EventArgs

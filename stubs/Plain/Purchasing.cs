@@ -4,18 +4,15 @@ using System.Linq;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
-    public enum PurchaseProcessingResult { Complete, Pending }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+    public enum ProductType { Consumable }
+    public enum PurchaseProcessingResult { Pending = 1 }
+    public enum InitializationFailureReason { }
+    public enum PurchaseFailureReason { PaymentDeclined = 5 }
 
     public class ProductDefinition
     {
         public string id { get; private set; }
-        public string storeSpecificId { get; private set; }
-        public ProductType type { get; private set; }
-        public ProductDefinition(string id, string storeSpecificId, ProductType type) { this.id = id; this.storeSpecificId = storeSpecificId; this.type = type; }
-        public ProductDefinition(string id, ProductType type) : this(id, id, type) { }
+        public ProductDefinition(string id) { this.id = id; }
     }
 
     public class ProductMetadata
@@ -23,7 +20,6 @@ namespace UnityEngine.Purchasing
         public string localizedPriceString { get; internal set; }
         public string localizedTitle { get; internal set; }
         public string localizedDescription { get; internal set; }
-        public string isoCurrencyCode { get; internal set; }
         public decimal localizedPrice { get; internal set; }
     }
 
@@ -34,14 +30,12 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase { get; internal set; }
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
-        public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
     }
 
     public class ProductCollection
     {
         public Product[] all { get; internal set; }
         public Product WithID(string id) { return all.FirstOrDefault(p => p.definition.id == id); }
-        public Product WithStoreSpecificID(string id) { return all.FirstOrDefault(p => p.definition.storeSpecificId == id); }
     }
 
     public class PurchaseEventArgs
@@ -54,7 +48,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
         void ConfirmPendingPurchase(Product product);
     }
 
@@ -79,7 +72,7 @@ namespace UnityEngine.Purchasing
     {
         internal readonly List<ProductDefinition> products = new List<ProductDefinition>();
         public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) { return new ConfigurationBuilder(); }
-        public ConfigurationBuilder AddProduct(string id, ProductType type) { products.Add(new ProductDefinition(id, type)); return this; }
+        public ConfigurationBuilder AddProduct(string id, ProductType type) { products.Add(new ProductDefinition(id)); return this; }
     }
 
     public static class UnityPurchasing
@@ -107,12 +100,11 @@ namespace UnityEngine.Purchasing
                     {
                         definition = d,
                         availableToPurchase = true,
-                        metadata = new ProductMetadata { localizedPriceString = "$0.99", localizedPrice = 0.99m, isoCurrencyCode = "USD", localizedTitle = d.id, localizedDescription = "" }
+                        metadata = new ProductMetadata { localizedPriceString = "$0.99", localizedPrice = 0.99m, localizedTitle = d.id, localizedDescription = "" }
                     }).ToArray()
                 };
             }
 
-            public void InitiatePurchase(string productId) { InitiatePurchase(products.WithID(productId)); }
             public void InitiatePurchase(Product product)
             {
                 if (product == null) return;

@@ -7,7 +7,6 @@ namespace Spine
     public class Animation
     {
         public string Name { get; private set; }
-        public float Duration { get; private set; }
         public Animation(string name) { Name = name; }
     }
 
@@ -28,7 +27,6 @@ namespace Spine
         public bool flipX;
         public Skin Skin { get; private set; }
         public void SetSkin(string skinName) { Skin = skinName == null ? null : new Skin(skinName); }
-        public void SetSlotsToSetupPose() { }
     }
 
     public class TrackEntry
@@ -37,14 +35,10 @@ namespace Spine
         public Animation Animation { get; internal set; }
         public bool Loop { get; set; }
         public float TimeScale { get; set; }
-        public event AnimationState.TrackEntryDelegate Complete;
     }
 
     public class AnimationState
     {
-        public delegate void TrackEntryDelegate(TrackEntry trackEntry);
-        public event TrackEntryDelegate Complete;
-        public float TimeScale = 1;
         readonly Dictionary<int, TrackEntry> tracks = new Dictionary<int, TrackEntry>();
 
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
@@ -67,7 +61,6 @@ namespace Spine
         }
 
         public void ClearTrack(int trackIndex) { tracks.Remove(trackIndex); }
-        public void ClearTracks() { tracks.Clear(); }
     }
 }
 
@@ -79,7 +72,6 @@ namespace Spine.Unity
         public Spine.AnimationState state = new Spine.AnimationState();
         public float timeScale = 1;
         public bool loop;
-        public bool valid = true;
 
         public string AnimationName
         {
@@ -90,7 +82,5 @@ namespace Spine.Unity
                 else state.SetAnimation(0, value, loop);
             }
         }
-
-        public void Initialize(bool overwrite) { }
     }
 }

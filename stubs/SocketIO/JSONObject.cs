@@ -41,18 +41,13 @@ public class JSONObject
         catch (Exception) { type = Type.NULL; list.Clear(); keys.Clear(); }
     }
 
-    public static JSONObject nullJO { get { return new JSONObject(Type.NULL); } }
-    public static JSONObject obj { get { return new JSONObject(Type.OBJECT); } }
-    public static JSONObject arr { get { return new JSONObject(Type.ARRAY); } }
     public static JSONObject Create(Type t) { return new JSONObject(t); }
     public static JSONObject Create(string json) { return new JSONObject(json); }
     public static JSONObject CreateStringObject(string val) { JSONObject o = new JSONObject(Type.STRING); o.str = val; return o; }
 
     public static implicit operator bool(JSONObject o) { return !ReferenceEquals(o, null); }
 
-    public bool IsNull { get { return type == Type.NULL; } }
     public bool IsString { get { return type == Type.STRING; } }
-    public bool IsNumber { get { return type == Type.NUMBER; } }
     public bool IsObject { get { return type == Type.OBJECT; } }
     public bool IsArray { get { return type == Type.ARRAY; } }
     public bool IsBool { get { return type == Type.BOOL; } }
@@ -71,10 +66,7 @@ public class JSONObject
         list.Add(v ?? new JSONObject());
     }
     public void Add(string v) { Add(CreateStringObject(v)); }
-    public void Add(bool v) { Add(new JSONObject(v)); }
     public void Add(long v) { Add(new JSONObject(v)); }
-    public void Add(float v) { Add(new JSONObject(v)); }
-    public void Add(double v) { Add(new JSONObject(v)); }
 
     public void AddField(string name, JSONObject v)
     {
@@ -86,7 +78,6 @@ public class JSONObject
     public void AddField(string name, bool v) { AddField(name, new JSONObject(v)); }
     public void AddField(string name, long v) { AddField(name, new JSONObject(v)); }
     public void AddField(string name, float v) { AddField(name, new JSONObject(v)); }
-    public void AddField(string name, double v) { AddField(name, new JSONObject(v)); }
 
     public void SetField(string name, JSONObject v)
     {
@@ -111,9 +102,6 @@ public class JSONObject
     public bool GetField(ref string field, string name, FieldNotFound fail = null) { JSONObject v; if (!Field(name, fail, out v)) return false; field = v.str; return true; }
     public bool GetField(ref bool field, string name, FieldNotFound fail = null) { JSONObject v; if (!Field(name, fail, out v)) return false; field = v.b; return true; }
     public bool GetField(ref int field, string name, FieldNotFound fail = null) { JSONObject v; if (!Field(name, fail, out v)) return false; field = (int)v.Whole; return true; }
-    public bool GetField(ref long field, string name, FieldNotFound fail = null) { JSONObject v; if (!Field(name, fail, out v)) return false; field = v.Whole; return true; }
-    public bool GetField(ref float field, string name, FieldNotFound fail = null) { JSONObject v; if (!Field(name, fail, out v)) return false; field = v.n; return true; }
-    public bool GetField(ref double field, string name, FieldNotFound fail = null) { JSONObject v; if (!Field(name, fail, out v)) return false; field = v.d; return true; }
 
     public bool HasField(string name) { return type == Type.OBJECT && keys.Contains(name); }
     public bool HasFields(string[] names)

@@ -91,28 +91,18 @@ public class BattleTests
         Assert.Equal(MatchType.Training, Context.matchType);
         Assert.All(Mc.players, p => Assert.Equal(4, p.hand.Distinct().Count()));
         Assert.Equal(1, Assert.Single(Object.FindObjectsOfType<AIController>()).teamId);
-        run.Do("wait 250");
-        Assert.True(Mc.players[1].GetCardUsage().Values.Sum() > 0);
-        Assert.NotEqual(GameResult.None, Mc.GetResult());
-        Assert.Contains(Text("Canvas/GameOverPanel(Clone)/ResultText"), new[] { "Defeat!", "Draw!" });
+        var mine = Mc.defaultBuildings.Select(b => b.GetComponent<CrownBuilding>()).Where(c => c.team == 0).ToArray();
+        run.Do("wait 150");
+        // The AI's cards bring the idle seat's towers and headquarters down before overtime.
+        Assert.Equal(GameResult.Player1Won, Mc.GetResult());
+        Assert.False(Mc.IsOvertime);
+        Assert.All(mine, c => Assert.Equal((false, 1), (c.alive, c.capturedBy)));
+        Assert.Equal("Defeat!", Text("Canvas/GameOverPanel(Clone)/ResultText"));
         Assert.DoesNotContain("saveMatch", Events(run));
         run.Do("call Canvas/GameOverPanel(Clone) GameOverPanel.OnContinue");
         Assert.Equal("menu", Scene);
         Assert.True(Context.ui);
         Assert.Equal(0, Context.Player.skulls);
-    }
-
-    [Fact]
-    public void J11_TheAIsCardsBringAnIdleSeatsTowersAndHeadquartersDownBeforeOvertime()
-    {
-        using var run = new GameRun();
-        run.Do("call Canvas UI.OnTraining");
-        var mine = Mc.defaultBuildings.Select(b => b.GetComponent<CrownBuilding>()).Where(c => c.team == 0).ToArray();
-        run.Do("wait 150");
-        Assert.Equal(GameResult.Player1Won, Mc.GetResult());
-        Assert.False(Mc.IsOvertime);
-        Assert.All(mine, c => Assert.Equal((false, 1), (c.alive, c.capturedBy)));
-        Assert.Equal("Defeat!", Text("Canvas/GameOverPanel(Clone)/ResultText"));
     }
 
     [Fact]

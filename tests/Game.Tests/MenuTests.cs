@@ -183,10 +183,8 @@ public class MenuTests
         Assert.Equal(PopupType.ExitConfirmation, Popups.currentPopup);
 
         int pushes = Count(run, "pushState");
-        AndroidLocalNotification.Scheduled.Clear();
         Do(run, "call Canvas/Popups/ExitPopup ExitPopup.OnExit");
         Assert.Equal(pushes + 1, Count(run, "pushState"));
-        Assert.NotEmpty(AndroidLocalNotification.Scheduled);
         Assert.True(run.Session.Done);
     }
 

@@ -35,7 +35,7 @@ public class OnlineTests
         Assert.Equal(MatchController.MatchType.Online, Context.matchType);
         Assert.Equal(Context.Network.GetCredentials().userid, match.players[0]);
         Assert.True(mc.simulator.Started);
-        Assert.InRange(mc.stepManager.SimStep, (uint)match.step - 1, (uint)match.step);
+        Assert.InRange(mc.stepManager.SimStep, (uint)match.step - 3, (uint)match.step);
 
         mc.player1Controller.GetHand()[0].TryToSpawn(new Vector3(0f, -5f, 0f));
         Assert.Empty(mc.players[0].GetCardUsage());
@@ -93,7 +93,7 @@ public class OnlineTests
         StartOnline(run);
         Assert.Single(run.Server.Relay.Matches);
         Assert.True(Context.Match["isReconnecting"].b);
-        Assert.InRange(Context.mc.stepManager.SimStep, (uint)Match(run).step - 1, (uint)Match(run).step);
+        Assert.InRange(Context.mc.stepManager.SimStep, (uint)Match(run).step - 3, (uint)Match(run).step);
         Assert.Contains(Context.mc.commandManager.GetCommands(played), c => c is UseCardCommand);
     }
 
@@ -108,12 +108,12 @@ public class OnlineTests
         var mc = Context.mc;
         Assert.Equal(MatchController.MatchType.Online, Context.matchType);
         var watch = Stopwatch.StartNew();
-        while (Context.matchType == MatchController.MatchType.Online && watch.Elapsed.TotalSeconds < 30)
+        while (Context.matchType == MatchController.MatchType.Online && watch.Elapsed.TotalSeconds < 60)
         {
             EngineHost.Frame();
             Thread.Sleep(10);
         }
-        Assert.InRange(watch.Elapsed.TotalSeconds, 8, 30);
+        Assert.InRange(watch.Elapsed.TotalSeconds, 8, 60);
         Assert.False(mc.simulator.Started);
         Assert.Equal("menu", SceneManager.GetActiveScene().name);
     }

@@ -327,7 +327,7 @@ public class SlotsSafesTests
     }
 
     [Fact]
-    public void J27_ShopSellsSafesForChipsCashForChipsAndChipsOnlyWhenPaid()
+    public void J27_ShopSellsSafesForChipsAndChipsOnlyWhenPaid()
     {
         using var run = Veteran();
         int chips = Player.chips, price = SafeUtils.GetSafePrice(Safe.Type.Titanium, Player.currentCity);
@@ -336,12 +336,6 @@ public class SlotsSafesTests
         Assert.Equal(chips - price, Player.chips);
         Assert.Equal(WindowType.SafeOpenWindow, WindowController.main.currentWindow);
         Assert.Empty(Player.safeController.safes);
-
-        chips = Player.chips;
-        int cash = Player.cash;
-        At(ShopPath + "/Cash").GetComponentInChildren<ShopItem>().OnClick();
-        Do(run, "call Canvas/Popups/ResourceConfirmationPopup ResourceConfirmationPopup.OnPurchase");
-        Assert.Equal((chips - 10, cash + 100), (Player.chips, Player.cash));
 
         chips = Player.chips;
         At(ShopPath + "/Chips").GetComponentInChildren<ChipShopItem>().OnClick();

@@ -24,7 +24,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
-        public T[] GetComponentsInParent<T>() { return go.GetComponentsInParent<T>(); }
         public bool CompareTag(string tag) { return go.CompareTag(tag); }
     }
 

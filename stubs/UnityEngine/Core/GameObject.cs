@@ -103,16 +103,6 @@ namespace UnityEngine
             for (int i = 0; i < r.Length; i++) r[i] = (T)(object)l[i];
             return r;
         }
-        public T[] GetComponentsInParent<T>()
-        {
-            var l = new List<T>();
-            for (var t = tr; (object)t != null; t = (RectTransform)t.parentTr)
-            {
-                if (!t.go.activeH) continue;
-                foreach (var c in t.go.components) if (!c.destroyed && c is T) l.Add((T)(object)c);
-            }
-            return l.ToArray();
-        }
 
         internal bool Collect(Type type, bool includeInactive, bool firstOnly, List<Component> into)
         {

@@ -82,13 +82,6 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Load(sceneName, mode); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            Load(sceneName, mode);
-            var op = new AsyncOperation();
-            pendingOps.Add(op);
-            return op;
-        }
 
         static void Load(string name, LoadSceneMode mode)
         {

@@ -47,7 +47,6 @@ namespace UnityEngine
         public void Rotate(Vector3 eulers) { localRot = localRot * Quaternion.Euler(eulers); }
 
         public Transform parent { get { return parentTr; } set { SetParent(value, true); } }
-        public Transform root { get { var t = this; while ((object)t.parentTr != null) t = t.parentTr; return t; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
 
@@ -110,7 +109,7 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
+        public enum Edge { Right = 1, Top = 2, Bottom = 3 }
 
         public Vector2 sizeDelta = new Vector2(100f, 100f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);

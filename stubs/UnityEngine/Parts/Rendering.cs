@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         static readonly byte[] blankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
         public Texture2D() { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public byte[] EncodeToPNG() { return (byte[])blankPng.Clone(); }
     }
 
@@ -51,9 +50,7 @@ namespace UnityEngine
     {
         Material m_Material;
         readonly Dictionary<string, object> block = new Dictionary<string, object>();
-        public bool enabled { get; set; } = true;
         public Material material { get { if (m_Material == null) m_Material = new Material(); return m_Material; } set { m_Material = value; } }
-        public Material sharedMaterial { get { return material; } set { m_Material = value; } }
         public void GetPropertyBlock(MaterialPropertyBlock properties) { properties.values.Clear(); foreach (var kv in block) properties.values[kv.Key] = kv.Value; }
         public void SetPropertyBlock(MaterialPropertyBlock properties) { block.Clear(); foreach (var kv in properties.values) block[kv.Key] = kv.Value; }
     }
@@ -64,8 +61,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public class Camera : Behaviour
@@ -103,7 +98,6 @@ namespace UnityEngine
         Color m_Color = Color.white;
         public void SetColor(Color color) { m_Color = color; }
         public void SetAlpha(float alpha) { m_Color.a = alpha; }
-        public float GetAlpha() { return m_Color.a; }
     }
 
     public sealed class CanvasGroup : Behaviour

@@ -9,7 +9,6 @@ namespace UnityEngine
         public WWW(string url) { this.url = url; }
         public string url { get; private set; }
         public string error { get { return "no network in the stand-in"; } }
-        public bool isDone { get { return true; } }
         public Texture2D texture { get { return new Texture2D(); } }
         public AudioClip GetAudioClip(bool threeD, bool stream) { return new AudioClip(); }
         public void Dispose() { }
