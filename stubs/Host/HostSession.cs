@@ -18,6 +18,8 @@ public class HostSession
     public const float MinSettle = 1f, MaxSettle = 10f;
     public GameServer Server { get; private set; }
     public bool Done { get; private set; }
+    // Random's seed at each start (a test's own); none: a different one at each start.
+    public int? Seed;
 
     // A given server keeps its users: another device of the same server.
     public string Start(string dataDir, bool debugBuild, GameServer server = null)
@@ -27,7 +29,7 @@ public class HostSession
         var output = new StringBuilder();
         Guard(output, () =>
         {
-            EngineHost.Reset(dataDir, debugBuild);
+            EngineHost.Reset(dataDir, debugBuild, Seed);
             Done = false;
             string configFile = Path.Combine(AppContext.BaseDirectory, "config.json");
             Server = server ?? new GameServer(File.Exists(configFile) ? File.ReadAllText(configFile) : "{\"custom\":{}}", dataDir);

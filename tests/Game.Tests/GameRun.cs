@@ -14,8 +14,9 @@ public sealed class GameRun : IDisposable
     public readonly HostSession Session = new HostSession();
     public readonly string StartOutput;
 
-    public GameRun(string dataDir = null)
+    public GameRun(string dataDir = null, int seed = 0)
     {
+        Session.Seed = seed;
         if (dataDir != null) DataDir = dataDir;
         StartOutput = Session.Start(DataDir, false);
     }

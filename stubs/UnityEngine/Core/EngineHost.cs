@@ -29,7 +29,8 @@ namespace UnityEngine
         static int deadObjects, deadComps;
         static bool inEndOfFrame;
 
-        public static void Reset(string dataDir, bool debugBuild)
+        // seed: Random's seed; none seeds from the clock, differently at each start, as the engine does.
+        public static void Reset(string dataDir, bool debugBuild, int? seed = null)
         {
             foreach (var g in objects) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             objects.Clear(); comps.Clear(); routines.Clear(); invokes.Clear(); destroyQueue.Clear();
@@ -42,7 +43,7 @@ namespace UnityEngine
             Resources.ResetCache();
             PlayerPrefs.Load();
             SystemInfo.ResetId();
-            Random.InitState(0);
+            Random.InitState(seed ?? Environment.TickCount);
             Screen.ResetScreen();
         }
 
