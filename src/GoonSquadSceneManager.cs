@@ -145,7 +145,7 @@ public class GoonSquadSceneManager
         Make(battle, "SafeProgressPanel");
         Make(battle, "SkullSafeBottom");
         Make(battle, "SkullSafe", typeof(SafeSkull));
-        Hidden(Make(battle, "TapJoySpeedUpButton", typeof(Button)));
+        Hidden(Make(battle, "TapJoySpeedUpButton", typeof(Button))).GetComponent<Button>().onClick.AddPersistentListener(canvas.GetComponent<UI>().OnSpeedupSafeButton);
 
         GameObject slots = Make(pages, "SlotsBG/Slots");
         // Five reels, each showing five symbols from top to bottom.
@@ -185,6 +185,7 @@ public class GoonSquadSceneManager
         GodfatherUI godfatherUI = Make(godfather, "", typeof(GodfatherUI)).GetComponent<GodfatherUI>();
         godfatherUI.chat = godfather.transform.Find("Chat").GetComponent<ChatController>();
         godfatherUI.sendCardsController = godfather.transform.Find("SendCardsPanel").GetComponent<SendCardsController>();
+        Make(godfather, "DoubleRewardsPanel/TapJoyDoubleGoonsReward", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(godfatherUI.OnDoubleGoonRewardsButton);
 
         Make(mainMenu, "HudTop/CashPanel/CashText", typeof(Text), typeof(TextIncrementer));
         Make(mainMenu, "HudTop/ChipsPanel/ChipsText", typeof(Text), typeof(TextIncrementer));
@@ -225,6 +226,7 @@ public class GoonSquadSceneManager
             Make(popup, "", made.Value);
         }
         MakeMenuPopups(popupRoot);
+        MakeGameOverPanel();
         popupRoot.AddComponent<PopupController>();
 
         GameObject windows = Make(canvas, "Windows");
@@ -291,9 +293,25 @@ public class GoonSquadSceneManager
         popupRoot.GetComponentInChildren<LeaderboardsPopup>(true).leaderboardElement = row;
         popupRoot.GetComponentInChildren<SquadLeaderboardPopup>(true).leaderboardElement = squadRow;
         popupRoot.GetComponentInChildren<GoonLeaderboardPopup>(true).leadearboardElement = squadRow;
+        // The free green chips popup: the video that doubles them, and the button that takes them.
+        FreeGreenChips freeGreenChips = popupRoot.GetComponentInChildren<FreeGreenChips>(true);
+        Make(freeGreenChips.gameObject, "Double", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(freeGreenChips.OnDoubleButton);
+        Make(freeGreenChips.gameObject, "ClaimButton", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(freeGreenChips.Close);
         // The name field hands the edited text to NameChange.
         NameChange nameChange = popupRoot.GetComponentInChildren<NameChange>(true);
         Make(nameChange.gameObject, "InputField", typeof(InputField)).GetComponent<InputField>().onEndEdit.AddPersistentListener(nameChange.SetName);
+    }
+
+    // The game-over panel's prefab (shown in a battle, and in the menu for a match that ended while away): the
+    // video that doubles a won match's cash. The prefab is loaded once a start, so it is wired once.
+    private static void MakeGameOverPanel()
+    {
+        GameObject prefab = GSResources.Load<GameObject>("Prefabs/UI/Battle/GameOverPanel");
+        GameObject doubleReward = Make(prefab, "DoubleRewardButton");
+        if (doubleReward.GetComponents(typeof(Button)).Length == 0)
+        {
+            doubleReward.AddComponent<Button>().onClick.AddPersistentListener(prefab.GetComponent<GameOverPanel>().OnDoubleReward);
+        }
     }
 
     // Music per track and a sound per clip, from Resources "Audio/Music/<track>", "Audio/Sounds/<clip>".
@@ -384,6 +402,7 @@ public class GoonSquadSceneManager
         Make(canvas, "DebugMessage", typeof(Text)).tag = "DebugMessage";
 
         GameObject matchObject = Root("MatchController", typeof(SimStepManager), typeof(MatchController));
+        MakeGameOverPanel();
 
         canvas.transform.Find("SkullController").GetComponent<CoopSkullsController>().enabled = false;
         cameraObject.GetComponent<CameraShake>().shakeSettings = new[]

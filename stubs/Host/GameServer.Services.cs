@@ -1,8 +1,10 @@
-// Stand-in for the game server's services part: the video-ads currency a user has earned and not yet consumed
-// (the video service itself is a stand-in that never shows a video: a test or CreditTapjoyCurrency credits it),
-// and the push tokens devices register.
+// Stand-in for the game server's services part: the video-ads currency a user has earned and not yet consumed (the ad
+// service's callback credits what the config's "tapjoy_currency" gives for a watched video's placement), and the push
+// tokens devices register.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
 using SocketIO;
 
 namespace Host;
@@ -23,7 +25,14 @@ public partial class GameServer
         return held;
     }
 
-    public void CreditTapjoyCurrency(string userid, string currency, int amount) => TapjoyCurrencyOf(Users[userid])[currency] += amount;
+    // The ad service's callback for a video watched to its end, with the user id the client set (its userid or code).
+    public void TapjoyVideoWatched(string tapjoyUserId, string placement)
+    {
+        var user = Users.Values.FirstOrDefault(u => u.userid == tapjoyUserId || u.code == tapjoyUserId);
+        var earned = JsonNode.Parse(configText)["tapjoy_currency"]?[placement]?.AsObject();
+        if (user == null || earned == null) return;
+        foreach (var (currency, amount) in earned) TapjoyCurrencyOf(user)[currency] += (int)amount;
+    }
 
     public int TapjoyCurrencyHeld(string userid, string currency) => TapjoyCurrencyOf(Users[userid])[currency];
 

@@ -34,6 +34,7 @@ public class HostSession
             string configFile = Path.Combine(AppContext.BaseDirectory, "config.json");
             Server = server ?? new GameServer(File.Exists(configFile) ? File.ReadAllText(configFile) : "{\"custom\":{}}", dataDir);
             SocketIOComponent.server = Server;
+            TapjoyUnity.Tapjoy.currencyCallback = Server.TapjoyVideoWatched;
             var go = new GameObject("Startup");
             var startup = Type.GetType("Startup, Game");
             if (startup == null || !typeof(Component).IsAssignableFrom(startup))

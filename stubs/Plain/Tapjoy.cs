@@ -1,19 +1,58 @@
-// Stand-in for the Tapjoy SDK (TapjoyUnity, TapjoyUnity.Internal): the video-ads service is a plain stand-in; it never connects and has no content.
+// Stand-in for the Tapjoy SDK (TapjoyUnity, TapjoyUnity.Internal): the video-ads service is a plain stand-in. It connects on
+// the frame after the game starts listening, takes any user id that is not empty, has content for every placement it is
+// asked for, and plays a blank video over VideoSeconds of game time. The ad service's own server is told of each video
+// watched to its end (currencyCallback: the user id set, the placement's name), as its server-to-server callback would.
 using System;
+using UnityEngine;
 
 namespace TapjoyUnity
 {
     public static class Tapjoy
     {
-        public static event Action OnConnectSuccess;
+        static Action onConnectSuccess;
+        static bool connecting;
+        internal static string userId;
+        // The game server's currency callback, which the ad service's server calls for a watched video.
+        public static Action<string, string> currencyCallback;
+
+        // The game listening is the SDK's start: it connects on the next frame.
+        public static event Action OnConnectSuccess
+        {
+            add { onConnectSuccess += value; connecting = true; userId = null; TJPlacement.Start(); }
+            remove { onConnectSuccess -= value; }
+        }
         public static event Action OnConnectFailure;
         public static event Action OnSetUserIDSuccess;
         public static event Action<string> OnSetUserIDFailure;
 
+        internal static void Frame()
+        {
+            if (connecting)
+            {
+                connecting = false;
+                Raise(onConnectSuccess, h => h());
+            }
+        }
 
         public static void SetUserID(string userId)
         {
-            if (OnSetUserIDFailure != null) OnSetUserIDFailure("not connected");
+            if (string.IsNullOrEmpty(userId))
+            {
+                Raise(OnSetUserIDFailure, h => h("no user id"));
+                return;
+            }
+            Tapjoy.userId = userId;
+            Raise(OnSetUserIDSuccess, h => h());
+        }
+
+        // Listeners on destroyed objects (of a start before the engine's reset) hear nothing.
+        internal static void Raise<T>(T handlers, Action<T> call) where T : Delegate
+        {
+            if (handlers == null) return;
+            foreach (Delegate h in handlers.GetInvocationList())
+            {
+                if (!(h.Target is UnityEngine.Object listener) || listener) call((T)h);
+            }
         }
     }
 
@@ -24,6 +63,10 @@ namespace TapjoyUnity
 
     public class TJPlacement
     {
+        public const float VideoSeconds = 3f;
+        static TJPlacement playing;
+        static float played;
+
         public static event Action<TJPlacement> OnRequestSuccess;
         public static event Action<TJPlacement, string> OnRequestFailure;
         public static event Action<TJPlacement> OnContentReady;
@@ -36,20 +79,53 @@ namespace TapjoyUnity
         public static event Action<TJPlacement> OnVideoComplete;
 
         public string name { get; private set; }
+        bool ready;
 
         public static TJPlacement CreatePlacement(string placementName)
         {
             return new TJPlacement { name = placementName };
         }
 
-        public void RequestContent()
+        internal static void Start()
         {
-            if (OnRequestFailure != null) OnRequestFailure(this, "no ad network in the stand-in");
+            playing = null;
+            EngineHost.OnTweens -= Frame;
+            EngineHost.OnTweens += Frame;
         }
 
-        public bool IsContentReady() { return false; }
-        public bool IsContentAvailable() { return false; }
-        public void ShowContent() { }
+        static void Frame(float deltaTime)
+        {
+            Tapjoy.Frame();
+            if (playing == null || (played += deltaTime) < VideoSeconds) return;
+            TJPlacement watched = playing;
+            playing = null;
+            Debug.Log("Tapjoy: video of " + watched.name + " watched");
+            if (Tapjoy.currencyCallback != null) Tapjoy.currencyCallback(Tapjoy.userId, watched.name);
+            Tapjoy.Raise(OnVideoComplete, h => h(watched));
+            Tapjoy.Raise(OnContentDismiss, h => h(watched));
+        }
+
+        public void RequestContent()
+        {
+            ready = true;
+            Tapjoy.Raise(OnRequestSuccess, h => h(this));
+            Tapjoy.Raise(OnContentReady, h => h(this));
+        }
+
+        public bool IsContentReady() { return ready; }
+        public bool IsContentAvailable() { return ready; }
+
+        // One video at a time; a shown content is used up until requested again.
+        public void ShowContent()
+        {
+            if (!ready || playing != null) return;
+            ready = false;
+            playing = this;
+            played = 0f;
+            Debug.Log("Tapjoy: video of " + name + " playing");
+            Tapjoy.Raise(OnContentShow, h => h(this));
+            Tapjoy.Raise(OnVideoStart, h => h(this));
+        }
     }
 }
 

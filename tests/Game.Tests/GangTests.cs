@@ -257,9 +257,11 @@ public class GangTests
         using var two = new Two().Join();
         int cut = OpenSafeWithCut(two);
         two.AsBob();
-        // What the double-goon-rewards video grants when dismissed (TapjoyManager.HandlePlacementContentDismiss).
-        Player.gf.GrantDoubleGoonReward();
+        // The menu's entry video first, then the one that doubles.
+        two.Do("wait 4");
         two.Do(ToGangPage);
+        two.Do("click " + G + "/DoubleRewardsPanel/TapJoyDoubleGoonsReward");
+        two.Do("wait 4");
         Assert.StartsWith("3:59:", TextAt(G + "/DoubleRewardsPanel/RemainingTime"));
         int cash = Player.cash;
         two.Do("call Canvas/Popups/UnclaimedCashTaxPopup UnclaimedCashTaxPopup.OnClick");

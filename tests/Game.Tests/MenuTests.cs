@@ -307,6 +307,8 @@ public class MenuTests
     public void J10_MusicPerSceneAndSettingsKept()
     {
         using var run = Veteran();
+        // The menu's entry video mutes the music while it plays.
+        Do(run, "wait 4");
         var music = AudioManager.Instance.GetComponents<AudioSource>()[1];
         Assert.Equal(("MainMenu", true, false), (music.clip.name, music.isPlaying, music.mute));
         AudioManager.Instance.PlaySound(AudioManager.SoundClip.Stats);

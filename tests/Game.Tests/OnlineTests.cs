@@ -147,4 +147,17 @@ public class OnlineTests
         Assert.Equal(skulls + 3, Context.Player.skulls);
         Assert.Equal("", Context.Player.activeMatchId);
     }
+
+    [Fact]
+    public void WonMatchsCashDoublesOnceAfterTheVideo()
+    {
+        using var run = StartOnline();
+        Context.mc.DebugWinGame();
+        run.Do("wait 5");
+        int cash = Context.Player.cash, won = Context.Player.cashGotLastMatch;
+        run.Do("click Canvas/GameOverPanel(Clone)/DoubleRewardButton");
+        run.Do("wait 4");
+        Assert.Equal((cash + won, 2 * won), (Context.Player.cash, Context.Player.cashGotLastMatch));
+        Assert.DoesNotContain("DoubleRewardButton", run.Do("tree Canvas/GameOverPanel(Clone)"));
+    }
 }

@@ -207,15 +207,23 @@ public class SlotsSafesTests
     public void J23_FreeGreenChipsOncePerIntervalDoubledAfterAVideo()
     {
         using var run = Veteran();
-        const string Tracker = "call Canvas/MainMenu/ScrollView/Content/SlotsBG FreeGreenChipsTracker.";
+        const string Popup = "Canvas/Popups/FreeGreenChipsPopup";
         int green = Player.greenChips;
-        Do(run, Tracker + "TakeFreeGreenChips false");
-        Do(run, Tracker + "TakeFreeGreenChips true");
-        Assert.Equal(green + 100, Player.greenChips);
+        // The menu's entry video first, then the one that doubles.
+        Do(run, "wait 4");
+        Do(run, "click " + Popup + "/Double");
+        Do(run, "wait 4");
+        Assert.Equal("200", TextAt(Popup + "/Amount"));
+        Assert.Null(At(Popup + "/Double"));
+        Do(run, "click " + Popup + "/ClaimButton");
+        Assert.Equal(green + 200, Player.greenChips);
         Assert.Equal(Player.lastFreeGreenChipsCollection, (int)run.Server.Users.Values.Single().state["lastFreeGreenChipsCollection"]);
+        Do(run, "call Canvas/MainMenu/ScrollView/Content/SlotsBG FreeGreenChipsTracker.TakeFreeGreenChips false");
+        Assert.Equal(green + 200, Player.greenChips);
         int next = At("Canvas/MainMenu/ScrollView/Content/SlotsBG").GetComponent<FreeGreenChipsTracker>().GetTimeUntilNextFreeGreenChips();
         Context.SetServerTime(Context.Time + next);
-        Do(run, Tracker + "TakeFreeGreenChips true");
+        Do(run, "wait 1");
+        Do(run, "click " + Popup + "/ClaimButton");
         Assert.Equal(green + 300, Player.greenChips);
     }
 
@@ -295,6 +303,20 @@ public class SlotsSafesTests
         Do(run, "wait 1");
         Assert.Equal(Safe.Status.Unlocked, first.status);
         Assert.Equal("Open", TextAt(SafesPath + "/Open"));
+    }
+
+    [Fact]
+    public void SpeedUpVideoTakesTheConfiguredTimeOffTheUnlockingSafe()
+    {
+        using var run = Veteran();
+        var safe = Player.safeController.ReceiveRandomSafe(1);
+        // The menu's entry video first.
+        Do(run, "wait 4");
+        Do(run, "call " + SafesPath + " SafeItem.OnClick");
+        int start = safe.startTime;
+        Do(run, "click " + BattlePath + "/TapJoySpeedUpButton");
+        Do(run, "wait 4");
+        Assert.Equal(start - Context.Config.GetCustomInt("tapjoy_safe_speedup_amount"), safe.startTime);
     }
 
     [Fact]

@@ -182,27 +182,34 @@ public class TutorialServicesTests
     }
 
     [Fact]
-    public void J40_VideoCurrencyHeldByTheServerIsCreditedWithAPopup()
+    public void J40_CurrencyPlacementsVideoIsCreditedByTheServerWithAPopup()
     {
         using var run = new GameRun();
+        Ftue.currentPart = Part.Finished;
         string id = run.Server.Users.Keys.Single();
-        run.Server.CreditTapjoyCurrency(id, "cash", 30);
-        run.Server.CreditTapjoyCurrency(id, "bluechips", 5);
-        int cash = Player.cash, green = Player.greenChips, asked = run.Server.Received.Count(r => r.ev == "getTapjoyCurrency");
-        var menu = Context.ui.GetMenuButtons();
-        menu.ChangePage(3);
-        menu.ChangePage(2);
-        run.Session.Settle();
+        int chips = Player.chips;
+        run.Do("call Canvas/HudBottomLayout MenuButtons.ChangePage 0");
+        run.Do("wait 5");
+        Assert.Equal(chips + 20, Player.chips);
+        Assert.Equal(0, run.Server.TapjoyCurrencyHeld(id, "chips"));
+        Assert.Equal(PopupType.TapjoyCurrencyReward, PopupController.main.currentPopup);
+        Assert.Equal("20", Named("AmountText").GetComponent<Text>().text);
+        Assert.Equal(chips + 20, (int)run.Server.Users[id].state["chips"]);
+    }
+
+    [Fact]
+    public void BattlePageAsksForVideoCurrencyAtMostOnceAMinute()
+    {
+        using var run = new GameRun();
+        const string ToPage = "call Canvas/HudBottomLayout MenuButtons.ChangePage ";
+        int asked = run.Server.Received.Count(r => r.ev == "getTapjoyCurrency");
+        run.Do(ToPage + 3);
+        run.Do(ToPage + 2);
         Assert.Equal(asked, run.Server.Received.Count(r => r.ev == "getTapjoyCurrency"));
         run.Do("wait 61");
-        menu.ChangePage(3);
-        menu.ChangePage(2);
-        run.Session.Settle();
-        Assert.Equal((cash + 30, green + 5), (Player.cash, Player.greenChips));
-        Assert.Equal((0, 0), (run.Server.TapjoyCurrencyHeld(id, "cash"), run.Server.TapjoyCurrencyHeld(id, "bluechips")));
-        Assert.Equal(PopupType.TapjoyCurrencyReward, PopupController.main.currentPopup);
-        Assert.Equal("5", Named("AmountText").GetComponent<Text>().text);
-        Assert.Equal(cash + 30, (int)run.Server.Users[id].state["cash"]);
+        run.Do(ToPage + 3);
+        run.Do(ToPage + 2);
+        Assert.Equal(asked + 1, run.Server.Received.Count(r => r.ev == "getTapjoyCurrency"));
     }
 
     [Fact]

@@ -652,6 +652,8 @@ namespace UnityEngine
             object m;
             if (map.TryGetValue(v, out m)) return m;
             if (v is Delegate) return null;
+            if (v is Events.UnityEventBase)
+                return map[v] = ((Events.UnityEventBase)v).Copy(d => d.Target != null && map.TryGetValue(d.Target, out m) ? Delegate.CreateDelegate(d.GetType(), m, d.Method) : d);
             if (v is Object || depth > 8) return v;
             var t = v.GetType();
             if (t.IsArray)

@@ -14,9 +14,19 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        internal readonly List<Delegate> calls = new List<Delegate>();
-        internal readonly List<Delegate> persistent = new List<Delegate>();
-        readonly Dictionary<int, UnityEventCallState> persistentStates = new Dictionary<int, UnityEventCallState>();
+        internal List<Delegate> calls = new List<Delegate>();
+        internal List<Delegate> persistent = new List<Delegate>();
+        Dictionary<int, UnityEventCallState> persistentStates = new Dictionary<int, UnityEventCallState>();
+
+        // Instantiate's copy: persistent listeners go with it (rebind: onto the copied objects), runtime ones do not.
+        internal UnityEventBase Copy(Converter<Delegate, Delegate> rebind)
+        {
+            var copy = (UnityEventBase)MemberwiseClone();
+            copy.calls = new List<Delegate>();
+            copy.persistent = persistent.ConvertAll(rebind);
+            copy.persistentStates = new Dictionary<int, UnityEventCallState>(persistentStates);
+            return copy;
+        }
 
         public void SetPersistentListenerState(int index, UnityEventCallState state) { persistentStates[index] = state; }
         public void RemoveAllListeners() { calls.Clear(); }
