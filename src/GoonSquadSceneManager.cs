@@ -112,6 +112,7 @@ public class GoonSquadSceneManager
         GameObject mainMenu = Make(canvas, "MainMenu", typeof(CanvasGroup));
         GameObject scroll = Make(mainMenu, "ScrollView", typeof(ScrollRectEx), typeof(ScrollSnap), typeof(MenuHider));
         GameObject pages = Make(scroll, "Content");
+        scroll.GetComponent<ScrollRectEx>().content = (RectTransform)pages.transform;
         Make(pages, "ShopBG", typeof(CanvasGroup), typeof(MenuContent));
         Make(pages, "CrewBG", typeof(CanvasGroup), typeof(MenuContent));
         Make(pages, "BattleBG", typeof(CanvasGroup), typeof(MenuBattleContent));
@@ -232,6 +233,7 @@ public class GoonSquadSceneManager
         Hidden(Make(windows, "LevelInfoWindow", typeof(ExPanel), typeof(ArenaListController)));
         Hidden(Make(windows, "SafeOpeningWindow", typeof(ExPanel), typeof(SafeLootPopup)));
         windows.AddComponent<WindowController>();
+        MakeSafesAndShops(canvas);
 
         Hidden(Make(canvas, "Spinner", typeof(SpinnerAutoDisable)));
         GameObject searching = Hidden(Make(canvas, "SearchingForOpponent", typeof(SearchingOpponents)));
@@ -294,6 +296,62 @@ public class GoonSquadSceneManager
         // The name field hands the edited text to NameChange.
         NameChange nameChange = popupRoot.GetComponentInChildren<NameChange>(true);
         Make(nameChange.gameObject, "InputField", typeof(InputField)).GetComponent<InputField>().onEndEdit.AddPersistentListener(nameChange.SetName);
+    }
+
+    // The taps on safes and shops as the menu scene and its prefabs wire them: the safe slots, the skull safe, the shops'
+    // items, the safe and in-app purchase popups, the loot window; and the loot window's and its cards' clips' events.
+    private static void MakeSafesAndShops(GameObject canvas)
+    {
+        GameObject skull = canvas.transform.Find("MainMenu/ScrollView/Content/BattleBG/Battle/SkullSafe").gameObject;
+        Tap(skull, skull.GetComponent<SafeSkull>().OnClick);
+        GameObject safe = GSResources.Load<GameObject>("Prefabs/UI/SafeItem");
+        Tap(safe, safe.GetComponent<SafeItem>().OnClick);
+        var items = new Dictionary<string, Type> { { "ShopSafeItem", typeof(SafeShopItem) }, { "ShopCashItem", typeof(ShopItem) } };
+        // A chip pack's prefab for each place of the chip shop's two rows of three.
+        for (int i = 1; i <= 6; i++)
+        {
+            items.Add("ShopChip/ShopChipItem" + i, typeof(ChipShopItem));
+        }
+        foreach (KeyValuePair<string, Type> item in items)
+        {
+            GameObject prefab = GSResources.Load<GameObject>("Prefabs/UI/Shop/" + item.Key);
+            Tap(prefab, ((ShopItem)prefab.GetComponent(item.Value)).OnClick);
+        }
+
+        SafePopup safePopup = canvas.GetComponentInChildren<SafePopup>(true);
+        Tap(Make(safePopup.gameObject, "OpenNowButton"), safePopup.ClickOpen);
+        Tap(Make(safePopup.gameObject, "CloseButton"), safePopup.GetComponent<Popup>().Pop);
+        IAPConfirmationPopup iap = canvas.GetComponentInChildren<IAPConfirmationPopup>(true);
+        Make(iap.gameObject, "BuyButton/PrimaryText", typeof(Text));
+        Tap(Make(iap.gameObject, "BuyButton"), iap.OnPurchase);
+        Tap(Make(iap.gameObject, "CloseButton"), iap.GetComponent<Popup>().Pop);
+
+        // The loot window: a tap anywhere; its safe lands, then opens (the "Open" bool) and deals the cards. A card (off
+        // until dealt) shows a crew card or an item, reveals itself when its "Type" is set, and goes to the revealed row
+        // on "Dismiss".
+        SafeLootPopup loot = canvas.GetComponentInChildren<SafeLootPopup>(true);
+        Tap(loot.gameObject, loot.OnDismiss);
+        Animator door = loot.GetComponent<Animator>();
+        door.AddEvent("", 0.5f, "PlaySafeHitGroundSound");
+        door.AddEvent("Open", 0.1f, "PlaySafeDoorOpenSound");
+        door.AddEvent("Open", 0.4f, "StartAnimatingCards");
+        loot.cardPrefab = GSResources.Load<GameObject>("Prefabs/UI/SafeOpening/SafeOpeningCard");
+        loot.cardPrefab.SetActive(false);
+        GameObject card = loot.cardPrefab.transform.Find("Card").gameObject;
+        card.GetComponent<SafeOpeningCard>();
+        card.transform.Find("UnlockedCrewCard").GetComponent<CardInfo>();
+        GSResources.Load<GameObject>("Prefabs/UI/SafeOpening/RevealedCard").transform.Find("QuantityText").GetComponent<Text>();
+        Animator cardAnimator = card.GetComponent<Animator>();
+        cardAnimator.AddEvent("Type", 0.1f, "PlaySwooshSound");
+        cardAnimator.AddEvent("Type", 0.2f, "PlayCardFlip");
+        cardAnimator.AddEvent("Type", 0.4f, "ShowProtectionBonus");
+        cardAnimator.AddEvent("Type", 0.5f, "OnRevealedResource");
+        cardAnimator.AddEvent("Dismiss", 0.3f, "OnFinished");
+    }
+
+    private static void Tap(GameObject button, UnityEngine.Events.UnityAction action)
+    {
+        button.GetComponent<Button>().onClick.AddPersistentListener(action);
     }
 
     // Music per track and a sound per clip, from Resources "Audio/Music/<track>", "Audio/Sounds/<clip>".

@@ -110,7 +110,7 @@ public partial class GameServer
             int symbol = window[rows[0]][0], count = 1;
             while (count < 5 && window[rows[count]][count] == symbol) count++;
             if (count >= 3 && symbol >= 0 && symbol < SlotPay.Length)
-                wins.Add(SlotWin(user, golden ? GoldenSlotPay : SlotPay, symbol, count, line + 1, multiplier, "slot5"));
+                wins.Add(SlotWin(user, golden ? GoldenSlotPay : SlotPay, symbol, count, line + 1, multiplier, "slot5", SlotInt(data, "city")));
         }
 
         var reply = new JSONObject();
@@ -139,7 +139,7 @@ public partial class GameServer
         var stops = Enumerable.Range(1, 3).Select(i => SlotStrip("slots_wheel" + i)).Select(s => s[SlotRandom.Next(s.Length)]).ToArray();
         var wins = new JSONObject(JSONObject.Type.ARRAY);
         if (stops.Distinct().Count() == 1 && stops[0] >= 0 && stops[0] < SlotPay.Length)
-            wins.Add(SlotWin(user, SlotPay, stops[0], 5, 1, multiplier, "slot3"));
+            wins.Add(SlotWin(user, SlotPay, stops[0], 5, 1, multiplier, "slot3", SlotInt(data, "city")));
 
         var reply = new JSONObject();
         reply.AddField("won", wins.Count > 0);
@@ -151,11 +151,13 @@ public partial class GameServer
         socket.Deliver("spinRoll3", reply);
     }
 
-    // One won line. The client multiplies every amount by the bet multiplier, so a jackpot is sent divided by it.
-    JSONObject SlotWin(User user, string[][] table, int symbol, int count, int line, int multiplier, string jackpot)
+    // One won line. The client multiplies every amount by the bet multiplier, so a jackpot is sent divided by it. A card
+    // pays at most the best rarity the city gives.
+    JSONObject SlotWin(User user, string[][] table, int symbol, int count, int line, int multiplier, string jackpot, int city)
     {
         string[] pay = table[symbol][count - 3].Split(' ');
         string key = pay[0] == "jackpot" ? "rchips" : pay[0];
+        if (key.StartsWith("card_")) key = "card_" + CardRarities[Math.Min(Array.IndexOf(CardRarities, key.Substring(5)), CityRarity(city))];
         int amount = pay[0] == "jackpot" ? Math.Max(1, Slots.jackpots[jackpot] / multiplier) : int.Parse(pay[1]);
         if (pay[0] == "jackpot") Slots.jackpots[jackpot] = JackpotSeeds[jackpot];
         if (key == "gchips") Slots.goldenChips[user.userid] = GoldenChipsOf(user) + amount * multiplier;
@@ -167,6 +169,15 @@ public partial class GameServer
         win.AddField("won", won);
         return win;
     }
+
+    static readonly string[] CardRarities = { "common", "rare", "epic", "legendary", "unique" };
+
+    // The best card rarity a city gives: the best its safes can hold (the config's drop tables, one a city).
+    int CityRarity(int city) => JsonNode.Parse(configText)["contents_safes"].AsObject()
+        .Select(type => type.Value.AsArray()).Where(cities => cities.Count > 0)
+        .SelectMany(cities => cities[Math.Clamp(city, 0, cities.Count - 1)]["content"]?.AsArray() ?? new JsonArray())
+        .SelectMany(drop => drop["cards"].AsArray()).Where(card => (string)card["max"] != "0")
+        .Max(card => Array.IndexOf(CardRarities, (string)card["rarity"]));
 
     static JSONObject SlotNumbers(IEnumerable<int> numbers)
     {

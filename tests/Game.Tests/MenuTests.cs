@@ -211,12 +211,12 @@ public class MenuTests
         const string pack = "Canvas/MainMenu/ScrollView/Content/ShopBG/Shop/ViewPort/Content/Cash/ShopCashGrid/ShopCashItem(Clone)";
         Player.chips = 15;
         int cash = Player.cash, perChip = Context.Config.GetCustomInt("cash_per_chip");
-        Do(run, "call " + pack + " ShopItem.OnClick");
+        Do(run, "click " + pack);
         Assert.Equal(PopupType.ResourceConfirmation, Popups.currentPopup);
         Assert.Equal("10", TextAt("Canvas/Popups/ResourceConfirmationPopup/PrimaryText"));
         Do(run, "call Canvas/Popups/ResourceConfirmationPopup ResourceConfirmationPopup.OnPurchase");
         Assert.Equal((5, cash + 10 * perChip), (Player.chips, Player.cash));
-        Do(run, "call " + pack + " ShopItem.OnClick");
+        Do(run, "click " + pack);
         Do(run, "call Canvas/Popups/ResourceConfirmationPopup ResourceConfirmationPopup.OnPurchase");
         Assert.Equal((5, cash + 10 * perChip), (Player.chips, Player.cash));
         Assert.Equal(PopupType.Main, Popups.currentPopup);

@@ -16,7 +16,7 @@ public class SlotsSafesTests
     const string SlotsPath = "Canvas/MainMenu/ScrollView/Content/SlotsBG/Slots";
     const string BattlePath = "Canvas/MainMenu/ScrollView/Content/BattleBG/Battle", SafesPath = BattlePath + "/SafePanel/SafeItem(Clone)0";
     const string ShopPath = "Canvas/MainMenu/ScrollView/Content/ShopBG/Shop/ViewPort/Content";
-    const string LootPath = "Canvas/Windows/SafeOpeningWindow";
+    const string LootPath = "Canvas/Windows/SafeOpeningWindow", Chips = ShopPath + "/Chips/TopChipGrid/ShopChipItem1(Clone)";
     const string Machine = "call " + SlotsPath + " Slots5Reels.", Spin = Machine + "OnSpin";
     static GameContext Context => Singleton<GameContext>.Instance;
     static Player Player => Context.Player;
@@ -134,6 +134,25 @@ public class SlotsSafesTests
     }
 
     [Fact]
+    public void CardLinesPayOnlyRaritiesThePlayersCityGives()
+    {
+        using var run = Veteran();
+        var answers = Answers("spinRoll5");
+        run.Server.SlotRandom = new System.Random(84); // the first golden spin has four unique cards in a row
+        run.Server.Slots.goldenChips[run.Server.Users.Keys.Single()] = 100;
+        Context.Network.GetGoldenChips();
+        Do(run, Machine + "SwitchType");
+        Do(run, Machine + "SetMaxBet");
+        Player.lastDoubleSlotsRewardTimestamp = Context.Time;
+        int epics = Held("card_epic");
+        Do(run, Spin);
+        Do(run, "wait 8");
+        Assert.Equal(1, Player.currentCity);
+        Assert.Equal("card_epic", answers.Last()["wins"].list.Single(w => (int)w["symbolid"].n == 6)["won"].keys[0]);
+        Assert.Equal(epics + Won(answers.Last(), "card_epic"), Held("card_epic"));
+    }
+
+    [Fact]
     public void LinesAndBetAreKeptAcrossStarts()
     {
         using var first = Veteran();
@@ -247,38 +266,45 @@ public class SlotsSafesTests
         var safe = Player.safeController.ReceiveRandomSafe(1);
         var item = At(SafesPath).GetComponent<SafeItem>();
         Assert.Same(safe, item.safe);
-        Do(run, "call " + SafesPath + " SafeItem.OnClick");
+        Do(run, "click " + SafesPath);
         Assert.Equal(Safe.Status.Unlocking, safe.status);
         Context.SetServerTime(Context.Time + 60);
         Do(run, "wait 1");
         Assert.Equal(SafeUtils.GetPrettyTime(safe.GetRemainingUnlockTime()), item.safeProgress.transform.FindDeepChild("UnlockTime").GetComponent<Text>().text);
 
         int chips = Player.chips, cost = safe.GetChipsUnlockCost();
-        Do(run, "call " + SafesPath + " SafeItem.OnClick");
+        Do(run, "click " + SafesPath);
         Do(run, "click Canvas/Popups/SafePopup/UnlockButton");
         Assert.Equal((Safe.Status.Unlocked, chips - cost), (safe.status, Player.chips));
 
         int cash = Player.cash, cards = Player.cards.Values.Sum(c => c.count);
-        Do(run, "call " + SafesPath + " SafeItem.OnClick");
+        Do(run, "click " + SafesPath);
         Assert.Empty(Player.safeController.safes);
         Assert.Null(item.safe);
         var gold = SafeUtils.GetMinMaxGoldInSafe(safe.type, safe.city);
         Assert.InRange(Player.cash - cash, gold.Key, gold.Value);
         Assert.True(Player.cards.Values.Sum(c => c.count) > cards);
-        Assert.Equal(WindowType.SafeOpenWindow, WindowController.main.currentWindow);
+        Assert.Contains(TapThroughLoot(run), c => c.GetValue() == Player.cash - cash);
+    }
 
-        var loot = At(LootPath).GetComponent<SafeLootPopup>();
-        Do(run, "call " + LootPath + " SafeLootPopup.OnDismiss");
-        loot.StartAnimatingCards();
-        Do(run, "wait 1");
-        var deck = loot.GetComponentsInChildren<SafeOpeningCard>(true);
-        Assert.Contains(deck, c => c.GetValue() == Player.cash - cash);
-        for (int taps = 0; WindowController.main.currentWindow != WindowType.Main; taps++)
+    // Taps the loot window: the safe opens and deals its cards; a tap reveals the next card, the next puts it in the
+    // revealed row; the tap after the last closes the window. Returns the cards dealt.
+    static SafeOpeningCard[] TapThroughLoot(GameRun run)
+    {
+        Assert.Equal(WindowType.SafeOpenWindow, WindowController.main.currentWindow);
+        Do(run, "click " + LootPath);
+        Assert.Equal("Tap to reveal cards", TextAt(LootPath + "/TapText"));
+        var deck = At(LootPath).GetComponentsInChildren<SafeOpeningCard>();
+        for (int i = 1; i <= deck.Length; i++)
         {
-            Assert.True(taps <= 2 * deck.Length);
-            Do(run, "call " + LootPath + " SafeLootPopup.OnDismiss");
+            Do(run, "click " + LootPath);
+            Do(run, "click " + LootPath);
+            Assert.Equal((i, i), (deck.Count(c => c.IsDismissed()), At(LootPath + "/RevealedCardList").transform.childCount));
         }
-        Assert.All(deck, c => Assert.True(c.IsDismissed()));
+        Assert.Equal("Tap to close", TextAt(LootPath + "/TapText"));
+        Do(run, "click " + LootPath);
+        Assert.Equal(WindowType.Main, WindowController.main.currentWindow);
+        return deck;
     }
 
     [Fact]
@@ -287,21 +313,26 @@ public class SlotsSafesTests
         using var run = Veteran();
         var first = Player.safeController.ReceiveRandomSafe(1);
         var second = Player.safeController.ReceiveRandomSafe(1);
-        Do(run, "call " + SafesPath + " SafeItem.OnClick");
-        Do(run, "call " + BattlePath + "/SafePanel/SafeItem(Clone)1 SafeItem.OnClick");
+        Do(run, "click " + SafesPath);
+        Do(run, "click " + BattlePath + "/SafePanel/SafeItem(Clone)1");
         Assert.Equal((Safe.Status.Unlocking, Safe.Status.Locked), (first.status, second.status));
         Assert.Equal(PopupType.SafePopup, PopupController.main.currentPopup);
+        Do(run, "click Canvas/Popups/SafePopup/CloseButton");
+        Do(run, "click " + SafesPath);
+        Assert.Null(At("Canvas/Popups/SafePopup/OpenNowButton"));
         Context.SetServerTime(Context.Time + first.unlockTime);
         Do(run, "wait 1");
         Assert.Equal(Safe.Status.Unlocked, first.status);
         Assert.Equal("Open", TextAt(SafesPath + "/Open"));
+        Do(run, "click Canvas/Popups/SafePopup/OpenNowButton");
+        Assert.Equal((WindowType.SafeOpenWindow, 1), (WindowController.main.currentWindow, Player.safeController.safes.Count));
     }
 
     [Fact]
     public void J26_SkullsFillTheSkullSafeWhichOpensForChipsThenCoolsDown()
     {
         using var run = Veteran();
-        const string Skull = "call " + BattlePath + "/SkullSafe SafeSkull.OnClick";
+        const string Skull = "click " + BattlePath + "/SkullSafe";
         Player.AddSkulls(4);
         Context.ui.GetComponent<MatchRewardsVisuals>().Launch();
         Do(run, "wait 4");
@@ -331,16 +362,19 @@ public class SlotsSafesTests
     {
         using var run = Veteran();
         int chips = Player.chips, price = SafeUtils.GetSafePrice(Safe.Type.Titanium, Player.currentCity);
-        At(ShopPath + "/Safes").GetComponentInChildren<SafeShopItem>().OnClick();
+        Do(run, "call Canvas/HudBottomLayout MenuButtons.ChangePage 0");
+        Assert.Equal((1f, 0f), (At(ShopPath).GetComponentInParent<MenuContent>().GetComponent<CanvasGroup>().alpha,
+            At(BattlePath).GetComponentInParent<MenuContent>().GetComponent<CanvasGroup>().alpha));
+        Do(run, "click " + ShopPath + "/Safes/ShopSafeGrid/ShopSafeItem(Clone)#0");
         Do(run, "click Canvas/Popups/SafePopup/UnlockButton");
         Assert.Equal(chips - price, Player.chips);
-        Assert.Equal(WindowType.SafeOpenWindow, WindowController.main.currentWindow);
         Assert.Empty(Player.safeController.safes);
+        TapThroughLoot(run);
 
         chips = Player.chips;
-        At(ShopPath + "/Chips").GetComponentInChildren<ChipShopItem>().OnClick();
+        Do(run, "click " + Chips);
         Assert.Equal(PopupType.IAP, PopupController.main.currentPopup);
-        Do(run, "call Canvas/Popups/IAPConfirmationPopup IAPConfirmationPopup.OnPurchase");
+        Do(run, "click Canvas/Popups/IAPConfirmationPopup/BuyButton");
         Assert.Equal(chips, Player.chips);
         Assert.DoesNotContain(run.Server.Received, r => r.ev == "iap");
     }
@@ -353,8 +387,8 @@ public class SlotsSafesTests
         UnityPurchasing.TestPaid = true;
         try
         {
-            At(ShopPath + "/Chips").GetComponentInChildren<ChipShopItem>().OnClick();
-            Do(run, "call Canvas/Popups/IAPConfirmationPopup IAPConfirmationPopup.OnPurchase");
+            Do(run, "click " + Chips);
+            Do(run, "click Canvas/Popups/IAPConfirmationPopup/BuyButton");
         }
         finally { UnityPurchasing.TestPaid = false; }
         Assert.Equal("chips_pack_1", run.Server.Received.Single(r => r.ev == "iap").data["transaction"]["product_id"].str);

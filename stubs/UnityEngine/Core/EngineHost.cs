@@ -651,7 +651,8 @@ namespace UnityEngine
             if (v == null || v is string || v.GetType().IsValueType) return v;
             object m;
             if (map.TryGetValue(v, out m)) return m;
-            if (v is Delegate) return null;
+            // A scene's wiring to an object of the copied tree is wired to its copy, as Unity's persistent calls are.
+            if (v is Delegate) return map.TryGetValue(((Delegate)v).Target ?? v, out m) ? Delegate.CreateDelegate(v.GetType(), m, ((Delegate)v).Method) : null;
             if (v is Object || depth > 8) return v;
             var t = v.GetType();
             if (t.IsArray)
@@ -665,7 +666,7 @@ namespace UnityEngine
             {
                 var l = (IList)v;
                 var nl = (IList)Activator.CreateInstance(t);
-                foreach (var x in l) if (!(x is Delegate)) nl.Add(CopyValue(x, map, depth + 1));
+                foreach (var x in l) { var c = CopyValue(x, map, depth + 1); if (c != null || !(x is Delegate)) nl.Add(c); }
                 return nl;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>))
@@ -681,6 +682,7 @@ namespace UnityEngine
             for (var tt = t; tt != null && tt != typeof(object); tt = tt.BaseType)
                 foreach (var f in tt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     f.SetValue(n, CopyValue(f.GetValue(v), map, depth + 1));
+            if (n is Events.UnityEventBase) ((Events.UnityEventBase)n).calls.Clear(); // listeners added at run time are not copied
             return n;
         }
         static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.UI.Extensions.ScrollSnap (a paged scroller): ChangePage moves to the page at once and raises onPageChange.
+// Stand-in for UnityEngine.UI.Extensions.ScrollSnap (a paged scroller): ChangePage scrolls its ScrollRect to the page at once
+// (a page each child of the content) and raises onPageChange.
 namespace UnityEngine.UI.Extensions
 {
     public class ScrollSnap : MonoBehaviour
@@ -11,6 +12,9 @@ namespace UnityEngine.UI.Extensions
         public void ChangePage(int page)
         {
             currentPage = page;
+            ScrollRect scroll = GetComponent<ScrollRect>();
+            int pages = scroll.content.childCount;
+            scroll.horizontalNormalizedPosition = pages > 1 ? page / (float)(pages - 1) : 0f;
             if (onPageChange != null) onPageChange(page);
         }
     }
