@@ -667,7 +667,7 @@ namespace UnityEngine
             {
                 var l = (IList)v;
                 var nl = (IList)Activator.CreateInstance(t);
-                foreach (var x in l) if (!(x is Delegate)) nl.Add(CopyValue(x, map, depth + 1));
+                foreach (var x in l) { var c = CopyValue(x, map, depth + 1); if (c != null || !(x is Delegate)) nl.Add(c); }
                 return nl;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>))
@@ -683,6 +683,7 @@ namespace UnityEngine
             for (var tt = t; tt != null && tt != typeof(object); tt = tt.BaseType)
                 foreach (var f in tt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     f.SetValue(n, CopyValue(f.GetValue(v), map, depth + 1));
+            if (n is Events.UnityEventBase) ((Events.UnityEventBase)n).calls.Clear(); // listeners added at run time are not copied
             return n;
         }
         static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
