@@ -237,6 +237,7 @@ public class GoonSquadSceneManager
         GameObject searching = Hidden(Make(canvas, "SearchingForOpponent", typeof(SearchingOpponents)));
         Make(searching, "WindowPanel/ArenaImage", typeof(Image));
         Make(searching, "WindowPanel/ArenaNameText", typeof(Text));
+        Make(searching, "CancelButton", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(canvas.GetComponent<UI>().OnCancelSearchingForMatchButton);
         if (Debug.isDebugBuild)
         {
             Make(canvas, "MenuDebugPanel", typeof(MenuDebugPanel));
@@ -393,6 +394,7 @@ public class GoonSquadSceneManager
         };
 
         MatchController mc = matchObject.GetComponent<MatchController>();
+        Make(canvas, "DisconnectPopup/ReconnectButton", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(mc.OnReconnectBtn);
         mc.map = mapObject.GetComponent<Map>();
         mc.player1Controller = canvas.transform.Find("Panel_Player_1").GetComponent<HandController>();
         mc.player2Controller = canvas.transform.Find("Panel_Player_2").GetComponent<HandController>();

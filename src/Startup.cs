@@ -76,14 +76,24 @@ public class Startup : MonoBehaviour
         Singleton<GameContext>.Instance.Network.Start();
     }
 
-    // Registers for push messages once a token has arrived.
+    // Registers for push messages once a token has arrived; a match status that never comes recovers to the menu.
     private void Update()
     {
+        Singleton<GameContext>.Instance.Network.CheckMatchRecovery();
         NotificationCenter notifications = Singleton<NotificationCenter>.Instance;
         if (!notifications.registered && Singleton<GameContext>.Instance.Player.IsInitialized() && notifications.CheckForToken())
         {
             notifications.registered = true;
             Singleton<GameContext>.Instance.Network.RegisterRemoteNotification();
+        }
+    }
+
+    // Back from the background: the server's clock ran on meanwhile.
+    private void OnApplicationPause(bool paused)
+    {
+        if (!paused)
+        {
+            Singleton<GameContext>.Instance.Network.RequestServerTime();
         }
     }
 
@@ -113,11 +123,20 @@ public class Startup : MonoBehaviour
         Singleton<FtueFlow>.Instance.Start();
     }
 
-    // The player's state arrived after login: the player, then the menu and the tutorial.
+    // The player's state arrived after login: the player, then the menu and the tutorial, or first the status of the
+    // player's match, which takes the player back into it, to its result, or to the menu.
     public IEnumerator LoadPlayer(JSONObject state)
     {
-        Singleton<GameContext>.Instance.Player.InitializeData(state);
-        LoadMenuScene();
+        Player player = Singleton<GameContext>.Instance.Player;
+        player.InitializeData(state);
+        if (player.activeMatchId.Length > 0)
+        {
+            Singleton<GameContext>.Instance.Network.GetMatchStatus(player.activeMatchId);
+        }
+        else
+        {
+            LoadMenuScene();
+        }
         yield break;
     }
 

@@ -39,8 +39,8 @@ public partial class GameServer
             info.AddField("initdata", initdata);
             socket.Deliver("fakeMatchInfo", info);
         };
-        // Matches are paired at once, so no search is left waiting.
-        handlers["leftMatch"] = (socket, user, data) => { };
+        // The player's waiting search is dropped.
+        handlers["leftMatch"] = (socket, user, data) => { if (user != null) Searching.Remove(user.userid); };
         // Kept as sent: the client changes its object after the emit.
         handlers["saveMatch"] = (socket, user, data) =>
         {

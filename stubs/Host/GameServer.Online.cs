@@ -1,6 +1,8 @@
 // Stand-in for the game server's online matches: getMatch seats the player beside idle seats on the UDP match relay
-// (MatchRelay.cs), back in the player's running match, or answers the saved result of the player's match; getMatchStatus;
+// (MatchRelay.cs), back in the player's running match, or answers the saved result of the player's match (with no
+// opponents, a new search waits); getMatchStatus;
 // a saved match (SavedMatches, GameServer.Match.cs) ends on the relay.
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using SocketIO;
@@ -10,6 +12,9 @@ namespace Host;
 public partial class GameServer
 {
     public MatchRelay Relay { get; private set; }
+    // The host's --no-opponents: no one to pair, so a search waits unanswered until the player leaves it (leftMatch).
+    public bool NoOpponents;
+    public readonly HashSet<string> Searching = new();
 
     partial void AddOnlineHandlers()
     {
@@ -26,6 +31,11 @@ public partial class GameServer
                 done.AddField("status", 2);
                 done.AddField("type", ended.type);
                 socket.Deliver("matchInfo", done);
+                return;
+            }
+            if (m == null && NoOpponents)
+            {
+                Searching.Add(user.userid);
                 return;
             }
             if (m == null)

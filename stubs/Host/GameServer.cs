@@ -54,7 +54,10 @@ public partial class GameServer : ISocketServer
 
     void Save() => File.WriteAllText(file, JsonSerializer.Serialize(Users.Values, Json));
 
-    static string Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
+    // The host's clock: the real time at the server's start plus the host's time since (frames run, time in the background).
+    readonly long started = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    readonly double startedAt = UnityEngine.EngineHost.HostTime;
+    string Now() => (started + (long)(UnityEngine.EngineHost.HostTime - startedAt)).ToString();
     static string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
     static string Hex(int bytes) => Convert.ToHexString(RandomNumberGenerator.GetBytes(bytes)).ToLowerInvariant();
     static string Str(JSONObject data, string key) => data == null || data[key] == null ? null : data[key].str;

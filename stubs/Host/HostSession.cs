@@ -1,5 +1,5 @@
 // Stand-in for the Unity player and a person's taps: starts the game's first scene with the stand-in server, runs frames,
-// and carries out the host's typed commands (tree, click, call, type, key, wait, quit).
+// and carries out the host's typed commands (tree, click, call, type, key, wait, pause, quit).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -108,8 +108,11 @@ public class HostSession
                 EngineHost.Run(float.Parse(rest, CultureInfo.InvariantCulture));
                 Settle(0);
                 return;
+            case "pause":
+                EngineHost.Pause(float.Parse(rest, CultureInfo.InvariantCulture));
+                break;
             default:
-                output.AppendLine("unknown command " + cmd + " (tree, click, call, type, key, wait, quit)");
+                output.AppendLine("unknown command " + cmd + " (tree, click, call, type, key, wait, pause, quit)");
                 return;
         }
         Settle();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Host;
 using Lockstep;
-using SocketIO;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -23,24 +22,12 @@ public class BattleTests
     static string[] Events(GameRun run) => run.Server.Received.Select(r => r.ev).ToArray();
     static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
 
-    // No opponent is found: getMatch stays unanswered, so the search times out.
-    sealed class NoOpponents : ISocketServer
-    {
-        readonly GameServer server;
-        public NoOpponents(GameServer server) { this.server = server; SocketIOComponent.server = this; }
-        public void OnEmit(SocketIOComponent socket, string ev, JSONObject data)
-        {
-            if (ev == "getMatch") server.Received.Add((ev, data));
-            else server.OnEmit(socket, ev, data);
-        }
-    }
-
     // A player past the tutorial, for whom no opponent is found.
     static GameRun Veteran()
     {
         var run = new GameRun();
         Singleton<FtueFlow>.Instance.currentPart = FtueFlow.FtuePart.Finished;
-        new NoOpponents(run.Server);
+        run.Server.NoOpponents = true;
         return run;
     }
 
@@ -134,8 +121,11 @@ public class BattleTests
         string me = run.Server.Users.Keys.Single();
         run.Do("call Canvas UI.OnBattleButton false");
         Assert.True(Context.ui.searchingForMatchPopup.activeSelf);
-        run.Do("wait 11");
+        run.Do("wait 5");
+        Assert.Equal(me, run.Server.Searching.Single());
+        run.Do("wait 6");
         Assert.Equal(new[] { "getMatch", "leftMatch", "getFakeMatch" }, Events(run).SkipWhile(e => e != "getMatch").Take(3));
+        Assert.Empty(run.Server.Searching);
         Assert.Equal(MatchType.FakeOnline, Context.matchType);
         var ai = Assert.Single(Object.FindObjectsOfType<AIController>());
         Assert.Equal(1 - Mc.myPlayer, ai.teamId);
@@ -157,8 +147,9 @@ public class BattleTests
     {
         using var run = Veteran();
         run.Do("call Canvas UI.OnBattleButton false");
-        run.Do("call Canvas UI.OnCancelSearchingForMatchButton");
+        run.Do("click Canvas/SearchingForOpponent/CancelButton");
         Assert.Equal("leftMatch", Events(run).Last());
+        Assert.Empty(run.Server.Searching);
         run.Do("wait 15");
         Assert.DoesNotContain("getFakeMatch", Events(run));
         Assert.Equal("menu", Scene);

@@ -88,9 +88,10 @@ public class OnlineTests
         run.Do("wait 1");
         Assert.Equal(paused, mc.stepManager.SimStep);
 
-        mc.OnReconnectBtn();
+        run.Do("click Canvas/DisconnectPopup/ReconnectButton");
         run.Do("wait 3");
-        StartOnline(run);
+        Assert.Equal("game", SceneManager.GetActiveScene().name);
+        Assert.Contains(run.Server.Received, r => r.ev == "getMatchStatus" && r.data["matchid"].str == Match(run).id);
         Assert.Single(run.Server.Relay.Matches);
         Assert.True(Context.Match["isReconnecting"].b);
         Assert.InRange(Context.mc.stepManager.SimStep, (uint)Match(run).step - 3, (uint)Match(run).step);
@@ -141,7 +142,6 @@ public class OnlineTests
         int skulls = Context.Player.skulls;
         Context.Restart();
         run.Do("wait 3");
-        StartOnline(run);
         Assert.Equal("menu", SceneManager.GetActiveScene().name);
         Assert.Contains("\"Victory!\"", run.Do("tree Canvas"));
         Assert.Equal(skulls + 3, Context.Player.skulls);

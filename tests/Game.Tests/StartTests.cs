@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -54,15 +55,18 @@ public class StartTests
         Assert.Equal(12345, Context.Player.cash);
     }
 
+    // The login sets the server's time; back from an hour in the background, `ts` sets it an hour on.
     [Fact]
-    public void J5_ServerTimeComesFromLoginAndTs()
+    public void J5_ServerTimeComesFromLoginAndFromTsAfterTheBackground()
     {
         using var run = new GameRun();
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         Assert.InRange(Context.Time, now - 5, now + 30);
-        Context.SetServerTime(1000);
-        Context.Network.RequestServerTime();
-        run.Session.Settle();
-        Assert.InRange(Context.Time, now - 5, now + 30);
+        const string countdown = "tree \"Canvas/MainMenu/ScrollView/Content/SlotsBG/Slots/Balance Info/Free Reward Countdown\"";
+        TimeSpan Countdown() => TimeSpan.Parse(run.Do(countdown).Split('"')[1].Substring(3), CultureInfo.InvariantCulture);
+        var before = Countdown();
+        run.Do("pause 3600");
+        Assert.Contains("getTs", Events(run));
+        Assert.InRange(((before - Countdown()).TotalSeconds + 86400) % 86400, 3600, 3603);
     }
 }

@@ -18,6 +18,8 @@ namespace UnityEngine
         public static event Action<float> OnTweens;
 
         internal static double time, unscaledTime;
+        // The host's clock: seconds of frames run and of time in the background since the process began; no reset clears it.
+        public static double HostTime { get; private set; }
         internal static int frameCount;
         internal static readonly HashSet<KeyCode> pendingKeys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysHeld = new HashSet<KeyCode>();
 
@@ -55,6 +57,24 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) { pendingKeys.Add(key); }
 
+        // The app goes to the background for seconds and comes back: OnApplicationPause(true), then (false), to the
+        // active components that have it; the engine's time stands still meanwhile, the host's clock runs on.
+        public static void Pause(float seconds)
+        {
+            SendPause(true);
+            HostTime += seconds;
+            SendPause(false);
+        }
+
+        static void SendPause(bool paused)
+        {
+            foreach (var c in comps.ToArray())
+            {
+                var m = Ready(c) ? FindMethod(c.GetType(), "OnApplicationPause") : null;
+                if (m != null && m.GetParameters().Length == 1) Call(c, m, new object[] { paused });
+            }
+        }
+
         public static List<GameObject> Roots()
         {
             var l = new List<GameObject>();
@@ -67,6 +87,7 @@ namespace UnityEngine
             frameCount++;
             time += FrameTime * Time.timeScale;
             unscaledTime += FrameTime;
+            HostTime += FrameTime;
             keysDown.Clear(); keysDown.UnionWith(pendingKeys);
             keysHeld.Clear(); keysHeld.UnionWith(pendingKeys);
             pendingKeys.Clear();
