@@ -133,6 +133,18 @@ public class OnlineTests
     }
 
     [Fact]
+    public void J19_AMatchTheServerNoLongerHoldsIsForgottenAtTheNextStart()
+    {
+        using var run = StartOnline();
+        string id = Match(run).id;
+        using var again = new GameRun(run.DataDir);
+        Assert.Contains(again.Server.Received, r => r.ev == "getMatchStatus" && r.data["matchid"].str == id);
+        Assert.Equal("menu", SceneManager.GetActiveScene().name);
+        Assert.True(Context.ui);
+        Assert.Equal("", Context.Player.activeMatchId);
+    }
+
+    [Fact]
     public void J19_AMatchSavedBeforeARestartShowsItsResultInTheMenu()
     {
         using var run = StartOnline();
