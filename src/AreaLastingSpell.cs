@@ -1,7 +1,12 @@
 using Lockstep;
 
-// A lasting area's values, as the card stats show them (spell prefabs are not shipped: cast spells are DamageSpells).
+// Hurts the enemies within its radius by damagePerSecond for as long as it lasts.
 public class AreaLastingSpell : Spell
 {
     public long damagePerSecond = FixedMath.Create(40);
+
+    protected override void OnTick(long delta)
+    {
+        DamageEnemies(Boosted(damagePerSecond).Mul(delta));
+    }
 }

@@ -1,13 +1,17 @@
 using Lockstep;
 using UnityEngine;
 
-// Stands where it is placed; with an AttackModule it shoots the nearest enemy in range. Its modules hold what the card stats show.
+// Stands where it is placed and works through its modules: an AttackModule shoots the nearest enemy in range; energy,
+// summons and a speed aura come from the others.
 public class Building : MapObject
 {
     public long maxHealth = FixedMath.Create(800);
     public Vector2d halfSize = new Vector2d(1, 1);
 
     protected AttackModule attack;
+    private EnergyModule energy;
+    private SummonModule summon;
+    private SpeedModule speedModule;
 
     public override long GetMaxHealth()
     {
@@ -51,6 +55,9 @@ public class Building : MapObject
     {
         base.Setup(position, map, team);
         attack = GetAttackModule();
+        energy = GetEnergyModule();
+        summon = GetSummonModule();
+        speedModule = GetSpeedModule();
     }
 
     public override void Simulate(long delta)
@@ -60,5 +67,11 @@ public class Building : MapObject
 
         if (attack)
             attack.Simulate(this, FindNearestEnemy(attack.attackRange), delta);
+        if (energy)
+            energy.Simulate(this, delta);
+        if (summon)
+            summon.Simulate(this, delta);
+        if (speedModule)
+            speedModule.Simulate(this, delta);
     }
 }

@@ -1,7 +1,7 @@
 using Lockstep;
 
 // A seat's crown building (headquarters or side tower) from the scene's "MapObjects". It shoots enemies within 7;
-// when it falls, alive turns false and capturedBy names the seat that took it. Spells hurt it less.
+// when it falls, alive turns false and capturedBy names the seat that took it. Electrocution hurts it less.
 public class CrownBuilding : Building
 {
     public static readonly long SPELL_DAMAGE_REDUCTION = FixedMath.Create(0.35);
@@ -53,5 +53,6 @@ public class CrownBuilding : Building
         health = 0;
         alive = false;
         capturedBy = killer;
+        information.Hide();
     }
 }

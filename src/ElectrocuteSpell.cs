@@ -1,7 +1,13 @@
 using Lockstep;
 
-// An electrocuting spell's values, as the card stats show them (spell prefabs are not shipped: cast spells are DamageSpells).
+// Hits every enemy within its radius once; crown buildings take less (CrownBuilding.TakeSpellDamage).
 public class ElectrocuteSpell : Spell
 {
     public long damage = FixedMath.Create(120);
+
+    protected override void OnCast()
+    {
+        foreach (var m in FindInRadius(position, GetRadius(), false))
+            m.TakeSpellDamage(Boosted(damage), team);
+    }
 }

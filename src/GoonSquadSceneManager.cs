@@ -408,7 +408,7 @@ public class GoonSquadSceneManager
     // The crown buildings of a seat, headquarters first. Versus: a headquarters and two towers on
     // the seat's half. Coop: a headquarters and three towers on the team's half, a seat on each
     // side. Deathmatch: a headquarters and three towers in the seat's band at its edge, out of the
-    // neighbours' towers' reach.
+    // neighbours' towers' reach (range 7 plus both radii of 1.5: more than 10 apart).
     private static Vector2[] CrownPlaces(MatchController.GameType type, int seat)
     {
         Vector2[] places;
@@ -423,7 +423,7 @@ public class GoonSquadSceneManager
         }
         else
         {
-            places = new[] { new Vector2(0f, -13f), new Vector2(-4f, -11f), new Vector2(4f, -11f), new Vector2(0f, -9f) };
+            places = new[] { new Vector2(0f, -13f), new Vector2(-3.5f, -11f), new Vector2(3.5f, -11f), new Vector2(0f, -9f) };
         }
         int side = GameUtil.Instance.GetTeamIdForCamera(seat, type);
         for (int i = 0; i < places.Length; i++)

@@ -1,4 +1,3 @@
-using System;
 using Lockstep;
 using UnityEngine;
 using UnityEngine.UI;
@@ -15,9 +14,6 @@ public class HandController : MonoBehaviour
     public void Init(MatchProcessor player, int playerId)
     {
         this.player = player;
-        foreach (var card in player.deck)
-            PrepareCardPrefabs(card);
-
         hand = new Draggable[player.hand.Length];
         for (int i = 0; i < hand.Length; i++)
         {
@@ -89,18 +85,5 @@ public class HandController : MonoBehaviour
     private void Show()
     {
         isHandShown = true;
-    }
-
-    // Card prefabs are not shipped, so a blank one gets the kind its card plays (a spell card's the plain damage spell),
-    // as the prefab held.
-    private static void PrepareCardPrefabs(Card card)
-    {
-        Type kind = card.type == CardType.Unit ? typeof(Unit) : card.type == CardType.Building ? typeof(Building) : typeof(DamageSpell);
-        foreach (var prefab in card.data.variations)
-        {
-            MapObject existing;
-            if (prefab && !prefab.TryGetComponent(out existing))
-                prefab.AddComponent(kind);
-        }
     }
 }

@@ -3,6 +3,7 @@ using Lockstep;
 using UnityEngine;
 
 // Something of a seat on the field: health scaled by level and godfather boost, damage, death. Acts once deployed.
+// What has health shows it in the bars of its child "UnitInformation".
 public abstract class MapObject : SimObject
 {
     public static Vector3 depthVector = Vector3.up;
@@ -17,6 +18,7 @@ public abstract class MapObject : SimObject
     protected long boost = FixedMath.One;
     protected long tokenValue;
     protected SpineAnimator animator;
+    protected UnitInformation information;
 
     public AudioSource audioSource
     {
@@ -66,6 +68,11 @@ public abstract class MapObject : SimObject
         if (health <= 0)
             health = Boosted(GetMaxHealth());
         UpdateTransform();
+        if (GetMaxHealth() > 0)
+        {
+            information = transform.Find("UnitInformation").GetComponent<UnitInformation>();
+            information.Init(this);
+        }
 
         var animators = GetComponentsInChildren<SpineAnimator>(true);
         if (animators.Length > 0)
@@ -83,6 +90,11 @@ public abstract class MapObject : SimObject
     public void SetTokenValue(long value)
     {
         tokenValue = value;
+    }
+
+    public long GetTokenValue()
+    {
+        return tokenValue;
     }
 
     public SpriteRenderer GetRenderer()
@@ -112,6 +124,8 @@ public abstract class MapObject : SimObject
         health -= amount;
         if (health <= 0)
             Die(attacker);
+        else if (information)
+            information.UpdateHealth(health.Div(Boosted(GetMaxHealth())).ToFloat(), health.ToInt());
     }
 
     public virtual void TakeSpellDamage(long amount, int attacker)
@@ -123,6 +137,8 @@ public abstract class MapObject : SimObject
     {
         dead = true;
         health = 0;
+        if (information)
+            information.Hide();
         Remove();
     }
 

@@ -1,7 +1,7 @@
 using Lockstep;
 using UnityEngine;
 
-// A building's speed aura values (buff for the owner's units, else a slow for enemies), as the card stats show them.
+// Speeds up (buff) the owner's units, or slows the enemies' units, within range: speed times the level-scaled modifier.
 public class SpeedModule : MonoBehaviour
 {
     public long range = FixedMath.Create(4);
@@ -11,5 +11,15 @@ public class SpeedModule : MonoBehaviour
     public long GetBoostedModifier(int level)
     {
         return FixedMath.One + MapObject.BoostByLevel(modifier - FixedMath.One, level);
+    }
+
+    public void Simulate(MapObject owner, long delta)
+    {
+        foreach (var m in owner.FindInRadius(owner.position, range, buff))
+        {
+            var unit = m as Unit;
+            if (unit != null)
+                unit.SetSpeedModifier(GetBoostedModifier(owner.level), delta * 2);
+        }
     }
 }

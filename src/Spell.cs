@@ -1,9 +1,12 @@
 using Lockstep;
 
-// A card's effect on an area: it acts on what is within its radius when cast.
+// A card's effect on an area: it acts on what is within its radius when cast, and for its duration if it lasts.
 public abstract class Spell : MapObject
 {
     public long radius = FixedMath.Create(3);
+    public long duration;
+
+    private long elapsed;
 
     public override long GetMaxHealth()
     {
@@ -31,17 +34,27 @@ public abstract class Spell : MapObject
         if (dead)
             return;
 
-        OnCast();
-        Die(team);
+        if (elapsed == 0)
+            OnCast();
+        elapsed += delta;
+
+        if (elapsed > duration)
+            Die(team);
+        else
+            OnTick(delta);
     }
 
     protected virtual void OnCast()
     {
     }
 
+    protected virtual void OnTick(long delta)
+    {
+    }
+
     protected void DamageEnemies(long amount)
     {
         foreach (var m in FindInRadius(position, GetRadius(), false))
-            m.TakeSpellDamage(amount, team);
+            m.TakeDamage(amount, team);
     }
 }

@@ -1,8 +1,25 @@
 using Lockstep;
 using UnityEngine;
 
-// A building's summon interval, as the card stats show it.
+// Sends out the unit of prefab, of the owner's seat and level, every summonInterval seconds.
 public class SummonModule : MonoBehaviour
 {
     public long summonInterval = FixedMath.Create(8);
+    public GameObject prefab;
+
+    private long elapsed;
+
+    public void Simulate(MapObject owner, long delta)
+    {
+        elapsed += delta;
+        if (elapsed < summonInterval)
+            return;
+        elapsed -= summonInterval;
+
+        var unitObject = Instantiate(prefab);
+        var unit = unitObject.GetComponent<Unit>();
+        unit.InitStats(owner.level);
+        GameContext.Instance.mc.SpawnCardUnit(owner.team, unitObject, owner.position);
+        unit.Deploy();
+    }
 }

@@ -166,6 +166,7 @@ public class HostSession
         {
             if (c is Text t) output.Append(" \"").Append(t.text).Append('"');
             else if (c is InputField f) output.Append(" input \"").Append(f.text).Append('"');
+            else if (c is Image i && i.fillAmount < 1f) output.Append(" fill ").Append(i.fillAmount.ToString("0.##", CultureInfo.InvariantCulture));
         }
         output.AppendLine();
         foreach (var child in Children(go)) Tree(child, depth + 1, output);

@@ -228,6 +228,40 @@ public class BattleTests
     }
 
     [Fact]
+    public void PlayedSpellsAndModulesActAsTheirValuesSay()
+    {
+        using var run = new GameRun();
+        var p = Context.Player;
+        string[] deck = { "TheBlade", "ATM", "Freeze", "AirStrike", "Hounds", "Bulldozer", "VinnyTheBat", "JohnyTheFlame" };
+        for (int i = 0; i < deck.Length; i++) p.decks[p.activeDeck, i] = deck[i];
+        run.Do("call Canvas UI.OnBattleButton true");
+        run.Do("wait 2");
+        var (me, them) = (Mc.players[0], Mc.players[1]);
+        var spawned = Spawned();
+        Drag("Panel_Player_2", 0, 0f, 6f);
+        Drag("Panel_Player_1", 1, -3f, -4f);
+        run.Do("wait 1.5");
+        var blade = (Unit)Assert.Single(spawned, m => m.team == 1);
+        float Covered() { var from = blade.position; run.Do("wait 1"); return Vector2d.Distance(from, blade.position).ToFloat(); }
+        float speed = Covered();
+        Assert.Equal(1.6f, speed, 1);
+
+        // The Freeze halves the enemy's speed; the AirStrike takes 250 of its 300 health, and its bar shows what is left.
+        Drag("Panel_Player_1", 2, blade.position.x.ToFloat(), blade.position.y.ToFloat());
+        run.Do("wait 0.2");
+        Assert.Equal(speed / 2, Covered(), 1);
+        Drag("Panel_Player_1", 3, blade.position.x.ToFloat(), blade.position.y.ToFloat());
+        run.Do("wait 0.2");
+        Assert.Equal(FixedMath.Create(50), blade.health);
+        Assert.Equal(1f / 6, blade.transform.Find("UnitInformation/HealthBarMask").GetComponent<Image>().fillAmount, 2);
+
+        // The ATM's seat gains one energy more every 4 s.
+        (me.energy, them.energy) = (0, 0);
+        run.Do("wait 4");
+        Assert.Equal(them.energy + FixedMath.One, me.energy);
+    }
+
+    [Fact]
     public void J18_AWonMatchsSkullsFlyToTheSkullSafeAndItsSafeIntoASlot()
     {
         using var run = Veteran();
@@ -285,6 +319,8 @@ public class BattleTests
         using var run = new GameRun();
         run.Do("call Canvas UI.OnDeathmatchButton true");
         run.Do("wait 245");
+        // With no card played the crown buildings stand out of the neighbours' reach.
+        Assert.Equal(16, Object.FindObjectsOfType<CrownBuilding>().Count(c => c.alive));
         Assert.Equal((GameResult)15, Mc.GetResult());
         Assert.Equal("You are tied!", Mc.gameNotificationResult);
         Mc.GetSkullsFromMatch(out var skulls, 4, GameType.Deathmatch);

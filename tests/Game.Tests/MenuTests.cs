@@ -392,20 +392,24 @@ public class MenuTests
     }
 
     [Fact]
-    public void J31_LongPressShowsTheCardsStats()
+    public void J31_LongPressShowsEachCardsOwnStats()
     {
         using var run = Veteran();
         Do(run, "call " + Bottom + " MenuButtons.ChangePage 1");
-        var press = At(Crew + "/CollectionPanel" + Card).GetComponent<PressureButton>();
-        press.OnPointerDown(null);
-        Do(run, "wait 0.5");
-        var preview = At(Crew + "/DimBG").transform.GetChild(0);
-        var stats = preview.Find("Stats");
-        Assert.True(stats.gameObject.activeSelf);
-        Assert.Contains(stats.Cast<Transform>(), r => r.GetComponent<Text>().text.Length > 0);
-        press.OnPointerUp(null);
-        Do(run, "wait 0.1");
-        Assert.Null(At(Crew + "/DimBG"));
-        Assert.Equal(PopupType.Main, Popups.currentPopup);
+        string[] Stats(string card)
+        {
+            Do(run, "call " + card + " PressureButton.OnPointerDown 0,0");
+            Do(run, "wait 0.5");
+            var stats = At(Crew + "/DimBG").transform.GetChild(0).Find("Stats");
+            Assert.True(stats.gameObject.activeSelf);
+            var rows = stats.Cast<Transform>().Select(r => r.GetComponent<Text>().text).ToArray();
+            Do(run, "call " + card + " PressureButton.OnPointerUp 0,0");
+            Do(run, "wait 0.1");
+            Assert.Null(At(Crew + "/DimBG"));
+            return rows;
+        }
+        // The Bulldozer's health and damage; the Freeze's radius and slow.
+        Assert.Equal(new[] { "1500", "120" }, Stats(Crew + "/CrewGrid/BattleCrewSlot0" + Card));
+        Assert.Equal(new[] { "3", "-50%" }, Stats(Crew + "/CollectionPanel" + Card + "#1"));
     }
 }
