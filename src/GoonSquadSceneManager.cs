@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
@@ -101,9 +102,14 @@ public class GoonSquadSceneManager
         GameObject entry = Root("EntryCanvas", typeof(Canvas));
         Make(entry, "InfoPanel");
         Hidden(Make(entry, "FPS", typeof(Text)));
-        Hidden(Make(entry, "ReloginPopup", typeof(ReloginPopup)));
-        Hidden(Make(entry, "ForceReloginPopup", typeof(ForceReloginPopup)));
-        Hidden(Make(entry, "ForceUpdatePopup", typeof(ForceUpdatePopup)));
+        ReloginPopup relogin = Hidden(Make(entry, "ReloginPopup", typeof(ReloginPopup))).GetComponent<ReloginPopup>();
+        Tap(relogin.gameObject, "AcceptButton", relogin.OnAccept);
+        Tap(relogin.gameObject, "CancelButton", relogin.OnCancel);
+        GameObject confirmation = GSResources.Load<GameObject>("Prefabs/UI/Popups/ReloginConfirmation");
+        Tap(confirmation, "AcceptButton", confirmation.GetComponent<ReloginConfirmation>().OnAccept);
+        Tap(confirmation, "CancelButton", confirmation.GetComponent<ReloginConfirmation>().OnCancel);
+        Tap(Hidden(Make(entry, "ForceReloginPopup", typeof(ForceReloginPopup))), "Button", entry.GetComponentInChildren<ForceReloginPopup>(true).OnButtonClick);
+        Tap(Hidden(Make(entry, "ForceUpdatePopup", typeof(ForceUpdatePopup))), "Button", entry.GetComponentInChildren<ForceUpdatePopup>(true).OnButtonClick);
 
         GameObject controllers = Root("MenuControllers", typeof(ConsecutiveLoginsController),
             typeof(FriendsInvite), typeof(FriendsInviteInstallCheck), typeof(DebugKeys), typeof(RecordingController));
@@ -127,8 +133,17 @@ public class GoonSquadSceneManager
         ((RectTransform)crewScroll.transform).sizeDelta = new Vector2(700f, 1000f);
         // A selected card's buttons come from a prefab.
         crewPanel.selectionLayoutPrefab = GSResources.Load<GameObject>("Prefabs/UI/Crew/SelectionLayout");
-        crewPanel.selectionLayoutPrefab.GetComponent<SelectionLayout>();
+        SelectionLayout selection = crewPanel.selectionLayoutPrefab.GetComponent<SelectionLayout>();
+        selection.useBtn = Tap(selection.gameObject, "useBtn", selection.OnUse);
+        Tap(selection.gameObject, "infoBtn", selection.OnInfo);
         Make(crewPanel.gameObject, "SortBtn/Text", typeof(Text)).GetComponent<Text>().text = "Sort by name";
+        Tap(crewPanel.gameObject, "SortBtn", () => crewPanel.OnSort());
+        for (int i = 0; i < 3; i++)
+        {
+            int deck = i;
+            Make(crewPanel.gameObject, (deck + 1) + "Button", typeof(Animator));
+            Tap(crewPanel.gameObject, (deck + 1) + "Button", () => crewPanel.OnDeckSelection(deck));
+        }
         Make(pages, "ShopBG/Shop", typeof(ScrollRectEx));
         Make(pages, "ShopBG/Shop/ViewPort/Content/Cards", typeof(CardShop));
         Make(pages, "ShopBG/Shop/ViewPort/Content/Safes", typeof(SafeShop));
@@ -140,7 +155,14 @@ public class GoonSquadSceneManager
         Make(battle, "CulledPanel/BottomDesk/NameText", typeof(Text));
         Make(battle, "CulledPanel/BottomDesk/DM/Unlock/Particles");
         Make(battle, "CulledPanel/BottomDesk/Coop/Unlock/Particles");
-        Make(battle, "Arena/Online", typeof(Button));
+        // The arena's buttons start a battle of the game type picked on the desk below.
+        UI ui = canvas.GetComponent<UI>();
+        Tap(battle, "Arena/Online", () => ui.OnBattleButton(false));
+        Tap(battle, "Arena/Offline", () => ui.OnBattleButton(true));
+        Tap(battle, "Arena/Training", ui.OnTraining);
+        Tap(battle, "CulledPanel/BottomDesk/Versus", () => ui.OnSetGameType(MatchController.GameType.Versus));
+        Tap(battle, "CulledPanel/BottomDesk/DM", () => ui.OnSetGameType(MatchController.GameType.Deathmatch));
+        Tap(battle, "CulledPanel/BottomDesk/Coop", () => ui.OnSetGameType(MatchController.GameType.Coop));
         Make(battle, "SafePanel");
         Make(battle, "SafeProgressPanel");
         Make(battle, "SkullSafeBottom");
@@ -174,15 +196,42 @@ public class GoonSquadSceneManager
         GameObject bank = Hidden(Make(slots, "GreenChipsBank", typeof(GreenChipsController)));
         Make(slots, "MoreGreenChips", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(() => bank.SetActive(true));
         Make(bank, "ReturnButton", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(() => bank.SetActive(false));
+        // A card of the bank or its selected copy: its buttons sell one or ten.
+        SelectedCardTrigger exchangeCard = GSResources.Load<GameObject>("Prefabs/UI/Slots/GreenChipsExchange/ExchangeCard").GetComponent<SelectedCardTrigger>();
+        Tap(exchangeCard.gameObject, "ExchangeButton", () => exchangeCard.OnExchangeCards(1));
+        Tap(exchangeCard.gameObject, "ExchangeButton2", () => exchangeCard.OnExchangeCards(10));
         Make(slots, "", typeof(AudioSource), typeof(SlotsWinAnimation), typeof(SlotsRewardProvider5Reels), typeof(WinSummary),
             typeof(SlotsWinParticles), typeof(Slots5Reels));
+        Slots5Reels machine = slots.GetComponent<Slots5Reels>();
+        Tap(slots, "Box/Buttons/Spin Now Btn", machine.OnSpin);
+        Tap(slots, "Box/Buttons/Bet Btn Plus", machine.IncreaseBetAmount);
+        Tap(slots, "Box/Buttons/Bet Btn Minus", machine.DecreaseBetAmount);
+        Tap(slots, "Box/Buttons/Lines Btn Plus", machine.IncreaseLinesNumber);
+        Tap(slots, "Box/Buttons/Lines Btn Minus", machine.DecreaseLinesNumber);
+        Tap(slots, "Box/Buttons/Max Bet Btn", machine.SetMaxBet);
+        Tap(slots, "Box/Buttons/Switch Type", machine.SwitchType);
 
         GameObject godfather = Make(pages, "GodfatherBG/Godfather");
         Make(godfather, "Content/Godfather", typeof(ScrollRectEx));
         Hidden(Make(godfather, "SendCardsPanel", typeof(SendCardsController)));
-        Hidden(Make(godfather, "Chat", typeof(ChatController)));
+        ChatController chat = Hidden(Make(godfather, "Chat", typeof(ChatController))).GetComponent<ChatController>();
         Make(godfather, "Chat/InputField", typeof(InputField));
+        Tap(chat.gameObject, "SendButton", chat.OnSend);
         GodfatherUI godfatherUI = Make(godfather, "", typeof(GodfatherUI)).GetComponent<GodfatherUI>();
+        Tap(godfather, "ButtonMyGoons", godfatherUI.TestChangeTabMySquad);
+        Tap(godfather, "ButtonMyGF", godfatherUI.TestChangeTabGfSquad);
+        Tap(godfather, "ButtonLog", godfatherUI.TestChangeTabNotif);
+        Tap(godfather, "ChatBtn", godfatherUI.ShowChat);
+        Tap(godfather, "GodfatherFrame", godfatherUI.OnGodfatherFrameClick);
+        // The goons' cards are copies of "goonPrefab".
+        GoonsPanel goons = Make(godfather, "GoonsPanel", typeof(GoonsPanel)).GetComponent<GoonsPanel>();
+        goons.goonPrefab = Make(goons.gameObject, "goonPrefab", typeof(GoonCard));
+        Tap(goons.goonPrefab, "BG", goons.goonPrefab.GetComponent<GoonCard>().OnClick);
+        Tap(goons.goonPrefab, "AddNew", goons.goonPrefab.GetComponent<GoonCard>().OnAddNew);
+        LogRows(Make(godfather, "Content/NotificationsLog", typeof(GodfatherLogPopup)));
+        // A card's send button, on the card's selected copy.
+        SelectedCardTrigger sendCard = GSResources.Load<GameObject>("Prefabs/UI/Godfather/SendCard").GetComponent<SelectedCardTrigger>();
+        Tap(sendCard.gameObject, "SendButton", sendCard.OnSendCards);
         godfatherUI.chat = godfather.transform.Find("Chat").GetComponent<ChatController>();
         godfatherUI.sendCardsController = godfather.transform.Find("SendCardsPanel").GetComponent<SendCardsController>();
 
@@ -197,16 +246,18 @@ public class GoonSquadSceneManager
 
         // The bottom buttons in the order of MenuButtons.MenuPages, each with its badge.
         GameObject bottom = Make(canvas, "HudBottomLayout");
+        MenuButtons menuButtons = Make(bottom, "", typeof(MenuButtons)).GetComponent<MenuButtons>();
         foreach (MenuButtons.MenuPages page in Enum.GetValues(typeof(MenuButtons.MenuPages)))
         {
             Make(bottom, page + "Button", typeof(Button), typeof(Animator));
+            Tap(bottom, page + "Button", () => menuButtons.ChangePage((int)page));
             Hidden(Make(bottom, page + "Button/Notifs"));
         }
         Hidden(Make(bottom, "CrewButton/NotifsRed"));
         Hidden(Make(bottom, "BattleButton/NotifsGreen"));
         Hidden(Make(bottom, "SlotsButton/NotifsGold"));
         Hidden(Make(bottom, "ClansButton/ChatNotifs"));
-        Make(bottom, "", typeof(MenuButtons)).GetComponent<MenuButtons>().snap = scroll.GetComponent<ScrollSnap>();
+        menuButtons.snap = scroll.GetComponent<ScrollSnap>();
 
         GameObject popupRoot = Make(canvas, "Popups");
         foreach (PopupType type in Enum.GetValues(typeof(PopupType)))
@@ -255,7 +306,6 @@ public class GoonSquadSceneManager
             reel.goldenObjects = Sprites("Symbols/golden_symbol_");
             reel.blurredGoldenObjects = Sprites("Symbols/golden_symbol_blur_");
         }
-        UI ui = canvas.GetComponent<UI>();
         ui.mainMenu = mainMenu;
         ui.godfatherUI = godfatherUI;
 
@@ -285,7 +335,7 @@ public class GoonSquadSceneManager
             list.columns = 1;
         }
         GameObject row = GSResources.Load<GameObject>("Prefabs/UI/LeaderboardElement");
-        row.GetComponent<LeaderboardsItem>();
+        Tap(row, "", row.GetComponent<LeaderboardsItem>().OnProfileClick);
         GameObject squadRow = GSResources.Load<GameObject>("Prefabs/UI/SquadLeaderboardElement");
         squadRow.GetComponent<SquadLeaderboardItem>();
         popupRoot.GetComponentInChildren<LeaderboardsPopup>(true).leaderboardElement = row;
@@ -294,6 +344,44 @@ public class GoonSquadSceneManager
         // The name field hands the edited text to NameChange.
         NameChange nameChange = popupRoot.GetComponentInChildren<NameChange>(true);
         Make(nameChange.gameObject, "InputField", typeof(InputField)).GetComponent<InputField>().onEndEdit.AddPersistentListener(nameChange.SetName);
+        Tap(nameChange.gameObject, "ConfirmButton", nameChange.OnConfirm);
+        Tap(Find<NotEnoughCashPopup>(popupRoot).gameObject, "ConfirmButton", Find<NotEnoughCashPopup>(popupRoot).OnClick);
+        Tap(Find<ResourceConfirmationPopup>(popupRoot).gameObject, "ConfirmButton", Find<ResourceConfirmationPopup>(popupRoot).OnPurchase);
+        Tap(Find<ExitPopup>(popupRoot).gameObject, "ConfirmButton", Find<ExitPopup>(popupRoot).OnExit);
+        Tap(Find<UnclaimedCashTaxPopup>(popupRoot).gameObject, "ClaimButton", Find<UnclaimedCashTaxPopup>(popupRoot).OnClick);
+        Tap(Find<SearchUserPopup>(popupRoot).gameObject, "SearchButton", Find<SearchUserPopup>(popupRoot).OnSearch);
+        Tap(Find<CrewInfoPopup>(popupRoot).gameObject, "UpgradeButton", Find<CrewInfoPopup>(popupRoot).OnUpgrade);
+        LogRows(Find<GodfatherLogPopup>(popupRoot).gameObject);
+        PlayerProfile profile = Find<PlayerProfile>(popupRoot);
+        Tap(profile.gameObject, "NamChangeBtn", () => PopupController.main.Show(PopupType.NameChange));
+        Tap(profile.gameObject, "ButtonPanel/Invite", profile.OnOfferProtection);
+        Tap(profile.gameObject, "ButtonPanel/Request", profile.OnRequestProtection);
+        Tap(profile.gameObject, "LeaveButtonsPanel/LeaveGang", profile.OnLeaveGang);
+        Tap(profile.gameObject, "LeaveButtonsPanel/Kick", profile.OnKick);
+        Tap(profile.gameObject, "LeaveButtonsPanel/SendCards", profile.OnSendCards);
+    }
+
+    // The rows of a gang log are copies of its "logMessagePrefab"; a row's Yes and No show for an invite or a request.
+    private static void LogRows(GameObject log)
+    {
+        LogMessage row = Make(log, "logMessagePrefab", typeof(LogMessage)).GetComponent<LogMessage>();
+        log.GetComponent<GodfatherLogPopup>().logMessagePrefab = row.gameObject;
+        Hidden(Make(row.gameObject, "Buttons"));
+        Tap(row.gameObject, "Buttons/No", row.OnNo);
+        Tap(row.gameObject, "Buttons/Yes", row.OnYes);
+        Tap(row.gameObject, "ProfileButton", row.OnProfileButton);
+    }
+
+    // The Button at path below parent (made where missing) and what a tap on it calls, as the scene or prefab
+    // wires it; a prefab loaded again keeps its wiring.
+    private static GameObject Tap(GameObject parent, string path, UnityAction action)
+    {
+        Button button = parent.transform.Find(path).GetComponent<Button>();
+        if (button.onClick.GetPersistentEventCount() == 0)
+        {
+            button.onClick.AddPersistentListener(action);
+        }
+        return button.gameObject;
     }
 
     // Music per track and a sound per clip, from Resources "Audio/Music/<track>", "Audio/Sounds/<clip>".
@@ -375,10 +463,13 @@ public class GoonSquadSceneManager
         Make(canvas, "1V1Info/OpponentSkulls");
         Hidden(Make(canvas, "2V2Info", typeof(CoopEnemyInfo)));
         Hidden(Make(canvas, "2V2Info/OpponentSkulls"));
-        Make(canvas, "Menu");
+        // The menu button opens a fresh ReturnToMainMenuPopup, which destroys itself when closed.
+        GameObject returnPopup = Hidden(Make(canvas, "ReturnToMainMenuPopup", typeof(ReturnToMainMenuPopup)));
+        Tap(canvas, "Menu", () => UnityEngine.Object.Instantiate(returnPopup, canvas.transform, false).SetActive(true));
         Make(canvas, "MenuShadow");
-        Hidden(Make(canvas, "ReturnToMainMenuPopup", typeof(ReturnToMainMenuPopup)));
-        Hidden(Make(canvas, "DesyncPopup"));
+        Tap(Hidden(Make(canvas, "DesyncPopup")), "ConfirmButton", () => Singleton<GameContext>.Instance.Startup.LoadMenuScene());
+        GameObject gameOver = GSResources.Load<GameObject>("Prefabs/UI/Battle/GameOverPanel");
+        Tap(gameOver, "ContinueButton", gameOver.GetComponent<GameOverPanel>().OnContinue);
         Hidden(Make(canvas, "DisconnectPopup"));
         Make(canvas, "LostConnectionMessage", typeof(LostConnectionMessage));
         Make(canvas, "DebugMessage", typeof(Text)).tag = "DebugMessage";
@@ -453,6 +544,11 @@ public class GoonSquadSceneManager
             }
         }
         Activate(canvas, Root(controller.Name, controller));
+    }
+
+    private static T Find<T>(GameObject root) where T : Component
+    {
+        return root.GetComponentInChildren<T>(true);
     }
 
     private static KeyValuePair<string, Type[]> Popup(string name, params Type[] components)

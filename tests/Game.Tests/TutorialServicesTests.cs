@@ -40,11 +40,10 @@ public class TutorialServicesTests
     static void WinTutorialBattle(GameRun run)
     {
         Tap(run, "Online");
-        Do<UI>(run, ui => ui.OnBattleButton(false));
         run.Do("wait 5");
         Do<MatchController>(run, mc => mc.DebugWinGame());
         run.Do("wait 8");
-        Do<GameOverPanel>(run, p => p.OnContinue());
+        Tap(run, "ContinueButton");
         run.Do("wait 5");
     }
 
@@ -73,19 +72,17 @@ public class TutorialServicesTests
         Do<SafeLootPopup>(run, p => p.ClosePopup());
         Tap(run, "CrewButton", "Ftue Received Cards", "BattleCrewSlot3");
         Named("BattleCrewSlot3").GetComponentInChildren<CardInfo>().OnClick();
-        Do<SelectionLayout>(run, s => s.OnInfo());
-        Do<CrewInfoPopup>(run, p => p.OnUpgrade());
+        Tap(run, "infoBtn", "UpgradeButton");
         Do<PopupController>(run, p => p.Pop());
         Tap(run, "Ftue Return");
-        Do<NameChange>(run, n => { n.SetName("Tony"); n.OnConfirm(); });
+        run.Do("type Canvas/Popups/NameChangePanel/InputField Tony");
+        Tap(run, Named("NameChangePanel").transform.Find("ConfirmButton").gameObject);
         Assert.True(Named("Ftue Goto Battle2").activeSelf);
         WinTutorialBattle(run);
         Assert.Equal(2, Player.cards["ConnyAndHyde"].level);
         Assert.Equal(Part.Slots, Saved(run));
 
-        Tap(run, "SlotsButton");
-        Do<Slots5Reels>(run, s => s.OnSpin());
-        Tap(run, "Spin Now Btn");
+        Tap(run, "SlotsButton", "Spin Now Btn");
         run.Do("wait 8");
         Tap(run, "Ftue Congrats", "MoreGreenChips", "ReturnButton", "Ftue Free Casino Chips", "Ftue End");
         Assert.Equal(Part.Battle3, Saved(run));
@@ -95,7 +92,6 @@ public class TutorialServicesTests
         Tap(run, "CoopButton", "ClaimButton", "Ftue Your Goons");
         var grid = Named("GoonsGrid").transform;
         Tap(run, grid.GetChild(2).Find("BG").gameObject);
-        grid.GetChild(2).GetComponent<GoonCard>().OnAddNew();
         Do<GoonSelectionLayout>(run, g => g.OnSearch());
         grid.GetChild(2).GetComponent<GoonCard>().OnAddNew();
         Tap(run, Named("GoonSelectionLayout").transform.Find("Search").gameObject);

@@ -681,7 +681,21 @@ namespace UnityEngine
             for (var tt = t; tt != null && tt != typeof(object); tt = tt.BaseType)
                 foreach (var f in tt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     f.SetValue(n, CopyValue(f.GetValue(v), map, depth + 1));
+            // A prefab's persistent listeners call the copies of its own objects, as Unity remaps them.
+            var ev = n as UnityEngine.Events.UnityEventBase;
+            if (ev != null) foreach (var d in ((UnityEngine.Events.UnityEventBase)v).persistent) ev.persistent.Add(Remap(d, map));
             return n;
+        }
+        static Delegate Remap(Delegate d, Dictionary<object, object> map)
+        {
+            object t = d.Target, m;
+            if (t == null) return d;
+            if (map.TryGetValue(t, out m)) return Delegate.CreateDelegate(d.GetType(), m, d.Method);
+            if (t is Object) return d;
+            var c = memberwiseClone.Invoke(t, null);
+            foreach (var f in t.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (f.GetValue(t) != null && map.TryGetValue(f.GetValue(t), out m)) f.SetValue(c, m);
+            return Delegate.CreateDelegate(d.GetType(), c, d.Method);
         }
         static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
     }

@@ -20,6 +20,7 @@ namespace UnityEngine.Events
 
         public void SetPersistentListenerState(int index, UnityEventCallState state) { persistentStates[index] = state; }
         public void RemoveAllListeners() { calls.Clear(); }
+        public int GetPersistentEventCount() { return persistent.Count; }
         internal void Add(Delegate d) { calls.Add(d); }
         internal void Remove(Delegate d) { calls.Remove(d); }
         internal Delegate[] Snapshot()
