@@ -105,9 +105,10 @@ public class GoonSquadSceneManager
         ReloginPopup relogin = Hidden(Make(entry, "ReloginPopup", typeof(ReloginPopup))).GetComponent<ReloginPopup>();
         Tap(relogin.gameObject, "AcceptButton", relogin.OnAccept);
         Tap(relogin.gameObject, "CancelButton", relogin.OnCancel);
-        GameObject confirmation = GSResources.Load<GameObject>("Prefabs/UI/Popups/ReloginConfirmation");
-        Tap(confirmation, "AcceptButton", confirmation.GetComponent<ReloginConfirmation>().OnAccept);
-        Tap(confirmation, "CancelButton", confirmation.GetComponent<ReloginConfirmation>().OnCancel);
+        // The confirmation that ReloginPopup finds under the canvas by name.
+        ReloginConfirmation confirmation = Hidden(Make(entry, "ReloginConfirmation", typeof(ReloginConfirmation))).GetComponent<ReloginConfirmation>();
+        Tap(confirmation.gameObject, "AcceptButton", confirmation.OnAccept);
+        Tap(confirmation.gameObject, "CancelButton", confirmation.OnCancel);
         Tap(Hidden(Make(entry, "ForceReloginPopup", typeof(ForceReloginPopup))), "Button", entry.GetComponentInChildren<ForceReloginPopup>(true).OnButtonClick);
         Tap(Hidden(Make(entry, "ForceUpdatePopup", typeof(ForceUpdatePopup))), "Button", entry.GetComponentInChildren<ForceUpdatePopup>(true).OnButtonClick);
 

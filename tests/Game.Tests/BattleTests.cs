@@ -17,6 +17,7 @@ namespace Game.Tests;
 // J11, J12, J14-J18, J20: training, offline versus, fake matches, deathmatch and coop, card plays, rewards, emotes.
 public class BattleTests
 {
+    const string Arena = "Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/Arena", Desk = "Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/CulledPanel/BottomDesk";
     static GameContext Context => Singleton<GameContext>.Instance;
     static MatchController Mc => Context.mc;
     static string Scene => SceneManager.GetActiveScene().name;
@@ -86,7 +87,7 @@ public class BattleTests
     public void J11_TrainingAgainstTheAIEndsWithResultsAndGoesBackToTheMenu()
     {
         using var run = new GameRun();
-        run.Do("call Canvas UI.OnTraining");
+        run.Do("click " + Arena + "/Training");
         Assert.Equal("game", Scene);
         Assert.Equal(MatchType.Training, Context.matchType);
         Assert.All(Mc.players, p => Assert.Equal(4, p.hand.Distinct().Count()));
@@ -99,7 +100,7 @@ public class BattleTests
         Assert.All(mine, c => Assert.Equal((false, 1), (c.alive, c.capturedBy)));
         Assert.Equal("Defeat!", Text("Canvas/GameOverPanel(Clone)/ResultText"));
         Assert.DoesNotContain("saveMatch", Events(run));
-        run.Do("call Canvas/GameOverPanel(Clone) GameOverPanel.OnContinue");
+        run.Do("click Canvas/GameOverPanel(Clone)/ContinueButton");
         Assert.Equal("menu", Scene);
         Assert.True(Context.ui);
         Assert.Equal(0, Context.Player.skulls);
@@ -109,7 +110,7 @@ public class BattleTests
     public void J12_OfflineVersusGivesEachSeatAHandOnOneScreen()
     {
         using var run = new GameRun();
-        run.Do("call Canvas UI.OnBattleButton true");
+        run.Do("click " + Arena + "/Offline");
         Assert.Equal(MatchType.Offline, Context.matchType);
         Assert.True(GameObject.Find("Canvas/Panel_Player_2").activeSelf);
         Assert.Empty(Object.FindObjectsOfType<AIController>());
@@ -122,7 +123,7 @@ public class BattleTests
         run.Do("wait 250");
         Assert.NotEqual(GameResult.None, Mc.GetResult());
         Assert.True(GameObject.Find("Canvas/GameOverPanel(Clone)"));
-        run.Do("call Canvas/GameOverPanel(Clone) GameOverPanel.OnContinue");
+        run.Do("click Canvas/GameOverPanel(Clone)/ContinueButton");
         Assert.Equal("menu", Scene);
         Assert.DoesNotContain("saveMatch", Events(run));
     }
@@ -192,7 +193,7 @@ public class BattleTests
         var p = Context.Player;
         string[] deck = { "Bulldozer", "ATM", "AirStrike", "TheBlade", "Hounds", "Freeze", "VinnyTheBat", "JohnyTheFlame" };
         for (int i = 0; i < deck.Length; i++) p.decks[p.activeDeck, i] = deck[i];
-        run.Do("call Canvas UI.OnTraining");
+        run.Do("click " + Arena + "/Training");
         run.Do("wait 2");
         var me = Mc.players[0];
         var spawned = Spawned();
@@ -235,7 +236,7 @@ public class BattleTests
         var safe = Context.Player.safeGotLastMatch;
         Assert.NotNull(safe);
         Assert.Equal(3, Context.Player.delayedSkulls);
-        run.Do("call Canvas/GameOverPanel(Clone) GameOverPanel.OnContinue");
+        run.Do("click Canvas/GameOverPanel(Clone)/ContinueButton");
         Assert.Equal("menu", Scene);
         var slot = Object.FindObjectsOfType<SafeItem>().Single(s => s.safe == safe);
         Assert.False(slot.transform.Find("Active").gameObject.activeSelf);
@@ -250,7 +251,7 @@ public class BattleTests
     public void J20_AnEmoteGoesOutAsACommandAndShowsOverTheSeatForAWhile()
     {
         using var run = new GameRun();
-        run.Do("call Canvas UI.OnBattleButton true");
+        run.Do("click " + Arena + "/Offline");
         run.Do("click Canvas/Panel_Player_1/EmoteButton");
         Assert.True(GameObject.Find("Canvas/EmotePanel/Panel").activeSelf);
         var emotes = GameObject.Find("Canvas/EmotePanel").GetComponent<EmoteController>();
@@ -269,7 +270,7 @@ public class BattleTests
     public void VersusOvertimeGoesToTheSeatWithMoreTowersStanding()
     {
         using var run = new GameRun();
-        run.Do("call Canvas UI.OnBattleButton true");
+        run.Do("click " + Arena + "/Offline");
         GameObject.Find("MapObjects/Tower1_1").GetComponent<CrownBuilding>().DebugForceDie(0);
         run.Do("wait 170");
         Assert.Equal(GameResult.None, Mc.GetResult());
@@ -283,7 +284,8 @@ public class BattleTests
     public void DeathmatchAtTimeOutTiesTheStandingSeatsAndSplitsTheSkulls()
     {
         using var run = new GameRun();
-        run.Do("call Canvas UI.OnDeathmatchButton true");
+        run.Do("click " + Desk + "/DM");
+        run.Do("click " + Arena + "/Offline");
         run.Do("wait 245");
         Assert.Equal((GameResult)15, Mc.GetResult());
         Assert.Equal("You are tied!", Mc.gameNotificationResult);

@@ -12,11 +12,15 @@ namespace Game.Tests;
 public class GangTests
 {
     const string G = "Canvas/MainMenu/ScrollView/Content/GodfatherBG/Godfather";
-    const string ToGangPage = "call Canvas/HudBottomLayout MenuButtons.ChangePage 4";
+    const string Row = G + "/Content/NotificationsLog/Viewport/Content/logMessagePrefab(Clone)";
+    const string ToGangPage = "click Canvas/HudBottomLayout/ClansButton";
     static GameContext Context => Singleton<GameContext>.Instance;
     static Player Player => Context.Player;
     static GFNetwork Gf => Context.Network.gfNetwork;
     static string TextAt(string path) => HostSession.Resolve(path).GetComponent<Text>().text;
+    // The host's path of an object, with "#k" for the k-th of its active siblings of that name.
+    static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name + "#" +
+        t.parent.Cast<Transform>().Where(c => c.gameObject.activeSelf && c.name == t.name).ToList().IndexOf(t);
 
     // Two devices of one server, Ann and Bob, past the tutorial; AsAnn / AsBob start that device again.
     sealed class Two : IDisposable
@@ -83,14 +87,15 @@ public class GangTests
         Assert.Equal("1", TextAt("Canvas/HudBottomLayout/ClansButton/Notifs/Text"));
         two.Do(ToGangPage);
         Assert.Contains("\"Ann\"", two.Do("tree " + G + "/GoonsPanel"));
-        two.Do("call " + G + " GodfatherUI.ShowLog");
-        Assert.Equal("Joined your gang!", TextAt(G + "/Content/NotificationsLog/Viewport/Content/logMessagePrefab(Clone)/Message"));
-        two.Do("call " + G + " GodfatherUI.TestChangeTabMySquad");
+        two.Do("click " + G + "/ButtonLog");
+        Assert.Equal("Joined your gang!", TextAt(Row + "/Message"));
+        Assert.Null(HostSession.Resolve(Row + "/Buttons"));
+        two.Do("click " + G + "/ButtonMyGoons");
         Assert.False(HostSession.Resolve("Canvas/HudBottomLayout/ClansButton/Notifs"));
 
         two.AsAnn();
         two.Do(ToGangPage);
-        two.Do("call " + G + " GodfatherUI.TestChangeTabGfSquad");
+        two.Do("click " + G + "/ButtonMyGF");
         Assert.Equal("My Protector", TextAt(G + "/GodfatherFrame/TitleNote/Text"));
         Assert.Equal("Bob", TextAt(G + "/GodfatherFrame/NamePlate/NameText"));
     }
@@ -101,20 +106,20 @@ public class GangTests
         using var two = new Two();
         two.AsAnn();
         two.Do(ToGangPage);
-        two.Do("call " + G + " GodfatherUI.TestChangeTabGfSquad");
-        two.Do("call " + G + " GodfatherUI.OnGodfatherClick");
+        two.Do("click " + G + "/ButtonMyGF");
+        two.Do("click " + G + "/GodfatherFrame");
         two.Do("type Canvas/Popups/SearchUserPopup/InputField bo");
-        two.Do("call Canvas/Popups/SearchUserPopup SearchUserPopup.OnSearch");
+        two.Do("click Canvas/Popups/SearchUserPopup/SearchButton");
         Assert.Equal("Bob", TextAt("Canvas/Popups/SearchUserPopup/Content/SearchResult(Clone)/NameText"));
         two.Do("click Canvas/Popups/SearchUserPopup/Content/SearchResult(Clone)/Button");
         Assert.Equal("Bob", TextAt("Canvas/Popups/PlayerProfilePopup/NicknameText"));
-        two.Do("call Canvas/Popups/PlayerProfilePopup PlayerProfile.OnRequestProtection");
+        two.Do("click Canvas/Popups/PlayerProfilePopup/ButtonPanel/Request");
         Assert.Equal(("GangRequest", two.Ann.userid), (two.LastNote(two.Bob).type, two.LastNote(two.Bob).userid));
 
         two.AsBob();
         two.Do(ToGangPage);
-        two.Do("call " + G + " GodfatherUI.ShowLog");
-        two.Do("call " + G + "/Content/NotificationsLog/Viewport/Content/logMessagePrefab(Clone) LogMessage.OnYes");
+        two.Do("click " + G + "/ButtonLog");
+        two.Do("click " + Row + "/Buttons/Yes");
         Assert.Equal(two.Bob.userid, two.Ann.gang.gfid);
         Assert.Equal(new[] { two.Ann.userid }, Player.gf.gangIds);
         Assert.Equal("GangRequestAccepted", two.LastNote(two.Ann).type);
@@ -122,9 +127,9 @@ public class GangTests
         two.AsAnn();
         Assert.Equal(two.Bob.userid, Player.gf.GetGodfatherId());
         two.Do(ToGangPage);
-        two.Do("call " + G + " GodfatherUI.TestChangeTabGfSquad");
-        two.Do("call " + G + " GodfatherUI.OnGodfatherClick");
-        two.Do("call Canvas/Popups/PlayerProfilePopup PlayerProfile.OnLeaveGang");
+        two.Do("click " + G + "/ButtonMyGF");
+        two.Do("click " + G + "/GodfatherFrame");
+        two.Do("click Canvas/Popups/PlayerProfilePopup/LeaveButtonsPanel/LeaveGang");
         Assert.False(Player.gf.HasGodfather());
         Assert.Equal("", two.Ann.gang.gfid);
         Assert.Equal("GangMemberLeft", two.LastNote(two.Bob).type);
@@ -138,9 +143,9 @@ public class GangTests
         Gf.PostNotification(two.Ann.userid, GFNetwork.Notifications.GangInvite);
         two.AsAnn();
         two.Do(ToGangPage);
-        two.Do("call " + G + " GodfatherUI.ShowLog");
-        Assert.Equal("Asks if you want certain protection... :)))", TextAt(G + "/Content/NotificationsLog/Viewport/Content/logMessagePrefab(Clone)/Message"));
-        two.Do("call " + G + "/Content/NotificationsLog/Viewport/Content/logMessagePrefab(Clone) LogMessage.OnNo");
+        two.Do("click " + G + "/ButtonLog");
+        Assert.Equal("Asks if you want certain protection... :)))", TextAt(Row + "/Message"));
+        two.Do("click " + Row + "/Buttons/No");
         Assert.Equal("", two.Ann.gang.gfid);
         Assert.Empty(two.Ann.gang.notes);
         Assert.Equal("GangInviteCanceled", two.LastNote(two.Bob).type);
@@ -151,8 +156,8 @@ public class GangTests
     {
         using var two = new Two().Join();
         two.Do(ToGangPage);
-        two.Do("call " + G + "/GoonsPanel/GoonsGridPanel/GoonsGrid/goonPrefab(Clone) GoonCard.OnClick");
-        two.Do("call Canvas/Popups/PlayerProfilePopup PlayerProfile.OnKick");
+        two.Do("click " + G + "/GoonsPanel/GoonsGridPanel/GoonsGrid/goonPrefab(Clone)/BG");
+        two.Do("click Canvas/Popups/PlayerProfilePopup/LeaveButtonsPanel/Kick");
         Assert.Empty(Player.gf.gangIds);
         Assert.Equal("", two.Ann.gang.gfid);
         Assert.Equal("GangLeft", two.LastNote(two.Ann).type);
@@ -166,7 +171,7 @@ public class GangTests
         two.AsBob();
         Assert.Equal(cut.ToString(), TextAt("Canvas/Popups/UnclaimedCashTaxPopup/AmountPanel/AmountText"));
         int cash = Player.cash;
-        two.Do("call Canvas/Popups/UnclaimedCashTaxPopup UnclaimedCashTaxPopup.OnClick");
+        two.Do("click Canvas/Popups/UnclaimedCashTaxPopup/ClaimButton");
         Assert.Equal(cash + cut, Player.cash);
         Assert.DoesNotContain(two.Bob.gang.notes, n => n.type == "GangTax");
         two.Do(ToGangPage);
@@ -183,10 +188,10 @@ public class GangTests
         two.AsBob();
         two.Do(ToGangPage);
         Assert.True(HostSession.Resolve(G + "/ButtonMyGoons/Notifs"));
-        two.Do("call " + G + "/GoonsPanel/GoonsGridPanel/GoonsGrid/goonPrefab(Clone) GoonCard.OnClick");
+        two.Do("click " + G + "/GoonsPanel/GoonsGridPanel/GoonsGrid/goonPrefab(Clone)/BG");
         Assert.Equal("Ann shared with you:", TextAt("Canvas/Popups/UnclaimedCashTaxPopup/DescriptionText"));
         int chips = Player.chips;
-        two.Do("call Canvas/Popups/UnclaimedCashTaxPopup UnclaimedCashTaxPopup.OnClick");
+        two.Do("click Canvas/Popups/UnclaimedCashTaxPopup/ClaimButton");
         Assert.Equal(chips + 50, Player.chips);
     }
 
@@ -210,14 +215,13 @@ public class GangTests
         card.count = 12;
         int cash = Player.cash;
         two.Do(ToGangPage);
-        two.Do("call " + G + " GodfatherUI.TestChangeTabGfSquad");
-        two.Do("call " + G + " GodfatherUI.OnGodfatherClick");
-        two.Do("call Canvas/Popups/PlayerProfilePopup PlayerProfile.OnSendCards");
+        two.Do("click " + G + "/ButtonMyGF");
+        two.Do("click " + G + "/GodfatherFrame");
+        two.Do("click Canvas/Popups/PlayerProfilePopup/LeaveButtonsPanel/SendCards");
         Assert.Equal("Ready", TextAt(G + "/SendCardsPanel/InfoPanel/TimerText"));
-        var send = HostSession.Resolve(G + "/SendCardsPanel").GetComponentsInChildren<CardInfo>().Single(i => i.card == card).transform.Find("SendButton");
-        // A tap on the card's send button.
-        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(send.gameObject);
-        two.Do("call " + G + "/SendCardsPanel SendCardsController.OnSendCards");
+        var cards = HostSession.Resolve(G + "/SendCardsPanel").GetComponentsInChildren<CardInfo>().ToList();
+        two.Do("click " + PathOf(cards.Single(i => i.card == card).transform));
+        two.Do("click " + PathOf(HostSession.Resolve(G + "/SendCardsPanel").transform.FindDeepChild("SelectedCardContainer").GetChild(0)) + "/SendButton");
         Assert.Equal(2, card.count);
         Assert.Equal(cash + 10, Player.cash);
         Assert.StartsWith("7h 59m", TextAt(G + "/SendCardsPanel/InfoPanel/TimerText"));
@@ -235,17 +239,17 @@ public class GangTests
     {
         using var two = new Two().Join();
         two.Do(ToGangPage);
-        two.Do("call " + G + " GodfatherUI.ShowChat");
+        two.Do("click " + G + "/ChatBtn");
         two.Do("type " + G + "/Chat/InputField \"hello goons\"");
-        two.Do("call " + G + "/Chat ChatController.OnSend");
+        two.Do("click " + G + "/Chat/SendButton");
         Assert.Contains("MessageText (Text) \"hello goons\"", two.Do("tree " + G + "/Chat"));
 
         two.AsAnn();
         two.Do(ToGangPage);
-        two.Do("call " + G + " GodfatherUI.TestChangeTabGfSquad");
-        two.Do("call " + G + " GodfatherUI.ShowChat");
+        two.Do("click " + G + "/ButtonMyGF");
+        two.Do("click " + G + "/ChatBtn");
         two.Do("type " + G + "/Chat/InputField \"yes boss\"");
-        two.Do("call " + G + "/Chat ChatController.OnSend");
+        two.Do("click " + G + "/Chat/SendButton");
         var lines = HostSession.Resolve(G + "/Chat/Content").GetComponentsInChildren<Text>();
         Assert.Equal(new[] { "Bob", "hello goons", "You", "yes boss" }, lines.Where(t => t.name is "NameText" or "MessageText").Select(t => t.text));
         Assert.Equal(new[] { "hello goons", "yes boss" }, two.Bob.gang.chat.Select(m => m.msg));

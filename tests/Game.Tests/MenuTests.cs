@@ -68,8 +68,8 @@ public class MenuTests
         Context.Network.HandleSocialLogin("4242", "Zed", Network.SocialNetwork.GP);
         run.Session.Settle();
         Assert.Contains("load Zed's progress with level 3", TextAt("EntryCanvas/ReloginPopup/DescriptionText"));
-        Do(run, "call EntryCanvas/ReloginPopup ReloginPopup.OnAccept");
-        Do(run, "call EntryCanvas/ReloginConfirmation ReloginConfirmation.OnAccept");
+        Do(run, "click EntryCanvas/ReloginPopup/AcceptButton");
+        Do(run, "click EntryCanvas/ReloginConfirmation/AcceptButton");
         Do(run, "wait 2");
         Assert.Equal("zed", Context.Network.GetCredentials().userid);
         Assert.Equal("Zed", Player.name);
@@ -83,9 +83,9 @@ public class MenuTests
         AddUser(run, "zed", "Zed").socnets.Add("gp:4242");
         Context.Network.HandleSocialLogin("4242", "Zed", Network.SocialNetwork.GP);
         run.Session.Settle();
-        Do(run, "call EntryCanvas/ReloginPopup ReloginPopup.OnAccept");
-        Do(run, "call EntryCanvas/ReloginConfirmation ReloginConfirmation.OnCancel");
-        Do(run, "call EntryCanvas/ReloginPopup ReloginPopup.OnCancel");
+        Do(run, "click EntryCanvas/ReloginPopup/AcceptButton");
+        Do(run, "click EntryCanvas/ReloginConfirmation/CancelButton");
+        Do(run, "click EntryCanvas/ReloginPopup/CancelButton");
         Assert.Null(At("EntryCanvas/ReloginPopup"));
         Assert.Equal(me, Context.Network.GetCredentials().userid);
 
@@ -110,7 +110,7 @@ public class MenuTests
         Assert.True(Context.loggedOut);
         Assert.Contains("disconnect", run.Server.Received.Select(r => r.ev));
         Assert.Equal(logins + 1, Count(run, "login"));
-        Do(run, "call EntryCanvas/ForceReloginPopup ForceReloginPopup.OnButtonClick");
+        Do(run, "click EntryCanvas/ForceReloginPopup/Button");
         Do(run, "wait 2");
         Assert.Equal(logins + 2, Count(run, "login"));
         Assert.False(Context.loggedOut);
@@ -131,7 +131,7 @@ public class MenuTests
         var log = new StringWriter();
         var console = Console.Out;
         Console.SetOut(log);
-        try { Do(run, "call EntryCanvas/ForceUpdatePopup ForceUpdatePopup.OnButtonClick"); }
+        try { Do(run, "click EntryCanvas/ForceUpdatePopup/Button"); }
         finally { Console.SetOut(console); }
         Assert.Contains("OpenURL: ", log.ToString());
         Assert.True(popup.activeSelf);
@@ -146,7 +146,7 @@ public class MenuTests
         Assert.Equal("1", TextAt(Bottom + "/ShopButton/Notifs/Text"));
         Context.ui.SetDirty();
         int pushes = Count(run, "pushState");
-        Do(run, "call " + Bottom + " MenuButtons.ChangePage 0");
+        Do(run, "click " + Bottom + "/ShopButton");
         Assert.Equal(0, buttons.snap.currentPage);
         Assert.True(At(Bottom + "/ShopButton").GetComponent<Animator>().GetBool("Expand"));
         Assert.False(At(Bottom + "/BattleButton").GetComponent<Animator>().GetBool("Expand"));
@@ -183,7 +183,7 @@ public class MenuTests
         Assert.Equal(PopupType.ExitConfirmation, Popups.currentPopup);
 
         int pushes = Count(run, "pushState");
-        Do(run, "call Canvas/Popups/ExitPopup ExitPopup.OnExit");
+        Do(run, "click Canvas/Popups/ExitPopup/ConfirmButton");
         Assert.Equal(pushes + 1, Count(run, "pushState"));
         Assert.True(run.Session.Done);
     }
@@ -198,7 +198,7 @@ public class MenuTests
         Assert.Equal(PopupType.NotEnoughCash, Popups.currentPopup);
         int perChip = Context.Config.GetCustomInt("cash_per_chip"), price = (990 + perChip - 1) / perChip;
         Assert.Equal(price.ToString(), TextAt("Canvas/Popups/NotEnoughCashPopup/ContentFitting/PrimaryText"));
-        Do(run, "call Canvas/Popups/NotEnoughCashPopup NotEnoughCashPopup.OnClick");
+        Do(run, "click Canvas/Popups/NotEnoughCashPopup/ConfirmButton");
         Assert.Equal(10 + price * perChip, Player.cash);
         Assert.Equal(1000 - price, Player.chips);
         Assert.Equal(PopupType.Main, Popups.currentPopup);
@@ -214,10 +214,10 @@ public class MenuTests
         Do(run, "call " + pack + " ShopItem.OnClick");
         Assert.Equal(PopupType.ResourceConfirmation, Popups.currentPopup);
         Assert.Equal("10", TextAt("Canvas/Popups/ResourceConfirmationPopup/PrimaryText"));
-        Do(run, "call Canvas/Popups/ResourceConfirmationPopup ResourceConfirmationPopup.OnPurchase");
+        Do(run, "click Canvas/Popups/ResourceConfirmationPopup/ConfirmButton");
         Assert.Equal((5, cash + 10 * perChip), (Player.chips, Player.cash));
         Do(run, "call " + pack + " ShopItem.OnClick");
-        Do(run, "call Canvas/Popups/ResourceConfirmationPopup ResourceConfirmationPopup.OnPurchase");
+        Do(run, "click Canvas/Popups/ResourceConfirmationPopup/ConfirmButton");
         Assert.Equal((5, cash + 10 * perChip), (Player.chips, Player.cash));
         Assert.Equal(PopupType.Main, Popups.currentPopup);
     }
@@ -234,7 +234,7 @@ public class MenuTests
         Assert.Null(At(p + "/ButtonPanel"));
 
         Do(run, "click " + Hud + "/LeaderboardBtn");
-        Do(run, "call Canvas/Popups/Leaderboards/ScrollList/Content/LeaderboardElement(Clone) LeaderboardsItem.OnProfileClick");
+        Do(run, "click Canvas/Popups/Leaderboards/ScrollList/Content/LeaderboardElement(Clone)");
         Assert.Contains(run.Server.Received, r => r.ev == "getStates" && r.data?["userids"]?.list?.FirstOrDefault()?.str == "zed");
         Assert.Equal(("Zed", "250", "9"), (TextAt(p + "/NicknameText"), TextAt(p + "/ReputationText"), TextAt(p + "/StatisticsGridLeft/WinsValueText")));
         Assert.Null(At(p + "/NamChangeBtn"));
@@ -242,13 +242,14 @@ public class MenuTests
         Popups.Hide(PopupType.Leaderboards);
         Popups.Hide(PopupType.Profile);
 
-        Do(run, "call Canvas/Popups PopupController.Show NameChange");
+        Do(run, "click " + Hud + "/PlayerProfilePanel");
+        Do(run, "click " + p + "/NamChangeBtn");
         Do(run, "type Canvas/Popups/NameChangePanel/InputField ab");
-        Do(run, "call Canvas/Popups/NameChangePanel NameChange.OnConfirm");
+        Do(run, "click Canvas/Popups/NameChangePanel/ConfirmButton");
         Assert.Equal("Name should be at least 3 characters", TextAt("EntryCanvas/InfoPanel/FloatingText0/Default/Text"));
         Assert.Equal(0, Count(run, "purifyPhrase"));
         Do(run, "type Canvas/Popups/NameChangePanel/InputField Bobby");
-        Do(run, "call Canvas/Popups/NameChangePanel NameChange.OnConfirm");
+        Do(run, "click Canvas/Popups/NameChangePanel/ConfirmButton");
         Assert.Equal(("Bobby", "Bobby"), (Player.name, TextAt(Hud + "/PlayerProfilePanel/NameText")));
         Assert.Equal("Bobby", (string)Me(run).state["name"]);
     }
@@ -313,7 +314,7 @@ public class MenuTests
         AudioManager.Instance.SetMusicEnabled(false);
         AudioManager.Instance.SaveSettings();
         Assert.Equal(1f, AudioListener.volume);
-        Do(run, "call Canvas UI.OnTraining");
+        Do(run, "click Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/Arena/Training");
         Do(run, "wait 3");
         Assert.Equal("Battle", AudioManager.Instance.GetComponents<AudioSource>()[1].clip.name);
 
@@ -328,22 +329,23 @@ public class MenuTests
     public void J29_EditTheCrewPickDeckSwapSortAndSave()
     {
         using var run = Veteran();
-        Do(run, "call " + Bottom + " MenuButtons.ChangePage 1");
-        Do(run, "call " + Crew + " CrewPanel.OnDeckSelection 1");
+        Do(run, "click " + Bottom + "/CrewButton");
+        Do(run, "click " + Crew + "/2Button");
         Assert.Equal(1, Player.activeDeck);
+        Assert.Equal(new[] { true, false, true }, new[] { 1, 2, 3 }.Select(i => At(Crew + "/" + i + "Button").GetComponent<Button>().interactable));
         string added = At(Crew + "/CollectionPanel" + Card).GetComponent<CardInfo>().card.id;
         Do(run, "call " + Crew + "/CollectionPanel" + Card + " CardInfo.OnClick");
-        Do(run, "call " + Crew + "/SelectionLayout(Clone) SelectionLayout.OnUse");
+        Do(run, "click " + Crew + "/SelectionLayout(Clone)/useBtn");
         Do(run, "call " + Crew + "/CrewGrid/BattleCrewSlot2" + Card + " CardInfo.OnClick");
         Assert.Equal(added, Player.decks[1, 2]);
         Assert.Equal(added, At(Crew + "/CrewGrid/BattleCrewSlot2" + Card).GetComponent<CardInfo>().card.id);
 
-        Do(run, "call " + Crew + " CrewPanel.OnSort");
+        Do(run, "click " + Crew + "/SortBtn");
         Assert.Equal("Sort by rarity", TextAt(Crew + "/SortBtn/Text"));
         var rarities = At(Crew + "/CollectionPanel").transform.Cast<Transform>().Select(t => t.GetComponent<CardInfo>().card.data.rarity).ToList();
         Assert.Equal(rarities.OrderBy(r => r), rarities);
 
-        Do(run, "call " + Bottom + " MenuButtons.ChangePage 2");
+        Do(run, "click " + Bottom + "/BattleButton");
         Assert.Equal(1, (int)Me(run).state["activeDeck"]);
         Assert.Equal(added, (string)Me(run).state["decks"][1][2]);
     }
@@ -352,16 +354,15 @@ public class MenuTests
     public void J30_UpgradeTakesCardsAndCashAndGivesXp()
     {
         using var run = Veteran();
-        Do(run, "call " + Bottom + " MenuButtons.ChangePage 1");
+        Do(run, "click " + Bottom + "/CrewButton");
         var card = At(Crew + "/CrewGrid/BattleCrewSlot0" + Card).GetComponent<CardInfo>().card;
         var next = card.GetUpgrade(card.level + 1);
         card.count = next.reqCards + 1;
         Player.cash = next.reqCash + 10;
         int level = card.level, xp = Player.xp;
         Do(run, "call " + Crew + "/CrewGrid/BattleCrewSlot0" + Card + " CardInfo.OnClick");
-        Do(run, "call " + Crew + "/SelectionLayout(Clone) SelectionLayout.OnInfo");
-        Assert.NotNull(At("Canvas/Popups/UnitInfoPopup/UpgradeButton"));
-        Do(run, "call Canvas/Popups/UnitInfoPopup CrewInfoPopup.OnUpgrade");
+        Do(run, "click " + Crew + "/SelectionLayout(Clone)/infoBtn");
+        Do(run, "click Canvas/Popups/UnitInfoPopup/UpgradeButton");
         Assert.Equal((level + 1, 1, 10, xp + next.xpReward), (card.level, card.count, Player.cash, Player.xp));
         Assert.Equal(PopupType.UnitLevelUp, Popups.currentPopup);
         Assert.Equal("Level " + (level + 1), TextAt("Canvas/Popups/UnitLevelUp/LevelText"));
@@ -372,7 +373,7 @@ public class MenuTests
     public void NotEnoughCardsRefuseTheUpgradeAndExtraCardsTurnIntoCash()
     {
         using var run = Veteran();
-        Do(run, "call " + Bottom + " MenuButtons.ChangePage 1");
+        Do(run, "click " + Bottom + "/CrewButton");
         var card = At(Crew + "/CrewGrid/BattleCrewSlot0" + Card).GetComponent<CardInfo>().card;
         card.count = 0;
         Context.ui.CrewPanel.OnInfo(At(Crew + "/CrewGrid/BattleCrewSlot0" + Card).GetComponent<CardInfo>());
@@ -395,7 +396,7 @@ public class MenuTests
     public void J31_LongPressShowsTheCardsStats()
     {
         using var run = Veteran();
-        Do(run, "call " + Bottom + " MenuButtons.ChangePage 1");
+        Do(run, "click " + Bottom + "/CrewButton");
         var press = At(Crew + "/CollectionPanel" + Card).GetComponent<PressureButton>();
         press.OnPointerDown(null);
         Do(run, "wait 0.5");

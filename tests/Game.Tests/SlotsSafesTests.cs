@@ -17,7 +17,7 @@ public class SlotsSafesTests
     const string BattlePath = "Canvas/MainMenu/ScrollView/Content/BattleBG/Battle", SafesPath = BattlePath + "/SafePanel/SafeItem(Clone)0";
     const string ShopPath = "Canvas/MainMenu/ScrollView/Content/ShopBG/Shop/ViewPort/Content";
     const string LootPath = "Canvas/Windows/SafeOpeningWindow";
-    const string Machine = "call " + SlotsPath + " Slots5Reels.", Spin = Machine + "OnSpin";
+    const string Machine = "click \"" + SlotsPath + "/Box/Buttons/", Spin = Machine + "Spin Now Btn\"";
     static GameContext Context => Singleton<GameContext>.Instance;
     static Player Player => Context.Player;
     static Slots5Reels Slots => Context.ui.slots5Reels;
@@ -78,7 +78,7 @@ public class SlotsSafesTests
         using var run = Veteran();
         var answers = Answers("spinRoll5");
         run.Server.SlotRandom = new System.Random(1);
-        Do(run, Machine + "SetMaxBet");
+        Do(run, Machine + "Max Bet Btn\"");
         int green = Player.greenChips, cash = Player.cash, xp = Player.xp;
         var (answer, before) = SpinUntilWon(run, answers);
         Do(run, "wait 8");
@@ -109,7 +109,7 @@ public class SlotsSafesTests
         var answers = Answers("spinRoll5");
         Do(run, "wait 1");
         Assert.Equal("5000", TextAt(SlotsPath + "/Jackpot Info/Jackpot Amount Label"));
-        Do(run, Machine + "SwitchType");
+        Do(run, Machine + "Switch Type\"");
         run.Server.Slots.goldenChips[user] = 50;
         Context.Network.GetGoldenChips();
         run.Session.Settle();
@@ -137,14 +137,14 @@ public class SlotsSafesTests
     public void LinesAndBetAreKeptAcrossStarts()
     {
         using var first = Veteran();
-        Do(first, Machine + "IncreaseLinesNumber");
-        Do(first, Machine + "IncreaseLinesNumber");
-        Do(first, Machine + "IncreaseBetAmount");
+        Do(first, Machine + "Lines Btn Plus\"");
+        Do(first, Machine + "Lines Btn Plus\"");
+        Do(first, Machine + "Bet Btn Plus\"");
         using var run = new GameRun(first.DataDir);
         Assert.Equal(("5", "20", "100"), (TextAt(SlotsPath + "/Lines Indicator/Number"), TextAt(SlotsPath + "/Bet Indicator/Number"), TextAt(SlotsPath + "/TotalBet")));
-        Do(run, Machine + "SetMaxBet");
-        Do(run, Machine + "DecreaseBetAmount");
-        Do(run, Machine + "DecreaseLinesNumber");
+        Do(run, Machine + "Max Bet Btn\"");
+        Do(run, Machine + "Bet Btn Minus\"");
+        Do(run, Machine + "Lines Btn Minus\"");
         Assert.Equal(("8", "50"), (TextAt(SlotsPath + "/Lines Indicator/Number"), TextAt(SlotsPath + "/Bet Indicator/Number")));
         Assert.Equal((8, 2), (PlayerPrefs.GetInt("slots_num_lines"), PlayerPrefs.GetInt("slots_num_bets")));
     }
@@ -155,7 +155,7 @@ public class SlotsSafesTests
         using var run = Veteran();
         var answers = Answers("spinRoll5");
         run.Server.SlotRandom = new System.Random(1);
-        Do(run, Machine + "SetMaxBet");
+        Do(run, Machine + "Max Bet Btn\"");
         Assert.True(Slots.IsDoubleRewardAvailable());
         var (answer, before) = SpinUntilWon(run, answers, doubled: true);
         Do(run, "wait 8");
@@ -191,7 +191,7 @@ public class SlotsSafesTests
         using var run = Veteran();
         var answers = Answers("spinRoll5");
         run.Server.SlotRandom = new System.Random(3);
-        Do(run, Machine + "SetMaxBet");
+        Do(run, Machine + "Max Bet Btn\"");
         var (answer, before) = SpinUntilWon(run, answers, minWins: 2);
         bool started = false;
         Slots.GetComponent<SlotsWinAnimation>().OnStartRewardAnimation += r => started = true;
@@ -376,8 +376,8 @@ public class SlotsSafesTests
         var card = At(Bank).GetComponentsInChildren<CardInfo>()[0];
         int count = card.card.count;
         green = Player.greenChips;
-        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(card.transform.Find("ExchangeButton").gameObject);
-        Do(run, "call " + Bank + " GreenChipsController.OnExchangeCards 1");
+        Do(run, "click " + Bank + "/Cards/ExchangeCard(Clone)");
+        Do(run, "click " + Bank + "/SelectedCardContainer/ExchangeCard(Clone)(Clone)/ExchangeButton");
         Assert.Equal(count - 1, card.card.count);
         Assert.Equal(green + Slots.greenChipsBank.GetCardExchangeRate(card.card), Player.greenChips);
 
