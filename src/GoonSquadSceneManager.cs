@@ -352,6 +352,7 @@ public class GoonSquadSceneManager
         Tap(Find<UnclaimedCashTaxPopup>(popupRoot).gameObject, "ClaimButton", Find<UnclaimedCashTaxPopup>(popupRoot).OnClick);
         Tap(Find<SearchUserPopup>(popupRoot).gameObject, "SearchButton", Find<SearchUserPopup>(popupRoot).OnSearch);
         Tap(Find<CrewInfoPopup>(popupRoot).gameObject, "UpgradeButton", Find<CrewInfoPopup>(popupRoot).OnUpgrade);
+        Tap(Find<ConsecutiveLoginsPopup>(popupRoot).gameObject, "ClaimButton", Find<ConsecutiveLoginsPopup>(popupRoot).Close);
         LogRows(Find<GodfatherLogPopup>(popupRoot).gameObject);
         PlayerProfile profile = Find<PlayerProfile>(popupRoot);
         Tap(profile.gameObject, "NamChangeBtn", () => PopupController.main.Show(PopupType.NameChange));
@@ -457,6 +458,11 @@ public class GoonSquadSceneManager
             Hidden(Make(emotes, "Emote" + i));
         }
         EmoteController emoteController = Make(emotes, "", typeof(EmoteController)).GetComponent<EmoteController>();
+        for (int i = 0; i < 4; i++)
+        {
+            int emote = i;
+            Tap(emotes, "Panel/Emote" + emote, () => emoteController.SendEmote(emote));
+        }
         canvas.transform.Find("Panel_Player_1/EmoteButton").GetComponent<Button>().onClick.AddPersistentListener(emoteController.TogglePanelVisible);
         Make(canvas, "SkullController", typeof(SkullController), typeof(CoopSkullsController));
         Hidden(Make(canvas, "1V1Info"));

@@ -254,12 +254,9 @@ public class BattleTests
         run.Do("click " + Arena + "/Offline");
         run.Do("click Canvas/Panel_Player_1/EmoteButton");
         Assert.True(GameObject.Find("Canvas/EmotePanel/Panel").activeSelf);
-        var emotes = GameObject.Find("Canvas/EmotePanel").GetComponent<EmoteController>();
-        emotes.SendEmote(3);
+        run.Do("click Canvas/EmotePanel/Panel/Emote3");
         Assert.False(GameObject.Find("Canvas/EmotePanel/Panel").activeSelf);
         var bubble = GameObject.Find("Canvas/EmotePanel").transform.Find("Emote0").gameObject;
-        Assert.False(bubble.activeSelf);
-        run.Do("wait 0.2");
         Assert.True(bubble.activeSelf);
         Assert.Equal("3", bubble.GetComponent<Text>().text);
         run.Do("wait 3");

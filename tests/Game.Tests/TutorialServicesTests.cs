@@ -206,9 +206,9 @@ public class TutorialServicesTests
     {
         using var run = new GameRun();
         Assert.Equal("fcm-" + SystemInfo.deviceUniqueIdentifier, run.Server.PushTokens[run.Server.Users.Keys.Single()]);
+        run.Do("key Escape");
         long untilReset = 86400 - Context.Time % 86400;
-        PopupController.main.Show(PopupType.ExitConfirmation).GetComponent<ExitPopup>().OnExit();
-        run.Session.Settle();
+        run.Do("click Canvas/Popups/ExitPopup/ConfirmButton");
         var scheduled = AndroidLocalNotification.Scheduled;
         Assert.Equal(new[] { 4, 1, 2 }, scheduled.Select(n => n.id));
         Assert.Equal(untilReset, scheduled[0].delay);
@@ -261,7 +261,7 @@ public class TutorialServicesTests
             Context.SetServerTime(Context.Time + days * 86400);
             run.Session.Settle();
             Assert.Equal(PopupType.ConsecutiveLogins, PopupController.main.currentPopup);
-            Find<ConsecutiveLoginsPopup>().Close();
+            run.Do("click Canvas/Popups/ConsecutiveLoginsPopup/ClaimButton");
             Assert.Equal(chips += reward, Player.chips);
             Assert.Equal(Context.Time / 86400, Player.loginLastDay);
         }
