@@ -109,8 +109,8 @@ public class GoonSquadSceneManager
         ReloginConfirmation confirmation = Hidden(Make(entry, "ReloginConfirmation", typeof(ReloginConfirmation))).GetComponent<ReloginConfirmation>();
         Tap(confirmation.gameObject, "AcceptButton", confirmation.OnAccept);
         Tap(confirmation.gameObject, "CancelButton", confirmation.OnCancel);
-        Tap(Hidden(Make(entry, "ForceReloginPopup", typeof(ForceReloginPopup))), "Button", entry.GetComponentInChildren<ForceReloginPopup>(true).OnButtonClick);
-        Tap(Hidden(Make(entry, "ForceUpdatePopup", typeof(ForceUpdatePopup))), "Button", entry.GetComponentInChildren<ForceUpdatePopup>(true).OnButtonClick);
+        Tap(Hidden(Make(entry, "ForceReloginPopup", typeof(ForceReloginPopup))), "Button", Find<ForceReloginPopup>(entry).OnButtonClick);
+        Tap(Hidden(Make(entry, "ForceUpdatePopup", typeof(ForceUpdatePopup))), "Button", Find<ForceUpdatePopup>(entry).OnButtonClick);
 
         GameObject controllers = Root("MenuControllers", typeof(ConsecutiveLoginsController),
             typeof(FriendsInvite), typeof(FriendsInviteInstallCheck), typeof(DebugKeys), typeof(RecordingController));
@@ -142,7 +142,6 @@ public class GoonSquadSceneManager
         for (int i = 0; i < 3; i++)
         {
             int deck = i;
-            Make(crewPanel.gameObject, (deck + 1) + "Button", typeof(Animator));
             Tap(crewPanel.gameObject, (deck + 1) + "Button", () => crewPanel.OnDeckSelection(deck));
         }
         Make(pages, "ShopBG/Shop", typeof(ScrollRectEx));

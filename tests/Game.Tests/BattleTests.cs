@@ -73,8 +73,8 @@ public class BattleTests
     // The search times out into a fake match of the type against AI seats; the player then wins it.
     static JSONObject WinFakeMatch(GameRun run, GameType type)
     {
-        run.Do("call Canvas UI.OnSetGameType " + type);
-        run.Do("call Canvas UI.OnBattleButton false");
+        run.Do("click " + Desk + "/" + (type == GameType.Deathmatch ? "DM" : type.ToString()));
+        run.Do("click " + Arena + "/Online");
         run.Do("wait 11");
         Assert.Equal(MatchType.FakeOnline, Context.matchType);
         run.Do("wait 5");

@@ -376,7 +376,8 @@ public class MenuTests
         Do(run, "click " + Bottom + "/CrewButton");
         var card = At(Crew + "/CrewGrid/BattleCrewSlot0" + Card).GetComponent<CardInfo>().card;
         card.count = 0;
-        Context.ui.CrewPanel.OnInfo(At(Crew + "/CrewGrid/BattleCrewSlot0" + Card).GetComponent<CardInfo>());
+        Do(run, "call " + Crew + "/CrewGrid/BattleCrewSlot0" + Card + " CardInfo.OnClick");
+        Do(run, "click " + Crew + "/SelectionLayout(Clone)/infoBtn");
         Do(run, "call Canvas/Popups/UnitInfoPopup CrewInfoPopup.OnUpgrade");
         Assert.Equal("Not enough cards, Boss!", TextAt("EntryCanvas/InfoPanel/FloatingText0/Default/Text"));
 
