@@ -139,6 +139,7 @@ public class GoonSquadSceneManager
         Tap(selection.gameObject, "infoBtn", selection.OnInfo);
         Make(crewPanel.gameObject, "SortBtn/Text", typeof(Text)).GetComponent<Text>().text = "Sort by name";
         Tap(crewPanel.gameObject, "SortBtn", () => crewPanel.OnSort());
+        Tap(crewPanel.gameObject, "CardSwapPanel/CancelButton", crewPanel.OnCancel);
         for (int i = 0; i < 3; i++)
         {
             int deck = i;
@@ -192,6 +193,8 @@ public class GoonSquadSceneManager
         {
             Hidden(Make(slots, popup));
         }
+        RewardPopup reward = Make(slots, "Reward Popup", typeof(RewardPopup)).GetComponent<RewardPopup>();
+        Tap(reward.gameObject, "CloseButton", reward.OnClose);
         // The exchange screen opens from "MoreGreenChips" and closes with its "ReturnButton".
         GameObject bank = Hidden(Make(slots, "GreenChipsBank", typeof(GreenChipsController)));
         Make(slots, "MoreGreenChips", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(() => bank.SetActive(true));
@@ -222,6 +225,7 @@ public class GoonSquadSceneManager
         Tap(godfather, "ButtonMyGF", godfatherUI.TestChangeTabGfSquad);
         Tap(godfather, "ButtonLog", godfatherUI.TestChangeTabNotif);
         Tap(godfather, "ChatBtn", godfatherUI.ShowChat);
+        Tap(chat.gameObject, "CloseButton", godfatherUI.CloseChat);
         Tap(godfather, "GodfatherFrame", godfatherUI.OnGodfatherFrameClick);
         // The goons' cards are copies of "goonPrefab".
         GoonsPanel goons = Make(godfather, "GoonsPanel", typeof(GoonsPanel)).GetComponent<GoonsPanel>();
