@@ -277,6 +277,7 @@ public class GoonSquadSceneManager
             }
             GameObject popup = Hidden(Make(popupRoot, made.Key, typeof(Popup)));
             popup.GetComponent<Popup>().type = type;
+            Tap(popup, "CloseButton", popup.GetComponent<Popup>().Pop);
             Make(popup, "", made.Value);
         }
         MakeMenuPopups(popupRoot);

@@ -239,8 +239,10 @@ public class MenuTests
         Assert.Equal(("Zed", "250", "9"), (TextAt(p + "/NicknameText"), TextAt(p + "/ReputationText"), TextAt(p + "/StatisticsGridLeft/WinsValueText")));
         Assert.Null(At(p + "/NamChangeBtn"));
         Assert.NotNull(At(p + "/ButtonPanel/Invite"));
-        Popups.Hide(PopupType.Leaderboards);
-        Popups.Hide(PopupType.Profile);
+        Do(run, "click " + p + "/CloseButton");
+        Do(run, "click Canvas/Popups/Leaderboards/CloseButton");
+        Do(run, "click " + p + "/CloseButton");
+        Assert.Equal(PopupType.Main, Popups.currentPopup);
 
         Do(run, "click " + Hud + "/PlayerProfilePanel");
         Do(run, "click " + p + "/NamChangeBtn");

@@ -73,7 +73,7 @@ public class TutorialServicesTests
         Tap(run, "CrewButton", "Ftue Received Cards", "BattleCrewSlot3");
         Named("BattleCrewSlot3").GetComponentInChildren<CardInfo>().OnClick();
         Tap(run, "infoBtn", "UpgradeButton");
-        Do<PopupController>(run, p => p.Pop());
+        Tap(run, Named("UnitLevelUp").transform.Find("CloseButton").gameObject);
         Tap(run, "Ftue Return");
         run.Do("type Canvas/Popups/NameChangePanel/InputField Tony");
         Tap(run, Named("NameChangePanel").transform.Find("ConfirmButton").gameObject);
