@@ -45,6 +45,11 @@ public class GoonSquadSceneManager
         { "UnitLevelUp", Popup("UnitLevelUp") }
     };
 
+    private static readonly PopupType[] ClosedByOwnHandler =
+    {
+        PopupType.IAP, PopupType.SafePopup, PopupType.FreeGreenChips, PopupType.TapjoyCurrencyReward, PopupType.ConsecutiveLogins
+    };
+
     public void LoadScene(string name, bool additive)
     {
         // The scenes a single load replaces are switched off while whole, then unloaded.
@@ -277,7 +282,11 @@ public class GoonSquadSceneManager
             }
             GameObject popup = Hidden(Make(popupRoot, made.Key, typeof(Popup)));
             popup.GetComponent<Popup>().type = type;
-            Tap(popup, "CloseButton", popup.GetComponent<Popup>().Pop);
+            // A tap on a popup's close button pops it, but for the popups that their own handlers close.
+            if (Array.IndexOf(ClosedByOwnHandler, type) < 0)
+            {
+                Tap(popup, "CloseButton", popup.GetComponent<Popup>().Pop);
+            }
             Make(popup, "", made.Value);
         }
         MakeMenuPopups(popupRoot);
