@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
@@ -42,6 +43,11 @@ public class GoonSquadSceneManager
         { "ResourceConfirmation", Popup("ResourceConfirmationPopup", typeof(ResourceConfirmationPopup)) },
         { "FreeGreenChips", Popup("FreeGreenChipsPopup", typeof(FreeGreenChips)) },
         { "UnitLevelUp", Popup("UnitLevelUp") }
+    };
+
+    private static readonly PopupType[] ClosedByOwnHandler =
+    {
+        PopupType.IAP, PopupType.SafePopup, PopupType.FreeGreenChips, PopupType.TapjoyCurrencyReward, PopupType.ConsecutiveLogins
     };
 
     public void LoadScene(string name, bool additive)
@@ -101,9 +107,15 @@ public class GoonSquadSceneManager
         GameObject entry = Root("EntryCanvas", typeof(Canvas));
         Make(entry, "InfoPanel");
         Hidden(Make(entry, "FPS", typeof(Text)));
-        Hidden(Make(entry, "ReloginPopup", typeof(ReloginPopup)));
-        Hidden(Make(entry, "ForceReloginPopup", typeof(ForceReloginPopup)));
-        Hidden(Make(entry, "ForceUpdatePopup", typeof(ForceUpdatePopup)));
+        ReloginPopup relogin = Hidden(Make(entry, "ReloginPopup", typeof(ReloginPopup))).GetComponent<ReloginPopup>();
+        Tap(relogin.gameObject, "AcceptButton", relogin.OnAccept);
+        Tap(relogin.gameObject, "CancelButton", relogin.OnCancel);
+        // The confirmation that ReloginPopup finds under the canvas by name.
+        ReloginConfirmation confirmation = Hidden(Make(entry, "ReloginConfirmation", typeof(ReloginConfirmation))).GetComponent<ReloginConfirmation>();
+        Tap(confirmation.gameObject, "AcceptButton", confirmation.OnAccept);
+        Tap(confirmation.gameObject, "CancelButton", confirmation.OnCancel);
+        Tap(Hidden(Make(entry, "ForceReloginPopup", typeof(ForceReloginPopup))), "Button", Find<ForceReloginPopup>(entry).OnButtonClick);
+        Tap(Hidden(Make(entry, "ForceUpdatePopup", typeof(ForceUpdatePopup))), "Button", Find<ForceUpdatePopup>(entry).OnButtonClick);
 
         GameObject controllers = Root("MenuControllers", typeof(ConsecutiveLoginsController),
             typeof(FriendsInvite), typeof(FriendsInviteInstallCheck), typeof(DebugKeys), typeof(RecordingController));
@@ -128,8 +140,17 @@ public class GoonSquadSceneManager
         ((RectTransform)crewScroll.transform).sizeDelta = new Vector2(700f, 1000f);
         // A selected card's buttons come from a prefab.
         crewPanel.selectionLayoutPrefab = GSResources.Load<GameObject>("Prefabs/UI/Crew/SelectionLayout");
-        crewPanel.selectionLayoutPrefab.GetComponent<SelectionLayout>();
+        SelectionLayout selection = crewPanel.selectionLayoutPrefab.GetComponent<SelectionLayout>();
+        selection.useBtn = Tap(selection.gameObject, "useBtn", selection.OnUse);
+        Tap(selection.gameObject, "infoBtn", selection.OnInfo);
         Make(crewPanel.gameObject, "SortBtn/Text", typeof(Text)).GetComponent<Text>().text = "Sort by name";
+        Tap(crewPanel.gameObject, "SortBtn", () => crewPanel.OnSort());
+        Tap(crewPanel.gameObject, "CardSwapPanel/CancelButton", crewPanel.OnCancel);
+        for (int i = 0; i < 3; i++)
+        {
+            int deck = i;
+            Tap(crewPanel.gameObject, (deck + 1) + "Button", () => crewPanel.OnDeckSelection(deck));
+        }
         Make(pages, "ShopBG/Shop", typeof(ScrollRectEx));
         Make(pages, "ShopBG/Shop/ViewPort/Content/Cards", typeof(CardShop));
         Make(pages, "ShopBG/Shop/ViewPort/Content/Safes", typeof(SafeShop));
@@ -141,7 +162,14 @@ public class GoonSquadSceneManager
         Make(battle, "CulledPanel/BottomDesk/NameText", typeof(Text));
         Make(battle, "CulledPanel/BottomDesk/DM/Unlock/Particles");
         Make(battle, "CulledPanel/BottomDesk/Coop/Unlock/Particles");
-        Make(battle, "Arena/Online", typeof(Button));
+        // The arena's buttons start a battle of the game type picked on the desk below.
+        UI ui = canvas.GetComponent<UI>();
+        Tap(battle, "Arena/Online", () => ui.OnBattleButton(false));
+        Tap(battle, "Arena/Offline", () => ui.OnBattleButton(true));
+        Tap(battle, "Arena/Training", ui.OnTraining);
+        Tap(battle, "CulledPanel/BottomDesk/Versus", () => ui.OnSetGameType(MatchController.GameType.Versus));
+        Tap(battle, "CulledPanel/BottomDesk/DM", () => ui.OnSetGameType(MatchController.GameType.Deathmatch));
+        Tap(battle, "CulledPanel/BottomDesk/Coop", () => ui.OnSetGameType(MatchController.GameType.Coop));
         Make(battle, "SafePanel");
         Make(battle, "SafeProgressPanel");
         Make(battle, "SkullSafeBottom");
@@ -171,19 +199,49 @@ public class GoonSquadSceneManager
         {
             Hidden(Make(slots, popup));
         }
+        RewardPopup reward = Make(slots, "Reward Popup", typeof(RewardPopup)).GetComponent<RewardPopup>();
+        Tap(reward.gameObject, "CloseButton", reward.OnClose);
         // The exchange screen opens from "MoreGreenChips" and closes with its "ReturnButton".
         GameObject bank = Hidden(Make(slots, "GreenChipsBank", typeof(GreenChipsController)));
         Make(slots, "MoreGreenChips", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(() => bank.SetActive(true));
         Make(bank, "ReturnButton", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(() => bank.SetActive(false));
+        // A card of the bank or its selected copy: its buttons sell one or ten.
+        SelectedCardTrigger exchangeCard = GSResources.Load<GameObject>("Prefabs/UI/Slots/GreenChipsExchange/ExchangeCard").GetComponent<SelectedCardTrigger>();
+        Tap(exchangeCard.gameObject, "ExchangeButton", () => exchangeCard.OnExchangeCards(1));
+        Tap(exchangeCard.gameObject, "ExchangeButton2", () => exchangeCard.OnExchangeCards(10));
         Make(slots, "", typeof(AudioSource), typeof(SlotsWinAnimation), typeof(SlotsRewardProvider5Reels), typeof(WinSummary),
             typeof(SlotsWinParticles), typeof(Slots5Reels));
+        Slots5Reels machine = slots.GetComponent<Slots5Reels>();
+        Tap(slots, "Box/Buttons/Spin Now Btn", machine.OnSpin);
+        Tap(slots, "Box/Buttons/Bet Btn Plus", machine.IncreaseBetAmount);
+        Tap(slots, "Box/Buttons/Bet Btn Minus", machine.DecreaseBetAmount);
+        Tap(slots, "Box/Buttons/Lines Btn Plus", machine.IncreaseLinesNumber);
+        Tap(slots, "Box/Buttons/Lines Btn Minus", machine.DecreaseLinesNumber);
+        Tap(slots, "Box/Buttons/Max Bet Btn", machine.SetMaxBet);
+        Tap(slots, "Box/Buttons/Switch Type", machine.SwitchType);
 
         GameObject godfather = Make(pages, "GodfatherBG/Godfather");
         Make(godfather, "Content/Godfather", typeof(ScrollRectEx));
         Hidden(Make(godfather, "SendCardsPanel", typeof(SendCardsController)));
-        Hidden(Make(godfather, "Chat", typeof(ChatController)));
+        ChatController chat = Hidden(Make(godfather, "Chat", typeof(ChatController))).GetComponent<ChatController>();
         Make(godfather, "Chat/InputField", typeof(InputField));
+        Tap(chat.gameObject, "SendButton", chat.OnSend);
         GodfatherUI godfatherUI = Make(godfather, "", typeof(GodfatherUI)).GetComponent<GodfatherUI>();
+        Tap(godfather, "ButtonMyGoons", godfatherUI.TestChangeTabMySquad);
+        Tap(godfather, "ButtonMyGF", godfatherUI.TestChangeTabGfSquad);
+        Tap(godfather, "ButtonLog", godfatherUI.TestChangeTabNotif);
+        Tap(godfather, "ChatBtn", godfatherUI.ShowChat);
+        Tap(chat.gameObject, "CloseButton", godfatherUI.CloseChat);
+        Tap(godfather, "GodfatherFrame", godfatherUI.OnGodfatherFrameClick);
+        // The goons' cards are copies of "goonPrefab".
+        GoonsPanel goons = Make(godfather, "GoonsPanel", typeof(GoonsPanel)).GetComponent<GoonsPanel>();
+        goons.goonPrefab = Make(goons.gameObject, "goonPrefab", typeof(GoonCard));
+        Tap(goons.goonPrefab, "BG", goons.goonPrefab.GetComponent<GoonCard>().OnClick);
+        Tap(goons.goonPrefab, "AddNew", goons.goonPrefab.GetComponent<GoonCard>().OnAddNew);
+        LogRows(Make(godfather, "Content/NotificationsLog", typeof(GodfatherLogPopup)));
+        // A card's send button, on the card's selected copy.
+        SelectedCardTrigger sendCard = GSResources.Load<GameObject>("Prefabs/UI/Godfather/SendCard").GetComponent<SelectedCardTrigger>();
+        Tap(sendCard.gameObject, "SendButton", sendCard.OnSendCards);
         godfatherUI.chat = godfather.transform.Find("Chat").GetComponent<ChatController>();
         godfatherUI.sendCardsController = godfather.transform.Find("SendCardsPanel").GetComponent<SendCardsController>();
         Make(godfather, "DoubleRewardsPanel/TapJoyDoubleGoonsReward", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(godfatherUI.OnDoubleGoonRewardsButton);
@@ -199,16 +257,18 @@ public class GoonSquadSceneManager
 
         // The bottom buttons in the order of MenuButtons.MenuPages, each with its badge.
         GameObject bottom = Make(canvas, "HudBottomLayout");
+        MenuButtons menuButtons = Make(bottom, "", typeof(MenuButtons)).GetComponent<MenuButtons>();
         foreach (MenuButtons.MenuPages page in Enum.GetValues(typeof(MenuButtons.MenuPages)))
         {
             Make(bottom, page + "Button", typeof(Button), typeof(Animator));
+            Tap(bottom, page + "Button", () => menuButtons.ChangePage((int)page));
             Hidden(Make(bottom, page + "Button/Notifs"));
         }
         Hidden(Make(bottom, "CrewButton/NotifsRed"));
         Hidden(Make(bottom, "BattleButton/NotifsGreen"));
         Hidden(Make(bottom, "SlotsButton/NotifsGold"));
         Hidden(Make(bottom, "ClansButton/ChatNotifs"));
-        Make(bottom, "", typeof(MenuButtons)).GetComponent<MenuButtons>().snap = scroll.GetComponent<ScrollSnap>();
+        menuButtons.snap = scroll.GetComponent<ScrollSnap>();
 
         GameObject popupRoot = Make(canvas, "Popups");
         foreach (PopupType type in Enum.GetValues(typeof(PopupType)))
@@ -224,6 +284,11 @@ public class GoonSquadSceneManager
             }
             GameObject popup = Hidden(Make(popupRoot, made.Key, typeof(Popup)));
             popup.GetComponent<Popup>().type = type;
+            // A tap on a popup's close button pops it, but for the popups that their own handlers close.
+            if (Array.IndexOf(ClosedByOwnHandler, type) < 0)
+            {
+                Tap(popup, "CloseButton", popup.GetComponent<Popup>().Pop);
+            }
             Make(popup, "", made.Value);
         }
         MakeMenuPopups(popupRoot);
@@ -260,7 +325,6 @@ public class GoonSquadSceneManager
             reel.goldenObjects = Sprites("Symbols/golden_symbol_");
             reel.blurredGoldenObjects = Sprites("Symbols/golden_symbol_blur_");
         }
-        UI ui = canvas.GetComponent<UI>();
         ui.mainMenu = mainMenu;
         ui.godfatherUI = godfatherUI;
 
@@ -290,7 +354,7 @@ public class GoonSquadSceneManager
             list.columns = 1;
         }
         GameObject row = GSResources.Load<GameObject>("Prefabs/UI/LeaderboardElement");
-        row.GetComponent<LeaderboardsItem>();
+        Tap(row, "", row.GetComponent<LeaderboardsItem>().OnProfileClick);
         GameObject squadRow = GSResources.Load<GameObject>("Prefabs/UI/SquadLeaderboardElement");
         squadRow.GetComponent<SquadLeaderboardItem>();
         popupRoot.GetComponentInChildren<LeaderboardsPopup>(true).leaderboardElement = row;
@@ -303,6 +367,45 @@ public class GoonSquadSceneManager
         // The name field hands the edited text to NameChange.
         NameChange nameChange = popupRoot.GetComponentInChildren<NameChange>(true);
         Make(nameChange.gameObject, "InputField", typeof(InputField)).GetComponent<InputField>().onEndEdit.AddPersistentListener(nameChange.SetName);
+        Tap(nameChange.gameObject, "ConfirmButton", nameChange.OnConfirm);
+        Tap(Find<NotEnoughCashPopup>(popupRoot).gameObject, "ConfirmButton", Find<NotEnoughCashPopup>(popupRoot).OnClick);
+        Tap(Find<ResourceConfirmationPopup>(popupRoot).gameObject, "ConfirmButton", Find<ResourceConfirmationPopup>(popupRoot).OnPurchase);
+        Tap(Find<ExitPopup>(popupRoot).gameObject, "ConfirmButton", Find<ExitPopup>(popupRoot).OnExit);
+        Tap(Find<UnclaimedCashTaxPopup>(popupRoot).gameObject, "ClaimButton", Find<UnclaimedCashTaxPopup>(popupRoot).OnClick);
+        Tap(Find<SearchUserPopup>(popupRoot).gameObject, "SearchButton", Find<SearchUserPopup>(popupRoot).OnSearch);
+        Tap(Find<CrewInfoPopup>(popupRoot).gameObject, "UpgradeButton", Find<CrewInfoPopup>(popupRoot).OnUpgrade);
+        Tap(Find<ConsecutiveLoginsPopup>(popupRoot).gameObject, "ClaimButton", Find<ConsecutiveLoginsPopup>(popupRoot).Close);
+        LogRows(Find<GodfatherLogPopup>(popupRoot).gameObject);
+        PlayerProfile profile = Find<PlayerProfile>(popupRoot);
+        Tap(profile.gameObject, "NamChangeBtn", () => PopupController.main.Show(PopupType.NameChange));
+        Tap(profile.gameObject, "ButtonPanel/Invite", profile.OnOfferProtection);
+        Tap(profile.gameObject, "ButtonPanel/Request", profile.OnRequestProtection);
+        Tap(profile.gameObject, "LeaveButtonsPanel/LeaveGang", profile.OnLeaveGang);
+        Tap(profile.gameObject, "LeaveButtonsPanel/Kick", profile.OnKick);
+        Tap(profile.gameObject, "LeaveButtonsPanel/SendCards", profile.OnSendCards);
+    }
+
+    // The rows of a gang log are copies of its "logMessagePrefab"; a row's Yes and No show for an invite or a request.
+    private static void LogRows(GameObject log)
+    {
+        LogMessage row = Make(log, "logMessagePrefab", typeof(LogMessage)).GetComponent<LogMessage>();
+        log.GetComponent<GodfatherLogPopup>().logMessagePrefab = row.gameObject;
+        Hidden(Make(row.gameObject, "Buttons"));
+        Tap(row.gameObject, "Buttons/No", row.OnNo);
+        Tap(row.gameObject, "Buttons/Yes", row.OnYes);
+        Tap(row.gameObject, "ProfileButton", row.OnProfileButton);
+    }
+
+    // The Button at path below parent (made where missing) and what a tap on it calls, as the scene or prefab
+    // wires it; a prefab loaded again keeps its wiring.
+    private static GameObject Tap(GameObject parent, string path, UnityAction action)
+    {
+        Button button = parent.transform.Find(path).GetComponent<Button>();
+        if (button.onClick.GetPersistentEventCount() == 0)
+        {
+            button.onClick.AddPersistentListener(action);
+        }
+        return button.gameObject;
     }
 
     // The game-over panel's prefab (shown in a battle, and in the menu for a match that ended while away): the
@@ -322,9 +425,9 @@ public class GoonSquadSceneManager
     private static void MakeSafesAndShops(GameObject canvas)
     {
         GameObject skull = canvas.transform.Find("MainMenu/ScrollView/Content/BattleBG/Battle/SkullSafe").gameObject;
-        Tap(skull, skull.GetComponent<SafeSkull>().OnClick);
+        Tap(skull, "", skull.GetComponent<SafeSkull>().OnClick);
         GameObject safe = GSResources.Load<GameObject>("Prefabs/UI/SafeItem");
-        Tap(safe, safe.GetComponent<SafeItem>().OnClick);
+        Tap(safe, "", safe.GetComponent<SafeItem>().OnClick);
         var items = new Dictionary<string, Type> { { "ShopSafeItem", typeof(SafeShopItem) }, { "ShopCashItem", typeof(ShopItem) } };
         // A chip pack's prefab for each place of the chip shop's two rows of three.
         for (int i = 1; i <= 6; i++)
@@ -334,22 +437,22 @@ public class GoonSquadSceneManager
         foreach (KeyValuePair<string, Type> item in items)
         {
             GameObject prefab = GSResources.Load<GameObject>("Prefabs/UI/Shop/" + item.Key);
-            Tap(prefab, ((ShopItem)prefab.GetComponent(item.Value)).OnClick);
+            Tap(prefab, "", ((ShopItem)prefab.GetComponent(item.Value)).OnClick);
         }
 
         SafePopup safePopup = canvas.GetComponentInChildren<SafePopup>(true);
-        Tap(Make(safePopup.gameObject, "OpenNowButton"), safePopup.ClickOpen);
-        Tap(Make(safePopup.gameObject, "CloseButton"), safePopup.GetComponent<Popup>().Pop);
+        Tap(safePopup.gameObject, "OpenNowButton", safePopup.ClickOpen);
+        Tap(safePopup.gameObject, "CloseButton", safePopup.GetComponent<Popup>().Pop);
         IAPConfirmationPopup iap = canvas.GetComponentInChildren<IAPConfirmationPopup>(true);
         Make(iap.gameObject, "BuyButton/PrimaryText", typeof(Text));
-        Tap(Make(iap.gameObject, "BuyButton"), iap.OnPurchase);
-        Tap(Make(iap.gameObject, "CloseButton"), iap.GetComponent<Popup>().Pop);
+        Tap(iap.gameObject, "BuyButton", iap.OnPurchase);
+        Tap(iap.gameObject, "CloseButton", iap.GetComponent<Popup>().Pop);
 
         // The loot window: a tap anywhere; its safe lands, then opens (the "Open" bool) and deals the cards. A card (off
         // until dealt) shows a crew card or an item, reveals itself when its "Type" is set, and goes to the revealed row
         // on "Dismiss".
         SafeLootPopup loot = canvas.GetComponentInChildren<SafeLootPopup>(true);
-        Tap(loot.gameObject, loot.OnDismiss);
+        Tap(loot.gameObject, "", loot.OnDismiss);
         Animator door = loot.GetComponent<Animator>();
         door.AddEvent("", 0.5f, "PlaySafeHitGroundSound");
         door.AddEvent("Open", 0.1f, "PlaySafeDoorOpenSound");
@@ -366,11 +469,6 @@ public class GoonSquadSceneManager
         cardAnimator.AddEvent("Type", 0.4f, "ShowProtectionBonus");
         cardAnimator.AddEvent("Type", 0.5f, "OnRevealedResource");
         cardAnimator.AddEvent("Dismiss", 0.3f, "OnFinished");
-    }
-
-    private static void Tap(GameObject button, UnityEngine.Events.UnityAction action)
-    {
-        button.GetComponent<Button>().onClick.AddPersistentListener(action);
     }
 
     // Music per track and a sound per clip, from Resources "Audio/Music/<track>", "Audio/Sounds/<clip>".
@@ -445,6 +543,11 @@ public class GoonSquadSceneManager
             Hidden(Make(emotes, "Emote" + i));
         }
         EmoteController emoteController = Make(emotes, "", typeof(EmoteController)).GetComponent<EmoteController>();
+        for (int i = 0; i < 4; i++)
+        {
+            int emote = i;
+            Tap(emotes, "Panel/Emote" + emote, () => emoteController.SendEmote(emote));
+        }
         canvas.transform.Find("Panel_Player_1/EmoteButton").GetComponent<Button>().onClick.AddPersistentListener(emoteController.TogglePanelVisible);
         Make(canvas, "SkullController", typeof(SkullController), typeof(CoopSkullsController));
         Hidden(Make(canvas, "1V1Info"));
@@ -452,10 +555,13 @@ public class GoonSquadSceneManager
         Make(canvas, "1V1Info/OpponentSkulls");
         Hidden(Make(canvas, "2V2Info", typeof(CoopEnemyInfo)));
         Hidden(Make(canvas, "2V2Info/OpponentSkulls"));
-        Make(canvas, "Menu");
+        // The menu button opens a fresh ReturnToMainMenuPopup, which destroys itself when closed.
+        GameObject returnPopup = Hidden(Make(canvas, "ReturnToMainMenuPopup", typeof(ReturnToMainMenuPopup)));
+        Tap(canvas, "Menu", () => UnityEngine.Object.Instantiate(returnPopup, canvas.transform, false).SetActive(true));
         Make(canvas, "MenuShadow");
-        Hidden(Make(canvas, "ReturnToMainMenuPopup", typeof(ReturnToMainMenuPopup)));
-        Hidden(Make(canvas, "DesyncPopup"));
+        Tap(Hidden(Make(canvas, "DesyncPopup")), "ConfirmButton", () => Singleton<GameContext>.Instance.Startup.LoadMenuScene());
+        GameObject gameOver = GSResources.Load<GameObject>("Prefabs/UI/Battle/GameOverPanel");
+        Tap(gameOver, "ContinueButton", gameOver.GetComponent<GameOverPanel>().OnContinue);
         Hidden(Make(canvas, "DisconnectPopup"));
         Make(canvas, "LostConnectionMessage", typeof(LostConnectionMessage));
         Make(canvas, "DebugMessage", typeof(Text)).tag = "DebugMessage";
@@ -532,6 +638,11 @@ public class GoonSquadSceneManager
             }
         }
         Activate(canvas, Root(controller.Name, controller));
+    }
+
+    private static T Find<T>(GameObject root) where T : Component
+    {
+        return root.GetComponentInChildren<T>(true);
     }
 
     private static KeyValuePair<string, Type[]> Popup(string name, params Type[] components)

@@ -16,6 +16,7 @@ namespace Game.Tests;
 // J11, J12, J14-J18, J20: training, offline versus, fake matches, deathmatch and coop, card plays, rewards, emotes.
 public class BattleTests
 {
+    const string Arena = "Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/Arena", Desk = "Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/CulledPanel/BottomDesk";
     static GameContext Context => Singleton<GameContext>.Instance;
     static MatchController Mc => Context.mc;
     static string Scene => SceneManager.GetActiveScene().name;
@@ -59,8 +60,8 @@ public class BattleTests
     // The search times out into a fake match of the type against AI seats; the player then wins it.
     static JSONObject WinFakeMatch(GameRun run, GameType type)
     {
-        run.Do("call Canvas UI.OnSetGameType " + type);
-        run.Do("call Canvas UI.OnBattleButton false");
+        run.Do("click " + Desk + "/" + (type == GameType.Deathmatch ? "DM" : type.ToString()));
+        run.Do("click " + Arena + "/Online");
         run.Do("wait 11");
         Assert.Equal(MatchType.FakeOnline, Context.matchType);
         run.Do("wait 5");
@@ -73,7 +74,7 @@ public class BattleTests
     public void J11_TrainingAgainstTheAIEndsWithResultsAndGoesBackToTheMenu()
     {
         using var run = new GameRun();
-        run.Do("call Canvas UI.OnTraining");
+        run.Do("click " + Arena + "/Training");
         Assert.Equal("game", Scene);
         Assert.Equal(MatchType.Training, Context.matchType);
         Assert.All(Mc.players, p => Assert.Equal(4, p.hand.Distinct().Count()));
@@ -86,7 +87,7 @@ public class BattleTests
         Assert.All(mine, c => Assert.Equal((false, 1), (c.alive, c.capturedBy)));
         Assert.Equal("Defeat!", Text("Canvas/GameOverPanel(Clone)/ResultText"));
         Assert.DoesNotContain("saveMatch", Events(run));
-        run.Do("call Canvas/GameOverPanel(Clone) GameOverPanel.OnContinue");
+        run.Do("click Canvas/GameOverPanel(Clone)/ContinueButton");
         Assert.Equal("menu", Scene);
         Assert.True(Context.ui);
         Assert.Equal(0, Context.Player.skulls);
@@ -96,7 +97,7 @@ public class BattleTests
     public void J12_OfflineVersusGivesEachSeatAHandOnOneScreen()
     {
         using var run = new GameRun();
-        run.Do("call Canvas UI.OnBattleButton true");
+        run.Do("click " + Arena + "/Offline");
         Assert.Equal(MatchType.Offline, Context.matchType);
         Assert.True(GameObject.Find("Canvas/Panel_Player_2").activeSelf);
         Assert.Empty(Object.FindObjectsOfType<AIController>());
@@ -109,7 +110,7 @@ public class BattleTests
         run.Do("wait 250");
         Assert.NotEqual(GameResult.None, Mc.GetResult());
         Assert.True(GameObject.Find("Canvas/GameOverPanel(Clone)"));
-        run.Do("call Canvas/GameOverPanel(Clone) GameOverPanel.OnContinue");
+        run.Do("click Canvas/GameOverPanel(Clone)/ContinueButton");
         Assert.Equal("menu", Scene);
         Assert.DoesNotContain("saveMatch", Events(run));
     }
@@ -183,7 +184,7 @@ public class BattleTests
         var p = Context.Player;
         string[] deck = { "Bulldozer", "ATM", "AirStrike", "TheBlade", "Hounds", "Freeze", "VinnyTheBat", "JohnyTheFlame" };
         for (int i = 0; i < deck.Length; i++) p.decks[p.activeDeck, i] = deck[i];
-        run.Do("call Canvas UI.OnTraining");
+        run.Do("click " + Arena + "/Training");
         run.Do("wait 2");
         var me = Mc.players[0];
         var spawned = Spawned();
@@ -260,7 +261,7 @@ public class BattleTests
         var safe = Context.Player.safeGotLastMatch;
         Assert.NotNull(safe);
         Assert.Equal(3, Context.Player.delayedSkulls);
-        run.Do("call Canvas/GameOverPanel(Clone) GameOverPanel.OnContinue");
+        run.Do("click Canvas/GameOverPanel(Clone)/ContinueButton");
         Assert.Equal("menu", Scene);
         var slot = Object.FindObjectsOfType<SafeItem>().Single(s => s.safe == safe);
         Assert.False(slot.transform.Find("Active").gameObject.activeSelf);
@@ -275,15 +276,12 @@ public class BattleTests
     public void J20_AnEmoteGoesOutAsACommandAndShowsOverTheSeatForAWhile()
     {
         using var run = new GameRun();
-        run.Do("call Canvas UI.OnBattleButton true");
+        run.Do("click " + Arena + "/Offline");
         run.Do("click Canvas/Panel_Player_1/EmoteButton");
         Assert.True(GameObject.Find("Canvas/EmotePanel/Panel").activeSelf);
-        var emotes = GameObject.Find("Canvas/EmotePanel").GetComponent<EmoteController>();
-        emotes.SendEmote(3);
+        run.Do("click Canvas/EmotePanel/Panel/Emote3");
         Assert.False(GameObject.Find("Canvas/EmotePanel/Panel").activeSelf);
         var bubble = GameObject.Find("Canvas/EmotePanel").transform.Find("Emote0").gameObject;
-        Assert.False(bubble.activeSelf);
-        run.Do("wait 0.2");
         Assert.True(bubble.activeSelf);
         Assert.Equal("3", bubble.GetComponent<Text>().text);
         run.Do("wait 3");
@@ -294,7 +292,7 @@ public class BattleTests
     public void VersusOvertimeGoesToTheSeatWithMoreTowersStanding()
     {
         using var run = new GameRun();
-        run.Do("call Canvas UI.OnBattleButton true");
+        run.Do("click " + Arena + "/Offline");
         GameObject.Find("MapObjects/Tower1_1").GetComponent<CrownBuilding>().DebugForceDie(0);
         run.Do("wait 170");
         Assert.Equal(GameResult.None, Mc.GetResult());
@@ -308,7 +306,8 @@ public class BattleTests
     public void DeathmatchAtTimeOutTiesTheStandingSeatsAndSplitsTheSkulls()
     {
         using var run = new GameRun();
-        run.Do("call Canvas UI.OnDeathmatchButton true");
+        run.Do("click " + Desk + "/DM");
+        run.Do("click " + Arena + "/Offline");
         run.Do("wait 245");
         // With no card played the crown buildings stand out of the neighbours' reach.
         Assert.Equal(16, Object.FindObjectsOfType<CrownBuilding>().Count(c => c.alive));

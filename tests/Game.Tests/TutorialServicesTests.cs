@@ -40,11 +40,10 @@ public class TutorialServicesTests
     static void WinTutorialBattle(GameRun run)
     {
         Tap(run, "Online");
-        Do<UI>(run, ui => ui.OnBattleButton(false));
         run.Do("wait 5");
         Do<MatchController>(run, mc => mc.DebugWinGame());
         run.Do("wait 8");
-        Do<GameOverPanel>(run, p => p.OnContinue());
+        Tap(run, "ContinueButton");
         run.Do("wait 5");
     }
 
@@ -73,19 +72,17 @@ public class TutorialServicesTests
         Do<SafeLootPopup>(run, p => p.ClosePopup());
         Tap(run, "CrewButton", "Ftue Received Cards", "BattleCrewSlot3");
         Named("BattleCrewSlot3").GetComponentInChildren<CardInfo>().OnClick();
-        Do<SelectionLayout>(run, s => s.OnInfo());
-        Do<CrewInfoPopup>(run, p => p.OnUpgrade());
-        Do<PopupController>(run, p => p.Pop());
+        Tap(run, "infoBtn", "UpgradeButton");
+        Tap(run, Named("UnitLevelUp").transform.Find("CloseButton").gameObject);
         Tap(run, "Ftue Return");
-        Do<NameChange>(run, n => { n.SetName("Tony"); n.OnConfirm(); });
+        run.Do("type Canvas/Popups/NameChangePanel/InputField Tony");
+        Tap(run, Named("NameChangePanel").transform.Find("ConfirmButton").gameObject);
         Assert.True(Named("Ftue Goto Battle2").activeSelf);
         WinTutorialBattle(run);
         Assert.Equal(2, Player.cards["ConnyAndHyde"].level);
         Assert.Equal(Part.Slots, Saved(run));
 
-        Tap(run, "SlotsButton");
-        Do<Slots5Reels>(run, s => s.OnSpin());
-        Tap(run, "Spin Now Btn");
+        Tap(run, "SlotsButton", "Spin Now Btn");
         run.Do("wait 8");
         Tap(run, "Ftue Congrats", "MoreGreenChips", "ReturnButton", "Ftue Free Casino Chips", "Ftue End");
         Assert.Equal(Part.Battle3, Saved(run));
@@ -95,7 +92,6 @@ public class TutorialServicesTests
         Tap(run, "CoopButton", "ClaimButton", "Ftue Your Goons");
         var grid = Named("GoonsGrid").transform;
         Tap(run, grid.GetChild(2).Find("BG").gameObject);
-        grid.GetChild(2).GetComponent<GoonCard>().OnAddNew();
         Do<GoonSelectionLayout>(run, g => g.OnSearch());
         grid.GetChild(2).GetComponent<GoonCard>().OnAddNew();
         Tap(run, Named("GoonSelectionLayout").transform.Find("Search").gameObject);
@@ -217,9 +213,9 @@ public class TutorialServicesTests
     {
         using var run = new GameRun();
         Assert.Equal("fcm-" + SystemInfo.deviceUniqueIdentifier, run.Server.PushTokens[run.Server.Users.Keys.Single()]);
+        run.Do("key Escape");
         long untilReset = 86400 - Context.Time % 86400;
-        PopupController.main.Show(PopupType.ExitConfirmation).GetComponent<ExitPopup>().OnExit();
-        run.Session.Settle();
+        run.Do("click Canvas/Popups/ExitPopup/ConfirmButton");
         var scheduled = AndroidLocalNotification.Scheduled;
         Assert.Equal(new[] { 4, 1, 2 }, scheduled.Select(n => n.id));
         Assert.Equal(untilReset, scheduled[0].delay);
@@ -272,7 +268,7 @@ public class TutorialServicesTests
             Context.SetServerTime(Context.Time + days * 86400);
             run.Session.Settle();
             Assert.Equal(PopupType.ConsecutiveLogins, PopupController.main.currentPopup);
-            Find<ConsecutiveLoginsPopup>().Close();
+            run.Do("click Canvas/Popups/ConsecutiveLoginsPopup/ClaimButton");
             Assert.Equal(chips += reward, Player.chips);
             Assert.Equal(Context.Time / 86400, Player.loginLastDay);
         }

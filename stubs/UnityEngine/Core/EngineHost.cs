@@ -674,7 +674,7 @@ namespace UnityEngine
             if (map.TryGetValue(v, out m)) return m;
             if (v is Delegate) return null;
             if (v is Events.UnityEventBase)
-                return map[v] = ((Events.UnityEventBase)v).Copy(d => d.Target != null && map.TryGetValue(d.Target, out m) ? Delegate.CreateDelegate(d.GetType(), m, d.Method) : d);
+                return map[v] = ((Events.UnityEventBase)v).Copy(d => Remap(d, map));
             if (v is Object || depth > 8) return v;
             var t = v.GetType();
             if (t.IsArray)
@@ -704,8 +704,18 @@ namespace UnityEngine
             for (var tt = t; tt != null && tt != typeof(object); tt = tt.BaseType)
                 foreach (var f in tt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     f.SetValue(n, CopyValue(f.GetValue(v), map, depth + 1));
-            if (n is Events.UnityEventBase) ((Events.UnityEventBase)n).calls.Clear(); // listeners added at run time are not copied
             return n;
+        }
+        static Delegate Remap(Delegate d, Dictionary<object, object> map)
+        {
+            object t = d.Target, m;
+            if (t == null) return d;
+            if (map.TryGetValue(t, out m)) return Delegate.CreateDelegate(d.GetType(), m, d.Method);
+            if (t is Object) return d;
+            var c = memberwiseClone.Invoke(t, null);
+            foreach (var f in t.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (f.GetValue(t) != null && map.TryGetValue(f.GetValue(t), out m)) f.SetValue(c, m);
+            return Delegate.CreateDelegate(d.GetType(), c, d.Method);
         }
         static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
     }
