@@ -120,7 +120,7 @@ public class BattleTests
     {
         using var run = Veteran();
         string me = run.Server.Users.Keys.Single();
-        run.Do("call Canvas UI.OnBattleButton false");
+        run.Do("click Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/Arena/Online");
         Assert.True(Context.ui.searchingForMatchPopup.activeSelf);
         run.Do("wait 5");
         Assert.Equal(me, run.Server.Searching.Single());
@@ -147,7 +147,7 @@ public class BattleTests
     public void J15_CancelledSearchLeavesTheMatchAndStaysInTheMenu()
     {
         using var run = Veteran();
-        run.Do("call Canvas UI.OnBattleButton false");
+        run.Do("click Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/Arena/Online");
         run.Do("click Canvas/SearchingForOpponent/CancelButton");
         Assert.Equal("leftMatch", Events(run).Last());
         Assert.Empty(run.Server.Searching);
@@ -226,7 +226,7 @@ public class BattleTests
         var p = Context.Player;
         string[] deck = { "TheBlade", "ATM", "Freeze", "AirStrike", "Hounds", "Bulldozer", "VinnyTheBat", "JohnyTheFlame" };
         for (int i = 0; i < deck.Length; i++) p.decks[p.activeDeck, i] = deck[i];
-        run.Do("call Canvas UI.OnBattleButton true");
+        run.Do("click Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/Arena/Offline");
         run.Do("wait 2");
         var (me, them) = (Mc.players[0], Mc.players[1]);
         var spawned = Spawned();

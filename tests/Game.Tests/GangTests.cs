@@ -268,7 +268,7 @@ public class GangTests
         two.Do("wait 4");
         Assert.StartsWith("3:59:", TextAt(G + "/DoubleRewardsPanel/RemainingTime"));
         int cash = Player.cash;
-        two.Do("call Canvas/Popups/UnclaimedCashTaxPopup UnclaimedCashTaxPopup.OnClick");
+        two.Do("click Canvas/Popups/UnclaimedCashTaxPopup/ClaimButton");
         Assert.Equal(cash + 2 * cut, Player.cash);
     }
 }

@@ -20,7 +20,7 @@ public class OnlineTests
     {
         run ??= new GameRun();
         Singleton<FtueFlow>.Instance.currentPart = FtueFlow.FtuePart.Finished;
-        run.Do("call Canvas UI.OnBattleButton false");
+        run.Do("click Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/Arena/Online");
         return run;
     }
 

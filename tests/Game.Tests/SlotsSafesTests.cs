@@ -343,7 +343,7 @@ public class SlotsSafesTests
         var safe = Player.safeController.ReceiveRandomSafe(1);
         // The menu's entry video first.
         Do(run, "wait 4");
-        Do(run, "call " + SafesPath + " SafeItem.OnClick");
+        Do(run, "click " + SafesPath);
         int start = safe.startTime;
         Do(run, "click " + BattlePath + "/TapJoySpeedUpButton");
         Do(run, "wait 4");
@@ -384,7 +384,7 @@ public class SlotsSafesTests
     {
         using var run = Veteran();
         int chips = Player.chips, price = SafeUtils.GetSafePrice(Safe.Type.Titanium, Player.currentCity);
-        Do(run, "call Canvas/HudBottomLayout MenuButtons.ChangePage 0");
+        Do(run, "click Canvas/HudBottomLayout/ShopButton");
         Assert.Equal((1f, 0f), (At(ShopPath).GetComponentInParent<MenuContent>().GetComponent<CanvasGroup>().alpha,
             At(BattlePath).GetComponentInParent<MenuContent>().GetComponent<CanvasGroup>().alpha));
         Do(run, "click " + ShopPath + "/Safes/ShopSafeGrid/ShopSafeItem(Clone)#0");

@@ -184,7 +184,7 @@ public class TutorialServicesTests
         Ftue.currentPart = Part.Finished;
         string id = run.Server.Users.Keys.Single();
         int chips = Player.chips;
-        run.Do("call Canvas/HudBottomLayout MenuButtons.ChangePage 0");
+        run.Do("click Canvas/HudBottomLayout/ShopButton");
         run.Do("wait 5");
         Assert.Equal(chips + 20, Player.chips);
         Assert.Equal(0, run.Server.TapjoyCurrencyHeld(id, "chips"));
@@ -197,14 +197,14 @@ public class TutorialServicesTests
     public void BattlePageAsksForVideoCurrencyAtMostOnceAMinute()
     {
         using var run = new GameRun();
-        const string ToPage = "call Canvas/HudBottomLayout MenuButtons.ChangePage ";
+        const string ToPage = "click Canvas/HudBottomLayout/";
         int asked = run.Server.Received.Count(r => r.ev == "getTapjoyCurrency");
-        run.Do(ToPage + 3);
-        run.Do(ToPage + 2);
+        run.Do(ToPage + "SlotsButton");
+        run.Do(ToPage + "BattleButton");
         Assert.Equal(asked, run.Server.Received.Count(r => r.ev == "getTapjoyCurrency"));
         run.Do("wait 61");
-        run.Do(ToPage + 3);
-        run.Do(ToPage + 2);
+        run.Do(ToPage + "SlotsButton");
+        run.Do(ToPage + "BattleButton");
         Assert.Equal(asked + 1, run.Server.Received.Count(r => r.ev == "getTapjoyCurrency"));
     }
 
