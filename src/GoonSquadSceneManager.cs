@@ -522,6 +522,8 @@ public class GoonSquadSceneManager
         }
 
         GameObject info = Root("InfoCanvas", typeof(Canvas));
+        // A played card's ghost: its billboard's "Released" clip ends by removing the ghost.
+        GSResources.Load<GameObject>("Prefabs/UI/GhostBillboard").GetComponent<GhostBillboard>().GetComponent<Animator>().AddEvent("Released", 0.5f, "OnReleased");
 
         GameObject canvas = Root("Canvas", typeof(Canvas));
         for (int p = 1; p <= 2; p++)

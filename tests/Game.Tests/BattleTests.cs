@@ -217,6 +217,9 @@ public class BattleTests
         Assert.Single(spawned, m => m.team == 0 && m is Building);
         Assert.Single(spawned, m => m.team == 0 && m is Spell && m.position == new Vector2d(0, 9));
         Assert.Equal(new[] { "ATM", "AirStrike", "Bulldozer" }, me.GetCardUsage().Keys.OrderBy(k => k, System.StringComparer.Ordinal));
+        // The played cards' ghosts are gone once their billboards' "Released" clips end.
+        run.Do("wait 1");
+        Assert.DoesNotContain(GameObject.Find("InfoCanvas").transform.Cast<Transform>(), t => t.name == "GhostUnit");
     }
 
     [Fact]

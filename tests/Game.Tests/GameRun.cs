@@ -14,7 +14,7 @@ public sealed class GameRun : IDisposable
     public readonly HostSession Session = new HostSession();
     public readonly string StartOutput;
 
-    public GameRun(string dataDir = null, int seed = 0)
+    public GameRun(string dataDir = null, int? seed = 0)
     {
         Session.Seed = seed;
         if (dataDir != null) DataDir = dataDir;

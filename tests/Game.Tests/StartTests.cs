@@ -25,6 +25,19 @@ public class StartTests
         Assert.Contains("\"" + Context.Player.name + "\"", run.Do("tree Canvas"));
     }
 
+    // Random is seeded differently at each start, so new devices get their own names (three alike: one in 800,000).
+    [Fact]
+    public void NewDevicesGetTheirOwnPlayerNames()
+    {
+        var names = new string[3];
+        for (int i = 0; i < names.Length; i++)
+        {
+            using var run = new GameRun(seed: null);
+            names[i] = Context.Player.name;
+        }
+        Assert.True(names.Distinct().Count() > 1, string.Join(", ", names));
+    }
+
     [Fact]
     public void J2_SavedCredentialsLogInAndUnknownOnesRegisterAgain()
     {

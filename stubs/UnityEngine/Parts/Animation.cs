@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's Animator: keeps parameters and the state last played per layer; every state lasts one second.
 // A clip's events, as the scene or prefab holds them (AddEvent), are raised: when what starts the clip happens (the
 // state played, a bool set true, a trigger or an integer set; "" the state it enters when enabled), each event's
-// method is sent to the object's scripts that many seconds later.
+// method is sent to the object's scripts that many seconds later. A clip holds an event once (a prefab set up again).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -29,7 +29,8 @@ namespace UnityEngine
 
         public void AddEvent(string start, float time, string method)
         {
-            events.Add(new ClipEvent { start = start, time = time, method = method });
+            var e = new ClipEvent { start = start, time = time, method = method };
+            if (!events.Contains(e)) events.Add(e);
         }
 
         void Raise(string start)
