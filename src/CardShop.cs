@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using LocalizedString;
 
 // Shop of single cards for cash: the player's unlocked cards, at their rarity's card-to-cash value.
 public class CardShop : Shop {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LocalizedString;
 
 // Shop of cash packs paid for with chips at the config's "cash_per_chip"; buying goes through the
 // resource confirmation popup.

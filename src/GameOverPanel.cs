@@ -1,4 +1,3 @@
-using LocalizedString;
 using UnityEngine;
 using UnityEngine.UI;
 

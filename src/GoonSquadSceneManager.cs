@@ -174,7 +174,7 @@ public class GoonSquadSceneManager
         Make(battle, "SafeProgressPanel");
         Make(battle, "SkullSafeBottom");
         Make(battle, "SkullSafe", typeof(SafeSkull));
-        Hidden(Make(battle, "TapJoySpeedUpButton", typeof(Button))).GetComponent<Button>().onClick.AddPersistentListener(canvas.GetComponent<UI>().OnSpeedupSafeButton);
+        Tap(Hidden(Make(battle, "TapJoySpeedUpButton")), "", canvas.GetComponent<UI>().OnSpeedupSafeButton);
 
         GameObject slots = Make(pages, "SlotsBG/Slots");
         // Five reels, each showing five symbols from top to bottom.
@@ -195,7 +195,7 @@ public class GoonSquadSceneManager
         {
             Make(slots, "Box/Buttons/" + button, typeof(Button), typeof(Animator));
         }
-        foreach (string popup in new[] { "Reward Popup", "NotEnoughChipsPopup", "NotEnoughGoldenChipsPopup", "SpinRejectionPopup" })
+        foreach (string popup in new[] { "Reward Popup", "NotEnoughChipsPopup", "NotEnoughGoldenChipsPopup", "SpinRejectionPopup", "TimeoutPopup" })
         {
             Hidden(Make(slots, popup));
         }
@@ -203,8 +203,8 @@ public class GoonSquadSceneManager
         Tap(reward.gameObject, "CloseButton", reward.OnClose);
         // The exchange screen opens from "MoreGreenChips" and closes with its "ReturnButton".
         GameObject bank = Hidden(Make(slots, "GreenChipsBank", typeof(GreenChipsController)));
-        Make(slots, "MoreGreenChips", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(() => bank.SetActive(true));
-        Make(bank, "ReturnButton", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(() => bank.SetActive(false));
+        Tap(slots, "MoreGreenChips", () => bank.SetActive(true));
+        Tap(bank, "ReturnButton", () => bank.SetActive(false));
         // A card of the bank or its selected copy: its buttons sell one or ten.
         SelectedCardTrigger exchangeCard = GSResources.Load<GameObject>("Prefabs/UI/Slots/GreenChipsExchange/ExchangeCard").GetComponent<SelectedCardTrigger>();
         Tap(exchangeCard.gameObject, "ExchangeButton", () => exchangeCard.OnExchangeCards(1));
@@ -244,7 +244,7 @@ public class GoonSquadSceneManager
         Tap(sendCard.gameObject, "SendButton", sendCard.OnSendCards);
         godfatherUI.chat = godfather.transform.Find("Chat").GetComponent<ChatController>();
         godfatherUI.sendCardsController = godfather.transform.Find("SendCardsPanel").GetComponent<SendCardsController>();
-        Make(godfather, "DoubleRewardsPanel/TapJoyDoubleGoonsReward", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(godfatherUI.OnDoubleGoonRewardsButton);
+        Tap(godfather, "DoubleRewardsPanel/TapJoyDoubleGoonsReward", godfatherUI.OnDoubleGoonRewardsButton);
 
         Make(mainMenu, "HudTop/CashPanel/CashText", typeof(Text), typeof(TextIncrementer));
         Make(mainMenu, "HudTop/ChipsPanel/ChipsText", typeof(Text), typeof(TextIncrementer));
@@ -306,7 +306,7 @@ public class GoonSquadSceneManager
         GameObject searching = Hidden(Make(canvas, "SearchingForOpponent", typeof(SearchingOpponents)));
         Make(searching, "WindowPanel/ArenaImage", typeof(Image));
         Make(searching, "WindowPanel/ArenaNameText", typeof(Text));
-        Make(searching, "CancelButton", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(canvas.GetComponent<UI>().OnCancelSearchingForMatchButton);
+        Tap(searching, "CancelButton", canvas.GetComponent<UI>().OnCancelSearchingForMatchButton);
         if (Debug.isDebugBuild)
         {
             Make(canvas, "MenuDebugPanel", typeof(MenuDebugPanel));
@@ -356,14 +356,14 @@ public class GoonSquadSceneManager
         GameObject row = GSResources.Load<GameObject>("Prefabs/UI/LeaderboardElement");
         Tap(row, "", row.GetComponent<LeaderboardsItem>().OnProfileClick);
         GameObject squadRow = GSResources.Load<GameObject>("Prefabs/UI/SquadLeaderboardElement");
-        squadRow.GetComponent<SquadLeaderboardItem>();
+        Tap(squadRow, "", squadRow.GetComponent<SquadLeaderboardItem>().OnProfileClick);
         popupRoot.GetComponentInChildren<LeaderboardsPopup>(true).leaderboardElement = row;
         popupRoot.GetComponentInChildren<SquadLeaderboardPopup>(true).leaderboardElement = squadRow;
         popupRoot.GetComponentInChildren<GoonLeaderboardPopup>(true).leadearboardElement = squadRow;
         // The free green chips popup: the video that doubles them, and the button that takes them.
         FreeGreenChips freeGreenChips = popupRoot.GetComponentInChildren<FreeGreenChips>(true);
-        Make(freeGreenChips.gameObject, "Double", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(freeGreenChips.OnDoubleButton);
-        Make(freeGreenChips.gameObject, "ClaimButton", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(freeGreenChips.Close);
+        Tap(freeGreenChips.gameObject, "Double", freeGreenChips.OnDoubleButton);
+        Tap(freeGreenChips.gameObject, "ClaimButton", freeGreenChips.Close);
         // The name field hands the edited text to NameChange.
         NameChange nameChange = popupRoot.GetComponentInChildren<NameChange>(true);
         Make(nameChange.gameObject, "InputField", typeof(InputField)).GetComponent<InputField>().onEndEdit.AddPersistentListener(nameChange.SetName);
@@ -408,16 +408,14 @@ public class GoonSquadSceneManager
         return button.gameObject;
     }
 
-    // The game-over panel's prefab (shown in a battle, and in the menu for a match that ended while away): the
-    // video that doubles a won match's cash. The prefab is loaded once a start, so it is wired once.
+    // The game-over panel's prefab (shown in a battle, and in the menu for a match that ended while away): its
+    // continue button and the video that doubles a won match's cash.
     private static void MakeGameOverPanel()
     {
         GameObject prefab = GSResources.Load<GameObject>("Prefabs/UI/Battle/GameOverPanel");
-        GameObject doubleReward = Make(prefab, "DoubleRewardButton");
-        if (doubleReward.GetComponents(typeof(Button)).Length == 0)
-        {
-            doubleReward.AddComponent<Button>().onClick.AddPersistentListener(prefab.GetComponent<GameOverPanel>().OnDoubleReward);
-        }
+        GameOverPanel panel = prefab.GetComponent<GameOverPanel>();
+        Tap(prefab, "ContinueButton", panel.OnContinue);
+        Tap(prefab, "DoubleRewardButton", panel.OnDoubleReward);
     }
 
     // The taps on safes and shops as the menu scene and its prefabs wire them: the safe slots, the skull safe, the shops'
@@ -550,7 +548,7 @@ public class GoonSquadSceneManager
             int emote = i;
             Tap(emotes, "Panel/Emote" + emote, () => emoteController.SendEmote(emote));
         }
-        canvas.transform.Find("Panel_Player_1/EmoteButton").GetComponent<Button>().onClick.AddPersistentListener(emoteController.TogglePanelVisible);
+        Tap(canvas, "Panel_Player_1/EmoteButton", emoteController.TogglePanelVisible);
         Make(canvas, "SkullController", typeof(SkullController), typeof(CoopSkullsController));
         Hidden(Make(canvas, "1V1Info"));
         Make(canvas, "1V1Info/OpponentInfo", typeof(EnemyInfo));
@@ -562,8 +560,6 @@ public class GoonSquadSceneManager
         Tap(canvas, "Menu", () => UnityEngine.Object.Instantiate(returnPopup, canvas.transform, false).SetActive(true));
         Make(canvas, "MenuShadow");
         Tap(Hidden(Make(canvas, "DesyncPopup")), "ConfirmButton", () => Singleton<GameContext>.Instance.Startup.LoadMenuScene());
-        GameObject gameOver = GSResources.Load<GameObject>("Prefabs/UI/Battle/GameOverPanel");
-        Tap(gameOver, "ContinueButton", gameOver.GetComponent<GameOverPanel>().OnContinue);
         Hidden(Make(canvas, "DisconnectPopup"));
         Make(canvas, "LostConnectionMessage", typeof(LostConnectionMessage));
         Make(canvas, "DebugMessage", typeof(Text)).tag = "DebugMessage";
@@ -579,7 +575,7 @@ public class GoonSquadSceneManager
         };
 
         MatchController mc = matchObject.GetComponent<MatchController>();
-        Make(canvas, "DisconnectPopup/ReconnectButton", typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(mc.OnReconnectBtn);
+        Tap(canvas, "DisconnectPopup/ReconnectButton", mc.OnReconnectBtn);
         mc.map = mapObject.GetComponent<Map>();
         mc.player1Controller = canvas.transform.Find("Panel_Player_1").GetComponent<HandController>();
         mc.player2Controller = canvas.transform.Find("Panel_Player_2").GetComponent<HandController>();
@@ -636,7 +632,7 @@ public class GoonSquadSceneManager
                 GameObject popup = Hidden(Make(canvas, name, typeof(FtuePopup), typeof(Button)));
                 popup.GetComponent<FtuePopup>().popupId = (int)id;
                 popup.GetComponent<FtuePopup>().autoDisableTimer = id.ToString() == "DelayBlocker" ? 1.5f : -1f;
-                popup.GetComponent<Button>().onClick.AddPersistentListener(() => popup.SetActive(false));
+                Tap(popup, "", () => popup.SetActive(false));
             }
         }
         Activate(canvas, Root(controller.Name, controller));

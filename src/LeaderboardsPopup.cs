@@ -3,10 +3,10 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // The reputation ranking of one game type (set by LeaderboardButton before the popup is shown):
-// worldwide, near the player or among friends, with the player's own entry pinned below.
+// worldwide or among friends, with the player's own entry pinned below.
 public class LeaderboardsPopup : SmartContentAdapter
 {
-    public enum Filter { Global, Country, City, Friends }
+    public enum Filter { Global, Friends }
 
     public class PlayerInfo
     {
@@ -118,10 +118,6 @@ public class LeaderboardsPopup : SmartContentAdapter
                 break;
             case Filter.Friends:
                 network.QueryFriendsLeaderboards(1, LIMIT, (int)type);
-                break;
-            default:
-                Vector2 location = Singleton<GameContext>.Instance.Player.lastLocation;
-                network.QueryLocalLeaderboards(1, LIMIT, location.x, location.y, filter.ToString().ToLower(), (int)type);
                 break;
         }
     }

@@ -5,9 +5,6 @@ using UnityEngine.UI;
 // The 3-reel machine: shows the server's spin result and jackpot and gives what was won.
 public class Slots3Reels : MonoBehaviour
 {
-    public int jackpot;
-    public int[] stops = new int[0];
-
     public void OnSpinResponse(JSONObject data)
     {
         if (data.HasField("reject"))
@@ -19,8 +16,7 @@ public class Slots3Reels : MonoBehaviour
         }
 
         List<JSONObject> wheels = data["wheels"] != null ? data["wheels"].list : new List<JSONObject>();
-        stops = wheels.ConvertAll(w => (int)w.n).ToArray();
-        transform.FindDeepChild("Result").GetComponent<Text>().text = string.Join(" ", stops);
+        transform.FindDeepChild("Result").GetComponent<Text>().text = string.Join(" ", wheels.ConvertAll(w => (int)w.n));
         if (data.HasField("current_jp"))
         {
             UpdateJackpot((int)data["current_jp"].n);
@@ -45,7 +41,6 @@ public class Slots3Reels : MonoBehaviour
 
     public void UpdateJackpot(int jackpot)
     {
-        this.jackpot = jackpot;
         transform.FindDeepChild("Jackpot Amount Label").GetComponent<Text>().text = jackpot.ToString();
     }
 }

@@ -33,7 +33,7 @@ public partial class GameServer
             socket.Deliver("socnetConnected", Obj(("uid", Str(data, "uid")), ("type", Str(data, "type"))));
         };
         // The server knows no friends and no places: friends are the player alone, local is everyone.
-        handlers["getLeaderboard"] = handlers["getLocalLeaderboard"] = (socket, user, data) => Leaderboard(socket, user, data, Users.Values);
+        handlers["getLeaderboard"] = (socket, user, data) => Leaderboard(socket, user, data, Users.Values);
         handlers["getFriendsLeaderboard"] = (socket, user, data) => Leaderboard(socket, user, data, new[] { user });
         handlers["getGoonLeaderboard"] = (socket, user, data) => Ranking(socket, user, data, "goonLeaderboard", u => u.userid);
         // A squad is a godfather and the goons whose godfather he is.

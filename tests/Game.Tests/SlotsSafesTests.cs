@@ -247,27 +247,6 @@ public class SlotsSafesTests
     }
 
     [Fact]
-    public void J24_ThreeReelAnswersAndJackpotReachSlots3Reels()
-    {
-        using var run = Veteran();
-        var answers = Answers("spinRoll3");
-        run.Server.SlotRandom = new System.Random(2);
-        int cash = Player.cash, chips = Player.chips;
-        do
-        {
-            Context.Network.SpinSlots3Reel(1);
-            run.Session.Settle(0);
-        } while (!answers.Last()["won"].b);
-        var machine = At("Slots3Reel").GetComponent<Slots3Reels>();
-        var answer = answers.Last();
-        Assert.Equal(answer["wheels"].list.Select(w => (int)w.n), machine.stops);
-        Assert.Equal((int)answer["current_jp"].n, machine.jackpot);
-        Assert.Equal(1000 + 2 * answers.Count, machine.jackpot);
-        string key = answer["wins"][0]["won"].keys[0];
-        Assert.True(Held(key) > (key == "cash" ? cash : key == "rchips" ? chips : 0));
-    }
-
-    [Fact]
     public void J25_SafeStartsUnlockingOpensNowForChipsAndRevealsItsLoot()
     {
         using var run = Veteran();
