@@ -10,10 +10,7 @@ public class EnergyModule : MonoBehaviour
 
     public void Simulate(MapObject owner, long delta)
     {
-        elapsed += delta;
-        if (elapsed < interval)
-            return;
-        elapsed -= interval;
-        GameContext.Instance.mc.players[owner.team].AddEnergy(FixedMath.One);
+        if (MapObject.IntervalPassed(ref elapsed, interval, delta))
+            GameContext.Instance.mc.players[owner.team].AddEnergy(FixedMath.One);
     }
 }

@@ -19,6 +19,8 @@ public abstract class MapObject : SimObject
     protected long tokenValue;
     protected SpineAnimator animator;
     protected UnitInformation information;
+    protected AttackModule attack;
+    protected SummonModule summon;
 
     public AudioSource audioSource
     {
@@ -80,6 +82,51 @@ public abstract class MapObject : SimObject
             animator = animators[0];
             animator.Setup(this);
         }
+        attack = GetAttackModule();
+        summon = GetSummonModule();
+    }
+
+    // The modules its prefab holds.
+    public virtual AttackModule GetAttackModule()
+    {
+        return GetModule<AttackModule>();
+    }
+
+    public SummonModule GetSummonModule()
+    {
+        return GetModule<SummonModule>();
+    }
+
+    protected T GetModule<T>()
+    {
+        T module;
+        TryGetComponent(out module);
+        return module;
+    }
+
+    // Adds delta to elapsed; true once a whole interval has gone by, which is taken off.
+    public static bool IntervalPassed(ref long elapsed, long interval, long delta)
+    {
+        elapsed += delta;
+        if (elapsed < interval)
+            return false;
+        elapsed -= interval;
+        return true;
+    }
+
+    // Once deployed and until it dies: its summons, then what it does itself.
+    public override void Simulate(long delta)
+    {
+        if (!deployed || dead)
+            return;
+
+        if (summon)
+            summon.Simulate(this, delta);
+        Act(delta);
+    }
+
+    protected virtual void Act(long delta)
+    {
     }
 
     public virtual void Deploy()

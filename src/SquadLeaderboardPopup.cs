@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 
 // The squads' ranking by wins for the month, the week or all time, with the player's own squad
 // pinned below.
-public class SquadLeaderboardPopup : SmartContentAdapter
+public class SquadLeaderboardPopup : RankingPopup<SquadLeaderboardPopup.PlayerInfo, SquadLeaderboardItem>
 {
     public enum Filter { Month, Week, Total }
 
@@ -44,69 +43,12 @@ public class SquadLeaderboardPopup : SmartContentAdapter
         }
     }
 
-    private const int LIMIT = 100;
-
-    public GameObject leaderboardElement;
-    public Color odd = Color.white;
-    public Color even = Color.white;
-    public Color myColor = Color.white;
-
     private Filter filter = Filter.Month;
-    private List<PlayerInfo> players = new List<PlayerInfo>();
-    private ScrollRectEx scroller;
-    private SmartScrollContent scrollContent;
-    private SquadLeaderboardItem myObject;
-    private GameObject spinner;
-
-    private void Awake()
-    {
-        scroller = transform.FindDeepChild("ScrollList").GetComponent<ScrollRectEx>();
-        scrollContent = transform.FindDeepChild("Content").GetComponentInChildren<SmartScrollContent>();
-        myObject = transform.FindDeepChild("MyLeaderboardElement").GetComponent<SquadLeaderboardItem>();
-        spinner = transform.FindDeepChild("Spinner").gameObject;
-        scrollContent.Init(this, leaderboardElement);
-    }
-
-    private void OnEnable()
-    {
-        foreach (Transform btn in transform.FindDeepChild("TopButtons"))
-        {
-            btn.GetComponent<SquadLeaderboardSwitcherElement>().onFilterSelected += SetFilter;
-        }
-        SetFilter(filter);
-    }
-
-    private void OnDisable()
-    {
-        foreach (Transform btn in transform.FindDeepChild("TopButtons"))
-        {
-            btn.GetComponent<SquadLeaderboardSwitcherElement>().onFilterSelected -= SetFilter;
-        }
-    }
 
     public void SetFilter(Filter filter)
     {
         this.filter = filter;
-        players.Clear();
-        scrollContent.Reset();
-        myObject.gameObject.SetActive(false);
-        spinner.SetActive(true);
-        Singleton<GameContext>.Instance.Network.QuerySquadLeaderboard(filterMap.First(f => f.Value == filter).Key, 1, LIMIT);
-    }
-
-    public override int GetCount()
-    {
-        return players.Count;
-    }
-
-    public override ScrollRect GetRect()
-    {
-        return scroller;
-    }
-
-    public override void UpdateItem(int index, SmartContentItem item)
-    {
-        item.GetComponent<SquadLeaderboardItem>().SetPlayer(players[index], index % 2 == 0 ? even : odd);
+        Query();
     }
 
     // The server's answer: "type" (the filter's key), "list" of squads, the player's own in "player".
@@ -115,34 +57,44 @@ public class SquadLeaderboardPopup : SmartContentAdapter
     {
         string type = "month";
         data.GetField(ref type, "type");
-        if (filterMap[type] != filter)
+        if (filterMap[type] == filter)
         {
-            return;
-        }
-
-        players.Clear();
-        foreach (JSONObject entry in data["list"].list)
-        {
-            players.Add(CreatePlayerInfo(entry, false));
-        }
-        players.Sort((a, b) => a.rank.CompareTo(b.rank));
-
-        spinner.SetActive(false);
-        scroller.verticalNormalizedPosition = 1;
-        scrollContent.OnListUpdate();
-
-        JSONObject me = data["player"];
-        myObject.gameObject.SetActive(me != null);
-        if (me != null)
-        {
-            myObject.SetPlayer(CreatePlayerInfo(me, true), myColor);
+            Show(data);
         }
     }
 
-    private PlayerInfo CreatePlayerInfo(JSONObject data, bool me)
+    protected override void Listen(Transform tab, bool listen)
+    {
+        SquadLeaderboardSwitcherElement element = tab.GetComponent<SquadLeaderboardSwitcherElement>();
+        if (listen)
+        {
+            element.onFilterSelected += SetFilter;
+        }
+        else
+        {
+            element.onFilterSelected -= SetFilter;
+        }
+    }
+
+    protected override void Ask(int limit)
+    {
+        Singleton<GameContext>.Instance.Network.QuerySquadLeaderboard(filterMap.First(f => f.Value == filter).Key, 1, limit);
+    }
+
+    protected override PlayerInfo CreatePlayerInfo(JSONObject data, bool me)
     {
         string name = me ? Singleton<GameContext>.Instance.Player.name : data["name"].str;
         return new PlayerInfo(name, (int)data["position"].n, (int)data["cards"].n, (int)data["wins"].n,
             (int)data["level"].n, data["userid"].str, (int)data["cash"].n, filter, me);
+    }
+
+    protected override int GetRank(PlayerInfo info)
+    {
+        return info.rank;
+    }
+
+    protected override void SetRow(SquadLeaderboardItem item, PlayerInfo info, Color color)
+    {
+        item.SetPlayer(info, color);
     }
 }

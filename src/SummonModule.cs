@@ -11,10 +11,8 @@ public class SummonModule : MonoBehaviour
 
     public void Simulate(MapObject owner, long delta)
     {
-        elapsed += delta;
-        if (elapsed < summonInterval)
+        if (!MapObject.IntervalPassed(ref elapsed, summonInterval, delta))
             return;
-        elapsed -= summonInterval;
 
         var unitObject = Instantiate(prefab);
         var unit = unitObject.GetComponent<Unit>();

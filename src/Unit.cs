@@ -10,24 +10,15 @@ public class Unit : MapObject
 
     private long speedModifier = FixedMath.One;
     private long speedModifierTime;
-    private AttackModule attack;
-    private SummonModule summon;
 
     public override long GetMaxHealth()
     {
         return maxHealth;
     }
 
-    public AttackModule GetAttackModule()
+    public override AttackModule GetAttackModule()
     {
         return GetComponent<AttackModule>();
-    }
-
-    public SummonModule GetSummonModule()
-    {
-        SummonModule module;
-        TryGetComponent(out module);
-        return module;
     }
 
     // Speed times multiplier for a while (buffs, slows).
@@ -37,26 +28,14 @@ public class Unit : MapObject
         speedModifierTime = duration;
     }
 
-    public override void Setup(Vector2d position, Map map, int team)
+    protected override void Act(long delta)
     {
-        base.Setup(position, map, team);
-        attack = GetAttackModule();
-        summon = GetSummonModule();
-    }
-
-    public override void Simulate(long delta)
-    {
-        if (!deployed || dead)
-            return;
-
         if (speedModifierTime > 0)
         {
             speedModifierTime -= delta;
             if (speedModifierTime <= 0)
                 speedModifier = FixedMath.One;
         }
-        if (summon)
-            summon.Simulate(this, delta);
 
         var target = FindNearestEnemy(sightRange) ?? FindNearestEnemy(0, true);
         if (attack.Simulate(this, target, delta) || target == null)
