@@ -3,49 +3,14 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // Shop of single cards for cash: the player's unlocked cards, at their rarity's card-to-cash value.
-public class CardShop : Shop {
-  private Transform grid;
-  private Transform pricePlateGrid;
-  private Object pricePlate;
-
+public class CardShop : PlateShop {
   private void Awake() {
-    grid = transform.FindDeepChild("ShopCardGrid");
-    pricePlateGrid = transform.FindDeepChild("CardGridPlates");
-
-    shopItem = GSResources.Load("Prefabs/UI/Shop/ShopCardItem");
-    pricePlate = GSResources.Load("Prefabs/UI/Shop/PricePlates/PricePlateContainer");
+    Load("ShopCardGrid", "CardGridPlates", "Prefabs/UI/Shop/ShopCardItem", "Prefabs/UI/Shop/PricePlates/PricePlateContainer");
   }
 
-  private void Clear() {
-    foreach (Transform t in grid) {
-      Destroy(t.gameObject);
-    }
-    foreach (Transform t in pricePlateGrid) {
-      Destroy(t.gameObject);
-    }
-  }
-
-  protected override void AddItems() {
-    Player player = Singleton<GameContext>.Instance.Player;
-    for (int i = 0; i < content.Count; i++) {
-      GameObject price = Instantiate(pricePlate) as GameObject;
-      price.transform.SetParent(pricePlateGrid, false);
-      price.transform.FindDeepChild("PriceText").GetComponent<Text>().text = content[i].price;
-
-      GameObject item = Instantiate(shopItem) as GameObject;
-      item.transform.SetParent(grid, false);
-      Card card = player.cards[content[i].id];
-      item.transform.FindDeepChild("CardImage").GetComponent<Image>().sprite = card.GetIcon();
-      item.transform.FindDeepChild("TitleText").GetComponent<Text>().text = content[i].title;
-      item.transform.FindDeepChild("RarityText").GetComponent<Text>().text = content[i].description;
-      item.GetComponent<ShopItem>().Init(this, content[i]);
-    }
-  }
-
-  public override void Refresh() {
-    Clear();
-    InitDefaultItems();
-    AddItems();
+  protected override void ShowItem(GameObject item, ShopItem.Content offer) {
+    item.transform.FindDeepChild("CardImage").GetComponent<Image>().sprite = Singleton<GameContext>.Instance.Player.cards[offer.id].GetIcon();
+    item.transform.FindDeepChild("RarityText").GetComponent<Text>().text = offer.description;
   }
 
   public override void OnClick(ShopItem item) {
@@ -65,9 +30,7 @@ public class CardShop : Shop {
     Singleton<GameContext>.Instance.ui.Refresh();
   }
 
-  private void InitDefaultItems() {
-    content.Clear();
-
+  protected override void InitDefaultItems() {
     Player player = Singleton<GameContext>.Instance.Player;
     foreach (Card card in player.cards.Values.Where(c => c.enabled && c.unlocked).OrderBy(c => c.id)) {
       int price = UpgradeUtils.CardToCashConversion[card.data.rarity];
