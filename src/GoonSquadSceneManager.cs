@@ -238,6 +238,7 @@ public class GoonSquadSceneManager
         goons.goonPrefab = Make(goons.gameObject, "goonPrefab", typeof(GoonCard));
         Tap(goons.goonPrefab, "BG", goons.goonPrefab.GetComponent<GoonCard>().OnClick);
         Tap(goons.goonPrefab, "AddNew", goons.goonPrefab.GetComponent<GoonCard>().OnAddNew);
+        Tabs<GFSwitcherElement>(goons.gameObject, "Buttons", new[] { "Goons", "Stats" }, (tab, i) => tab.tab = (GoonsPanel.GoonTabs)i);
         LogRows(Make(godfather, "Content/NotificationsLog", typeof(GodfatherLogPopup)));
         // A card's send button, on the card's selected copy.
         SelectedCardTrigger sendCard = GSResources.Load<GameObject>("Prefabs/UI/Godfather/SendCard").GetComponent<SelectedCardTrigger>();
@@ -353,6 +354,12 @@ public class GoonSquadSceneManager
             list.cellSize = new Vector2(600f, 90f);
             list.columns = 1;
         }
+        Tabs<ReputationSwitcherElement>(popupRoot.transform.Find("Leaderboards").gameObject, "TopButtons", new[] { "Global", "Friends" },
+            (tab, i) => tab.filter = (LeaderboardsPopup.Filter)i);
+        Tabs<SquadLeaderboardSwitcherElement>(popupRoot.transform.Find("SquadLeaderboards").gameObject, "TopButtons", new[] { "Month", "Week", "Total" },
+            (tab, i) => tab.filter = (SquadLeaderboardPopup.Filter)i);
+        Tabs<SquadLeaderboardSwitcherElement>(popupRoot.transform.Find("GoonLeaderboards").gameObject, "TopButtons", new[] { "Month", "Week" },
+            (tab, i) => tab.filter = (SquadLeaderboardPopup.Filter)i);
         GameObject row = GSResources.Load<GameObject>("Prefabs/UI/LeaderboardElement");
         Tap(row, "", row.GetComponent<LeaderboardsItem>().OnProfileClick);
         GameObject squadRow = GSResources.Load<GameObject>("Prefabs/UI/SquadLeaderboardElement");
@@ -406,6 +413,18 @@ public class GoonSquadSceneManager
             button.onClick.AddPersistentListener(action);
         }
         return button.gameObject;
+    }
+
+    // A row of tabs with its Switcher: each tab a switcher element, set up by set with its index, that a tap selects.
+    private static void Tabs<T>(GameObject parent, string row, string[] names, Action<T, int> set) where T : SwitcherElement
+    {
+        GameObject tabs = Make(parent, row, typeof(Switcher));
+        for (int i = 0; i < names.Length; i++)
+        {
+            T tab = Make(tabs, names[i], typeof(Button), typeof(T)).GetComponent<T>();
+            set(tab, i);
+            Tap(tab.gameObject, "", tab.OnClick);
+        }
     }
 
     // The game-over panel's prefab (shown in a battle, and in the menu for a match that ended while away): its

@@ -293,11 +293,13 @@ public class MenuTests
         Assert.Equal(new[] { "Zed", Player.name, "Kid" }, Rows(lb, "NameText"));
         Assert.Equal("250", Rows(lb, "ReputationText")[0]);
         Assert.Equal(Player.name, TextAt(lb + "/MyLeaderboardElement/NameText"));
+        Do(run, "click " + lb + "/TopButtons/Friends");
+        Assert.Equal(new[] { Player.name }, Rows(lb, "NameText"));
 
         Do(run, "call Canvas/Popups PopupController.Show GoonLeaderboards");
         Assert.Equal(new[] { "Zed", "Kid", Player.name }, Rows(goons, "NameText"));
         Assert.Equal(("9", "40"), (Rows(goons, "WinsText")[0], Rows(goons, "CashText")[0]));
-        Do(run, "call " + goons + " GoonLeaderboardPopup.SetFilter Week");
+        Do(run, "click " + goons + "/TopButtons/Week");
         Assert.Equal("week", run.Server.Received.Last(r => r.ev == "getGoonLeaderboard").data["type"].str);
         Assert.Equal(("9", "0"), (Rows(goons, "WinsText")[0], Rows(goons, "CashText")[0]));
 

@@ -58,7 +58,16 @@ namespace UnityEngine
         Component OrAdd(Component found, Type type) { return (object)found != null || !CanMake(type) ? found : AddComponent(type); }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(Type type) { return OrAdd(Strict(type), type); }
+        // A game script is not made on demand next to one, on an object whose parent or children hold one: there the code
+        // asks whether the object nests in or holds more of the same (tabs in tabs), it does not lack its own.
+        public Component GetComponent(Type type) { var c = Strict(type); return (object)c != null || NextToOne(type) ? c : OrAdd(null, type); }
+        bool NextToOne(Type type)
+        {
+            if (type.Namespace != null && type.Namespace.StartsWith("UnityEngine")) return false;
+            if ((object)tr.parentTr != null && (object)tr.parentTr.go.Strict(type) != null) return true;
+            foreach (var ch in tr.children) if (ch.go.Collect(type, true, true, new List<Component>())) return true;
+            return false;
+        }
         public bool TryGetComponent<T>(out T component) { component = (T)(object)Strict(typeof(T)); return (object)component != null; }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
