@@ -7,7 +7,6 @@ public class Achievement
 {
     public class Tier
     {
-        public string description;
         public int chips;
         public int experience;
         public CountProgress progress;
@@ -29,7 +28,6 @@ public class Achievement
         for (int i = 0; i < list.Count; ++i)
         {
             Tier tier = new Tier();
-            tier.description = list[i]["description"].str;
             tier.chips = (int)list[i]["chips"].n;
             tier.experience = (int)list[i]["experience"].n;
             int target = (int)list[i]["target"].n;

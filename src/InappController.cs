@@ -86,11 +86,6 @@ public class InappController : IStoreListener
         store = controller;
     }
 
-    public void OnInitializeFailed(InitializationFailureReason error)
-    {
-        Debug.LogError("IAP: store not initialized: " + error);
-    }
-
     public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e)
     {
         Product product = e.purchasedProduct;

@@ -6,7 +6,6 @@ namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable }
     public enum PurchaseProcessingResult { Pending = 1 }
-    public enum InitializationFailureReason { }
     public enum PurchaseFailureReason { PaymentDeclined = 5 }
 
     public class ProductDefinition
@@ -56,7 +55,6 @@ namespace UnityEngine.Purchasing
     public interface IStoreListener
     {
         void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-        void OnInitializeFailed(InitializationFailureReason error);
         PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
         void OnPurchaseFailed(Product product, PurchaseFailureReason reason);
     }
