@@ -477,6 +477,7 @@ public class GoonSquadSceneManager
         loot.cardPrefab = GSResources.Load<GameObject>("Prefabs/UI/SafeOpening/SafeOpeningCard");
         loot.cardPrefab.SetActive(false);
         GameObject card = loot.cardPrefab.transform.Find("Card").gameObject;
+        // The prefabs hold the parts the code finds in their children: the card's script and crew card, the count.
         card.GetComponent<SafeOpeningCard>();
         card.transform.Find("UnlockedCrewCard").GetComponent<CardInfo>();
         GSResources.Load<GameObject>("Prefabs/UI/SafeOpening/RevealedCard").transform.Find("QuantityText").GetComponent<Text>();
