@@ -36,7 +36,7 @@ public partial class GameServer
         new[] { "safe_titanium 1", "safe_golden 1", "safe_golden 2" }, new[] { "card_legendary 1", "card_legendary 1", "card_legendary 2" },
         new[] { "card_unique 1", "card_unique 1", "jackpot" }
     };
-    static readonly Dictionary<string, int> JackpotSeeds = new() { ["slot5"] = 5000, ["slot3"] = 1000 };
+    static readonly Dictionary<string, int> JackpotSeeds = new() { ["slot5"] = 5000 };
 
     public class SlotsData
     {
@@ -54,11 +54,10 @@ public partial class GameServer
     {
         Slots = File.Exists(SlotsFile) ? JsonSerializer.Deserialize<SlotsData>(File.ReadAllText(SlotsFile), Json) : new SlotsData();
         handlers["spinRoll5"] = SpinRoll5;
-        handlers["spinRoll3"] = SpinRoll3;
         handlers["getJP"] = (socket, user, data) =>
         {
             var reply = new JSONObject();
-            reply.AddField("amount", Slots.jackpots[Str(data, "type") == "slot3" ? "slot3" : "slot5"]);
+            reply.AddField("amount", Slots.jackpots["slot5"]);
             socket.Deliver("jackpot", reply);
         };
         handlers["getGChips"] = (socket, user, data) =>
@@ -124,31 +123,6 @@ public partial class GameServer
         if (golden) reply.AddField("gchips", GoldenChipsOf(user));
         SaveSlots();
         socket.Deliver("spinRoll5", reply);
-    }
-
-    // The 3-reel machine: one line, betid 0, 1, ... multiplies the bet by 1, 2, ...
-    void SpinRoll3(SocketIOComponent socket, User user, JSONObject data)
-    {
-        int multiplier = SlotInt(data, "betid") + 1;
-        if (user == null || multiplier < 1)
-        {
-            SlotRefuse(socket, "spinRoll3", user == null ? "Not logged in" : "Invalid bet");
-            return;
-        }
-        Slots.jackpots["slot3"] += multiplier;
-        var stops = Enumerable.Range(1, 3).Select(i => SlotStrip("slots_wheel" + i)).Select(s => s[SlotRandom.Next(s.Length)]).ToArray();
-        var wins = new JSONObject(JSONObject.Type.ARRAY);
-        if (stops.Distinct().Count() == 1 && stops[0] >= 0 && stops[0] < SlotPay.Length)
-            wins.Add(SlotWin(user, SlotPay, stops[0], 5, 1, multiplier, "slot3", SlotInt(data, "city")));
-
-        var reply = new JSONObject();
-        reply.AddField("won", wins.Count > 0);
-        reply.AddField("multiplier", multiplier);
-        reply.AddField("wins", wins);
-        reply.AddField("wheels", SlotNumbers(stops));
-        reply.AddField("current_jp", Slots.jackpots["slot3"]);
-        SaveSlots();
-        socket.Deliver("spinRoll3", reply);
     }
 
     // One won line. The client multiplies every amount by the bet multiplier, so a jackpot is sent divided by it. A card
