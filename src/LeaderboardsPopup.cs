@@ -34,13 +34,10 @@ public class LeaderboardsPopup : RankingPopup<LeaderboardsPopup.PlayerInfo, Lead
     protected override void Listen(Transform tab, bool listen)
     {
         ReputationSwitcherElement element = tab.GetComponent<ReputationSwitcherElement>();
+        element.onFilterSelected -= SetFilter;
         if (listen)
         {
             element.onFilterSelected += SetFilter;
-        }
-        else
-        {
-            element.onFilterSelected -= SetFilter;
         }
     }
 

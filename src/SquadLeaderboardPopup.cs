@@ -66,13 +66,10 @@ public class SquadLeaderboardPopup : RankingPopup<SquadLeaderboardPopup.PlayerIn
     protected override void Listen(Transform tab, bool listen)
     {
         SquadLeaderboardSwitcherElement element = tab.GetComponent<SquadLeaderboardSwitcherElement>();
+        element.onFilterSelected -= SetFilter;
         if (listen)
         {
             element.onFilterSelected += SetFilter;
-        }
-        else
-        {
-            element.onFilterSelected -= SetFilter;
         }
     }
 
