@@ -238,6 +238,10 @@ public class GoonSquadSceneManager
         goons.goonPrefab = Make(goons.gameObject, "goonPrefab", typeof(GoonCard));
         Tap(goons.goonPrefab, "BG", goons.goonPrefab.GetComponent<GoonCard>().OnClick);
         Tap(goons.goonPrefab, "AddNew", goons.goonPrefab.GetComponent<GoonCard>().OnAddNew);
+        // A goon slot's picker: search for a goon, or invite a friend.
+        GoonSelectionLayout picker = Make(goons.gameObject, "GoonSelectionLayout", typeof(GoonSelectionLayout)).GetComponent<GoonSelectionLayout>();
+        Tap(picker.gameObject, "Search", picker.OnSearch);
+        Tap(picker.gameObject, "Invite", picker.OnInvite);
         Tabs<GFSwitcherElement>(goons.gameObject, "Buttons", new[] { "Goons", "Stats" }, (tab, i) => tab.tab = (GoonsPanel.GoonTabs)i);
         LogRows(Make(godfather, "Content/NotificationsLog", typeof(GodfatherLogPopup)));
         // A card's send button, on the card's selected copy.

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // Finds players by name: goons for the player's squad (players without a godfather) or a godfather.
-// Opening it lists some players at random; each result opens that player's profile.
+// A search with no name lists some players at random; each result opens that player's profile.
 public class SearchUserPopup : MonoBehaviour
 {
     public int resultLimit = 10;
@@ -18,7 +18,6 @@ public class SearchUserPopup : MonoBehaviour
             : "Find a godfather".T("SEARCH_USER_GODFATHER_TITLE");
         transform.FindDeepChild("InputField").GetComponent<InputField>().text = string.Empty;
         ClearResults();
-        Singleton<GameContext>.Instance.Network.GetRandomUsers(resultLimit, 0, 0, searchingGoons);
     }
 
     public void OnSearch()

@@ -92,8 +92,7 @@ public class TutorialServicesTests
         Tap(run, "CoopButton", "ClaimButton", "Ftue Your Goons");
         var grid = Named("GoonsGrid").transform;
         Tap(run, grid.GetChild(2).Find("BG").gameObject);
-        Do<GoonSelectionLayout>(run, g => g.OnSearch());
-        grid.GetChild(2).GetComponent<GoonCard>().OnAddNew();
+        Tap(run, grid.GetChild(2).Find("AddNew").gameObject);
         Tap(run, Named("GoonSelectionLayout").transform.Find("Search").gameObject);
         var content = Named("SearchUserPopup").transform.Find("Content");
         Tap(run, content.GetChild(content.childCount - 1).Find("Button").gameObject);
