@@ -314,8 +314,15 @@ public class GoonSquadSceneManager
         Tap(searching, "CancelButton", canvas.GetComponent<UI>().OnCancelSearchingForMatchButton);
         if (Debug.isDebugBuild)
         {
-            Make(canvas, "MenuDebugPanel", typeof(MenuDebugPanel));
-            Hidden(Make(canvas, "GodFatherTest", typeof(GFTesting)));
+            // The debug panels' buttons, each named after what it does.
+            MenuDebugPanel debug = Make(canvas, "MenuDebugPanel", typeof(MenuDebugPanel)).GetComponent<MenuDebugPanel>();
+            GFTesting gang = Hidden(Make(canvas, "GodFatherTest", typeof(GFTesting))).GetComponent<GFTesting>();
+            foreach (UnityAction action in new UnityAction[] { debug.EnableFPS, debug.SetResolution, debug.ResetResolution, debug.LoginToSocial,
+                debug.UnlockDeathmatch, debug.UnlockCoop, debug.UnlockRandomCard, debug.StartRec, debug.StopRec, debug.Preview, debug.Discard,
+                gang.GetNotifications, gang.PostNotification, gang.JoinGang, gang.GetGangInfo, gang.LeftGang })
+            {
+                Tap(((Component)action.Target).gameObject, action.Method.Name, action);
+            }
         }
 
         scroll.GetComponent<ScrollSnap>().currentPage = (int)MenuButtons.MenuPages.Battle;

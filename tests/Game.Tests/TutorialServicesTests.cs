@@ -289,9 +289,8 @@ public class TutorialServicesTests
         Assert.Equal(safes + 1, Player.safeController.safes.Count);
         session.Execute("key G");
         Assert.Equal(Context.Network.GetCredentials().userid, Named("MyId").GetComponent<InputField>().text);
-        int chips = Player.chips;
-        Find<MenuDebugPanel>().AddPinkChips(7);
-        Assert.Equal(chips + 7, Player.chips);
+        session.Execute("click Canvas/MenuDebugPanel/UnlockDeathmatch");
+        Assert.True(Player.deathmatchUnlocked);
         Directory.Delete(dir, true);
 
         using var run = new GameRun();
