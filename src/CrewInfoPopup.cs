@@ -66,11 +66,6 @@ public class CrewInfoPopup : MonoBehaviour
     {
         Card card = info.card;
         Player player = Singleton<GameContext>.Instance.Player;
-        if (!card.CanUpgrade())
-        {
-            Singleton<GameContext>.Instance.ui.ShowMessage("Not enough cards, Boss!".T("NOT_ENOUGH_CARDS"));
-            return;
-        }
         if (!player.HaveCash(card.GetUpgrade(card.level + 1).reqCash, true))
         {
             return;

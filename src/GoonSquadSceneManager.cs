@@ -205,6 +205,7 @@ public class GoonSquadSceneManager
         GameObject bank = Hidden(Make(slots, "GreenChipsBank", typeof(GreenChipsController)));
         Tap(slots, "MoreGreenChips", () => bank.SetActive(true));
         Tap(bank, "ReturnButton", () => bank.SetActive(false));
+        Tap(bank, "TopHUD/BuyForChips", () => bank.GetComponent<GreenChipsController>().OnExchangeChips(5));
         // A card of the bank or its selected copy: its buttons sell one or ten.
         SelectedCardTrigger exchangeCard = GSResources.Load<GameObject>("Prefabs/UI/Slots/GreenChipsExchange/ExchangeCard").GetComponent<SelectedCardTrigger>();
         Tap(exchangeCard.gameObject, "ExchangeButton", () => exchangeCard.OnExchangeCards(1));
@@ -259,20 +260,23 @@ public class GoonSquadSceneManager
         Make(mainMenu, "HudTop/PlayerProfilePanel", typeof(Button), typeof(ProfileButton));
         Make(mainMenu, "HudTop/PlayerProfilePanel/NameText", typeof(Text));
         Make(mainMenu, "HudTop/LeaderboardBtn", typeof(Button), typeof(LeaderboardButton));
+        Tap(mainMenu, "HudTop/InviteFriendsButton", controllers.GetComponent<FriendsInvite>().SendFriendInvites);
 
         // The bottom buttons in the order of MenuButtons.MenuPages, each with its badge.
         GameObject bottom = Make(canvas, "HudBottomLayout");
         MenuButtons menuButtons = Make(bottom, "", typeof(MenuButtons)).GetComponent<MenuButtons>();
+        // The gang page's button is "CoopButton", the name the tutorial finds it by.
         foreach (MenuButtons.MenuPages page in Enum.GetValues(typeof(MenuButtons.MenuPages)))
         {
-            Make(bottom, page + "Button", typeof(Button), typeof(Animator));
-            Tap(bottom, page + "Button", () => menuButtons.ChangePage((int)page));
-            Hidden(Make(bottom, page + "Button/Notifs"));
+            string button = page == MenuButtons.MenuPages.Clans ? "CoopButton" : page + "Button";
+            Make(bottom, button, typeof(Button), typeof(Animator));
+            Tap(bottom, button, () => menuButtons.ChangePage((int)page));
+            Hidden(Make(bottom, button + "/Notifs"));
         }
         Hidden(Make(bottom, "CrewButton/NotifsRed"));
         Hidden(Make(bottom, "BattleButton/NotifsGreen"));
         Hidden(Make(bottom, "SlotsButton/NotifsGold"));
-        Hidden(Make(bottom, "ClansButton/ChatNotifs"));
+        Hidden(Make(bottom, "CoopButton/ChatNotifs"));
         menuButtons.snap = scroll.GetComponent<ScrollSnap>();
 
         GameObject popupRoot = Make(canvas, "Popups");
@@ -317,6 +321,12 @@ public class GoonSquadSceneManager
             // The debug panels' buttons, each named after what it does.
             MenuDebugPanel debug = Make(canvas, "MenuDebugPanel", typeof(MenuDebugPanel)).GetComponent<MenuDebugPanel>();
             GFTesting gang = Hidden(Make(canvas, "GodFatherTest", typeof(GFTesting))).GetComponent<GFTesting>();
+            // The gang panel's fields, each showing its typed text in its Text.
+            foreach (string field in new[] { "OtherId", "NotificationType", "Payload", "JoinGangNotificationId" })
+            {
+                InputField input = Make(gang.gameObject, field, typeof(InputField)).GetComponent<InputField>();
+                input.textComponent = Make(input.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+            }
             foreach (UnityAction action in new UnityAction[] { debug.EnableFPS, debug.SetResolution, debug.ResetResolution, debug.LoginToSocial,
                 debug.UnlockDeathmatch, debug.UnlockCoop, debug.UnlockRandomCard, debug.StartRec, debug.StopRec, debug.Preview, debug.Discard,
                 gang.GetNotifications, gang.PostNotification, gang.JoinGang, gang.GetGangInfo, gang.LeftGang })
@@ -393,6 +403,7 @@ public class GoonSquadSceneManager
         Tap(Find<SearchUserPopup>(popupRoot).gameObject, "SearchButton", Find<SearchUserPopup>(popupRoot).OnSearch);
         Tap(Find<CrewInfoPopup>(popupRoot).gameObject, "UpgradeButton", Find<CrewInfoPopup>(popupRoot).OnUpgrade);
         Tap(Find<ConsecutiveLoginsPopup>(popupRoot).gameObject, "ClaimButton", Find<ConsecutiveLoginsPopup>(popupRoot).Close);
+        Tap(Find<TapjoyCurrencyRewardPopup>(popupRoot).gameObject, "ClaimButton", Find<TapjoyCurrencyRewardPopup>(popupRoot).OnClick);
         LogRows(Find<GodfatherLogPopup>(popupRoot).gameObject);
         PlayerProfile profile = Find<PlayerProfile>(popupRoot);
         Tap(profile.gameObject, "NamChangeBtn", () => PopupController.main.Show(PopupType.NameChange));
@@ -401,6 +412,18 @@ public class GoonSquadSceneManager
         Tap(profile.gameObject, "LeaveButtonsPanel/LeaveGang", profile.OnLeaveGang);
         Tap(profile.gameObject, "LeaveButtonsPanel/Kick", profile.OnKick);
         Tap(profile.gameObject, "LeaveButtonsPanel/SendCards", profile.OnSendCards);
+        // The own profile's sound settings.
+        Setting(profile.gameObject, "Settings/Music", AudioManager.Instance.musicEnabled, AudioManager.Instance.SetMusicEnabled);
+        Setting(profile.gameObject, "Settings/Sounds", AudioManager.Instance.soundsEnabled, AudioManager.Instance.SetSoundsEnabled);
+    }
+
+    // A settings toggle: it starts from the loaded setting, and a change sets it and saves the settings.
+    private static void Setting(GameObject parent, string path, bool isOn, UnityAction<bool> set)
+    {
+        Toggle toggle = Make(parent, path, typeof(Toggle)).GetComponent<Toggle>();
+        toggle.isOn = isOn;
+        toggle.onValueChanged.AddPersistentListener(set);
+        toggle.onValueChanged.AddPersistentListener(on => AudioManager.Instance.SaveSettings());
     }
 
     // The rows of a gang log are copies of its "logMessagePrefab"; a row's Yes and No show for an invite or a request.
@@ -456,7 +479,7 @@ public class GoonSquadSceneManager
         Tap(skull, "", skull.GetComponent<SafeSkull>().OnClick);
         GameObject safe = GSResources.Load<GameObject>("Prefabs/UI/SafeItem");
         Tap(safe, "", safe.GetComponent<SafeItem>().OnClick);
-        var items = new Dictionary<string, Type> { { "ShopSafeItem", typeof(SafeShopItem) }, { "ShopCashItem", typeof(ShopItem) } };
+        var items = new Dictionary<string, Type> { { "ShopSafeItem", typeof(SafeShopItem) }, { "ShopCashItem", typeof(ShopItem) }, { "ShopCardItem", typeof(ShopItem) } };
         // A chip pack's prefab for each place of the chip shop's two rows of three.
         for (int i = 1; i <= 6; i++)
         {

@@ -8,6 +8,7 @@ public class PlayerProfile : UnityEngine.MonoBehaviour {
     private GameObject scrollView;
     private GameObject spinner;
     private GameObject rename;
+    private GameObject settings;
     private Profile profile = new Profile();
     private Text userText;
     private Text levelText;
@@ -127,6 +128,7 @@ public class PlayerProfile : UnityEngine.MonoBehaviour {
         kick = leaveButtons.Find("Kick").GetComponent<Button>();
         sendCards = leaveButtons.Find("SendCards").GetComponent<Button>();
         rename = transform.FindDeepChild("NamChangeBtn").gameObject;
+        settings = transform.FindDeepChild("Settings").gameObject;
 
         initialized = true;
     }
@@ -234,6 +236,7 @@ public class PlayerProfile : UnityEngine.MonoBehaviour {
         sendCards.interactable = Singleton<FtueFlow>.Instance.IsCompleted(FtueFlow.FtuePart.Battle3);
 
         rename.SetActive(myProfile);
+        settings.SetActive(myProfile);
         // When viewing another player, at most one of three relations applies: they are your
         // godfather, a fake goon, or a member of your gang or your godfather's gang.
         if (!myProfile) {

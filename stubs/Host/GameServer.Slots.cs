@@ -1,5 +1,5 @@
-// Stand-in game server, slots part: the 5- and 3-reel machines draw their stops from the config's reel strips and
-// pay by the table below; the server holds the jackpots and each user's golden chips (DATA/slots.json). IAP
+// Stand-in game server, slots part: the 5-reel machine draws its stops from the config's reel strips and
+// pays by the table below; the server holds the jackpots and each user's golden chips (DATA/slots.json). IAP
 // verification answers unpaid: the stand-in can check no store receipt.
 using System;
 using System.Collections.Generic;
@@ -21,7 +21,7 @@ public partial class GameServer
     };
 
     // Per symbol id, what 3, 4 and 5 of it in a row from the left pay (before the bet multiplier); "jackpot" pays
-    // the jackpot in chips. Three of a kind on the 3-reel machine pay the five-in-a-row prize.
+    // the jackpot in chips.
     static readonly string[][] SlotPay =
     {
         new[] { "cash 20", "cash 60", "cash 200" }, new[] { "card_common 2", "card_common 4", "card_common 8" },
@@ -134,7 +134,7 @@ public partial class GameServer
         if (key.StartsWith("card_")) key = "card_" + CardRarities[Math.Min(Array.IndexOf(CardRarities, key.Substring(5)), CityRarity(city))];
         int amount = pay[0] == "jackpot" ? Math.Max(1, Slots.jackpots[jackpot] / multiplier) : int.Parse(pay[1]);
         if (pay[0] == "jackpot") Slots.jackpots[jackpot] = JackpotSeeds[jackpot];
-        if (key == "gchips") Slots.goldenChips[user.userid] = GoldenChipsOf(user) + amount * multiplier;
+        if (key == "gchips") Slots.goldenChips[user.userid] = GoldenChipsOf(user) + amount * multiplier * (SlotDoubleDue(user) ? 2 : 1);
         var won = new JSONObject();
         won.AddField(key, amount);
         var win = new JSONObject();
@@ -143,6 +143,11 @@ public partial class GameServer
         win.AddField("won", won);
         return win;
     }
+
+    // The daily double, which the client gives every line of a spin, is due as the user's pushed state shows it: the
+    // tutorial done, and the config's interval passed since the last double.
+    bool SlotDoubleDue(User user) => (int?)user.state["currentFtuePart"] == (int)FtueFlow.FtuePart.Finished
+        && long.Parse((string)user.state["lastDoubleSlotsRewardTimestamp"] ?? "0") + int.Parse(SlotCustom("slots_double_reward_interval")) <= long.Parse(Now());
 
     static readonly string[] CardRarities = { "common", "rare", "epic", "legendary", "unique" };
 

@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using SocketIO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host;
@@ -77,15 +78,7 @@ public class HostSession
                 return;
             case "click":
                 if (Resolve(rest, output) is not GameObject clicked) return;
-                var button = Find<Button>(clicked, rest, output);
-                if (button == null) return;
-                if (!button.interactable) output.AppendLine("button " + rest + " is not interactable");
-                else
-                {
-                    // A tap selects the button first, as Unity's pointer handling does.
-                    UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(button.gameObject);
-                    button.onClick.Invoke();
-                }
+                Click(clicked, rest, output);
                 break;
             case "call":
                 var args = Tokens(rest);
@@ -126,6 +119,30 @@ public class HostSession
         {
             while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
             output.AppendLine("error: " + e);
+        }
+    }
+
+    // A player's tap: a Button raises its onClick, a Toggle flips, and a pressure button (pointer down and up) gets both
+    // in the same frame, a press too short to be long (a disabled one gets none, as in Unity). The tap selects the
+    // control first, as Unity's pointer handling does.
+    static void Click(GameObject go, string path, StringBuilder output)
+    {
+        var comps = go.GetComponents<Component>();
+        var control = comps.OfType<Button>().FirstOrDefault() ?? comps.OfType<Toggle>().FirstOrDefault()
+            ?? (Component)comps.FirstOrDefault(c => c is IPointerDownHandler && c is IPointerUpHandler && c is Behaviour { isActiveAndEnabled: true });
+        if (control == null) output.AppendLine("no Button, Toggle or pressure button on " + path);
+        else if (control is Selectable { interactable: false }) output.AppendLine("button " + path + " is not interactable");
+        else
+        {
+            EventSystem.current.SetSelectedGameObject(go);
+            if (control is Button button) button.onClick.Invoke();
+            else if (control is Toggle toggle) toggle.isOn = !toggle.isOn;
+            else
+            {
+                var tap = new PointerEventData(EventSystem.current);
+                ((IPointerDownHandler)control).OnPointerDown(tap);
+                ((IPointerUpHandler)control).OnPointerUp(tap);
+            }
         }
     }
 
@@ -170,6 +187,7 @@ public class HostSession
         {
             if (c is Text t) output.Append(" \"").Append(t.text).Append('"');
             else if (c is InputField f) output.Append(" input \"").Append(f.text).Append('"');
+            else if (c is Toggle g) output.Append(g.isOn ? " on" : " off");
             else if (c is Image i && i.fillAmount < 1f) output.Append(" fill ").Append(i.fillAmount.ToString("0.##", CultureInfo.InvariantCulture));
         }
         output.AppendLine();

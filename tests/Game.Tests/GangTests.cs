@@ -13,7 +13,7 @@ public class GangTests
 {
     const string G = "Canvas/MainMenu/ScrollView/Content/GodfatherBG/Godfather";
     const string Row = G + "/Content/NotificationsLog/Viewport/Content/logMessagePrefab(Clone)";
-    const string ToGangPage = "click Canvas/HudBottomLayout/ClansButton";
+    const string ToGangPage = "click Canvas/HudBottomLayout/CoopButton";
     static GameContext Context => Singleton<GameContext>.Instance;
     static Player Player => Context.Player;
     static GFNetwork Gf => Context.Network.gfNetwork;
@@ -84,14 +84,14 @@ public class GangTests
     {
         using var two = new Two().Join();
         two.AsBob();
-        Assert.Equal("1", TextAt("Canvas/HudBottomLayout/ClansButton/Notifs/Text"));
+        Assert.Equal("1", TextAt("Canvas/HudBottomLayout/CoopButton/Notifs/Text"));
         two.Do(ToGangPage);
         Assert.Contains("\"Ann\"", two.Do("tree " + G + "/GoonsPanel"));
         two.Do("click " + G + "/ButtonLog");
         Assert.Equal("Joined your gang!", TextAt(Row + "/Message"));
         Assert.Null(HostSession.Resolve(Row + "/Buttons"));
         two.Do("click " + G + "/ButtonMyGoons");
-        Assert.False(HostSession.Resolve("Canvas/HudBottomLayout/ClansButton/Notifs"));
+        Assert.False(HostSession.Resolve("Canvas/HudBottomLayout/CoopButton/Notifs"));
 
         two.AsAnn();
         two.Do(ToGangPage);

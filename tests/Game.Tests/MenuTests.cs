@@ -17,6 +17,7 @@ public class MenuTests
     const string Hud = "Canvas/MainMenu/HudTop";
     const string Crew = "Canvas/MainMenu/ScrollView/Content/CrewBG/Crew/ViewPort/CrewPanel";
     const string Card = "/UnlockedCrewCard(Clone)";
+    const string Settings = "Canvas/Popups/PlayerProfilePopup/Settings";
     static GameContext Context => Singleton<GameContext>.Instance;
     static Player Player => Context.Player;
     static PopupController Popups => PopupController.main;
@@ -192,14 +193,16 @@ public class MenuTests
     public void NotEnoughCashOffersTheMissingCashForChips()
     {
         using var run = Veteran();
-        Player.cash = 10;
+        const string card = "Canvas/MainMenu/ScrollView/Content/ShopBG/Shop/ViewPort/Content/Cards/ShopCardGrid/ShopCardItem(Clone)#1";
+        Player.cash = 0;
         Player.chips = 1000;
-        Assert.False(Player.HaveCash(1000, true));
+        int missing = (int)At(card).GetComponent<ShopItem>().GetContent().priceValue;
+        Do(run, "click " + card);
         Assert.Equal(PopupType.NotEnoughCash, Popups.currentPopup);
-        int perChip = Context.Config.GetCustomInt("cash_per_chip"), price = (990 + perChip - 1) / perChip;
+        int perChip = Context.Config.GetCustomInt("cash_per_chip"), price = (missing + perChip - 1) / perChip;
         Assert.Equal(price.ToString(), TextAt("Canvas/Popups/NotEnoughCashPopup/ContentFitting/PrimaryText"));
         Do(run, "click Canvas/Popups/NotEnoughCashPopup/ConfirmButton");
-        Assert.Equal(10 + price * perChip, Player.cash);
+        Assert.Equal(price * perChip, Player.cash);
         Assert.Equal(1000 - price, Player.chips);
         Assert.Equal(PopupType.Main, Popups.currentPopup);
     }
@@ -231,6 +234,7 @@ public class MenuTests
         Do(run, "click " + Hud + "/PlayerProfilePanel");
         Assert.Equal(Player.name, TextAt(p + "/NicknameText"));
         Assert.NotNull(At(p + "/NamChangeBtn"));
+        Assert.NotNull(At(p + "/Settings/Music"));
         Assert.Null(At(p + "/ButtonPanel"));
 
         Do(run, "click " + Hud + "/LeaderboardBtn");
@@ -238,6 +242,7 @@ public class MenuTests
         Assert.Contains(run.Server.Received, r => r.ev == "getStates" && r.data?["userids"]?.list?.FirstOrDefault()?.str == "zed");
         Assert.Equal(("Zed", "250", "9"), (TextAt(p + "/NicknameText"), TextAt(p + "/ReputationText"), TextAt(p + "/StatisticsGridLeft/WinsValueText")));
         Assert.Null(At(p + "/NamChangeBtn"));
+        Assert.Null(At(p + "/Settings"));
         Assert.NotNull(At(p + "/ButtonPanel/Invite"));
         Do(run, "click " + p + "/CloseButton");
         Do(run, "click Canvas/Popups/Leaderboards/CloseButton");
@@ -317,9 +322,11 @@ public class MenuTests
         var music = AudioManager.Instance.GetComponents<AudioSource>()[1];
         Assert.Equal(("MainMenu", true, false), (music.clip.name, music.isPlaying, music.mute));
         AudioManager.Instance.PlaySound(AudioManager.SoundClip.Stats);
-        AudioManager.Instance.SetMusicEnabled(false);
-        AudioManager.Instance.SaveSettings();
+        Do(run, "click " + Hud + "/PlayerProfilePanel");
+        Do(run, "click " + Settings + "/Music");
+        Assert.True(music.mute);
         Assert.Equal(1f, AudioListener.volume);
+        Do(run, "click Canvas/Popups/PlayerProfilePopup/CloseButton");
         Do(run, "click Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/Arena/Training");
         Do(run, "wait 3");
         Assert.Equal("Battle", AudioManager.Instance.GetComponents<AudioSource>()[1].clip.name);
@@ -327,8 +334,11 @@ public class MenuTests
         using var again = new GameRun(run.DataDir);
         var sources = AudioManager.Instance.GetComponents<AudioSource>();
         Assert.Equal((true, false), (sources[1].mute, sources[0].mute));
-        AudioManager.Instance.SetSoundsEnabled(false);
+        Do(again, "click " + Hud + "/PlayerProfilePanel");
+        Assert.False(At(Settings + "/Music").GetComponent<Toggle>().isOn);
+        Do(again, "click " + Settings + "/Sounds");
         Assert.Equal(0f, AudioListener.volume);
+        Assert.Equal(0, PlayerPrefs.GetInt("sounds", 1));
     }
 
     [Fact]
@@ -340,9 +350,9 @@ public class MenuTests
         Assert.Equal(1, Player.activeDeck);
         Assert.Equal(new[] { true, false, true }, new[] { 1, 2, 3 }.Select(i => At(Crew + "/" + i + "Button").GetComponent<Button>().interactable));
         string added = At(Crew + "/CollectionPanel" + Card).GetComponent<CardInfo>().card.id;
-        Do(run, "call " + Crew + "/CollectionPanel" + Card + " CardInfo.OnClick");
+        Do(run, "click " + Crew + "/CollectionPanel" + Card);
         Do(run, "click " + Crew + "/SelectionLayout(Clone)/useBtn");
-        Do(run, "call " + Crew + "/CrewGrid/BattleCrewSlot2" + Card + " CardInfo.OnClick");
+        Do(run, "click " + Crew + "/CrewGrid/BattleCrewSlot2" + Card);
         Assert.Equal(added, Player.decks[1, 2]);
         Assert.Equal(added, At(Crew + "/CrewGrid/BattleCrewSlot2" + Card).GetComponent<CardInfo>().card.id);
 
@@ -366,7 +376,7 @@ public class MenuTests
         card.count = next.reqCards + 1;
         Player.cash = next.reqCash + 10;
         int level = card.level, xp = Player.xp;
-        Do(run, "call " + Crew + "/CrewGrid/BattleCrewSlot0" + Card + " CardInfo.OnClick");
+        Do(run, "click " + Crew + "/CrewGrid/BattleCrewSlot0" + Card);
         Do(run, "click " + Crew + "/SelectionLayout(Clone)/infoBtn");
         Do(run, "click Canvas/Popups/UnitInfoPopup/UpgradeButton");
         Assert.Equal((level + 1, 1, 10, xp + next.xpReward), (card.level, card.count, Player.cash, Player.xp));
@@ -376,16 +386,17 @@ public class MenuTests
     }
 
     [Fact]
-    public void NotEnoughCardsRefuseTheUpgradeAndExtraCardsTurnIntoCash()
+    public void NotEnoughCardsLeaveTheUpgradeUntappableAndExtraCardsTurnIntoCash()
     {
         using var run = Veteran();
         Do(run, "click " + Bottom + "/CrewButton");
         var card = At(Crew + "/CrewGrid/BattleCrewSlot0" + Card).GetComponent<CardInfo>().card;
         card.count = 0;
-        Do(run, "call " + Crew + "/CrewGrid/BattleCrewSlot0" + Card + " CardInfo.OnClick");
+        Do(run, "click " + Crew + "/CrewGrid/BattleCrewSlot0" + Card);
         Do(run, "click " + Crew + "/SelectionLayout(Clone)/infoBtn");
-        Do(run, "call Canvas/Popups/UnitInfoPopup CrewInfoPopup.OnUpgrade");
-        Assert.Equal("Not enough cards, Boss!", TextAt("EntryCanvas/InfoPanel/FloatingText0/Default/Text"));
+        int level = card.level;
+        Assert.Contains("not interactable", run.Do("click Canvas/Popups/UnitInfoPopup/UpgradeButton"));
+        Assert.Equal(level, card.level);
 
         var locked = Player.cards.Values.First(c => !c.unlocked && c.enabled);
         int cash = Player.cash, max = locked.GetCountToMaxUpgrade();

@@ -53,18 +53,20 @@ public class SlotsSafesTests
         return answers;
     }
 
-    // Spins (with the double reward used up unless kept) until the server's answer has a won line; returns the
-    // answer and what the player held of each won key when it came.
-    static (JSONObject answer, Dictionary<string, int> before) SpinUntilWon(GameRun run, List<JSONObject> answers, bool doubled = false, int minWins = 1)
+    // Spins (with the double reward used up unless kept, as the server is told) until the server's answer has a won line
+    // (of key, if given); returns the answer and what the player held of each won key when it came.
+    static (JSONObject answer, Dictionary<string, int> before) SpinUntilWon(GameRun run, List<JSONObject> answers, bool doubled = false, int minWins = 1,
+        string key = null)
     {
         while (true)
         {
             var before = new Dictionary<string, int>();
             Player.lastDoubleSlotsRewardTimestamp = doubled ? 0 : Context.Time;
+            Player.SaveState();
             Do(run, Spin);
             var answer = answers.Last();
             foreach (var w in answer["wins"].list) before[w["won"].keys[0]] = Held(w["won"].keys[0]);
-            if (answer["wins"].Count >= minWins) return (answer, before);
+            if (answer["wins"].Count >= minWins && (key == null || before.ContainsKey(key))) return (answer, before);
             Do(run, "wait 6");
         }
     }
@@ -176,9 +178,13 @@ public class SlotsSafesTests
         run.Server.SlotRandom = new System.Random(1);
         Do(run, Machine + "Max Bet Btn\"");
         Assert.True(Slots.IsDoubleRewardAvailable());
-        var (answer, before) = SpinUntilWon(run, answers, doubled: true);
+        var (answer, before) = SpinUntilWon(run, answers, doubled: true, key: "gchips");
         Do(run, "wait 8");
         foreach (var key in before.Keys) Assert.Equal(before[key] + 2 * Won(answer, key), Held(key));
+        // The server credits the golden chips doubled too: its balance, asked again, keeps them.
+        Context.Network.GetGoldenChips();
+        run.Session.Settle();
+        Assert.Equal(before["gchips"] + 2 * Won(answer, "gchips"), Slots.goldenChips);
         Assert.InRange(Context.Time - Player.lastDoubleSlotsRewardTimestamp, 8, 10);
         Assert.False(Slots.IsDoubleRewardAvailable());
     }
@@ -372,6 +378,13 @@ public class SlotsSafesTests
         Assert.Empty(Player.safeController.safes);
         TapThroughLoot(run);
 
+        const string cardItem = ShopPath + "/Cards/ShopCardGrid/ShopCardItem(Clone)#1";
+        var offer = At(cardItem).GetComponent<ShopItem>().GetContent();
+        var card = Player.cards[offer.id];
+        int count = card.count, cash = Player.cash;
+        Do(run, "click " + cardItem);
+        Assert.Equal((count + 1, cash - (int)offer.priceValue), (card.count, Player.cash));
+
         chips = Player.chips;
         Do(run, "click " + Chips);
         Assert.Equal(PopupType.IAP, PopupController.main.currentPopup);
@@ -405,7 +418,7 @@ public class SlotsSafesTests
         Player.cards.Values.First(c => c.enabled).AddCards(3);
         Do(run, "click " + SlotsPath + "/MoreGreenChips");
         int green = Player.greenChips, chips = Player.chips;
-        Do(run, "call " + Bank + " GreenChipsController.OnExchangeChips 5");
+        Do(run, "click " + Bank + "/TopHUD/BuyForChips");
         Assert.Equal((chips - 5, green + 100), (Player.chips, Player.greenChips));
 
         var card = At(Bank).GetComponentsInChildren<CardInfo>()[0];

@@ -17,6 +17,7 @@ public class TutorialServicesTests
     static GameContext Context => Singleton<GameContext>.Instance;
     static Player Player => Context.Player;
     static FtueFlow Ftue => Singleton<FtueFlow>.Instance;
+    const string Invite = "click Canvas/MainMenu/HudTop/InviteFriendsButton";
     static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
 
     // The first active object of that name, breadth first over the scene.
@@ -89,7 +90,9 @@ public class TutorialServicesTests
         WinTutorialBattle(run);
         Assert.Equal(Part.Godfather, Saved(run));
 
-        Tap(run, "CoopButton", "ClaimButton", "Ftue Your Goons");
+        run.Do("click Canvas/HudBottomLayout/CoopButton");
+        Assert.False(GameObject.Find("Ftue Goto Clan").activeSelf);
+        Tap(run, "ClaimButton", "Ftue Your Goons");
         var grid = Named("GoonsGrid").transform;
         Tap(run, grid.GetChild(2).Find("BG").gameObject);
         Tap(run, grid.GetChild(2).Find("AddNew").gameObject);
@@ -147,7 +150,7 @@ public class TutorialServicesTests
         const string account = "{\"id\":\"fb1\",\"name\":\"Ann\",\"friends\":[{\"id\":\"fb2\"},{\"id\":\"fb3\"}]}";
         using var run = WithFacebook(account);
         int chips = Player.chips;
-        Do<FriendsInvite>(run, f => f.SendFriendInvites());
+        run.Do(Invite);
         Assert.True(Context.FB.isLoggedIn);
         Assert.Equal(chips + 4, Player.chips);
         Assert.Contains(run.Server.Received, r => r.ev == "connectSocnet" && r.data["uid"].str == "fb1");
@@ -166,12 +169,12 @@ public class TutorialServicesTests
     {
         using var run = new GameRun();
         int chips = Player.chips;
-        Do<FriendsInvite>(run, f => f.SendFriendInvites());
+        run.Do(Invite);
         Assert.False(Context.FB.isLoggedIn);
         Assert.Equal(PopupType.Default, PopupController.main.currentPopup);
         File.WriteAllText(Path.Combine(run.DataDir, "facebook.json"), "{\"id\":\"fb1\",\"name\":\"Ann\",\"friends\":[{\"id\":\"fb2\"}]}");
-        Do<FriendsInvite>(run, f => f.SendFriendInvites());
-        Do<FriendsInvite>(run, f => f.SendFriendInvites());
+        run.Do(Invite);
+        run.Do(Invite);
         Assert.Equal(chips + 2, Player.chips);
         Assert.Contains("0 chips", PopupController.main.GetFirstPopup(PopupType.FriendInviteReward).GetComponentInChildren<Text>().text);
     }
@@ -190,6 +193,8 @@ public class TutorialServicesTests
         Assert.Equal(PopupType.TapjoyCurrencyReward, PopupController.main.currentPopup);
         Assert.Equal("20", Named("AmountText").GetComponent<Text>().text);
         Assert.Equal(chips + 20, (int)run.Server.Users[id].state["chips"]);
+        run.Do("click Canvas/Popups/TapjoyCurrencyRewardPopup/ClaimButton");
+        Assert.NotEqual(PopupType.TapjoyCurrencyReward, PopupController.main.currentPopup);
     }
 
     [Fact]
@@ -289,6 +294,12 @@ public class TutorialServicesTests
         Assert.Equal(safes + 1, Player.safeController.safes.Count);
         session.Execute("key G");
         Assert.Equal(Context.Network.GetCredentials().userid, Named("MyId").GetComponent<InputField>().text);
+        string me = Context.Network.GetCredentials().userid;
+        session.Execute("type Canvas/GodFatherTest/OtherId " + me);
+        session.Execute("type Canvas/GodFatherTest/NotificationType GangInvite");
+        session.Execute("click Canvas/GodFatherTest/PostNotification");
+        var posted = session.Server.Received.Last(r => r.ev == "postNotification").data;
+        Assert.Equal((me, "GangInvite"), (posted["userids"][0].str, posted["type"].str));
         session.Execute("click Canvas/MenuDebugPanel/UnlockDeathmatch");
         Assert.True(Player.deathmatchUnlocked);
         Directory.Delete(dir, true);

@@ -498,7 +498,7 @@ namespace UnityEngine
             invokes.RemoveAll(e => e.dead);
         }
 
-        // ---- blank wiring of serialized fields ----
+        // ---- blank wiring of serialized fields; a string is "", as Unity serialises it ----
         static readonly Dictionary<Type, FieldInfo[]> fillCache = new Dictionary<Type, FieldInfo[]>();
         static FieldInfo[] FillFields(Type t)
         {
@@ -510,7 +510,7 @@ namespace UnityEngine
                 if (tt.Namespace != null && tt.Namespace.StartsWith("UnityEngine")) continue;
                 foreach (var f in tt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!typeof(Object).IsAssignableFrom(f.FieldType) || f.IsNotSerialized || f.IsInitOnly) continue;
+                    if (!typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(string) || f.IsNotSerialized || f.IsInitOnly) continue;
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                     if (f.IsDefined(typeof(HideInInspector), true)) continue;
                     var ft = f.FieldType;
@@ -532,7 +532,8 @@ namespace UnityEngine
                 if (f.GetValue(c) != null) continue;
                 var ft = f.FieldType;
                 object v = null;
-                if (ft == typeof(GameObject)) v = Child(c.go, f.Name);
+                if (ft == typeof(string)) v = "";
+                else if (ft == typeof(GameObject)) v = Child(c.go, f.Name);
                 else if (typeof(Transform).IsAssignableFrom(ft)) v = Child(c.go, f.Name).tr;
                 else if (typeof(Component).IsAssignableFrom(ft))
                 {
