@@ -143,6 +143,9 @@ public class GoonSquadSceneManager
         SelectionLayout selection = crewPanel.selectionLayoutPrefab.GetComponent<SelectionLayout>();
         selection.useBtn = Tap(selection.gameObject, "useBtn", selection.OnUse);
         Tap(selection.gameObject, "infoBtn", selection.OnInfo);
+        // A crew card's Button selects it; it is off until the tutorial turns it on in place of the card's press.
+        GameObject crewCard = GSResources.Load<GameObject>("Prefabs/UI/Crew/UnlockedCrewCard");
+        Tap(crewCard, "", crewCard.GetComponent<CardInfo>().OnClick).GetComponent<Button>().interactable = false;
         Make(crewPanel.gameObject, "SortBtn/Text", typeof(Text)).GetComponent<Text>().text = "Sort by name";
         Tap(crewPanel.gameObject, "SortBtn", () => crewPanel.OnSort());
         Tap(crewPanel.gameObject, "CardSwapPanel/CancelButton", crewPanel.OnCancel);
@@ -321,11 +324,14 @@ public class GoonSquadSceneManager
             // The debug panels' buttons, each named after what it does.
             MenuDebugPanel debug = Make(canvas, "MenuDebugPanel", typeof(MenuDebugPanel)).GetComponent<MenuDebugPanel>();
             GFTesting gang = Hidden(Make(canvas, "GodFatherTest", typeof(GFTesting))).GetComponent<GFTesting>();
-            // The gang panel's fields, each showing its typed text in its Text.
+            // The panels' text fields; the debug panel's hand their text on when edited.
             foreach (string field in new[] { "OtherId", "NotificationType", "Payload", "JoinGangNotificationId" })
             {
-                InputField input = Make(gang.gameObject, field, typeof(InputField)).GetComponent<InputField>();
-                input.textComponent = Make(input.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+                Field(gang.gameObject, field);
+            }
+            foreach (UnityAction<string> set in new UnityAction<string>[] { debug.SetWidth, debug.SetHeight, debug.SetId, debug.SetName })
+            {
+                Field(debug.gameObject, set.Method.Name).onEndEdit.AddPersistentListener(set);
             }
             foreach (UnityAction action in new UnityAction[] { debug.EnableFPS, debug.SetResolution, debug.ResetResolution, debug.LoginToSocial,
                 debug.UnlockDeathmatch, debug.UnlockCoop, debug.UnlockRandomCard, debug.StartRec, debug.StopRec, debug.Preview, debug.Discard,
@@ -447,6 +453,14 @@ public class GoonSquadSceneManager
             button.onClick.AddPersistentListener(action);
         }
         return button.gameObject;
+    }
+
+    // The text field at path below parent, showing its text in its Text.
+    private static InputField Field(GameObject parent, string path)
+    {
+        InputField input = Make(parent, path, typeof(InputField)).GetComponent<InputField>();
+        input.textComponent = Make(input.gameObject, "Text", typeof(Text)).GetComponent<Text>();
+        return input;
     }
 
     // A row of tabs with its Switcher: each tab a switcher element, set up by set with its index, that a tap selects.
@@ -689,7 +703,12 @@ public class GoonSquadSceneManager
                 Tap(popup, "", () => popup.SetActive(false));
             }
         }
-        Activate(canvas, Root(controller.Name, controller));
+        // The skip control: held down, it skips the tutorial when let go after 5 s.
+        PressureButton skip = Make(canvas, "SkipButton", typeof(PressureButton)).GetComponent<PressureButton>();
+        FtueUIController ftue = Root(controller.Name, controller).GetComponent<FtueUIController>();
+        skip.onLongPressStart.AddPersistentListener(ftue.OnSkipButton);
+        skip.onLongPressEnd.AddPersistentListener(ftue.SkipFtue);
+        Activate(canvas, ftue.gameObject);
     }
 
     private static T Find<T>(GameObject root) where T : Component

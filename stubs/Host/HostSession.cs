@@ -122,27 +122,27 @@ public class HostSession
         }
     }
 
-    // A player's tap: a Button raises its onClick, a Toggle flips, and a pressure button (pointer down and up) gets both
-    // in the same frame, a press too short to be long (a disabled one gets none, as in Unity). The tap selects the
-    // control first, as Unity's pointer handling does.
+    // A player's tap, as Unity's event system gives it to every control on the object: an enabled pressure button gets
+    // pointer down and up in the same frame, a press too short to be long, then an interactable Button raises its
+    // onClick and a Toggle flips (a disabled or non-interactable one gets none). The tap selects the object first.
     static void Click(GameObject go, string path, StringBuilder output)
     {
         var comps = go.GetComponents<Component>();
-        var control = comps.OfType<Button>().FirstOrDefault() ?? comps.OfType<Toggle>().FirstOrDefault()
-            ?? (Component)comps.FirstOrDefault(c => c is IPointerDownHandler && c is IPointerUpHandler && c is Behaviour { isActiveAndEnabled: true });
-        if (control == null) output.AppendLine("no Button, Toggle or pressure button on " + path);
-        else if (control is Selectable { interactable: false }) output.AppendLine("button " + path + " is not interactable");
+        var press = comps.FirstOrDefault(c => c is IPointerDownHandler && c is IPointerUpHandler && c is Behaviour { isActiveAndEnabled: true });
+        var selectable = (Selectable)comps.OfType<Button>().FirstOrDefault() ?? comps.OfType<Toggle>().FirstOrDefault();
+        if (press == null && selectable == null) output.AppendLine("no Button, Toggle or pressure button on " + path);
+        else if (press == null && !selectable.interactable) output.AppendLine("button " + path + " is not interactable");
         else
         {
             EventSystem.current.SetSelectedGameObject(go);
-            if (control is Button button) button.onClick.Invoke();
-            else if (control is Toggle toggle) toggle.isOn = !toggle.isOn;
-            else
+            if (press != null)
             {
                 var tap = new PointerEventData(EventSystem.current);
-                ((IPointerDownHandler)control).OnPointerDown(tap);
-                ((IPointerUpHandler)control).OnPointerUp(tap);
+                ((IPointerDownHandler)press).OnPointerDown(tap);
+                ((IPointerUpHandler)press).OnPointerUp(tap);
             }
+            if (selectable is Button { interactable: true } button) button.onClick.Invoke();
+            else if (selectable is Toggle { interactable: true } toggle) toggle.isOn = !toggle.isOn;
         }
     }
 

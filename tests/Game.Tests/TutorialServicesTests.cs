@@ -71,8 +71,8 @@ public class TutorialServicesTests
         run.Do("wait 6");
         safe.OnClick();
         Do<SafeLootPopup>(run, p => p.ClosePopup());
-        Tap(run, "CrewButton", "Ftue Received Cards", "BattleCrewSlot3");
-        Named("BattleCrewSlot3").GetComponentInChildren<CardInfo>().OnClick();
+        Tap(run, "CrewButton", "Ftue Received Cards");
+        run.Do("click Canvas/MainMenu/ScrollView/Content/CrewBG/Crew/ViewPort/CrewPanel/CrewGrid/BattleCrewSlot3/UnlockedCrewCard(Clone)");
         Tap(run, "infoBtn", "UpgradeButton");
         Tap(run, Named("UnitLevelUp").transform.Find("CloseButton").gameObject);
         Tap(run, "Ftue Return");
@@ -114,16 +114,13 @@ public class TutorialServicesTests
     public void J38_HoldingSkipFiveSecondsFinishesTheTutorial()
     {
         using var run = new GameRun();
-        var intro = Find<FtueIntro>();
-        intro.OnSkipButton();
-        run.Do("wait 2");
-        intro.SkipFtue();
-        run.Session.Settle();
-        Assert.Equal(Part.Intro, Ftue.currentPart);
-        intro.OnSkipButton();
-        run.Do("wait 6");
-        intro.SkipFtue();
-        run.Session.Settle();
+        foreach (string held in new[] { "2", "6" })
+        {
+            run.Do("call FtueCanvas/SkipButton PressureButton.OnPointerDown 0,0");
+            run.Do("wait " + held);
+            run.Do("call FtueCanvas/SkipButton PressureButton.OnPointerUp 0,0");
+            Assert.Equal(held == "2", Find<FtueIntro>() != null);
+        }
         Assert.Equal(Part.Finished, Saved(run));
         Assert.Null(Find<FtueController>());
     }
@@ -301,6 +298,10 @@ public class TutorialServicesTests
         var posted = session.Server.Received.Last(r => r.ev == "postNotification").data;
         Assert.Equal((me, "GangInvite"), (posted["userids"][0].str, posted["type"].str));
         session.Execute("click Canvas/MenuDebugPanel/UnlockDeathmatch");
+        session.Execute("type Canvas/MenuDebugPanel/SetId 4711");
+        session.Execute("type Canvas/MenuDebugPanel/SetName Tony");
+        session.Execute("click Canvas/MenuDebugPanel/LoginToSocial");
+        Assert.Contains("gp:4711", session.Server.Users.Values.Single().socnets);
         Assert.True(Player.deathmatchUnlocked);
         Directory.Delete(dir, true);
 
