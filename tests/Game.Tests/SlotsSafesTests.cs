@@ -304,6 +304,8 @@ public class SlotsSafesTests
     public void SafeUnlocksByTimeOneAtATime()
     {
         using var run = Veteran();
+        // A fixed hour, so the unlock time never crosses the day's reset.
+        Context.SetServerTime(Context.Time / 86400 * 86400 + 3600);
         var first = Player.safeController.ReceiveRandomSafe(1);
         var second = Player.safeController.ReceiveRandomSafe(1);
         Do(run, "click " + SafesPath);
