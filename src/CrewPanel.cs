@@ -147,9 +147,9 @@ public class CrewPanel : CrewController {
 			dimBG.color = new Color (0, 0, 0, ((pressure - animThreshold)/(1 - animThreshold)) * 0.5f);
 		}
 
-		// This runs on every update at or above 0.99, so the info popup and haptic bump can fire
-		// repeatedly while pressure stays high.
-		if (pressure >= 0.99f) {
+		// The info popup and haptic bump fire once when pressure reaches 0.99; while the popup is
+		// shown, later updates at that pressure leave it be.
+		if (pressure >= 0.99f && PopupController.main.currentPopup != PopupType.UnitInfo) {
 			this.OnInfo(info);
 			HapticFeedback.instance.Execute(HapticFeedbackMode.STRONG_BUMP);
 		}
@@ -287,7 +287,7 @@ public class CrewPanel : CrewController {
 				}
 			}
 			// Populate crew
-			if (!cardIsInCrew) {
+			if (!cardIsInCrew && card.Value.enabled) {
 				if (card.Value.unlocked) {
 					collection.Add(card.Value);
 				} else {
@@ -298,8 +298,8 @@ public class CrewPanel : CrewController {
 		
 		SortCrew (false, false);
 
-		// Disabled cards stay in collection but get no object, so Rearrange would fail with a
-		// missing key for them.
+		// Disabled cards are left out of collection above, so each card here gets an object that
+		// Rearrange finds.
 		foreach( Card c in collection ) {
 			if (c.enabled) {
 				CreateCrewCard(c, unlockedCardPrefab, collectionPanel.transform, false);

@@ -84,6 +84,7 @@ public class PopupController : PanelController {
 			}
 		}
 		popupQueue.Clear();
+		currentPopup = PopupType.Default;
 	}
 
 	public void DismissQueue() {

@@ -67,6 +67,7 @@ public class PressureButton : MonoBehaviour,
 		// Leaving the button ends the press, so the release after it reports nothing as a long
 		// press.
 		isPressed = false;
+		isLongPressStartInvoked = false;
 	}
 
 	void Update()

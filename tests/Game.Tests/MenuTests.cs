@@ -190,6 +190,19 @@ public class MenuTests
     }
 
     [Fact]
+    public void APopupShowsAgainAfterAllWereHidden()
+    {
+        using var run = Veteran();
+        Do(run, "click " + Hud + "/PlayerProfilePanel");
+        var profile = Popups.GetFirstPopup(PopupType.Profile);
+        Do(run, "call Canvas/Popups PopupController.HideAll");
+        Assert.False(profile.gameObject.activeSelf);
+        Do(run, "click " + Hud + "/PlayerProfilePanel");
+        Assert.True(profile.gameObject.activeSelf);
+        Assert.Equal(PopupType.Profile, Popups.currentPopup);
+    }
+
+    [Fact]
     public void NotEnoughCashOffersTheMissingCashForChips()
     {
         using var run = Veteran();
@@ -367,6 +380,20 @@ public class MenuTests
     }
 
     [Fact]
+    public void SortingLeavesOutADisabledCard()
+    {
+        using var run = Veteran();
+        Do(run, "click " + Bottom + "/CrewButton");
+        var off = At(Crew + "/CollectionPanel" + Card).GetComponent<CardInfo>().card;
+        off.enabled = false;
+        Do(run, "call " + Crew + " CrewPanel.ResetCollection");
+        Do(run, "click " + Crew + "/SortBtn");
+        var cards = At(Crew + "/CollectionPanel").transform.Cast<Transform>().Select(t => t.GetComponent<CardInfo>().card).ToList();
+        Assert.DoesNotContain(off, cards);
+        Assert.Equal(cards.OrderBy(c => c.data.rarity), cards);
+    }
+
+    [Fact]
     public void J30_UpgradeTakesCardsAndCashAndGivesXp()
     {
         using var run = Veteran();
@@ -430,5 +457,21 @@ public class MenuTests
         // The Bulldozer's health and damage; the Freeze's radius and slow.
         Assert.Equal(new[] { "1500", "120" }, Stats(Crew + "/CrewGrid/BattleCrewSlot0" + Card));
         Assert.Equal(new[] { "3", "-50%" }, Stats(Crew + "/CollectionPanel" + Card + "#1"));
+    }
+
+    [Fact]
+    public void LongPressDraggedOffTheCardEndsOnce()
+    {
+        using var run = Veteran();
+        Do(run, "click " + Bottom + "/CrewButton");
+        string card = Crew + "/CrewGrid/BattleCrewSlot0" + Card;
+        int ends = 0;
+        At(card).GetComponent<PressureButton>().onLongPressEnd.AddListener(() => ends++);
+        Do(run, "call " + card + " PressureButton.OnPointerDown 0,0");
+        Do(run, "wait 0.5");
+        Do(run, "call " + card + " PressureButton.OnPointerExit 0,0");
+        Assert.Null(At(Crew + "/DimBG"));
+        Do(run, "call " + card + " PressureButton.OnPointerUp 0,0");
+        Assert.Equal(1, ends);
     }
 }
