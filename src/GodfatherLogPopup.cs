@@ -61,11 +61,12 @@ public class GodfatherLogPopup : MonoBehaviour
 
 	/// <summary>
 	/// Returns null for skipped types and claimed ids, and callers must check for that. An unknown
-	/// type string makes Enum.Parse throw.
+	/// type string gets a value outside the enum, so it takes the default branch.
 	/// </summary>
 	public LogMessage AddNotification(JSONObject notif)
 	{
-		GFNetwork.Notifications type = (GFNetwork.Notifications) Enum.Parse(typeof(GFNetwork.Notifications), notif["type"].str, true);
+		GFNetwork.Notifications type;
+		if (!Enum.TryParse(notif["type"].str, true, out type)) type = (GFNetwork.Notifications) (-1);
 
 		string notificationId = null;
 		if (notif.HasField("id"))

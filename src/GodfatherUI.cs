@@ -332,10 +332,12 @@ public class GodfatherUI : MonoBehaviour
         }
 
         // An empty URL always passes this test, so the load is retried on every refresh until a
-        // URL is known. LoadAvatar does nothing for an empty URL.
+        // URL is known. LoadAvatar does nothing for an empty URL. The protector's tab shares the
+        // image, so a load here makes that tab load its own picture again.
         if (string.IsNullOrEmpty(myAvatarUrl) || myAvatarUrl != avatarUrl)
         {
             myAvatarUrl = avatarUrl;
+            godfatherAvatarUrl = null;
             StartCoroutine(LoadAvatar(myAvatarUrl, godfatherAvatar));
         }
 
@@ -493,6 +495,7 @@ public class GodfatherUI : MonoBehaviour
                     if (string.IsNullOrEmpty(godfatherAvatarUrl) || godfatherAvatarUrl != avatarUrl)
                     {
                         godfatherAvatarUrl = avatarUrl;
+                        myAvatarUrl = null;
                         StartCoroutine(LoadAvatar(godfatherAvatarUrl, godfatherAvatar));
                     }
 
@@ -508,6 +511,8 @@ public class GodfatherUI : MonoBehaviour
         {
             godfatherReputationText.text = string.Empty;
             godfatherNameText.text = string.Empty;
+            bonusPowerText.text = string.Empty;
+            bonusCashText.text = string.Empty;
             // Without a protector, the level badge shows 1 instead of being left blank.
             godfatherLevelText.text = "1";
         }

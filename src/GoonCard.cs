@@ -120,11 +120,12 @@ public class GoonCard : MonoBehaviour {
                         PopupController.main.GetFirstPopup(PopupType.Profile).GetComponent<PlayerProfile>().SetUserId(string.Empty).SetProfile(null);
                         PopupController.main.Show(PopupType.Profile);
                     } else {
-                        PlayerProfile profile = PopupController.main.GetFirstPopup(PopupType.Profile).GetComponent<PlayerProfile>().SetUserId(goon.id);
+                        var id = goon.id;
+                        PlayerProfile profile = PopupController.main.GetFirstPopup(PopupType.Profile).GetComponent<PlayerProfile>().SetUserId(id);
                         // The popup opens at once; its contents are filled in only when the
                         // requested state arrives.
-                        GameContext.Instance.Network.RequestPlayerState(goon.id, () => {
-                            profile.SetProfile(GameContext.Instance.Network.playerStates[goon.id]);
+                        GameContext.Instance.Network.RequestPlayerState(id, () => {
+                            profile.SetProfile(GameContext.Instance.Network.playerStates[id]);
                         });
                         PopupController.main.Show(PopupType.Profile);
                     }
@@ -142,12 +143,14 @@ public class GoonCard : MonoBehaviour {
         {
             var www = new WWW(url);
             yield return www;
-            // On a failed download the current sprite stays as it was.
-            if (string.IsNullOrEmpty(www.error))
+            // On a failed download, or when the card has since been given another goon, the current
+            // sprite stays as it was.
+            if (string.IsNullOrEmpty(www.error) && goon != null && goon.avatarUrl == url)
             {
                 var texture = www.texture;
                 avatar.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.one / 2);
             }
+            www.Dispose();
         }
     }
 }

@@ -150,9 +150,11 @@ public class GoonsPanel : MonoBehaviour {
     public void UpdateGoons(bool showEmpty = true) {
         for (var i = 0; i < myGoons.Count; i++) {
             // Slots past the end of goons get null, so they show the add-new placeholder or hide,
-            // depending on showEmpty.
-            myGoons[i].SetGoon(goons.Count <= i ? null : goons[i]);
-            myGoons[i].UpdateGoon(showEmpty);
+            // depending on showEmpty. Cards are filled in sibling order, which a sort may have
+            // changed, so the grid follows the goons list as the stat rows do.
+            GoonCard card = goonGrid.GetChild(i).GetComponent<GoonCard>();
+            card.SetGoon(goons.Count <= i ? null : goons[i]);
+            card.UpdateGoon(showEmpty);
         }
         // Stat rows are rebuilt on every update rather than refreshed in place.
         AddStats();

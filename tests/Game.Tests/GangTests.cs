@@ -101,6 +101,35 @@ public class GangTests
     }
 
     [Fact]
+    public void SortedSquadRefreshedShowsItsCardsInTheStatsOrder()
+    {
+        using var two = new Two().Join();
+        foreach (string name in new[] { "Zed", "Moe" }) Player.gf.fakeGoonController.AddFakeGoon(name, "", 1, 0);
+        two.Do(ToGangPage);
+        two.Do("call " + G + "/GoonsPanel GoonsPanel.OnSort true");
+        two.Do("click " + G + "/ButtonMyGoons");
+        var panel = HostSession.Resolve(G + "/GoonsPanel").transform;
+        var cards = panel.FindDeepChild("GoonsGrid").Cast<Transform>().Select(t => t.GetComponent<GoonCard>().GetGoon()).Where(g => g != null);
+        var stats = panel.FindDeepChild("StatsGrid").Cast<Transform>().Select(t => t.GetComponent<GoonStat>().GetGoon());
+        Assert.Equal(new[] { "Zed", "Moe", "Ann" }, stats.Select(g => g.name));
+        Assert.Equal(stats.Select(g => g.name), cards.Select(g => g.name));
+    }
+
+    [Fact]
+    public void NotificationOfAnUnknownTypeGetsARowWithoutText()
+    {
+        using var two = new Two().Join();
+        var joined = two.LastNote(two.Bob);
+        two.Bob.gang.notes.Add(new GameServer.Note { type = "GangParty", id = "party", userid = two.Ann.userid, ts = (long.Parse(joined.ts) - 10).ToString() });
+        two.AsBob();
+        two.Do(ToGangPage);
+        two.Do("click " + G + "/ButtonLog");
+        var rows = HostSession.Resolve(G + "/Content/NotificationsLog/Viewport/Content").transform.Cast<Transform>();
+        Assert.Equal(new[] { "Joined your gang!", "" }, rows.Select(r => r.GetComponent<LogMessage>().message.text));
+        Assert.False(HostSession.Resolve(G + "/Content/NotificationsLog/Viewport/NoMessageText"));
+    }
+
+    [Fact]
     public void J33_SearchRequestProtectionAcceptAndLeave()
     {
         using var two = new Two();
