@@ -111,6 +111,8 @@ public class UI : MonoBehaviour {
 
     private bool hasAppPaused;
     void OnEnable() {
+        menuButtons.onPageChangedFrom -= OnPageChangedFrom;
+        menuButtons.onPageChangedTo -= OnPageChangedTo;
         menuButtons.onPageChangedFrom += OnPageChangedFrom;
         menuButtons.onPageChangedTo += OnPageChangedTo;
 
@@ -204,7 +206,7 @@ public class UI : MonoBehaviour {
             if (safe == null || safes.Count() == 0) {
                 return;
             }
-            var si = safes.FirstOrDefault(i => i.HasSafe() && i.safe == safe);
+            var si = safes.FirstOrDefault(i => i != null && i.HasSafe() && i.safe == safe);
             bool isSafeInLastPosition = false;
             if (si != null) {
                 // Safe items at sibling index 2 or 3 count as the right-hand slots, so the button
@@ -789,11 +791,12 @@ public class UI : MonoBehaviour {
     private IEnumerator OpenFacebook() {
         // Tries the native app first; if the app did not pause within one second, the native link
         // is taken to have failed and the web page opens.
+        hasAppPaused = false;
         Application.OpenURL("fb://page/000000000000000");
         yield return new WaitForSeconds(1.0f);
-        // The pause flag is cleared after it is used, so an earlier pause does not suppress the
-        // web fallback next time; a pause from another cause within that second also counts as
-        // success.
+        // The pause flag is cleared before the link opens and after it is used, so an earlier
+        // pause does not suppress the web fallback; a pause from another cause within that second
+        // also counts as success.
         if (hasAppPaused) {
             hasAppPaused = false;
         } else {
@@ -802,6 +805,7 @@ public class UI : MonoBehaviour {
     }
 
     private IEnumerator OpenTwitter() {
+        hasAppPaused = false;
         Application.OpenURL("twitter:///user?screen_name=ExampleGamePage");
         yield return new WaitForSeconds(1.0f);
         if (hasAppPaused) {

@@ -338,6 +338,24 @@ public class SlotsSafesTests
     }
 
     [Fact]
+    public void MenuStartsAgainWithASafeUnlocking()
+    {
+        using var run = Veteran();
+        Player.safeController.ReceiveRandomSafe(1);
+        Do(run, "wait 4");
+        Do(run, "click " + SafesPath);
+        Player.SaveState();
+        run.Session.Settle();
+        var log = new System.IO.StringWriter();
+        var console = Console.Out;
+        Console.SetOut(log);
+        try { Do(run, "click " + BattlePath + "/Arena/Training"); Do(run, "wait 150"); Do(run, "click Canvas/GameOverPanel(Clone)/ContinueButton"); }
+        finally { Console.SetOut(console); }
+        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.True(At(BattlePath + "/TapJoySpeedUpButton").activeSelf);
+    }
+
+    [Fact]
     public void J26_SkullsFillTheSkullSafeWhichOpensForChipsThenCoolsDown()
     {
         using var run = Veteran();
