@@ -28,6 +28,11 @@ public class FriendsInviteInstallCheck : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        Singleton<GameContext>.Instance.FB.onFriendsUsingApp -= OnFriendsUsingApp;
+    }
+
     void OnFriendsUsingApp(List<string> friends)
     {
         Player p = Singleton<GameContext>.Instance.Player;

@@ -32,9 +32,8 @@ public class MenuDebugPanel : MonoBehaviour
 
   public void ResetResolution()
   {
-    // This checks the custom size, not the saved default, so it does nothing until both SetWidth
-    // and SetHeight have received positive values.
-    if (width > 0 && height > 0)
+    // Goes back to the size saved at start, whatever custom size was applied.
+    if (dWidth > 0 && dHeight > 0)
       Screen.SetResolution(dWidth, dHeight, true);
   }
 

@@ -51,7 +51,7 @@ public class SkewImage : UnityEngine.UI.Image {
         // effect.
         vh.Clear();
         UIVertex simpleVert = UIVertex.simpleVert;
-        simpleVert.position = new Vector2(v1.x + deltaLeft, v1.y + deltaTop);
+        simpleVert.position = new Vector2(v1.x + deltaLeft, v1.y + deltaBottom);
         simpleVert.color = color;
         // Without a sprite, uv0 keeps the simpleVert default.
         if (sprite != null) {
@@ -61,21 +61,21 @@ public class SkewImage : UnityEngine.UI.Image {
         }
         verts.Add(simpleVert);
 
-        simpleVert.position = new Vector2(v1.x - deltaLeft, v2.y + deltaBottom);
+        simpleVert.position = new Vector2(v1.x - deltaLeft, v2.y + deltaTop);
         simpleVert.color = color;
         if (sprite != null) {
             simpleVert.uv0 = sprite.uv[2];
         }
         verts.Add(simpleVert);
 
-        simpleVert.position = new Vector2(v2.x - deltaRight, v2.y - deltaBottom);
+        simpleVert.position = new Vector2(v2.x - deltaRight, v2.y - deltaTop);
         simpleVert.color = color;
         if (sprite != null) {
             simpleVert.uv0 = sprite.uv[3];
         }
         verts.Add(simpleVert);
 
-        simpleVert.position = new Vector2(v2.x + deltaRight, v1.y - deltaTop);
+        simpleVert.position = new Vector2(v2.x + deltaRight, v1.y - deltaBottom);
         simpleVert.color = color;
         if (sprite != null) {
             simpleVert.uv0 = sprite.uv[1];
