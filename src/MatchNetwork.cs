@@ -166,8 +166,17 @@ public class MatchNetwork
     {
         try
         {
-            byte[] receiveBytes = udpClient.EndReceive(result, ref udpEndPoint);
-            TryReadUdpMessage(receiveBytes);
+            IPEndPoint sender = null;
+            byte[] receiveBytes = udpClient.EndReceive(result, ref sender);
+            try
+            {
+                if (sender.Equals(udpEndPoint))
+                    TryReadUdpMessage(receiveBytes);
+            }
+            catch (Exception e)
+            {
+                // A datagram that fails to read is dropped; the next one is still received.
+            }
             udpClient.BeginReceive(ReceiveUdpData, this);
         }
         catch (ObjectDisposedException e)
@@ -235,10 +244,9 @@ public class MatchNetwork
             lock (sentPackets)
             {
                 sentPackets[incrementalId] = msgBytes;
+                requestIds[incrementalId] = id;
+                packetTimestamps[incrementalId] = DateTime.Now;
             }
-
-            requestIds[incrementalId] = id;
-            packetTimestamps[incrementalId] = DateTime.Now;
         }
     }
 
@@ -253,10 +261,9 @@ public class MatchNetwork
             //Handles responses
             if (message.Id > 0)
             {
-                HandleResponses(message.Id);
-
                 lock (sentPackets)
                 {
+                    HandleResponses(message.Id);
                     sentPackets.Remove(message.Id);
                 }
             }
