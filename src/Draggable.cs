@@ -748,7 +748,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 
 	private bool IsPointerOverGameObject() 
 	{
-		// Reads the first touch; with no active touch Input.GetTouch throws.
-		return EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId);
+		// Reads the first touch; with no active touch it asks for the mouse pointer (-1).
+		return EventSystem.current.IsPointerOverGameObject(Input.touchCount > 0 ? Input.GetTouch(0).fingerId : -1);
 	}
 }

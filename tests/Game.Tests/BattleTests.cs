@@ -32,14 +32,16 @@ public class BattleTests
         return run;
     }
 
-    // A finger drags the hand card onto the field at world (x, y) and lets go, as the card's pointer handlers see it.
-    static Draggable Drag(string panel, int card, float x, float y)
+    // A finger (or the mouse: its pointer data made a frame before, no touch) drags the hand card onto the field at world
+    // (x, y) and lets go, as the card's pointer handlers see it.
+    static Draggable Drag(string panel, int card, float x, float y, bool mouse = false)
     {
         var cam = Camera.main;
         float unit = 2f * cam.orthographicSize / Screen.height;
         var o = Quaternion.Inverse(cam.transform.rotation) * (new Vector3(x, y, 0f) - cam.transform.position);
         var at = new PointerEventData(EventSystem.current)
             { position = new Vector2(o.x / unit + Screen.width / 2f, o.y / unit + Screen.height / 2f - Screen.height / 15) };
+        if (mouse) EngineHost.Frame();
         var d = GameObject.Find("Canvas/" + panel + "/Card" + card).GetComponent<Draggable>();
         d.OnPointerDown(at);
         d.OnBeginDrag(at);
@@ -220,6 +222,19 @@ public class BattleTests
         // The played cards' ghosts are gone once their billboards' "Released" clips end.
         run.Do("wait 1");
         Assert.DoesNotContain(GameObject.Find("InfoCanvas").transform.Cast<Transform>(), t => t.name == "GhostUnit");
+    }
+
+    [Fact]
+    public void AMouseDragPlacesTheCardToo()
+    {
+        using var run = new GameRun();
+        run.Do("click " + Arena + "/Training");
+        run.Do("wait 2");
+        var spawned = Spawned();
+        Mc.players[0].energy = Mc.players[0].maxEnergy;
+        Drag("Panel_Player_1", 0, 0f, -6f, mouse: true);
+        run.Do("wait 0.2");
+        Assert.Contains(spawned, m => m.team == 0);
     }
 
     [Fact]
