@@ -452,7 +452,7 @@ public class MatchProcessor : CommandProcessor
                 var buildingList = new List<MapObject>();
                 buildingList.Add(buildingObj);
 
-                activator.Setup(card.GetDeployTime(), buildingList, matchController.myPlayer);
+                activator.Setup(card.GetDeployTime(), buildingList, playerId);
                 activator.transform.position = matchController.map.FindClosestPlacablePosition(position, building, playerId).ToVector3();
                 card.data.spawnSound.Play(buildingObj.audioSource);
             }

@@ -238,6 +238,20 @@ public class BattleTests
     }
 
     [Fact]
+    public void AnOpponentsBuildingShowsItsDeployPlateInTheOpponentsColour()
+    {
+        using var run = new GameRun();
+        Context.Player.decks[Context.Player.activeDeck, 0] = "ATM";
+        run.Do("click " + Arena + "/Offline");
+        run.Do("wait 2");
+        Mc.players[1].energy = Mc.players[1].maxEnergy;
+        Drag("Panel_Player_2", 0, 2f, 6f);
+        run.Do("wait 0.2");
+        var plate = Assert.Single(Object.FindObjectsOfType<DeployActivator>());
+        Assert.Equal(GameUtil.Instance.GetPlateColor(1), plate.GetComponent<Image>().color);
+    }
+
+    [Fact]
     public void PlayedSpellsAndModulesActAsTheirValuesSay()
     {
         using var run = new GameRun();
