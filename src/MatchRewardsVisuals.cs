@@ -65,9 +65,8 @@ public class MatchRewardsVisuals: MonoBehaviour
     if (player.safeGotLastMatch != null)
     {
       Safe safe = GameContext.Instance.Player.safeGotLastMatch;
-      // First throws when no SafeItem holds the safe, so the null check below only helps if First
-      // is replaced by FirstOrDefault.
-      SafeItem safeItem = transform.FindDeepChild("SafePanel").GetComponentsInChildren<SafeItem>().First(s => s.safe == safe);
+      // No SafeItem holds the safe once it has been opened or exchanged.
+      SafeItem safeItem = transform.FindDeepChild("SafePanel").GetComponentsInChildren<SafeItem>().FirstOrDefault(s => s.safe == safe);
       if (safeItem != null)
       {
         // Hides the safe slot until the flying safe lands; OnSafeFinished swaps Active and
@@ -184,7 +183,7 @@ public class MatchRewardsVisuals: MonoBehaviour
   public void StartSafeAnimation()
   {
     Safe safe = GameContext.Instance.Player.safeGotLastMatch;
-    SafeItem safeItem = transform.FindDeepChild("SafePanel").GetComponentsInChildren<SafeItem>().First(s => s.safe == safe); ;
+    SafeItem safeItem = transform.FindDeepChild("SafePanel").GetComponentsInChildren<SafeItem>().FirstOrDefault(s => s.safe == safe); ;
     if (safeItem != null) {
 
       // The flying safe is spawned two levels above the item so it can travel across the panel to

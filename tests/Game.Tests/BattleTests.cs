@@ -305,6 +305,31 @@ public class BattleTests
     }
 
     [Fact]
+    public void TheMenuLoadsAgainAfterTheLastMatchsSafeWasOpened()
+    {
+        using var run = Veteran();
+        WinFakeMatch(run, GameType.Versus);
+        var safe = Context.Player.safeGotLastMatch;
+        run.Do("click Canvas/GameOverPanel(Clone)/ContinueButton");
+        run.Do("wait 5");
+        const string Slot = "Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/SafePanel/SafeItem(Clone)0";
+        run.Do("click " + Slot);
+        Context.SetServerTime(Context.Time + safe.unlockTime);
+        run.Do("wait 1");
+        run.Do("click " + Slot);
+        Assert.DoesNotContain(safe, Context.Player.safeController.safes);
+        run.Do("click " + Arena + "/Training");
+        run.Do("click Canvas/Menu");
+        Assert.Equal("game", Scene);
+        run.Do("click Canvas/ReturnToMainMenuPopup(Clone)/ConfirmButton");
+        run.Do("wait 2");
+        Assert.Equal("menu", Scene);
+        // The last match's safe is still the one the rewards fly in, and no slot holds it.
+        Assert.Same(safe, Context.Player.safeGotLastMatch);
+        Assert.False(Context.GameLoader.loadingGameScreen.activeSelf);
+    }
+
+    [Fact]
     public void J20_AnEmoteGoesOutAsACommandAndShowsOverTheSeatForAWhile()
     {
         using var run = new GameRun();
