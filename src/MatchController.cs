@@ -815,7 +815,7 @@ public class MatchController : MonoBehaviour
                     {
                         //Sorting the results so that the least fragged cart is the winner 
                         playersSurvived.Add(new HashSet<int>());
-                        for (int crownTeam = 0; crownTeam < hqsAlive.Length; crownTeam++)
+                        foreach (var crownTeam in Enumerable.Range(0, hqsAlive.Length).OrderByDescending(t => crownTowersAlive[t]))
                         {
                             if (hqsAlive[crownTeam])
                             {

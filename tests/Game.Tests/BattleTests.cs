@@ -375,6 +375,18 @@ public class BattleTests
     }
 
     [Fact]
+    public void DeathmatchAtTimeOutPlacesTheSeatsWithMoreTowersFirst()
+    {
+        using var run = new GameRun();
+        run.Do("click " + Desk + "/DM");
+        run.Do("click " + Arena + "/Offline");
+        GameObject.Find("MapObjects/Tower1_0").GetComponent<CrownBuilding>().DebugForceDie(1);
+        run.Do("wait 245");
+        Assert.Equal(GameResult.Player1Won | GameResult.Player2Won | GameResult.Player3Won, Mc.GetResult());
+        Assert.Equal("You got 4th place", Mc.gameNotificationResult);
+    }
+
+    [Fact]
     public void CoopWinIsTheTeamsAndRatesItAgainstTheOtherTeam()
     {
         using var run = Veteran();
