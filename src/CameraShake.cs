@@ -57,7 +57,7 @@ public class CameraShake : MonoBehaviour
                 break;
         }
 
-        ShakeCamera(desiredSettings.strength, desiredSettings.duration, desiredSettings.vibrato);
+        ShakeCamera(desiredSettings.duration, desiredSettings.strength, desiredSettings.vibrato);
     }
 
     /// <summary>

@@ -330,6 +330,23 @@ public class BattleTests
     }
 
     [Fact]
+    public void TheBigTestShakeLastsItsDuration()
+    {
+        using var run = new GameRun();
+        run.Do("click " + Arena + "/Training");
+        run.Do("wait 3");
+        var camera = Camera.main.transform;
+        var start = camera.position;
+        // The key is held for the next frame, which the wait runs (the key command runs a second after it).
+        EngineHost.PressKey(KeyCode.Y);
+        run.Do("wait 0.3");
+        Assert.NotEqual(start, camera.position);
+        // The big shake's settings: strength 0.5, duration 0.4 s.
+        run.Do("wait 0.15");
+        Assert.Equal(start, camera.position);
+    }
+
+    [Fact]
     public void J20_AnEmoteGoesOutAsACommandAndShowsOverTheSeatForAWhile()
     {
         using var run = new GameRun();
