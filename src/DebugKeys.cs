@@ -147,7 +147,7 @@ public class DebugKeys : MonoBehaviour
             useCardsAllPlayers = !useCardsAllPlayers;
         }
 
-        if (Input.GetKeyDown(KeyCode.Comma))
+        if (Input.GetKeyDown(KeyCode.Comma) && Singleton<GameContext>.Instance.mc)
         {
             MatchController mc = Singleton<GameContext>.Instance.mc;
             SimStepManager ssm = mc.stepManager;
@@ -302,10 +302,10 @@ public class DebugKeys : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.G))
         {
-            GameObject gfTestingUI = GameObject.Find("Canvas").transform.FindDeepChild("GodFatherTest").gameObject;
+            Transform gfTestingUI = GameObject.Find("Canvas").transform.FindDeepChild("GodFatherTest");
             if (gfTestingUI)
             {
-                gfTestingUI.SetActive(!gfTestingUI.activeSelf);
+                gfTestingUI.gameObject.SetActive(!gfTestingUI.gameObject.activeSelf);
             }
         }
 
@@ -363,6 +363,7 @@ public class DebugKeys : MonoBehaviour
             yield return www;
 
             AudioClip clip = www.GetAudioClip(threeD: false, stream: false);
+            www.Dispose();
             clip.name = sfxName;
 
             dynamicAudioClips[sfxName] = clip;
