@@ -625,6 +625,10 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 			Play("Active", true);
 			map.SetColors(playerId, card.type);
 		}
+		else if (deselectable)
+		{
+			Deselect();
+		}
 	}
 
 	private void Deselect()
