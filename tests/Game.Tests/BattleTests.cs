@@ -32,14 +32,16 @@ public class BattleTests
         return run;
     }
 
-    // A finger drags the hand card onto the field at world (x, y) and lets go, as the card's pointer handlers see it.
-    static Draggable Drag(string panel, int card, float x, float y)
+    // A finger (or the mouse: its pointer data made a frame before, no touch) drags the hand card onto the field at world
+    // (x, y) and lets go, as the card's pointer handlers see it.
+    static Draggable Drag(string panel, int card, float x, float y, bool mouse = false)
     {
         var cam = Camera.main;
         float unit = 2f * cam.orthographicSize / Screen.height;
         var o = Quaternion.Inverse(cam.transform.rotation) * (new Vector3(x, y, 0f) - cam.transform.position);
         var at = new PointerEventData(EventSystem.current)
             { position = new Vector2(o.x / unit + Screen.width / 2f, o.y / unit + Screen.height / 2f - Screen.height / 15) };
+        if (mouse) EngineHost.Frame();
         var d = GameObject.Find("Canvas/" + panel + "/Card" + card).GetComponent<Draggable>();
         d.OnPointerDown(at);
         d.OnBeginDrag(at);
@@ -223,6 +225,33 @@ public class BattleTests
     }
 
     [Fact]
+    public void AMouseDragPlacesTheCardToo()
+    {
+        using var run = new GameRun();
+        run.Do("click " + Arena + "/Training");
+        run.Do("wait 2");
+        var spawned = Spawned();
+        Mc.players[0].energy = Mc.players[0].maxEnergy;
+        Drag("Panel_Player_1", 0, 0f, -6f, mouse: true);
+        run.Do("wait 0.2");
+        Assert.Contains(spawned, m => m.team == 0);
+    }
+
+    [Fact]
+    public void AnOpponentsBuildingShowsItsDeployPlateInTheOpponentsColour()
+    {
+        using var run = new GameRun();
+        Context.Player.decks[Context.Player.activeDeck, 0] = "ATM";
+        run.Do("click " + Arena + "/Offline");
+        run.Do("wait 2");
+        Mc.players[1].energy = Mc.players[1].maxEnergy;
+        Drag("Panel_Player_2", 0, 2f, 6f);
+        run.Do("wait 0.2");
+        var plate = Assert.Single(Object.FindObjectsOfType<DeployActivator>());
+        Assert.Equal(GameUtil.Instance.GetPlateColor(1), plate.GetComponent<Image>().color);
+    }
+
+    [Fact]
     public void PlayedSpellsAndModulesActAsTheirValuesSay()
     {
         using var run = new GameRun();
@@ -276,6 +305,48 @@ public class BattleTests
     }
 
     [Fact]
+    public void TheMenuLoadsAgainAfterTheLastMatchsSafeWasOpened()
+    {
+        using var run = Veteran();
+        WinFakeMatch(run, GameType.Versus);
+        var safe = Context.Player.safeGotLastMatch;
+        run.Do("click Canvas/GameOverPanel(Clone)/ContinueButton");
+        run.Do("wait 5");
+        const string Slot = "Canvas/MainMenu/ScrollView/Content/BattleBG/Battle/SafePanel/SafeItem(Clone)0";
+        run.Do("click " + Slot);
+        Context.SetServerTime(Context.Time + safe.unlockTime);
+        run.Do("wait 1");
+        run.Do("click " + Slot);
+        Assert.DoesNotContain(safe, Context.Player.safeController.safes);
+        run.Do("click " + Arena + "/Training");
+        run.Do("click Canvas/Menu");
+        Assert.Equal("game", Scene);
+        run.Do("click Canvas/ReturnToMainMenuPopup(Clone)/ConfirmButton");
+        run.Do("wait 2");
+        Assert.Equal("menu", Scene);
+        // The last match's safe is still the one the rewards fly in, and no slot holds it.
+        Assert.Same(safe, Context.Player.safeGotLastMatch);
+        Assert.False(Context.GameLoader.loadingGameScreen.activeSelf);
+    }
+
+    [Fact]
+    public void TheBigTestShakeLastsItsDuration()
+    {
+        using var run = new GameRun();
+        run.Do("click " + Arena + "/Training");
+        run.Do("wait 3");
+        var camera = Camera.main.transform;
+        var start = camera.position;
+        // The key is held for the next frame, which the wait runs (the key command runs a second after it).
+        EngineHost.PressKey(KeyCode.Y);
+        run.Do("wait 0.3");
+        Assert.NotEqual(start, camera.position);
+        // The big shake's settings: strength 0.5, duration 0.4 s.
+        run.Do("wait 0.15");
+        Assert.Equal(start, camera.position);
+    }
+
+    [Fact]
     public void J20_AnEmoteGoesOutAsACommandAndShowsOverTheSeatForAWhile()
     {
         using var run = new GameRun();
@@ -318,6 +389,18 @@ public class BattleTests
         Assert.Equal("You are tied!", Mc.gameNotificationResult);
         Mc.GetSkullsFromMatch(out var skulls, 4, GameType.Deathmatch);
         Assert.Equal(new[] { 1, 1, 1, 1 }, skulls);
+    }
+
+    [Fact]
+    public void DeathmatchAtTimeOutPlacesTheSeatsWithMoreTowersFirst()
+    {
+        using var run = new GameRun();
+        run.Do("click " + Desk + "/DM");
+        run.Do("click " + Arena + "/Offline");
+        GameObject.Find("MapObjects/Tower1_0").GetComponent<CrownBuilding>().DebugForceDie(1);
+        run.Do("wait 245");
+        Assert.Equal(GameResult.Player1Won | GameResult.Player2Won | GameResult.Player3Won, Mc.GetResult());
+        Assert.Equal("You got 4th place", Mc.gameNotificationResult);
     }
 
     [Fact]
