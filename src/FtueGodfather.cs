@@ -333,6 +333,7 @@ public class FtueGodfather : FtueUIController {
         leaveBtnPanel.transform.Find("Kick").gameObject.SetActive(true); 
         Button kickBtn = leaveBtnPanel.transform.Find("Kick").GetComponent<Button>();         
         kickBtn.onClick.AddListener (delegate {
+            kickBtn.onClick.RemoveAllListeners();
             HidePopup((int)PopupId.KickGoon);	
             Singleton<GameContext>.Instance.GA.LogEventTiming(GAWrapper.EventCategory.FTUE, "FTUEv2 Godfather: Kick Goon Hidden");
             scroll.enabled = true;

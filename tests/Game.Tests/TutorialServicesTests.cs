@@ -108,6 +108,12 @@ public class TutorialServicesTests
         Tap(run, "Ftue Goon IAP", "Ftue Godfather Outro", "Ftue The End");
         Assert.Equal(Part.Finished, Saved(run));
         Assert.True(Player.deathmatchUnlocked);
+
+        // A later kick on a goon's profile leaves the tutorial's steps finished.
+        Tap(run, "ButtonMyGoons");
+        Tap(run, grid.GetChild(0).Find("BG").gameObject);
+        Tap(run, Named("LeaveButtonsPanel").transform.Find("Kick").gameObject);
+        Assert.False(GameObject.Find("Ftue Switch Godfather Tab").activeSelf);
     }
 
     [Fact]
