@@ -142,6 +142,8 @@ public class FtueCardUpgrade : FtueUIController
         cardSlot.GetComponentInChildren<Button>().onClick.RemoveAllListeners();
         // Unit info handlers are attached only after the card is tapped, so opening the info panel
         // earlier has no tutorial effect.
+        unitInfoPopup.OnPanelShown -= OnUnitInfoPopupShown;
+        unitInfoPopup.OnPanelHide -= OnUnitInfoPopupHid;
         unitInfoPopup.OnPanelShown += OnUnitInfoPopupShown;
         unitInfoPopup.OnPanelHide += OnUnitInfoPopupHid;
         ShowPopup((int)PopupId.OpenCardInfo);
@@ -286,6 +288,8 @@ public class FtueCardUpgrade : FtueUIController
 
     // Level-up handlers are attached only after info has opened, so they belong to this tutorial's
     // upgrade.
+    unitLevelUpPopup.OnPanelShown -= OnUnitLevelUpPopupShown;
+    unitLevelUpPopup.OnPanelHide -= OnUnitLevelUpPopupHid;
     unitLevelUpPopup.OnPanelShown += OnUnitLevelUpPopupShown;
     unitLevelUpPopup.OnPanelHide += OnUnitLevelUpPopupHid;
   }
