@@ -42,8 +42,8 @@ public class FtueGodfather : FtueUIController {
     protected override void Awake() {
 		base.Awake();
         // The free-chips tracker and scrolling are switched off for the whole tutorial so the
-        // player cannot leave the scripted screens; Cleanup re-enables scrolling and drag, but not
-        // this tracker.
+        // player cannot leave the scripted screens; Cleanup re-enables scrolling, drag and this
+        // tracker.
         FreeGreenChipsTracker chipsTracker = Object.FindObjectOfType<FreeGreenChipsTracker>();
         chipsTracker.enabled = false;       
         SetScrollEnabled(false);
@@ -389,5 +389,6 @@ public class FtueGodfather : FtueUIController {
         
         ScrollRectEx scrollRectEx = canvas.transform.FindDeepChild("GodfatherBG/Godfather/Content/Godfather").GetComponent<ScrollRectEx>(); 
         scrollRectEx.isDragEnabled = true;
+        Object.FindObjectOfType<FreeGreenChipsTracker>().enabled = true;
     }
 }
