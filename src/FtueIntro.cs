@@ -77,8 +77,8 @@ public class FtueIntro : FtueUIController {
 			// Goons -> Go to main screen
 			this.ShowPopup ((int)PopupId.GotoMainScreen);
 
-			// The listener stays on the bottom Battle button, and a press hides popup 2, which is
-			// GotoMainScreen and moves the tutorial on.
+			// The listener stays on the bottom Battle button until GotoMainScreen hides, and a press
+			// hides popup 2, which is GotoMainScreen and moves the tutorial on.
 			this.menuButtons.transform.Find ("BattleButton").GetComponent<Button> ().onClick.AddListener (() => {
 				this.HidePopup(2);
 			});
@@ -89,6 +89,7 @@ public class FtueIntro : FtueUIController {
 		};
 		this.GetPopupById ((int)PopupId.GotoMainScreen).onFtuePopupHid += (popup) => {
 			GameContext.Instance.GA.LogEventTiming( GAWrapper.EventCategory.FTUE, "FTUEv2 Intro: Goto Battle Screen Hidden", null, 0L);
+			this.menuButtons.transform.Find ("BattleButton").GetComponent<Button> ().onClick.RemoveAllListeners ();
 			// Hide -> Go to 1st Battle
 
 			this.menuButtons.snap.ChangePage( 2 );
