@@ -624,6 +624,10 @@ public class Player {
 
 		AddSkulls((int)matchData["skulls"].list[playerId].n);
 		MatchController.GameType matchType = (MatchController.GameType)(int)data["type"].n;
+		if (matchType == MatchController.GameType.Coop)
+		{
+			winner = HasWonCoopMatch(matchResult, playerId);
+		}
 
 		foreach(JSONObject obj in matchData["playersResult"].list)
 		{

@@ -331,6 +331,7 @@ public class BattleTests
         int expected = Player.CalculateRating((Rating(me) + Rating(mate)) / 2, (Rating(enemies.Key) + Rating(enemies.Value)) / 2, 1);
         Assert.True(Context.Player.HasWonCoopMatch(Mc.GetResult(), me));
         Assert.True(Assert.Single(saved["players"].list)["winner"].b);
+        Assert.NotNull(Context.Player.safeGotLastMatch);
         Assert.Equal(expected, Context.Player.reputationCoop);
         Mc.GetSkullsFromMatch(out var skulls, 4, GameType.Coop);
         Assert.Equal((3, 3), (skulls[me], skulls[mate]));
