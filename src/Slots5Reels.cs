@@ -564,10 +564,14 @@ public class Slots5Reels : MonoBehaviour
         rewards.Clear();
 
         // On a rejected spin, the reels stop on the old positions and the golden balance is
-        // fetched again to undo the local deduction. Green chips charged for this spin are not
-        // refunded on this path.
+        // fetched again to undo the local deduction. Green chips charged for this spin are
+        // refunded as on a timeout.
         if (data.HasField("reject"))
         {
+            if (type == SlotsType.Regular)
+            {
+                OnGetBlueChips(numLines * lineCost * (int)(betAmounts[activeBet] / betAmounts[0]));
+            }
             int reject = 0;
             data.GetField(ref reject, "reject");
             string reason = string.Empty;

@@ -189,11 +189,16 @@ public class SlotsSafesTests
         Assert.False(Slots.IsDoubleRewardAvailable());
     }
 
-    // Swallows the spins, as a server that does not answer.
+    // Swallows the spins, as a server that does not answer, or refuses them for Reason.
     class Mute : ISocketServer
     {
         public ISocketServer Server;
-        public void OnEmit(SocketIOComponent socket, string ev, JSONObject data) { if (ev != "spinRoll5") Server.OnEmit(socket, ev, data); }
+        public string Reason;
+        public void OnEmit(SocketIOComponent socket, string ev, JSONObject data)
+        {
+            if (ev != "spinRoll5") Server.OnEmit(socket, ev, data);
+            else if (Reason != null) socket.Deliver(ev, JSONObject.Create("{\"reason\":\"" + Reason + "\",\"reject\":1}"));
+        }
     }
 
     [Fact]
@@ -206,6 +211,19 @@ public class SlotsSafesTests
         Assert.Equal(green - 30, Player.greenChips);
         Do(run, "wait 8");
         Assert.True(At(SlotsPath + "/TimeoutPopup").activeSelf);
+        Assert.Equal(green, Player.greenChips);
+        Assert.True(Slots.isSpinDone);
+    }
+
+    [Fact]
+    public void RefusedSpinRefundsItsCost()
+    {
+        using var run = Veteran();
+        int green = Player.greenChips;
+        SocketIOComponent.server = new Mute { Server = run.Server, Reason = "Invalid bet" };
+        Do(run, Spin);
+        Do(run, "wait 6");
+        Assert.True(At(SlotsPath + "/SpinRejectionPopup").activeSelf);
         Assert.Equal(green, Player.greenChips);
         Assert.True(Slots.isSpinDone);
     }
