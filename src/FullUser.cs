@@ -56,7 +56,7 @@ public class FullUser : User
 
 
     /// <summary>
-    /// Only xp is restored from data. Coins, ids and the lists start empty or at their defaults.
+    /// Restores what Serialize writes: the linked ids and push tokens, coins, xp and the lists.
     /// </summary>
     public override void Deserialize(Dictionary<string, object> data)
     {
@@ -64,13 +64,19 @@ public class FullUser : User
 
         Ids = new IdData();
         Ids.PushToken = new IdData.PushTokenData();
+        var ids = data["ids"] as Dictionary<string, object>;
+        Ids.Facebook = ids["facebook"] as string;
+        Ids.Gamecenter = ids["gamecenter"] as string;
+        var pushTokens = ids["pushtokens"] as Dictionary<string, object>;
+        Ids.PushToken.Identifiers = (pushTokens["identifiers"] as List<object>)?.ConvertAll(id => id as string);
 
         Data = new GameData();
         var gameStatus = data["gamestatus"] as Dictionary<string, object>;
+        Data.Coins = (int)(long)gameStatus["coins"];
         Data.Xp = (int)(long)gameStatus["xp"];
 
-        Data.Powerups = new List<object>();
-        Data.Unlocks =  new List<object>();
+        Data.Powerups = gameStatus["powerups"] as List<object>;
+        Data.Unlocks = gameStatus["unlocks"] as List<object>;
 
     }
 
