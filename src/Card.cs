@@ -267,7 +267,7 @@ public class Card
 
     public bool IsMaxLevel()
     {
-        return UpgradeUtils.UpgradeTables[data.rarity].ContainsKey(level + 1);
+        return !UpgradeUtils.UpgradeTables[data.rarity].ContainsKey(level + 1);
     }
 
     /// <summary>
