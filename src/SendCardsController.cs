@@ -330,18 +330,12 @@ public class SendCardsController : MonoBehaviour
         return Mathf.Min(card.count, MAX_CARDS_RARITY[card.data.rarity]);
     }
 
-    /// <summary>
-    /// Only the first child of the selected container is updated.
-    /// </summary>
     private void SetAllSendButtonsInteractible(bool interactible)
     {
         foreach (Transform i in cardsPanel.transform)
             i.FindDeepChild("SendButton").GetComponent<Button>().interactable = interactible;
 
-        if (selectedCardContainer.transform.childCount > 0)
-        {
-            Transform selectedCard = selectedCardContainer.transform.GetChild(0);
+        foreach (Transform selectedCard in selectedCardContainer.transform)
             selectedCard.FindDeepChild("SendButton").GetComponent<Button>().interactable = interactible;
-        }
     }
 }

@@ -234,6 +234,26 @@ public class GangTests
         Assert.Equal(held + 10, Player.cards[card.id].count);
     }
 
+    // The first of two selected cards is sent; the cooldown holds the second one's send button too.
+    [Fact]
+    public void CooldownHoldsTheSendButtonOfEverySelectedCard()
+    {
+        using var two = new Two().Join();
+        two.AsAnn();
+        var commons = Player.cards.Values.Where(c => c.unlocked && c.data.rarity == Rarity.Common).Take(2).ToList();
+        foreach (var c in commons) c.count = 12;
+        two.Do(ToGangPage);
+        two.Do("click " + G + "/ButtonMyGF");
+        two.Do("click " + G + "/GodfatherFrame");
+        two.Do("click Canvas/Popups/PlayerProfilePopup/LeaveButtonsPanel/SendCards");
+        var cards = HostSession.Resolve(G + "/SendCardsPanel").GetComponentsInChildren<CardInfo>().ToList();
+        foreach (var c in commons) two.Do("click " + PathOf(cards.Single(i => i.card == c).transform));
+        var selected = HostSession.Resolve(G + "/SendCardsPanel").transform.FindDeepChild("SelectedCardContainer");
+        two.Do("click " + PathOf(selected.GetChild(0)) + "/SendButton");
+        two.Do("click " + PathOf(selected.GetChild(1)) + "/SendButton");
+        Assert.Equal((2, 12), (commons[0].count, commons[1].count));
+    }
+
     [Fact]
     public void J36_GangChatReachesTheSquad()
     {
