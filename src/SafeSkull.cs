@@ -111,9 +111,9 @@ public class SafeSkull : SafeBase {
 
 	public void OnClick() {
 		if (safe != null) {
-			// This check uses the raw skull total, including delayed skulls, and needs an exact
-			// match with the unlock count.
-			if (GameContext.Instance.Player.skulls == SafeUtils.GetNumSkullsToUnlock()) {
+			// This check leaves out delayed skulls, as Refresh does, and needs an exact match with
+			// the unlock count.
+			if (GameContext.Instance.Player.skulls - GameContext.Instance.Player.delayedSkulls == SafeUtils.GetNumSkullsToUnlock()) {
 				safe.status = Safe.Status.Unlocked;
 				if (safe.GetRemainingUnlockTime() > 0) {
 					safe.status = Safe.Status.Unlocking;
@@ -145,7 +145,7 @@ public class SafeSkull : SafeBase {
 
 	public void SecUpdate() {
 		if (safe != null && safe.status == Safe.Status.Unlocking) {
-			int skulls = GameContext.Instance.Player.skulls;
+			int skulls = GameContext.Instance.Player.skulls - GameContext.Instance.Player.delayedSkulls;
 			UpdateUnlockTime();
 			bool unlocked = safe.TryUnlockByTime();
 			if (unlocked) {

@@ -384,6 +384,21 @@ public class SlotsSafesTests
         Assert.Equal(Safe.Status.Locked, skull.status);
     }
 
+    // Skulls still on their way to the skull safe don't count yet: a tap shows the safe and does not open it.
+    [Fact]
+    public void SkullSafeWaitsForTheSkullsStillOnTheirWay()
+    {
+        using var run = Veteran();
+        Player.AddSkulls(4);
+        Context.ui.GetComponent<MatchRewardsVisuals>().Launch();
+        Do(run, "wait 4");
+        Player.AddSkulls(6);
+        Context.ui.GetComponent<MatchRewardsVisuals>().Launch();
+        Do(run, "click " + BattlePath + "/SkullSafe");
+        Assert.Equal(PopupType.SafePopup, PopupController.main.currentPopup);
+        Assert.Equal(10, Player.skulls);
+    }
+
     [Fact]
     public void J27_ShopSellsSafesForChipsAndChipsOnlyWhenPaid()
     {
