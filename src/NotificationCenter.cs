@@ -44,7 +44,7 @@ public class NotificationCenter : Singleton<NotificationCenter> {
 			// Config values are in hours and converted to seconds. Example: interval 24, offset 2,
 			// Time % 86400 = 36000 gives timeRemain 43200, so scheduleTime = 86400 - 43200 = 43200
 			// s.
-			int timeRemain = Singleton<GameContext>.Instance.Time % freeResetIntervalSeconds + freeResetOffsetSeconds;
+			int timeRemain = (Singleton<GameContext>.Instance.Time + freeResetOffsetSeconds) % freeResetIntervalSeconds;
 			int scheduleTime = freeResetIntervalSeconds - timeRemain;
 
 			this.ScheduleNotification(LNTypes.Chips, chipsNotifications[Rand.Range(chipsNotifications.Count - 1)], scheduleTime);

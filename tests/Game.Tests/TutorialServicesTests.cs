@@ -237,6 +237,20 @@ public class TutorialServicesTests
         Assert.Equal(4, AndroidLocalNotification.Scheduled.Count);
     }
 
+    // With the free chips' reset shifted two hours, at 23:00 the next reset is 22:00 the next day.
+    [Fact]
+    public void ChipsReminderComesAtTheNextFreeChipsReset()
+    {
+        using var run = new GameRun();
+        var config = JSONObject.Create(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "config.json")));
+        config["custom"]["slots_free_reset_offset"]["value"].str = "2";
+        Context.Config.Set(config);
+        Context.SetServerTime(Context.Time / 86400 * 86400 + 23 * 3600);
+        Singleton<NotificationCenter>.Instance.ScheduleNotifications();
+        var reminder = Assert.Single(AndroidLocalNotification.Scheduled, n => n.id == (int)NotificationCenter.LNTypes.Chips);
+        Assert.Equal(23 * 3600, reminder.delay);
+    }
+
     [Fact]
     public void J42_AchievementTierIsRewardedOnceAtTheNextLogin()
     {
