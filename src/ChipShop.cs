@@ -124,7 +124,7 @@ public class ChipShop : Shop {
           sku["icon"].str));
       }
 
-      // shopItems is never cleared, so each refresh appends another prefab for every offer.
+      shopItems.Clear();
       for (int i = 0; i < content.Count; i++) {
         shopItems.Add(
           GSResources.Load("Prefabs/UI/Shop/ShopChip/ShopChipItem" + (i + 1))

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Host;
 using SocketIO;
@@ -426,6 +427,21 @@ public class SlotsSafesTests
         Do(run, "click Canvas/Popups/IAPConfirmationPopup/BuyButton");
         Assert.Equal(chips, Player.chips);
         Assert.DoesNotContain(run.Server.Received, r => r.ev == "iap");
+    }
+
+    // The server's config offers two chip packs, then four are enabled: each pack's item comes from its own place's prefab.
+    [Fact]
+    public void ChipShopBuildsEachOfferFromItsPlacesPrefab()
+    {
+        using var run = Veteran();
+        var config = JSONObject.Create(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "config.json")));
+        foreach (var pack in config["iap"]["android"].list.Skip(2)) pack["enabled"].str = "false";
+        run.Session.Start(run.DataDir, false, new GameServer(config.ToString(), run.DataDir));
+        foreach (var pack in Context.Config.GetInappConfig().list) pack["enabled"].str = "true";
+        Context.ui.Refresh(UI.RefreshTypes.Shop);
+        Do(run, "wait 1");
+        string Items(string grid) => string.Join(",", At(ShopPath + "/Chips/" + grid).transform.Cast<Transform>().Select(t => t.name));
+        Assert.Equal(("ShopChipItem1(Clone),ShopChipItem2(Clone),ShopChipItem3(Clone)", "ShopChipItem4(Clone)"), (Items("TopChipGrid"), Items("BottomChipGrid")));
     }
 
     [Fact]
