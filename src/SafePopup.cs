@@ -103,6 +103,7 @@ public class SafePopup : MonoBehaviour
   {
     // These defaults are reset on every call because a pooled popup keeps whatever the previous
     // safe switched on.
+    currentStatus = Safe.Status.None;
     unlockBtnSecondaryText.gameObject.SetActive(true);
     unlockBtnSecondaryTextInstantOpen.gameObject.SetActive(false);
     anotherUnlockText.gameObject.SetActive(false);
@@ -304,7 +305,8 @@ public class SafePopup : MonoBehaviour
       }
     }
 
-    // The popup only swaps to "open now" once the timer finishes while it is shown.
+    // The popup swaps to "open now" for an unlocked safe, and once the timer finishes while it is
+    // shown.
     this.currentStatus = safeItem.safe.status;
   }
 }
