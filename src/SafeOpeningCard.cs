@@ -188,8 +188,8 @@ public class SafeOpeningCard : MonoBehaviour {
         clips[2] = AudioManager.SoundClip.Swoosh3;
         clips[3] = AudioManager.SoundClip.Swoosh4;
 
-        // The clip is chosen from indices 0 to 2.
-        AudioManager.Instance.PlaySound(clips[Rand.Range(0, 3)]);
+        // The clip is chosen from indices 0 to 3.
+        AudioManager.Instance.PlaySound(clips[Rand.Range(0, 4)]);
     }
 
     public void PlayCardFlip() {
