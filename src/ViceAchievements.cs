@@ -134,7 +134,7 @@ public class ViceAchievements : Singleton<ViceAchievements>
     public void Deserialize(JSONObject json)
     {
         List<JSONObject> list = json.list;
-        for (int i = 0; i < list.Count; ++i)
+        for (int i = 0; achievements != null && i < list.Count && i < achievements.Length; ++i)
         {
             achievements[i].Deserialize(list[i]);
         }
