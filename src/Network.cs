@@ -438,7 +438,7 @@ public class Network
 
     public void OnLeaderboards(JSONObject data)
     {
-        GameObject ob = GameObject.Find("Canvas").transform.FindDeepChild("Leaderboards").gameObject;
+        Transform ob = GameObject.Find("Canvas").transform.FindDeepChild("Leaderboards");
         if (ob != null)
         {
             LeaderboardsPopup leaderboardsPopup = ob.GetComponent<LeaderboardsPopup>();
@@ -477,7 +477,8 @@ public class Network
             return;
         }
         
-        Slots3Reels reels3 = GameObject.Find("Canvas").transform.FindDeepChild("Slots3Reel").GetComponent<Slots3Reels>();
+        Transform slots3 = GameObject.Find("Canvas").transform.FindDeepChild("Slots3Reel");
+        Slots3Reels reels3 = slots3 != null ? slots3.GetComponent<Slots3Reels>() : null;
         if (reels3 != null) {
             reels3.UpdateJackpot (jackpotValue);
             return;
