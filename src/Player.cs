@@ -315,7 +315,7 @@ public class Player {
             int newCityFromRep = GetCityFromReputation(highestRep);
             if (oldCityFromRep != newCityFromRep)
             {
-                Singleton<GameContext>.Instance.GA.LogEvent(GAWrapper.EventCategory.City, "Unlocked", ArenaUtil.Arenas[currentCity + 1].name, 0);
+                Singleton<GameContext>.Instance.GA.LogEvent(GAWrapper.EventCategory.City, "Unlocked", ArenaUtil.Arenas[newCityFromRep].name, 0);
             }
 
             Singleton<ViceSocial>.Instance.RecordHighestRating();
@@ -363,7 +363,7 @@ public class Player {
                 int newCityFromRep = GetCityFromReputation(highestRep);
                 if (oldCityFromRep != newCityFromRep)
                 {
-                    Singleton<GameContext>.Instance.GA.LogEvent(GAWrapper.EventCategory.City, "Unlocked", ArenaUtil.Arenas[currentCity + 1].name, 0);
+                    Singleton<GameContext>.Instance.GA.LogEvent(GAWrapper.EventCategory.City, "Unlocked", ArenaUtil.Arenas[newCityFromRep].name, 0);
                 }
 
                 Singleton<ViceSocial>.Instance.RecordHighestRating();
@@ -568,12 +568,13 @@ public class Player {
 	private void CheckLevelUp()
 	{
 		int reqXp = GetRequiredXp();
-		if (reqXp != 0 && xp >= reqXp)
+		while (reqXp != 0 && xp >= reqXp)
 		{
 			xp -= reqXp;
 			level++;
 			TryToShowLevelUp();
 			Singleton<GameContext>.Instance.GA.LogEventTiming(GAWrapper.EventCategory.Level, "Reached", level.ToString(), 1);
+			reqXp = GetRequiredXp();
 		}
 
 		if (Singleton<GameContext>.Instance.ui != null)
