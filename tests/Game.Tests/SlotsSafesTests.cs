@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Host;
 using SocketIO;
@@ -189,11 +190,16 @@ public class SlotsSafesTests
         Assert.False(Slots.IsDoubleRewardAvailable());
     }
 
-    // Swallows the spins, as a server that does not answer.
+    // Swallows the spins, as a server that does not answer, or refuses them for Reason.
     class Mute : ISocketServer
     {
         public ISocketServer Server;
-        public void OnEmit(SocketIOComponent socket, string ev, JSONObject data) { if (ev != "spinRoll5") Server.OnEmit(socket, ev, data); }
+        public string Reason;
+        public void OnEmit(SocketIOComponent socket, string ev, JSONObject data)
+        {
+            if (ev != "spinRoll5") Server.OnEmit(socket, ev, data);
+            else if (Reason != null) socket.Deliver(ev, JSONObject.Create("{\"reason\":\"" + Reason + "\",\"reject\":1}"));
+        }
     }
 
     [Fact]
@@ -206,6 +212,19 @@ public class SlotsSafesTests
         Assert.Equal(green - 30, Player.greenChips);
         Do(run, "wait 8");
         Assert.True(At(SlotsPath + "/TimeoutPopup").activeSelf);
+        Assert.Equal(green, Player.greenChips);
+        Assert.True(Slots.isSpinDone);
+    }
+
+    [Fact]
+    public void RefusedSpinRefundsItsCost()
+    {
+        using var run = Veteran();
+        int green = Player.greenChips;
+        SocketIOComponent.server = new Mute { Server = run.Server, Reason = "Invalid bet" };
+        Do(run, Spin);
+        Do(run, "wait 6");
+        Assert.True(At(SlotsPath + "/SpinRejectionPopup").activeSelf);
         Assert.Equal(green, Player.greenChips);
         Assert.True(Slots.isSpinDone);
     }
@@ -384,6 +403,21 @@ public class SlotsSafesTests
         Assert.Equal(Safe.Status.Locked, skull.status);
     }
 
+    // Skulls still on their way to the skull safe don't count yet: a tap shows the safe and does not open it.
+    [Fact]
+    public void SkullSafeWaitsForTheSkullsStillOnTheirWay()
+    {
+        using var run = Veteran();
+        Player.AddSkulls(4);
+        Context.ui.GetComponent<MatchRewardsVisuals>().Launch();
+        Do(run, "wait 4");
+        Player.AddSkulls(6);
+        Context.ui.GetComponent<MatchRewardsVisuals>().Launch();
+        Do(run, "click " + BattlePath + "/SkullSafe");
+        Assert.Equal(PopupType.SafePopup, PopupController.main.currentPopup);
+        Assert.Equal(10, Player.skulls);
+    }
+
     [Fact]
     public void J27_ShopSellsSafesForChipsAndChipsOnlyWhenPaid()
     {
@@ -411,6 +445,21 @@ public class SlotsSafesTests
         Do(run, "click Canvas/Popups/IAPConfirmationPopup/BuyButton");
         Assert.Equal(chips, Player.chips);
         Assert.DoesNotContain(run.Server.Received, r => r.ev == "iap");
+    }
+
+    // The server's config offers two chip packs, then four are enabled: each pack's item comes from its own place's prefab.
+    [Fact]
+    public void ChipShopBuildsEachOfferFromItsPlacesPrefab()
+    {
+        using var run = Veteran();
+        var config = JSONObject.Create(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "config.json")));
+        foreach (var pack in config["iap"]["android"].list.Skip(2)) pack["enabled"].str = "false";
+        run.Session.Start(run.DataDir, false, new GameServer(config.ToString(), run.DataDir));
+        foreach (var pack in Context.Config.GetInappConfig().list) pack["enabled"].str = "true";
+        Context.ui.Refresh(UI.RefreshTypes.Shop);
+        Do(run, "wait 1");
+        string Items(string grid) => string.Join(",", At(ShopPath + "/Chips/" + grid).transform.Cast<Transform>().Select(t => t.name));
+        Assert.Equal(("ShopChipItem1(Clone),ShopChipItem2(Clone),ShopChipItem3(Clone)", "ShopChipItem4(Clone)"), (Items("TopChipGrid"), Items("BottomChipGrid")));
     }
 
     [Fact]
