@@ -383,7 +383,7 @@ public class FtueGodfather : FtueUIController {
         Singleton<GameContext>.Instance.Player.gf.fakeGoonController.AddFakeGoon(goonName, profileTexture, 1, 0);
     }
 
-    void Cleanup () {
+    protected override void Cleanup () {
         GameObject canvas = GameObject.Find("Canvas");        
         SetScrollEnabled(true);       
         
