@@ -185,7 +185,7 @@ public class MatchController : MonoBehaviour
                 int opponentReputation = (int)Singleton<GameContext>.Instance.Match["initdata"][opponentUserId]["rating"].n;
                 city = Singleton<GameContext>.Instance.Player.GetCityFromReputation(opponentReputation);
             }
-            if (Singleton<GameContext>.Instance.matchType == MatchType.Training)
+            else if (Singleton<GameContext>.Instance.matchType == MatchType.Training)
             {
                 city = 0;
             }
