@@ -49,7 +49,7 @@ public class FtueGodfather : FtueUIController {
         SetScrollEnabled(false);
 
         GameObject canvas = GameObject.Find("Canvas");        
-        ScrollRectEx scrollRectEx = TransformDeepChildExtension.FindDeepChild(canvas.transform, "GodfatherBG/Godfather/Content/Godfather").GetComponent<ScrollRectEx>(); 
+        ScrollRectEx scrollRectEx = canvas.transform.FindDeepChild("GodfatherBG/Godfather/Content/Godfather").GetComponent<ScrollRectEx>(); 
         scrollRectEx.isDragEnabled = false;
     }
 
@@ -83,9 +83,9 @@ public class FtueGodfather : FtueUIController {
             menuButtons.snap.ChangePage(4);    
             AddFakeGodfather(); 
             if (!Singleton<FtueFlow>.Instance.isGoonCashCollected) {
-                Popup b = PopupController.main.Show(PopupType.UnclaimedCashTax);
-                b.GetComponent<UnclaimedCashTaxPopup>().SetupCash(goonCashReward);
-                Button claimButton = b.transform.FindDeepChild("ClaimButton").GetComponent<Button>();
+                Popup cashTaxPopup = PopupController.main.Show(PopupType.UnclaimedCashTax);
+                cashTaxPopup.GetComponent<UnclaimedCashTaxPopup>().SetupCash(goonCashReward);
+                Button claimButton = cashTaxPopup.transform.FindDeepChild("ClaimButton").GetComponent<Button>();
                 // The claim button's first persistent (Inspector) listener is switched off so only
                 // the tutorial handler runs; the handler turns it back to RuntimeOnly before
                 // anything else, so the popup behaves normally once the tutorial is done with it.
@@ -142,8 +142,8 @@ public class FtueGodfather : FtueUIController {
             Singleton<GameContext>.Instance.GA.LogEventTiming(GAWrapper.EventCategory.FTUE, "FTUEv2 Godfather: Open Kick Goon Profile Shown");
             // Child 0 of the grid is taken as the first starter goon added in Start, which
             // ShowOldFakeGoonProfile then shows as "Franky".
-            GameObject content = GameObject.Find("Canvas").transform.FindDeepChild("GoonsGrid").GetChild(0).gameObject;            
-            Button cardButton = content.transform.FindDeepChild("BG").GetComponent<Button>();         
+            GameObject goonSlot = GameObject.Find("Canvas").transform.FindDeepChild("GoonsGrid").GetChild(0).gameObject;            
+            Button cardButton = goonSlot.transform.FindDeepChild("BG").GetComponent<Button>();         
             // The card's own profile-opening listener is disabled so tapping the card runs the
             // scripted flow and ShowOldFakeGoonProfile instead of the real profile. Index 0
             // assumes the persistent listener sits first in the list.
@@ -161,8 +161,8 @@ public class FtueGodfather : FtueUIController {
 
         GetPopupById((int)PopupId.SwitchGodfatherTab).onFtuePopupShown += (popup) => { 
             // This listener is added each time the popup is shown and never removed here.
-            Button kickGodfatherButton = ((Component)Singleton<GameContext>.Instance.ui.godfatherUI).transform.FindDeepChild("ButtonMyGF").GetComponent<Button>();      
-            kickGodfatherButton.onClick.AddListener (delegate { 
+            Button godfatherTabButton = Singleton<GameContext>.Instance.ui.godfatherUI.transform.FindDeepChild("ButtonMyGF").GetComponent<Button>();      
+            godfatherTabButton.onClick.AddListener (delegate { 
                 HidePopup ((int)PopupId.SwitchGodfatherTab); 
             });         
         };
@@ -242,8 +242,8 @@ public class FtueGodfather : FtueUIController {
         Singleton<GameContext>.Instance.GA.LogEventTiming(GAWrapper.EventCategory.FTUE, "FTUEv2 Godfather: Add New Goon Dialog Opened");
         // Child 2 is taken as the empty slot after the two starter goons added in Start; the index
         // depends on that order of adds.
-        GameObject content = GameObject.Find("Canvas").transform.FindDeepChild("GoonsGrid").GetChild(2).gameObject;            
-        Button cardButton = content.transform.FindDeepChild("BG").GetComponent<Button>(); 
+        GameObject goonSlot = GameObject.Find("Canvas").transform.FindDeepChild("GoonsGrid").GetChild(2).gameObject;            
+        Button cardButton = goonSlot.transform.FindDeepChild("BG").GetComponent<Button>(); 
         cardButton.onClick.AddListener (delegate {                 
             HidePopup ((int)PopupId.AddNewGoon);
             cardButton.onClick.RemoveAllListeners();
@@ -289,15 +289,15 @@ public class FtueGodfather : FtueUIController {
         JSONObject json = new JSONObject("{\"name\":\"" + "Thumper".T("FTUE_GODFATHER_NEW_GOON_NAME") + "\",\"level\":1,\"reputation\":0,\"highestRep\":0,\"wins\":0,\"favCard\":\"None\",\"currentDeck\":[{\"id\":\"Bulldozer\",\"level\":1},{\"id\":\"HoundsPack\",\"level\":1},{\"id\":\"VinnyTheBat\",\"level\":1},{\"id\":\"Hounds\",\"level\":1},{\"id\":\"TheBlade\",\"level\":1},{\"id\":\"ConnyAndHyde\",\"level\":1},{\"id\":\"JohnyTheFlame\",\"level\":1},{\"id\":\"TonyTheShotgun\",\"level\":1}],\"unlockedCards\":32,\"availableCards\":32,\"userCode\":\"000000\",\"lastStateUpdate\":\"1484658400\"}");            
         // FindObjectOfType returns the first active PlayerProfile, which is expected to be the one
         // inside the profile popup just shown.
-        PlayerProfile keke = Object.FindObjectOfType<PlayerProfile>();
-        keke.SetUserId("Thumper".T("FTUE_GODFATHER_NEW_GOON_NAME"));
-        keke.SetProfile(json);               
+        PlayerProfile profile = Object.FindObjectOfType<PlayerProfile>();
+        profile.SetUserId("Thumper".T("FTUE_GODFATHER_NEW_GOON_NAME"));
+        profile.SetProfile(json);               
         ShowPopup((int)PopupId.OfferProtection);
         Singleton<GameContext>.Instance.GA.LogEventTiming(GAWrapper.EventCategory.FTUE, "FTUEv2 Godfather: Offer Protection Shown");
 
         // The invite button doubles as "offer protection"; its persistent listener is turned off
         // so tapping it adds the scripted goon instead of sending a real invite.
-        Button inviteBtn = keke.transform.FindDeepChild("ButtonPanel/Invite").GetComponent<Button>(); 
+        Button inviteBtn = profile.transform.FindDeepChild("ButtonPanel/Invite").GetComponent<Button>(); 
         inviteBtn.onClick.SetPersistentListenerState(0, UnityEngine.Events.UnityEventCallState.Off);
         inviteBtn.onClick.AddListener (delegate {
             inviteBtn.onClick.RemoveAllListeners();
@@ -348,15 +348,15 @@ public class FtueGodfather : FtueUIController {
         ScrollRect scroll = popup.transform.FindDeepChild("ScrollView").GetComponent<ScrollRect>();  
         scroll.enabled = false;
         JSONObject json = new JSONObject("{\"name\":\"Nick\",\"level\":2,\"reputation\":50,\"highestRep\":150,\"wins\":3,\"favCard\":\"None\",\"currentDeck\":[{\"id\":\"Bulldozer\",\"level\":1},{\"id\":\"HoundsPack\",\"level\":1},{\"id\":\"VinnyTheBat\",\"level\":1},{\"id\":\"Hounds\",\"level\":1},{\"id\":\"TheBlade\",\"level\":1},{\"id\":\"ConnyAndHyde\",\"level\":1},{\"id\":\"JohnyTheFlame\",\"level\":1},{\"id\":\"TonyTheShotgun\",\"level\":1}],\"unlockedCards\":32,\"availableCards\":32,\"userCode\":\"000000\",\"lastStateUpdate\":\"1484658400\"}");            
-        PlayerProfile keke = Object.FindObjectOfType<PlayerProfile>();
-        keke.SetUserId("nick");
-        keke.SetProfile(json);
+        PlayerProfile profile = Object.FindObjectOfType<PlayerProfile>();
+        profile.SetUserId("nick");
+        profile.SetProfile(json);
         ShowPopup((int)PopupId.LeaveSquad);
         Singleton<GameContext>.Instance.GA.LogEventTiming(GAWrapper.EventCategory.FTUE, "FTUEv2 Godfather: Leave Squad Shown");
         // The normal button panel is hidden so the leave button is the only action offered on this
         // profile.
-        keke.transform.FindDeepChild("ButtonPanel").gameObject.SetActive(false); 
-        GameObject leaveBtnPanel = keke.transform.FindDeepChild("LeaveButtonsPanel").gameObject;
+        profile.transform.FindDeepChild("ButtonPanel").gameObject.SetActive(false); 
+        GameObject leaveBtnPanel = profile.transform.FindDeepChild("LeaveButtonsPanel").gameObject;
         leaveBtnPanel.SetActive(true);        
         leaveBtnPanel.transform.Find("LeaveGang").gameObject.SetActive(true); 
         Button leaveBtn = leaveBtnPanel.transform.Find("LeaveGang").GetComponent<Button>(); 
