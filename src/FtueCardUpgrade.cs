@@ -103,7 +103,7 @@ public class FtueCardUpgrade : FtueUIController
       // single tap.
       GameObject.Find("CrewButton").GetComponent<Button>().onClick.AddListener(() =>
       {
-        menuButtons.snap.ChangePage(1);
+        menuButtons.snap.ChangePage((int)MenuButtons.MenuPages.Crew);
         HidePopup((int)PopupId.GotoCrew);
       });
     };
@@ -185,7 +185,7 @@ public class FtueCardUpgrade : FtueUIController
       Singleton<GameContext>.Instance.GA.LogEventTiming(GAWrapper.EventCategory.FTUE, "FTUEv2 Card Upgrade: Return To Battle Dialog Closed", null, 0);
       // Switches to page 2 before opening the name dialog. The dialog's hide event then leads to
       // GotoBattle2.
-      menuButtons.snap.ChangePage(2);
+      menuButtons.snap.ChangePage((int)MenuButtons.MenuPages.Battle);
       Popup nameChangePopup = PopupController.main.Show(PopupType.NameChange);
       nameChangePopup.OnPanelHide += OnNamePopupHide;
     };
@@ -223,7 +223,7 @@ public class FtueCardUpgrade : FtueUIController
     {
       GameObject.Find("CrewButton").GetComponent<Button>().onClick.AddListener(() =>
       {
-        menuButtons.snap.ChangePage(1);
+        menuButtons.snap.ChangePage((int)MenuButtons.MenuPages.Crew);
         HidePopup((int)PopupId.GotoCrew);
       });
       ShowPopup((int)PopupId.GotoCrew);

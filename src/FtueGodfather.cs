@@ -80,7 +80,7 @@ public class FtueGodfather : FtueUIController {
             Singleton<GameContext>.Instance.GA.LogEventTiming(GAWrapper.EventCategory.FTUE, "FTUEv2 Godfather: Goto Godfather Screen Hidden");
             // Page 4 is taken as the gang screen the tutorial works in; page 2 is selected later,
             // before the outro.
-            menuButtons.snap.ChangePage(4);    
+            menuButtons.snap.ChangePage((int)MenuButtons.MenuPages.Clans);    
             AddFakeGodfather(); 
             if (!Singleton<FtueFlow>.Instance.isGoonCashCollected) {
                 Popup cashTaxPopup = PopupController.main.Show(PopupType.UnclaimedCashTax);
@@ -195,7 +195,7 @@ public class FtueGodfather : FtueUIController {
 
         GetPopupById((int)PopupId.GoonIAP).onFtuePopupHid += (popup) => {   
             Singleton<GameContext>.Instance.GA.LogEventTiming(GAWrapper.EventCategory.FTUE, "FTUEv2 Godfather: Goon IAP Dialog Closed");
-            menuButtons.snap.ChangePage(2);             
+            menuButtons.snap.ChangePage((int)MenuButtons.MenuPages.Battle);             
             ShowPopup((int)PopupId.GodfatherOutro);
         };
 

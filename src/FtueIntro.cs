@@ -92,7 +92,7 @@ public class FtueIntro : FtueUIController {
 			this.menuButtons.transform.Find ("BattleButton").GetComponent<Button> ().onClick.RemoveAllListeners ();
 			// Hide -> Go to 1st Battle
 
-			this.menuButtons.snap.ChangePage( 2 );
+			this.menuButtons.snap.ChangePage( (int)MenuButtons.MenuPages.Battle );
 
 			this.ShowPopup ((int)PopupId.GotoBattle1);
 			GameContext.Instance.GA.LogEventTiming( GAWrapper.EventCategory.FTUE, "FTUEv2 Intro: Goto 1st Battle Shown", null, 0L);

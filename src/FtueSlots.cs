@@ -63,7 +63,7 @@ public class FtueSlots : FtueUIController {
 			GameContext.Instance.GA.LogEventTiming ( GAWrapper.EventCategory.FTUE, "FTUEv2 Slots: Goto Slots Screen Hidden", null, 0L);
 
 			// Goto Slots Screen -> Spin the Slots
-            this.menuButtons.snap.ChangePage(3);
+            this.menuButtons.snap.ChangePage((int)MenuButtons.MenuPages.Slots);
 
             // remove two lines because we don't have enough chips
 		    for (int i = 0; i < 2; i++) {
@@ -174,7 +174,7 @@ public class FtueSlots : FtueUIController {
 
 			// Finish ftue and go to battle screen
 			MenuButtons menuButtons = GameObject.FindObjectOfType<MenuButtons> ();
-			menuButtons.ChangePage (2);
+			menuButtons.ChangePage ((int)MenuButtons.MenuPages.Battle);
 
 			// Instead of play battle button
 			var battleHighlight = GameContext.Instance.ui.transform.FindDeepChild ("Arena/Online/Highlight").gameObject;
