@@ -78,9 +78,9 @@ public class FtueIntro : FtueUIController {
 			this.ShowPopup ((int)PopupId.GotoMainScreen);
 
 			// The listener stays on the bottom Battle button until GotoMainScreen hides, and a press
-			// hides popup 2, which is GotoMainScreen and moves the tutorial on.
+			// hides GotoMainScreen and so moves the tutorial on.
 			this.menuButtons.transform.Find ("BattleButton").GetComponent<Button> ().onClick.AddListener (() => {
-				this.HidePopup(2);
+				this.HidePopup((int)PopupId.GotoMainScreen);
 			});
 		};
 
