@@ -352,8 +352,8 @@ public class FtueCardUpgrade : FtueUIController
     safeLootPopup.GetComponent<ExPanel>().OnPanelHide -= OnSafeOpened;
 
     GameObject canvasGO = GameObject.Find("Canvas");
-    Popup nameChangeP = canvasGO.transform.FindDeepChild("NameChangePanel").GetComponent<Popup>();
-    nameChangeP.OnPanelHide -= OnNamePopupHide;
+    Popup nameChangePopup = canvasGO.transform.FindDeepChild("NameChangePanel").GetComponent<Popup>();
+    nameChangePopup.OnPanelHide -= OnNamePopupHide;
 
     Button battleBtn = GameObject.Find("Canvas").transform.FindDeepChild("Arena/Online").GetComponent<Button>();
     battleBtn.onClick.RemoveAllListeners();

@@ -41,8 +41,8 @@ public class FtueSlots : FtueUIController {
 
         this.SetScrollEnabled(false);
 
-		GameObject ftueSlot = GameObject.Find ("SlotsBG/Slots");
-		timeoutPopup = ftueSlot.transform.Find ("TimeoutPopup").gameObject;
+		GameObject slotsScreen = GameObject.Find ("SlotsBG/Slots");
+		timeoutPopup = slotsScreen.transform.Find ("TimeoutPopup").gameObject;
 	}
 
 	protected override void Start() {
