@@ -18,11 +18,11 @@ public class CardObject : ScriptableObject
     /// <summary>
     /// Fixed-point values where 65536 represents 1.0, limited to between 0 and 1.
     /// </summary>
-    [Lockstep.FixedNumberAttribute(false, false, 0L, 65536L)]
-    public long summonCost = 65536L;
+    [Lockstep.FixedNumberAttribute(false, false, 0L, Lockstep.FixedMath.One)]
+    public long summonCost = Lockstep.FixedMath.One;
 
-    [Lockstep.FixedNumberAttribute(false, false, 0L, 65536L)]
-    public long deployTime = 65536L;
+    [Lockstep.FixedNumberAttribute(false, false, 0L, Lockstep.FixedMath.One)]
+    public long deployTime = Lockstep.FixedMath.One;
 
     public GameObject[] variations = new GameObject[1];
     public int numUnits = 3;                    // Number of units to spawn when deploying
