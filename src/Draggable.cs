@@ -68,8 +68,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 
 	void Start () 
 	{
-		GameObject a = GameObject.Find("Map");
-		this.map = a.GetComponent<Map>();
+		this.map = GameObject.Find("Map").GetComponent<Map>();
 	}
 
 	void Update () 
@@ -198,7 +197,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 	}
 
 	// If for some unknow reason our childrens don't exist anymore
-	private bool DoestGhostChildrenExist()
+	private bool DoGhostChildrenExist()
 	{
 		Transform unit = this.ghost.transform.FindDeepChild("UnitPlaceholder");
 		Transform billboard = this.ghost.transform.FindDeepChild("GhostBillboard");
@@ -230,7 +229,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 		Transform unit = this.ghost.transform.FindDeepChild("UnitPlaceholder");
 		Transform billboard = this.ghost.transform.FindDeepChild("GhostBillboard");
 
-		if(!DoestGhostChildrenExist())
+		if(!DoGhostChildrenExist())
 		{
 			return false;
 		}
@@ -351,9 +350,9 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 					// waiting for the response.
 					this.player.ReserveEnergy(this.player.GetCardFromHand(this.handIndex).GetSummonCost());
 
-					Transform t = ghost.transform.FindDeepChild("GhostBillboard");
-					Animator ga = t.GetComponent<Animator>();
-					ga.SetTrigger("Released");
+					Transform billboard = ghost.transform.FindDeepChild("GhostBillboard");
+					Animator billboardAnimator = billboard.GetComponent<Animator>();
+					billboardAnimator.SetTrigger("Released");
 					
 					// Online matches send the command to the network; offline ones queue it for
 					// the next simulation step.
@@ -428,16 +427,16 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 
 		GameObject ghostUnit = new GameObject ("UnitPlaceholder");
 		ghostUnit.transform.SetParent (this.ghost.transform);
-		GameObject ghostTextLocalized = this.AttachUIPrefab (this.ghost, Vector2.one, name:"GhostBillboard");
+		GameObject ghostBillboard = this.AttachUIPrefab (this.ghost, Vector2.one, name:"GhostBillboard");
 		Vector2 itemScale = Vector2.one;
 
-		Transform parent = ghostTextLocalized.transform;
+		Transform parent = ghostBillboard.transform;
 
 		this.SetTexts(parent);
 								
 		// Stays true unless a spawned prefab has a Spell, in which case no platform footprint is
 		// added.
-		bool spell = true;
+		bool addPlatform = true;
 
 		if (Singleton<GameContext>.Instance.mc.gameType == MatchController.GameType.Deathmatch || Singleton<GameContext>.Instance.mc.gameType == MatchController.GameType.Coop)
 		{
@@ -534,9 +533,9 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 
 					// The loaded material asset is shared, so setting its texture affects every
 					// user of GhostMat.
-					Material mats = Resources.Load("Materials/GhostMat", typeof(Material)) as Material;
-					mats.mainTexture = spineAnimator.GetRenderer().material.mainTexture;
-					spineAnimator.ghostMaterial = mats;
+					Material ghostMaterial = Resources.Load("Materials/GhostMat", typeof(Material)) as Material;
+					ghostMaterial.mainTexture = spineAnimator.GetRenderer().material.mainTexture;
+					spineAnimator.ghostMaterial = ghostMaterial;
 
 					Spine.Unity.SkeletonAnimation sa = childUnit.GetComponent<Spine.Unity.SkeletonAnimation>();
 
@@ -558,7 +557,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 
 			if (spellEff) 
 			{
-				spell = false;
+				addPlatform = false;
 
 				AddAoeMarker(gObj.transform);
 
@@ -576,7 +575,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 			}
 		}
 
-		if (spell) 
+		if (addPlatform) 
 		{
 			this.AttachUIPrefab (ghostUnit, itemScale, name:"platform");
 		}
