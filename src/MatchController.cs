@@ -62,9 +62,9 @@ public class MatchController : MonoBehaviour
 
     private void Awake()
     {
-        GameObject colliders = GameObject.Find("MapObjects");
+        GameObject mapObjects = GameObject.Find("MapObjects");
 
-        foreach (Transform o in colliders.transform)
+        foreach (Transform o in mapObjects.transform)
         {
             if (o.gameObject.activeSelf)
             {
@@ -731,8 +731,8 @@ public class MatchController : MonoBehaviour
                             addToList = true;
                         }
 
-                        int curStole = (int)this.stepManager.SimStep;
-                        players[i].OnDefeated(curStole);
+                        int currentStep = (int)this.stepManager.SimStep;
+                        players[i].OnDefeated(currentStep);
                         playersDestroyed.Last().Add(i);
                     }
                 }
@@ -803,8 +803,8 @@ public class MatchController : MonoBehaviour
                                 addToList = true;
                             }
 
-                            var curStole = (int)this.stepManager.SimStep;
-                            players[i].OnDefeated(curStole);
+                            var currentStep = (int)this.stepManager.SimStep;
+                            players[i].OnDefeated(currentStep);
                             playersDestroyed.Last().Add(i);
                         }
                     }
@@ -822,17 +822,17 @@ public class MatchController : MonoBehaviour
                                 if (!playersSurvived.Any(s => s.Contains(crownTeam)))
                                 {
                                     var towerCount = crownTowersAlive[crownTeam];
-                                    var foundEqual = false;
+                                    var foundDifferent = false;
                                     foreach (var team in playersSurvived)
                                     {
                                         foreach (var id in team)
                                         {
-                                            foundEqual = towerCount != crownTowersAlive[id];
+                                            foundDifferent = towerCount != crownTowersAlive[id];
                                             break;
                                         }
                                     }
 
-                                    if (foundEqual)
+                                    if (foundDifferent)
                                     {
                                         playersSurvived.Add(new HashSet<int>());
                                     }
@@ -1003,21 +1003,21 @@ public class MatchController : MonoBehaviour
 
     public float GetAISkill(GameType gameType)
     {
-        var repuation = Singleton<GameContext>.Instance.Player.GetReputation(gameType);
-        var it = Singleton<GameContext>.Instance.Player.GetFakeMatchWinRatio();
+        var reputation = Singleton<GameContext>.Instance.Player.GetReputation(gameType);
+        var fakeMatchWinRatio = Singleton<GameContext>.Instance.Player.GetFakeMatchWinRatio();
 
-        if (repuation <= 2000)
+        if (reputation <= 2000)
         {
-            return it;
+            return fakeMatchWinRatio;
         }
 
-        return Mathf.Clamp01(repuation.Map(2000, 2500, it, 1));
+        return Mathf.Clamp01(reputation.Map(2000, 2500, fakeMatchWinRatio, 1));
     }
 
     public float GetAIReputationSkill(int reputation)
     {
-        var ai = Singleton<GameContext>.Instance.Player.GetAIDifficultyABTest();
-        switch (ai)
+        var abTest = Singleton<GameContext>.Instance.Player.GetAIDifficultyABTest();
+        switch (abTest)
         {
             
             case AIDifficultyABTest.NotInitialized:
