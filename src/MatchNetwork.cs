@@ -105,7 +105,7 @@ public class MatchNetwork
                         }
                         catch (SocketException e)
                         {
-                            if ((int) e.SocketErrorCode == 10051 && lostConnectionMessage)
+                            if (e.SocketErrorCode == SocketError.NetworkUnreachable && lostConnectionMessage)
                                 lostConnectionMessage.OnLostConnection();
                         }
                     }
@@ -237,7 +237,7 @@ public class MatchNetwork
             }
             catch (SocketException e)
             {
-                if ((int) e.SocketErrorCode == 10051 && lostConnectionMessage)
+                if (e.SocketErrorCode == SocketError.NetworkUnreachable && lostConnectionMessage)
                     lostConnectionMessage.OnLostConnection();
             }
 
