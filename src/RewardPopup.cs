@@ -12,9 +12,9 @@ public class RewardPopup : MonoBehaviour
 	/// Index into the two-slot card arrays below; only up to two distinct cards are laid out, one
 	/// per "Cards1st"/"Cards2nd" child.
 	/// </summary>
-	private const int Reel1st = 0;
-	private const int Reel2nd = 1;
-	private const int totalReels = 2;
+	private const int CardSlot1st = 0;
+	private const int CardSlot2nd = 1;
+	private const int totalCardSlots = 2;
 	
 	/// <summary>
 	/// The reward.
@@ -69,8 +69,8 @@ public class RewardPopup : MonoBehaviour
 	{ 
 		content = transform.Find("Content").GetComponent<RectTransform>();
 
-		rewardCards[Reel1st] = content.FindDeepChild("Cards1st");
-		rewardCards[Reel2nd] = content.FindDeepChild("Cards2nd");
+		rewardCards[CardSlot1st] = content.FindDeepChild("Cards1st");
+		rewardCards[CardSlot2nd] = content.FindDeepChild("Cards2nd");
 	}
 	
 	/// <summary>
@@ -86,7 +86,7 @@ public class RewardPopup : MonoBehaviour
 		// Captured on each enable so OnDisable can put the content and card transforms back after
 		// the fly-out animation has moved them.
 		this.startingPosition = this.content.transform.position;
-		for (int i = 0; i < totalReels; ++i){
+		for (int i = 0; i < totalCardSlots; ++i){
 			cardsStartingPosition[i] = rewardCards[i].position;
 		}
 
@@ -222,7 +222,7 @@ public class RewardPopup : MonoBehaviour
         rewardContent.SetActive(false);
         content.localScale = Vector3.one;
 		this.content.transform.position = startingPosition;
-		for (int i = 0; i<totalReels; ++i) {
+		for (int i = 0; i<totalCardSlots; ++i) {
 			rewardCards[i].position = cardsStartingPosition[i];
 		}
 
@@ -268,7 +268,7 @@ public class RewardPopup : MonoBehaviour
 	void UpdatePosition(bool isTwoCardsReward, float factor) 
 	{
 		if (isTwoCardsReward) {
-			for (int i = 0; i < totalReels; ++i) {
+			for (int i = 0; i < totalCardSlots; ++i) {
 				// factor is the shrinking scale, so 1 - factor runs 0 to 1: at scale 0.25 each
 				// item has covered 75% of its path.
 				rewardCards[i].position = cardsStartingPosition[i] + (cardsEndPosition[i] - cardsStartingPosition[i]) * (1 - factor);
@@ -363,21 +363,21 @@ public class RewardPopup : MonoBehaviour
 	/// <param name="rarity">Card rarity.</param>
 	private void SetCardReward(Rarity rarity)
 	{
-		GameObject [] cards = null;
+		GameObject [] cardSlots = null;
 		if (reward.numUniqueCards > 1) {
-			cards = new GameObject[2];
-			cards[0] = rewardContent.transform.Find("Cards1st").gameObject;
-			cards[1] = rewardContent.transform.Find("Cards2nd").gameObject;
+			cardSlots = new GameObject[2];
+			cardSlots[0] = rewardContent.transform.Find("Cards1st").gameObject;
+			cardSlots[1] = rewardContent.transform.Find("Cards2nd").gameObject;
 		} else {
-			cards = new GameObject[1];
-			cards[0] = rewardContent;
+			cardSlots = new GameObject[1];
+			cardSlots[0] = rewardContent;
 		}
 
 		int i = 0;
 		// Fills slots in dictionary order; there must be no more entries than slots (one for
 		// "Card", two for "Cards").
 		foreach (KeyValuePair<string, int> card in this.cards) {
-			SetCardUnit(cards[i++], rarity, card.Key, card.Value, reward.multiplier);
+			SetCardUnit(cardSlots[i++], rarity, card.Key, card.Value, reward.multiplier);
 		}
 	}
 
