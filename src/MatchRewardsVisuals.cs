@@ -129,28 +129,28 @@ public class MatchRewardsVisuals: MonoBehaviour
   /// </summary>
   private void SetupAnimation(GameObject skull)
   {
-    Sequence sequence = DOTween.Sequence();
-    sequence.Append(skull.transform.DOScale(new Vector3(1f, 1f, 1f), 1f));
-    sequence.AppendInterval(0.3833f);
-    sequence.Append(skull.transform.DOScale(Vector3.zero, 0.1167f));
+    Sequence scaleSequence = DOTween.Sequence();
+    scaleSequence.Append(skull.transform.DOScale(new Vector3(1f, 1f, 1f), 1f));
+    scaleSequence.AppendInterval(0.3833f);
+    scaleSequence.Append(skull.transform.DOScale(Vector3.zero, 0.1167f));
     // The scale and position are set after the tweens are built, so the skull starts from zero
     // scale at the random point.
     skull.transform.localScale = Vector3.zero;
 
     Vector2 pos = GetRandomPosition();
-    RectTransform exPos = skull.GetComponent<RectTransform>();
-    Sequence sequence2 = DOTween.Sequence();
-    sequence2.Append(exPos.DOAnchorPosY(pos.y + 95f, 1f, false));
-    sequence2.Append(exPos.DOAnchorPos(new Vector2(-250f, 340f), 0.5f, false));
-    sequence2.SetEase(Ease.InQuad);
-    exPos.anchoredPosition = pos;
-    Sequence sequence3 = DOTween.Sequence();
-    sequence3.Insert(0f, sequence);
-    sequence3.Insert(0f, sequence2);
+    RectTransform skullRect = skull.GetComponent<RectTransform>();
+    Sequence moveSequence = DOTween.Sequence();
+    moveSequence.Append(skullRect.DOAnchorPosY(pos.y + 95f, 1f, false));
+    moveSequence.Append(skullRect.DOAnchorPos(new Vector2(-250f, 340f), 0.5f, false));
+    moveSequence.SetEase(Ease.InQuad);
+    skullRect.anchoredPosition = pos;
+    Sequence skullSequence = DOTween.Sequence();
+    skullSequence.Insert(0f, scaleSequence);
+    skullSequence.Insert(0f, moveSequence);
     // GiveSkull fires at 1.4667s, just before the skull finishes shrinking and while its Destroy
     // timer of 2s is still pending.
-    sequence3.InsertCallback(1.4667f, new TweenCallback(skull.GetComponent<SkullSafeEvent>().GiveSkull));
-    sequence3.Play();
+    skullSequence.InsertCallback(1.4667f, new TweenCallback(skull.GetComponent<SkullSafeEvent>().GiveSkull));
+    skullSequence.Play();
   }
 
   private Vector2 GetRandomPosition()
