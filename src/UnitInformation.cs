@@ -54,20 +54,20 @@ public class UnitInformation : MonoBehaviour
 	public virtual void Init(MapObject o)
 	{
 		owner = o;
-		healthBarMask = base.transform.FindDeepChild("HealthBarMask").GetComponent<Image>();
+		healthBarMask = transform.FindDeepChild("HealthBarMask").GetComponent<Image>();
 		healthBar = healthBarMask.transform.Find("HealthBar").GetComponent<Image>();
-		healthBarBG = base.transform.FindDeepChild("HealthBarBG").GetComponent<Image>();
+		healthBarBG = transform.FindDeepChild("HealthBarBG").GetComponent<Image>();
 		healthBarFlash = healthBarMask.transform.FindDeepChild("Flash").GetComponent<Image>();
-		GameUtil instance = GameUtil.Instance;
+		GameUtil gameUtil = GameUtil.Instance;
 		int teamIndex = GameUtil.Instance.GetTeamIndex(o.team);
 		isLocalPlayer = o.team == Singleton<GameContext>.Instance.mc.myPlayer;
-		healthBar.sprite = instance.informationHealtbarSprites[teamIndex];
-		healthBarBG.color = instance.healthbarbgColors[teamIndex];
+		healthBar.sprite = gameUtil.informationHealtbarSprites[teamIndex];
+		healthBarBG.color = gameUtil.healthbarbgColors[teamIndex];
 		if (!isCrown)
 		{
-			levelBG = base.transform.FindDeepChild("LevelBG").GetComponent<Image>();
+			levelBG = transform.FindDeepChild("LevelBG").GetComponent<Image>();
 			levelBG.sprite = GameUtil.Instance.informationLevelSprites[GameUtil.Instance.GetTeamIndex(owner.team)];
-			levelText = base.transform.FindDeepChild("LevelBG/LevelText").GetComponentInChildren<Text>();
+			levelText = transform.FindDeepChild("LevelBG/LevelText").GetComponentInChildren<Text>();
 			levelText.text = owner.level.ToString();
 			if (!isLocalPlayer)
 			{
@@ -84,7 +84,7 @@ public class UnitInformation : MonoBehaviour
 
 	public void Hide()
 	{
-		base.gameObject.SetActive(false);
+		gameObject.SetActive(false);
 	}
 
 	/// <summary>
@@ -133,10 +133,10 @@ public class UnitInformation : MonoBehaviour
 	{
 		if (owner != null)
 		{
-			Vector3 vector = owner.transform.position + offset + additionalOffset;
-			if (!Mathf.Approximately(vector.x, base.transform.position.x) || !Mathf.Approximately(vector.y, base.transform.position.y))
+			Vector3 position = owner.transform.position + offset + additionalOffset;
+			if (!Mathf.Approximately(position.x, transform.position.x) || !Mathf.Approximately(position.y, transform.position.y))
 			{
-				base.transform.position = vector;
+				transform.position = position;
 			}
 		}
 	}
