@@ -90,11 +90,11 @@ public class CoopEnemyInfo : MonoBehaviour
     /// <summary>
     /// The panel color comes from the player id, not the panel index.
     /// </summary>
-    private void SetPlayerInfo(int player, MatchProcessor proc)
+    private void SetPlayerInfo(int panel, MatchProcessor proc)
     {
-        playerNames[player].text = proc.name;
-        playerLevels[player].text = proc.level.ToString();
-        playerRep[player].text = GodfatherUtil.GetBoostString(proc.GetGodfatherBoost());
-        playerColors[player].color = GameUtil.Instance.GetPlateColor(proc.GetPlayerId());
+        playerNames[panel].text = proc.name;
+        playerLevels[panel].text = proc.level.ToString();
+        playerRep[panel].text = GodfatherUtil.GetBoostString(proc.GetGodfatherBoost());
+        playerColors[panel].color = GameUtil.Instance.GetPlateColor(proc.GetPlayerId());
     }
 }
