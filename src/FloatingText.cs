@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 public class FloatingText : MonoBehaviour {
 
-	private Text reptTextBefore;
+	private Text repTextBefore;
 	private Text repTextAfter;
 	private Text defaultText;
 
@@ -18,7 +18,7 @@ public class FloatingText : MonoBehaviour {
 	void Awake()
 	{
 		this.reputation = transform.Find ("Reputation").gameObject;
-		this.reptTextBefore = transform.Find ("Reputation/Before").GetComponent<Text> ();
+		this.repTextBefore = transform.Find ("Reputation/Before").GetComponent<Text> ();
 		this.repTextAfter = transform.Find ("Reputation/After").GetComponent<Text> ();
 
 		this.defaultObj = transform.Find ("Default").gameObject;
@@ -41,7 +41,7 @@ public class FloatingText : MonoBehaviour {
 		this.defaultObj.SetActive (false);
 		this.reputation.SetActive (true);
 
-		this.reptTextBefore.text = msg;
+		this.repTextBefore.text = msg;
 		this.repTextAfter.text = count;
 		Animate();
 	}
