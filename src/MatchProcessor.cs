@@ -154,7 +154,7 @@ public class MatchProcessor : CommandProcessor
             return;
 
         var card = GetCardFromHand(command.handId);
-        UseCard(card, command.position, command.playerId, (int) command.handId);
+        UseCard(card, command.position, command.playerId, command.handId);
         handController.UpdateHand(command.handId);
     }
 
@@ -239,8 +239,7 @@ public class MatchProcessor : CommandProcessor
     public JSONObject GetPlayerDataFromPlayerId(int playerId)
     {
         var userId = GetUserIdFromPlayerId(playerId);
-        var player = GameContext.Instance.Match["initdata"][userId];
-        return player;
+        return GameContext.Instance.Match["initdata"][userId];
     }
 
     public Dictionary<string, int> GetCardUsage()
