@@ -70,8 +70,7 @@ public class Spritesheet {
 		}
 		// SingleOrDefault returns null when no sprite matches and throws InvalidOperationException
 		// if two sprites share the name.
-		var sprite = this.sprites.SingleOrDefault(s => s.name == spriteName);
-		return sprite;
+		return this.sprites.SingleOrDefault(s => s.name == spriteName);
 	}
 
 	public bool HasSprite(string spriteName) {
