@@ -314,16 +314,16 @@ public class Slots5Reels : MonoBehaviour
                 {
                     // Refunds the exact regular cost charged in OnSpin. For example, 3 lines × 10
                     // × 2 gives 60 green chips.
-                    int multiplier = (int)(betAmounts[activeBet] / betAmounts[0]);
+                    int multiplier = betAmounts[activeBet] / betAmounts[0];
                     OnGetBlueChips(numLines * lineCost * multiplier);
                 }
 
                 if (type == SlotsType.Golden)
                 {
-                    int multiplier = (int)(goldenBetAmounts[goldenActiveBet] / goldenBetAmounts[0]);
+                    int multiplier = goldenBetAmounts[goldenActiveBet] / goldenBetAmounts[0];
                     // Golden chips were deducted on the client in OnSpin, so the same amount is
                     // added back to the current balance here.
-                    OnGetGoldenChips(goldenChips + (int)(goldenLineCost * numLines * multiplier));
+                    OnGetGoldenChips(goldenChips + goldenLineCost * numLines * multiplier);
                 }
 
                 // The reels stop on the previous reelStopItems, because no new result arrived.
@@ -459,7 +459,7 @@ public class Slots5Reels : MonoBehaviour
 
         // The regular multiplier is computed in both modes. In golden mode it is only used for the
         // regular affordability check, which is skipped.
-        int multiplier = (int)(betAmounts[activeBet] / betAmounts[0]);
+        int multiplier = betAmounts[activeBet] / betAmounts[0];
 
         // Regular cost is lines × lineCost × multiplier, for example 5 × 10 × 2 = 100 green chips.
         if (type == SlotsType.Regular && !Singleton<GameContext>.Instance.Player.HaveGreenChips(numLines * lineCost * multiplier))
@@ -469,7 +469,7 @@ public class Slots5Reels : MonoBehaviour
             return;
         }
 
-        int goldenMultiplier = (int)(goldenBetAmounts[goldenActiveBet] / goldenBetAmounts[0]);
+        int goldenMultiplier = goldenBetAmounts[goldenActiveBet] / goldenBetAmounts[0];
         if (type == SlotsType.Golden && goldenChips < numLines * goldenLineCost * goldenMultiplier)
         {
             // Can't spin
@@ -570,7 +570,7 @@ public class Slots5Reels : MonoBehaviour
         {
             if (type == SlotsType.Regular)
             {
-                OnGetBlueChips(numLines * lineCost * (int)(betAmounts[activeBet] / betAmounts[0]));
+                OnGetBlueChips(numLines * lineCost * (betAmounts[activeBet] / betAmounts[0]));
             }
             int reject = 0;
             data.GetField(ref reject, "reject");
@@ -1091,13 +1091,13 @@ public class Slots5Reels : MonoBehaviour
 
         // The saved positions for the mode being shown. They are null until that mode has been
         // left once.
-        int[] items2 = type == SlotsType.Regular ? regularItems : goldenItems;
+        int[] savedItems = type == SlotsType.Regular ? regularItems : goldenItems;
 
         for (int i = 0; i < slotReels.Length; i++)
         {
-            if (items2 != null)
+            if (savedItems != null)
             {
-                slotReels[i].Init(slotItems[i], type == SlotsType.Golden, items2[i]);
+                slotReels[i].Init(slotItems[i], type == SlotsType.Golden, savedItems[i]);
             }
             else
             {
