@@ -321,7 +321,7 @@ public class SlotReel : MonoBehaviour
 
 	private void UpdateItem(int index, int imageIndex)
 	{
-        var go = objectImages[imageIndex].gameObject.GetComponent<RectTransform>();
+        var rectTransform = objectImages[imageIndex].gameObject.GetComponent<RectTransform>();
 
         // itemID indexes all four sprite arrays, so they must be the same length and in the same
         // order.
@@ -347,8 +347,8 @@ public class SlotReel : MonoBehaviour
 					|| (setupRatio > 1 && unblurredRatio<1 && blurredRatio<1)) {
 					// current and target are same orientation, and setup orientation is opposite
 					//   in such case we revert to default size
-                    go.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, itemHeight);
-					go.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, itemWidth);
+                    rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, itemHeight);
+					rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, itemWidth);
 				} else {
 					// regular resize
 					if (unblurredRatio > 1) {
@@ -358,15 +358,15 @@ public class SlotReel : MonoBehaviour
 					}
 
 					if (unblurredRatio < setupRatio) {
-                        go.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, itemHeight * factor);
+                        rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, itemHeight * factor);
 					} else {
-                        go.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, itemWidth * factor);
+                        rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, itemWidth * factor);
 					}
 				}
 			}
 		} else { 
-            go.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, itemHeight);
-			go.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, itemWidth);
+            rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, itemHeight);
+			rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, itemWidth);
 		}
 	}
 
