@@ -35,7 +35,7 @@ public class SafePopup : MonoBehaviour
   GameObject shopNotice;
 
   Transform firstRow;
-  Transform SecondRow;
+  Transform secondRow;
 
   UnityEngine.Object gridItem;
 
@@ -67,7 +67,7 @@ public class SafePopup : MonoBehaviour
     shopNotice = transform.FindDeepChild("ShopUnlockText").gameObject;
 
     firstRow = transform.FindDeepChild("Row0");
-    SecondRow = transform.FindDeepChild("Row1");
+    secondRow = transform.FindDeepChild("Row1");
     // Captured once so SetSafeImageState can undo the skull safe's offset on a later reuse of this
     // popup.
     normalPosition = safeImage.GetComponent<RectTransform>().localPosition;
@@ -129,7 +129,7 @@ public class SafePopup : MonoBehaviour
         {
           // The bar shows the fraction of time remaining, so it drains toward 0 while unlocking.
           // For example, 1800 s left of 3600 s gives 0.5.
-          this.skullSlider.GetComponent<Slider>().value =      (float)safeItem.safe.GetRemainingUnlockTime() / (float)SafeUtils.UnlockTimes[Safe.Type.Skull];
+          this.skullSlider.GetComponent<Slider>().value =      (float)safeItem.safe.GetRemainingUnlockTime() / SafeUtils.UnlockTimes[Safe.Type.Skull];
           this.skullText.text = SafeUtils.GetPrettyTime(safeItem.safe.GetRemainingUnlockTime());
         }
         else
@@ -215,7 +215,7 @@ public class SafePopup : MonoBehaviour
     // added, but they disappear before rendering.
     foreach (Transform child in this.firstRow)
       Destroy(child.gameObject);
-    foreach (Transform child in this.SecondRow)
+    foreach (Transform child in this.secondRow)
       Destroy(child.gameObject);
 
     Dictionary<Rarity, int> cardSlots = SafeUtils.GetMinimumCards(safeType, city);
@@ -231,7 +231,7 @@ public class SafePopup : MonoBehaviour
         gridItem.transform.Find("RarityText").GetComponent<Text>().text = CardDisplayUtil.GetRarityName(slot.Key);
         gridItem.transform.Find("RarityText").GetComponent<Text>().color = CardDisplayUtil.GetRarityColor(slot.Key);
 
-        gridItem.transform.SetParent(slot.Key == Rarity.Legendary || slot.Key == Rarity.Epic ? this.firstRow : this.SecondRow, false);
+        gridItem.transform.SetParent(slot.Key == Rarity.Legendary || slot.Key == Rarity.Epic ? this.firstRow : this.secondRow, false);
       }
     }
   }
