@@ -104,8 +104,8 @@ public class SafeItem : SafeBase
                 // with how many safes can now start.
                 if(Singleton<GameContext>.Instance.ui)
                 {
-                    int num = Singleton<GameContext>.Instance.Player.safeController.NumOfSafeToStartUnlocking();
-                    Singleton<GameContext>.Instance.ui.GetMenuButtons().SetNotification(MenuButtons.MenuPages.Battle, num);
+                    int numSafesReady = Singleton<GameContext>.Instance.Player.safeController.NumOfSafeToStartUnlocking();
+                    Singleton<GameContext>.Instance.ui.GetMenuButtons().SetNotification(MenuButtons.MenuPages.Battle, numSafesReady);
                 }
             break;
         }
@@ -136,7 +136,7 @@ public class SafeItem : SafeBase
         unlockTime.text = SafeUtils.GetPrettyTime(safe.GetRemainingUnlockTime());
         // Fraction of time left, so the slider runs from 1 down to 0; for example 1800 of 3600
         // seconds gives 0.5.
-        float value = ((float)safe.GetRemainingUnlockTime() / (float)safe.unlockTime);
+        float value = ((float)safe.GetRemainingUnlockTime() / safe.unlockTime);
         timeSlider.GetComponent<Slider>().value = value;
         
         
