@@ -31,7 +31,7 @@ public class SafeLootPopup : MonoBehaviour
     private Transform revealedList;
     private GameObject tapToDismiss;
     private List<string> rewards = new List<string>();
-    private Image safe;
+    private Image image;
 
     private SafeOpeningCard previous;
     private bool opened;
@@ -48,28 +48,28 @@ public class SafeLootPopup : MonoBehaviour
     private void SwapSafe()
     {
         Spritesheet ss = new Spritesheet(Spritesheet.Name.UI);
-        safe = transform.FindDeepChild("Safe").GetComponent<Image>();
-        safe.sprite = ss.GetSprite(safeImages[safeType][0]);
+        image = transform.FindDeepChild("Safe").GetComponent<Image>();
+        image.sprite = ss.GetSprite(safeImages[safeType][0]);
 
-        safe = transform.FindDeepChild("SafeDoorA").GetComponent<Image>();
-        safe.sprite = ss.GetSprite(safeImages[safeType][1]);
+        image = transform.FindDeepChild("SafeDoorA").GetComponent<Image>();
+        image.sprite = ss.GetSprite(safeImages[safeType][1]);
 
-        safe = transform.FindDeepChild("SafeDoorD").GetComponent<Image>();
-        safe.sprite = ss.GetSprite(safeImages[safeType][2]);
+        image = transform.FindDeepChild("SafeDoorD").GetComponent<Image>();
+        image.sprite = ss.GetSprite(safeImages[safeType][2]);
 
-        safe = transform.FindDeepChild("SafeHandle").GetComponent<Image>();
+        image = transform.FindDeepChild("SafeHandle").GetComponent<Image>();
         // No entry currently has a fourth sprite, so the handle falls back to an empty texture.
         if (safeImages[safeType].Length > 3)
         {
-            safe.sprite = ss.GetSprite(safeImages[safeType][3]);
+            image.sprite = ss.GetSprite(safeImages[safeType][3]);
         }
         else
         {
-            safe.sprite = GSResources.Load<Sprite>("Textures/empty");
+            image.sprite = GSResources.Load<Sprite>("Textures/empty");
         }
 
-        safe = transform.FindDeepChild("SafeGlow").GetComponent<Image>();
-        safe.sprite = ss.GetSprite(SafeBase.Icons[safeType]);
+        image = transform.FindDeepChild("SafeGlow").GetComponent<Image>();
+        image.sprite = ss.GetSprite(SafeBase.Icons[safeType]);
     }
 
     public void Show(Dictionary<string, int> loot, Safe.Type type)
@@ -106,13 +106,13 @@ public class SafeLootPopup : MonoBehaviour
         {
             foreach (Transform child in deckRoot)
             {
-                var p = child.GetComponentInChildren<SafeOpeningCard>();
-                if (!p.GetComponentInChildren<SafeOpeningCard>().IsDismissed())
+                var card = child.GetComponentInChildren<SafeOpeningCard>();
+                if (!card.GetComponentInChildren<SafeOpeningCard>().IsDismissed())
                 {
                     // Show next card, make sure that we highlight card reveal
                     if (previous == null)
                     {
-                        p.OnClick();
+                        card.OnClick();
                         HapticFeedback.instance.Execute(HapticFeedbackMode.STRONG_BUMP);
                     }
                     else
@@ -209,8 +209,8 @@ public class SafeLootPopup : MonoBehaviour
         SetText("Tap to reveal cards".T("SAFE_LOOT_POPUP_TAP_TO_REVEAL"), 50);
         foreach (Transform child in deckRoot)
         {
-            var ch = child.GetComponentInChildren<SafeOpeningCard>();
-            ch.SetReadyForReveal();
+            var card = child.GetComponentInChildren<SafeOpeningCard>();
+            card.SetReadyForReveal();
         }
     }
 
@@ -218,10 +218,10 @@ public class SafeLootPopup : MonoBehaviour
     {
         for (var i = 0; i < rewards.Count; i++)
         {
-            var r = rewards[i];
+            var reward = rewards[i];
             var card = Instantiate(cardPrefab, deckRoot, false);
             var opening = card.GetComponentInChildren<SafeOpeningCard>();
-            opening.SetItem(this, r, loot[r]);
+            opening.SetItem(this, reward, loot[reward]);
             // Only the first card is visible until the deck fans out in StartAnimatingCards.
             card.SetActive(i == 0);
         }
@@ -259,9 +259,9 @@ public class SafeLootPopup : MonoBehaviour
     {
         foreach (Transform child in deckRoot)
         {
-            var p = child.GetComponentInChildren<SafeOpeningCard>();
+            var card = child.GetComponentInChildren<SafeOpeningCard>();
             // Any card not yet dismissed keeps the close prompt hidden.
-            if (!p.GetComponentInChildren<SafeOpeningCard>().IsDismissed())
+            if (!card.GetComponentInChildren<SafeOpeningCard>().IsDismissed())
                 return;
         }
 
