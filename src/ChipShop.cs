@@ -52,20 +52,20 @@ public class ChipShop : Shop {
   /// </summary>
   protected override void AddItems() {
     for (int i = 0; i < content.Count; i++) {
-      var price1 = Instantiate(pricePlate);
-      var item1 = Instantiate(shopItems[i] as GameObject);
+      var plate = Instantiate(pricePlate);
+      var itemObject = Instantiate(shopItems[i] as GameObject);
 
       // Indexes 0 to 2 fill the top row; index 3 and later fill the bottom row.
       if (i < 3) {
-        price1.transform.SetParent(topGridPlates, false);
-        item1.transform.SetParent(topGrid, false);
+        plate.transform.SetParent(topGridPlates, false);
+        itemObject.transform.SetParent(topGrid, false);
       } else {
-        price1.transform.SetParent(bottomGridPlates, false);
-        item1.transform.SetParent(bottomGrid, false);
+        plate.transform.SetParent(bottomGridPlates, false);
+        itemObject.transform.SetParent(bottomGrid, false);
       }
-      var priceText1 = price1.transform.FindDeepChild("PriceText").GetComponent<Text>();
-      priceText1.text = content[i].price;
-      var item = item1.GetComponent<ChipShopItem>();
+      var priceText = plate.transform.FindDeepChild("PriceText").GetComponent<Text>();
+      priceText.text = content[i].price;
+      var item = itemObject.GetComponent<ChipShopItem>();
       item.Init(this, content[i]);
     }
   }

@@ -33,15 +33,15 @@ public class SafeShop : Shop {
   /// </summary>
   protected override void AddItems() {
     for (int i = 0; i < content.Count; i++) {
-      var item1 = Instantiate(shopItem) as GameObject;
-      GameObject price1 = Instantiate(pricePlate) as GameObject;
-      price1.transform.SetParent(pricePlateGrid, false);
-      var priceText1 = price1.transform.FindDeepChild("PriceText").GetComponent<Text>();
-      priceText1.text = content[i].price;
+      var itemObject = Instantiate(shopItem) as GameObject;
+      GameObject plate = Instantiate(pricePlate) as GameObject;
+      plate.transform.SetParent(pricePlateGrid, false);
+      var priceText = plate.transform.FindDeepChild("PriceText").GetComponent<Text>();
+      priceText.text = content[i].price;
       
-      item1.transform.SetParent(grid, false);
+      itemObject.transform.SetParent(grid, false);
       
-      var item = item1.GetComponent<SafeShopItem>();
+      var item = itemObject.GetComponent<SafeShopItem>();
       item.Init(this, content[i]);
     }
   }
@@ -56,12 +56,12 @@ public class SafeShop : Shop {
   /// The safe popup shows the price for the current city, and confirming runs OnBuy.
   /// </summary>
   public override void OnClick(ShopItem item) {
-    Safe.Type safe_type = SafeUtils.IdMap[item.GetContent().id];
+    Safe.Type safeType = SafeUtils.IdMap[item.GetContent().id];
     int currentCity = Singleton<GameContext>.Instance.Player.currentCity;
     
     PopupController.main.Show(PopupType.SafePopup)
         .GetComponent<SafePopup>()
-        .SetSafe(safe_type, currentCity)
+        .SetSafe(safeType, currentCity)
         .SetAction(() => OnBuy(item));
   }
 
@@ -92,9 +92,9 @@ public class SafeShop : Shop {
       PopupController.main.Pop();
       player.PayChips(price);
   
-      SafeLootPopup reward = GameObject.Find("Canvas").transform.FindDeepChild("SafeOpeningWindow").GetComponent<SafeLootPopup>();
+      SafeLootPopup lootPopup = GameObject.Find("Canvas").transform.FindDeepChild("SafeOpeningWindow").GetComponent<SafeLootPopup>();
       Safe safe = player.safeController.CreateSafe(type, currentCity, Safe.Status.Unlocked);
-      reward.Show(safe.Open(1), type);
+      lootPopup.Show(safe.Open(1), type);
   
       Singleton<GameContext>.Instance.Player.SaveState();
   
