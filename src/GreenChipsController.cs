@@ -42,9 +42,9 @@ public class GreenChipsController : MonoBehaviour
         !card.GetComponent<Animator>().GetBool("IsSelected")) 
     {
       card.SetActive(false);
-      var card2 = card.GetComponent<SelectedCardTrigger>().unselectedCard;
+      var unselectedCard = card.GetComponent<SelectedCardTrigger>().unselectedCard;
       Destroy(card);
-      card = card2;
+      card = unselectedCard;
     }
 
     // Only one card stays marked selected; all copies are cleared before a new one is set.
