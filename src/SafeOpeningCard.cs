@@ -100,9 +100,9 @@ public class SafeOpeningCard : MonoBehaviour {
 		else {
 			revealedCard = UnityEngine.Object.Instantiate(transform.Find("RevealedItemCard").gameObject, revealed.transform, false);
 		}
-		float sc = 0.75f;
+		float scale = 0.75f;
 		revealedCard.SetActive(true);
-		revealedCard.transform.localScale = new Vector3(sc, sc, sc);
+		revealedCard.transform.localScale = new Vector3(scale, scale, scale);
 		revealedCard.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
 		revealedCard.transform.FindDeepChild("DuctTape").GetComponent<RectTransform>().anchoredPosition = Vector2.zero; 
 		// Cards are spread symmetrically around x = 0. The parent's current child count decides
