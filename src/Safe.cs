@@ -15,10 +15,10 @@ public class Safe {
         Deserialize(data);
     }
 
-    public Safe(Safe.Type t, int city, Safe.Status s) {
-        this.type = t;
+    public Safe(Safe.Type type, int city, Safe.Status status) {
+        this.type = type;
         this.city = city;
-        this.status = s;
+        this.status = status;
     }
 
     /// <summary>
@@ -92,8 +92,8 @@ public class Safe {
 		// A Skull safe drops loot for the player's current city, not the city it was earned in.
 		this.city = this.type != Type.Skull ? this.city :  player.GetCurrentCity();
 		this.city = SafeUtils.GetCityCheck(this.type, this.city);
-		List<SafeUtils.SafeContentList> l = SafeUtils.DropTables[type][city].content;
-		SafeUtils.SafeContentList contentList = SafeUtils.RollContentList(l);
+		List<SafeUtils.SafeContentList> contentLists = SafeUtils.DropTables[type][city].content;
+		SafeUtils.SafeContentList contentList = SafeUtils.RollContentList(contentLists);
 		Dictionary<string, int> rewards = new Dictionary<string, int>();
 		foreach(SafeUtils.SafeContent content in contentList.list) {
 			KeyValuePair<string, int> reward = SafeUtils.RollSafeContent(content, city);
