@@ -10,7 +10,7 @@ public class SkullSafeEvent : MonoBehaviour {
   GameObject skullProgressBar;
 
   void Awake() {
-    GameObject battle = skullSafe = GameObject.Find("BattleBG/Battle");
+    GameObject battle = GameObject.Find("BattleBG/Battle");
     skullSafe = battle.transform.Find("SkullSafe").gameObject;
     skullProgressBar = battle.transform.Find("SkullSafeBottom").gameObject;
   }
