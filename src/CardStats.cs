@@ -21,22 +21,22 @@ public class CardStats : MonoBehaviour
 	/// </summary>
 	public void SetStats(GameObject stats)
 	{
-		bool flag = false;
-		if ((bool)this.stats)
+		bool wasActive = false;
+		if (this.stats)
 		{
-			flag = this.stats.activeSelf;
+			wasActive = this.stats.activeSelf;
 			this.stats.SetActive(false);
 		}
 		this.stats = stats;
-		if ((bool)this.stats)
+		if (this.stats)
 		{
-			this.stats.SetActive(flag);
+			this.stats.SetActive(wasActive);
 		}
 	}
 
 	public void OnLongPressStart()
 	{
-		if ((bool)stats)
+		if (stats)
 		{
 			stats.SetActive(true);
 		}
@@ -45,7 +45,7 @@ public class CardStats : MonoBehaviour
 
 	public void OnLongPressEnd()
 	{
-		if ((bool)stats)
+		if (stats)
 		{
 			stats.SetActive(false);
 		}
@@ -57,19 +57,19 @@ public class CardStats : MonoBehaviour
 	/// </summary>
 	public void OnLongPressUpdate(float pressure)
 	{
-		if ((bool)stats && !isLocked)
+		if (stats && !isLocked)
 		{
-			float num = 0f;
-			float num2 = 0.1f;
-			float num3 = 0.6f;
-			if (pressure >= num2)
+			float scale = 0f;
+			float minPressure = 0.1f;
+			float maxPressure = 0.6f;
+			if (pressure >= minPressure)
 			{
-				num = Mathf.Min((pressure - num2) / (num3 - num2), 1f);
+				scale = Mathf.Min((pressure - minPressure) / (maxPressure - minPressure), 1f);
 			}
-			stats.transform.localScale = new Vector3(num, num, 1f);
+			stats.transform.localScale = new Vector3(scale, scale, 1f);
 			// Once at least 0.99 the scale snaps to one, plays a punch and locks, so later
 			// pressure changes cannot shrink it until the next long press resets the lock.
-			if (!(num < 0.99f))
+			if (!(scale < 0.99f))
 			{
 				stats.transform.localScale = Vector3.one;
 				stats.transform.DOPunchScale(new Vector3(0.25f, 0.25f), 0.2f, 10, 0.25f);
@@ -169,7 +169,7 @@ public class CardStats : MonoBehaviour
 			obj12.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Health]);
 			obj12.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(component2.GetMaxHealth(), card.level), 0);
 			EnergyModule energyModule = component2.GetEnergyModule();
-			if ((bool)energyModule)
+			if (energyModule)
 			{
 				GameObject obj13 = Object.Instantiate(original, stats.transform, false);
 				obj13.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.TokenGen]);
@@ -205,7 +205,7 @@ public class CardStats : MonoBehaviour
 
 	private void AddAttackStats(GameObject stats, Card card, GameObject statPrefab, Spritesheet spritesheet, AttackModule attackModule)
 	{
-		if ((bool)attackModule)
+		if (attackModule)
 		{
 			GameObject obj = Object.Instantiate(statPrefab, stats.transform, false);
 			obj.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Damage]);
@@ -215,7 +215,7 @@ public class CardStats : MonoBehaviour
 
 	private void AddSummonStats(GameObject stats, Card card, GameObject statPrefab, Spritesheet spritesheet, SummonModule summonModule)
 	{
-		if ((bool)summonModule)
+		if (summonModule)
 		{
 			GameObject obj = Object.Instantiate(statPrefab, stats.transform, false);
 			obj.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.SummonSpeed]);
