@@ -88,118 +88,118 @@ public class CardStats : MonoBehaviour
 		{
 			return;
 		}
-		GameObject original = GSResources.Load<GameObject>("Prefabs/UI/CardStat");
+		GameObject statPrefab = GSResources.Load<GameObject>("Prefabs/UI/CardStat");
 		Spritesheet spritesheet = new Spritesheet(Spritesheet.Name.UI);
 		// Spell subclasses are tested in order and only the first match adds rows; a subclass of
 		// an earlier type would take that earlier branch.
 		if (card.type == CardType.Spell)
 		{
-			Spell component = card.GetPrefab().GetComponent<Spell>();
-			if (component is DamageSpell)
+			Spell spell = card.GetPrefab().GetComponent<Spell>();
+			if (spell is DamageSpell)
 			{
-				DamageSpell damageSpell = component as DamageSpell;
-				GameObject obj = Object.Instantiate(original, stats.transform, false);
-				obj.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Damage]);
-				obj.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(damageSpell.damage, card.level));
-				GameObject obj2 = Object.Instantiate(original, stats.transform, false);
-				obj2.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
-				obj2.GetComponentInChildren<Text>().text = FixedMath.GetString(damageSpell.radius, 0);
+				DamageSpell damageSpell = spell as DamageSpell;
+				GameObject damageRow = Object.Instantiate(statPrefab, stats.transform, false);
+				damageRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Damage]);
+				damageRow.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(damageSpell.damage, card.level));
+				GameObject radiusRow = Object.Instantiate(statPrefab, stats.transform, false);
+				radiusRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
+				radiusRow.GetComponentInChildren<Text>().text = FixedMath.GetString(damageSpell.radius, 0);
 			}
-			else if (component is ElectrocuteSpell)
+			else if (spell is ElectrocuteSpell)
 			{
-				ElectrocuteSpell electrocuteSpell = component as ElectrocuteSpell;
-				GameObject obj3 = Object.Instantiate(original, stats.transform, false);
-				obj3.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Damage]);
-				obj3.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(electrocuteSpell.damage, card.level));
-				GameObject obj4 = Object.Instantiate(original, stats.transform, false);
-				obj4.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.HQDamage]);
+				ElectrocuteSpell electrocuteSpell = spell as ElectrocuteSpell;
+				GameObject damageRow = Object.Instantiate(statPrefab, stats.transform, false);
+				damageRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Damage]);
+				damageRow.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(electrocuteSpell.damage, card.level));
+				GameObject hqDamageRow = Object.Instantiate(statPrefab, stats.transform, false);
+				hqDamageRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.HQDamage]);
 				// Headquarters damage is the level-boosted damage multiplied by the crown
 				// building's spell reduction factor.
-				obj4.GetComponentInChildren<Text>().text = FixedMath.GetString(FixedMath.Mul(MapObject.BoostByLevel(electrocuteSpell.damage, card.level), CrownBuilding.SPELL_DAMAGE_REDUCTION), 0);
+				hqDamageRow.GetComponentInChildren<Text>().text = FixedMath.GetString(FixedMath.Mul(MapObject.BoostByLevel(electrocuteSpell.damage, card.level), CrownBuilding.SPELL_DAMAGE_REDUCTION), 0);
 			}
-			else if (component is SpeedSpell)
+			else if (spell is SpeedSpell)
 			{
-				SpeedSpell speedSpell = component as SpeedSpell;
-				GameObject obj5 = Object.Instantiate(original, stats.transform, false);
-				obj5.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
-				obj5.GetComponentInChildren<Text>().text = FixedMath.ToInt(speedSpell.radius).ToString();
-				CardStatsHandler.Stats key = (speedSpell.buff ? CardStatsHandler.Stats.Buff : CardStatsHandler.Stats.Debuff);
+				SpeedSpell speedSpell = spell as SpeedSpell;
+				GameObject radiusRow = Object.Instantiate(statPrefab, stats.transform, false);
+				radiusRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
+				radiusRow.GetComponentInChildren<Text>().text = FixedMath.ToInt(speedSpell.radius).ToString();
+				CardStatsHandler.Stats speedStat = (speedSpell.buff ? CardStatsHandler.Stats.Buff : CardStatsHandler.Stats.Debuff);
 				// The radius row is always added; the speed row only when the spell opts in.
 				if (speedSpell.displayStats)
 				{
-					GameObject obj6 = Object.Instantiate(original, stats.transform, false);
-					obj6.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[key]);
+					GameObject speedRow = Object.Instantiate(statPrefab, stats.transform, false);
+					speedRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[speedStat]);
 					// A multiplier shows as a percent change: 1.3 displays as 30%, 0.7 as -30%.
 					// The double is printed unrounded, so inexact products can show long decimals.
-					obj6.GetComponentInChildren<Text>().text = ((FixedMath.ToFormattedDouble(speedSpell.speedMultiplier) - 1.0) * 100.0).ToString() + "%";
+					speedRow.GetComponentInChildren<Text>().text = ((FixedMath.ToFormattedDouble(speedSpell.speedMultiplier) - 1.0) * 100.0).ToString() + "%";
 				}
 			}
-			else if (component is SacrificeSpell)
+			else if (spell is SacrificeSpell)
 			{
-				SacrificeSpell sacrificeSpell = component as SacrificeSpell;
-				GameObject obj7 = Object.Instantiate(original, stats.transform, false);
-				obj7.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
-				obj7.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(sacrificeSpell.radius, card.level));
+				SacrificeSpell sacrificeSpell = spell as SacrificeSpell;
+				GameObject radiusRow = Object.Instantiate(statPrefab, stats.transform, false);
+				radiusRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
+				radiusRow.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(sacrificeSpell.radius, card.level));
 			}
-			else if (component is DirtyBombSpell)
+			else if (spell is DirtyBombSpell)
 			{
-				DirtyBombSpell dirtyBombSpell = component as DirtyBombSpell;
-				GameObject obj8 = Object.Instantiate(original, stats.transform, false);
-				obj8.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Damage]);
-				obj8.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(dirtyBombSpell.damageOnImpact, card.level));
-				GameObject obj9 = Object.Instantiate(original, stats.transform, false);
-				obj9.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Dps]);
-				obj9.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(dirtyBombSpell.damagePerSecond, card.level));
-				GameObject obj10 = Object.Instantiate(original, stats.transform, false);
-				obj10.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
-				obj10.GetComponentInChildren<Text>().text = FixedMath.ToInt(dirtyBombSpell.radius).ToString();
+				DirtyBombSpell dirtyBombSpell = spell as DirtyBombSpell;
+				GameObject damageRow = Object.Instantiate(statPrefab, stats.transform, false);
+				damageRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Damage]);
+				damageRow.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(dirtyBombSpell.damageOnImpact, card.level));
+				GameObject dpsRow = Object.Instantiate(statPrefab, stats.transform, false);
+				dpsRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Dps]);
+				dpsRow.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(dirtyBombSpell.damagePerSecond, card.level));
+				GameObject radiusRow = Object.Instantiate(statPrefab, stats.transform, false);
+				radiusRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
+				radiusRow.GetComponentInChildren<Text>().text = FixedMath.ToInt(dirtyBombSpell.radius).ToString();
 			}
-			else if (component is AreaLastingSpell)
+			else if (spell is AreaLastingSpell)
 			{
-				AreaLastingSpell areaLastingSpell = component as AreaLastingSpell;
-				GameObject obj11 = Object.Instantiate(original, stats.transform, false);
-				obj11.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
-				obj11.GetComponentInChildren<Text>().text = FixedMath.ToInt(areaLastingSpell.radius).ToString();
+				AreaLastingSpell areaLastingSpell = spell as AreaLastingSpell;
+				GameObject radiusRow = Object.Instantiate(statPrefab, stats.transform, false);
+				radiusRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
+				radiusRow.GetComponentInChildren<Text>().text = FixedMath.ToInt(areaLastingSpell.radius).ToString();
 			}
 		}
 		else if (card.type == CardType.Building)
 		{
-			Building component2 = card.GetPrefab().GetComponent<Building>();
-			GameObject obj12 = Object.Instantiate(original, stats.transform, false);
-			obj12.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Health]);
-			obj12.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(component2.GetMaxHealth(), card.level), 0);
-			EnergyModule energyModule = component2.GetEnergyModule();
+			Building building = card.GetPrefab().GetComponent<Building>();
+			GameObject healthRow = Object.Instantiate(statPrefab, stats.transform, false);
+			healthRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Health]);
+			healthRow.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(building.GetMaxHealth(), card.level), 0);
+			EnergyModule energyModule = building.GetEnergyModule();
 			if (energyModule)
 			{
-				GameObject obj13 = Object.Instantiate(original, stats.transform, false);
-				obj13.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.TokenGen]);
-				obj13.GetComponentInChildren<Text>().text = FixedMath.GetString(energyModule.interval);
+				GameObject tokenGenRow = Object.Instantiate(statPrefab, stats.transform, false);
+				tokenGenRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.TokenGen]);
+				tokenGenRow.GetComponentInChildren<Text>().text = FixedMath.GetString(energyModule.interval);
 			}
-			AddAttackStats(stats, card, original, spritesheet, component2.GetAttackModule());
-			AddSummonStats(stats, card, original, spritesheet, component2.GetSummonModule());
-			SpeedModule speedModule = component2.GetSpeedModule();
+			AddAttackStats(stats, card, statPrefab, spritesheet, building.GetAttackModule());
+			AddSummonStats(stats, card, statPrefab, spritesheet, building.GetSummonModule());
+			SpeedModule speedModule = building.GetSpeedModule();
 			// Without a speed module the building's stats end here; the buff and radius rows
 			// follow only when one is present.
 			if (!speedModule)
 			{
 				return;
 			}
-			CardStatsHandler.Stats key2 = (speedModule.buff ? CardStatsHandler.Stats.Buff : CardStatsHandler.Stats.Debuff);
-			GameObject obj14 = Object.Instantiate(original, stats.transform, false);
-			obj14.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[key2]);
-			obj14.GetComponentInChildren<Text>().text = ((FixedMath.ToFormattedDouble(speedModule.GetBoostedModifier(card.level)) - 1.0) * 100.0).ToString() + "%";
-			GameObject obj15 = Object.Instantiate(original, stats.transform, false);
-			obj15.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
-			obj15.GetComponentInChildren<Text>().text = FixedMath.ToInt(speedModule.range).ToString();
+			CardStatsHandler.Stats speedStat = (speedModule.buff ? CardStatsHandler.Stats.Buff : CardStatsHandler.Stats.Debuff);
+			GameObject speedRow = Object.Instantiate(statPrefab, stats.transform, false);
+			speedRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[speedStat]);
+			speedRow.GetComponentInChildren<Text>().text = ((FixedMath.ToFormattedDouble(speedModule.GetBoostedModifier(card.level)) - 1.0) * 100.0).ToString() + "%";
+			GameObject radiusRow = Object.Instantiate(statPrefab, stats.transform, false);
+			radiusRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Radius]);
+			radiusRow.GetComponentInChildren<Text>().text = FixedMath.ToInt(speedModule.range).ToString();
 		}
 		else if (card.type == CardType.Unit)
 		{
-			Unit component3 = card.GetPrefab().GetComponent<Unit>();
-			GameObject obj16 = Object.Instantiate(original, stats.transform, false);
-			obj16.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Health]);
-			obj16.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(component3.GetMaxHealth(), card.level), 0);
-			AddAttackStats(stats, card, original, spritesheet, component3.GetAttackModule());
-			AddSummonStats(stats, card, original, spritesheet, component3.GetSummonModule());
+			Unit unit = card.GetPrefab().GetComponent<Unit>();
+			GameObject healthRow = Object.Instantiate(statPrefab, stats.transform, false);
+			healthRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Health]);
+			healthRow.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(unit.GetMaxHealth(), card.level), 0);
+			AddAttackStats(stats, card, statPrefab, spritesheet, unit.GetAttackModule());
+			AddSummonStats(stats, card, statPrefab, spritesheet, unit.GetSummonModule());
 		}
 	}
 
@@ -207,9 +207,9 @@ public class CardStats : MonoBehaviour
 	{
 		if (attackModule)
 		{
-			GameObject obj = Object.Instantiate(statPrefab, stats.transform, false);
-			obj.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Damage]);
-			obj.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(attackModule.damage, card.level));
+			GameObject damageRow = Object.Instantiate(statPrefab, stats.transform, false);
+			damageRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.Damage]);
+			damageRow.GetComponentInChildren<Text>().text = FixedMath.GetString(MapObject.BoostByLevel(attackModule.damage, card.level));
 		}
 	}
 
@@ -217,9 +217,9 @@ public class CardStats : MonoBehaviour
 	{
 		if (summonModule)
 		{
-			GameObject obj = Object.Instantiate(statPrefab, stats.transform, false);
-			obj.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.SummonSpeed]);
-			obj.GetComponentInChildren<Text>().text = FixedMath.GetString(summonModule.summonInterval);
+			GameObject summonSpeedRow = Object.Instantiate(statPrefab, stats.transform, false);
+			summonSpeedRow.GetComponentInChildren<Image>().sprite = spritesheet.GetSprite(CardStatsHandler.icons[CardStatsHandler.Stats.SummonSpeed]);
+			summonSpeedRow.GetComponentInChildren<Text>().text = FixedMath.GetString(summonModule.summonInterval);
 		}
 	}
 }
