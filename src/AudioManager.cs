@@ -210,7 +210,6 @@ public class AudioManager : MonoBehaviour
     {
         musicAudioSource.mute = !musicEnabled;
         soundsAudioSource.mute = !soundsEnabled;
-        int mute = musicAudioSource.mute && soundsAudioSource.mute ? 0 : 1;
-        AudioListener.volume = mute;
+        AudioListener.volume = musicAudioSource.mute && soundsAudioSource.mute ? 0 : 1;
     }
 }
