@@ -37,8 +37,6 @@ public class Credentials
     /// </summary>
     public void Save()
     {
-        bool logResponse = false; 
-
         PlayerPrefs.SetString("userid", userid);
         PlayerPrefs.SetString("secret", secret);
         PlayerPrefs.Save();
@@ -46,8 +44,6 @@ public class Credentials
 
     public void Load()
     {
-        bool logResponse = false; 
-
         userid = PlayerPrefs.GetString("userid", string.Empty);
         secret = PlayerPrefs.GetString("secret", string.Empty);
     }
