@@ -143,12 +143,12 @@ public class Card
         bool prevCanUpgrade = CanUpgrade();
 
         count += value;
-        int uniqueCardCount = GetCountToMaxUpgrade();
+        int countToMaxUpgrade = GetCountToMaxUpgrade();
         // Cards beyond what all remaining upgrades need are converted to cash by rarity. For
         // example, a cap of 10 and a count of 13 converts 3.
-        if (count > uniqueCardCount)
+        if (count > countToMaxUpgrade)
         {
-            int extraCards = count - uniqueCardCount;
+            int extraCards = count - countToMaxUpgrade;
             count -= extraCards;
 
             GameContext.Instance.Player.AddCash(extraCards * UpgradeUtils.CardToCashConversion[data.rarity]);
