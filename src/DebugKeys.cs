@@ -252,7 +252,7 @@ public class DebugKeys : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.R))
         {
             string json = "{\"oldUser\":true,\"name\":\"You\",\"cash\":100,\"chips\":100,\"greenChips\":1000,\"skulls\":0";
-			string existing = NetworkUtils.Inflate(json);
+			string existing = NetworkUtils.Compress(json);
         }
 
         if (Input.GetKeyDown(KeyCode.V))

@@ -31,7 +31,7 @@ public class GameOverPanel : MonoBehaviour
         player.chipsGotLastMatch = 0;
         player.safeGotLastMatch = null;
 
-        matchData = isOnline ? JSONObject.Create(NetworkUtils.Deflate(match["data"].str)) : match;
+        matchData = isOnline ? JSONObject.Create(NetworkUtils.Decompress(match["data"].str)) : match;
         playerId = player.GetPlayerIdFromMatch(matchData);
 
         if (isOnline)

@@ -574,7 +574,7 @@ public class MatchController : MonoBehaviour
             network.AddField("matchid", Singleton<GameContext>.Instance.Match["matchId"].str);
         }
 
-        string dataCompressed = NetworkUtils.Inflate(matchData.ToString());
+        string dataCompressed = NetworkUtils.Compress(matchData.ToString());
         network.AddField("data", dataCompressed);
 
         if (Singleton<GameContext>.Instance.matchType == MatchType.Online || Singleton<GameContext>.Instance.matchType == MatchType.FakeOnline)

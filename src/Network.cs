@@ -869,7 +869,7 @@ public static class NetworkUtils
         return md5;
     }
     
-    public static string Inflate(string text)
+    public static string Compress(string text)
     {
         byte[] data = System.Text.Encoding.UTF8.GetBytes(text);
         MemoryStream ms = new MemoryStream();
@@ -884,10 +884,10 @@ public static class NetworkUtils
         return Convert.ToBase64String(compressedData);
     }
 
-    public static string Deflate(string compressedText)
+    public static string Decompress(string compressedText)
     {
-        byte[] gZipBuffer = Convert.FromBase64String(compressedText);
-        using (var memoryStream = new MemoryStream(gZipBuffer))
+        byte[] compressedData = Convert.FromBase64String(compressedText);
+        using (var memoryStream = new MemoryStream(compressedData))
         {
             using (var deflateStream = new Unity.IO.Compression.DeflateStream(memoryStream, Unity.IO.Compression.CompressionMode.Decompress))
             {

@@ -615,7 +615,7 @@ public class Player {
 
 	public Safe ReceiveRewardsFromMatch(JSONObject data)
 	{
-		JSONObject matchData = JSONObject.Create(NetworkUtils.Deflate(data["data"].str));
+		JSONObject matchData = JSONObject.Create(NetworkUtils.Decompress(data["data"].str));
 
 		Safe receivedSafe = null;
 
