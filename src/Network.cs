@@ -438,30 +438,30 @@ public class Network
 
     public void OnLeaderboards(JSONObject data)
     {
-        Transform ob = GameObject.Find("Canvas").transform.FindDeepChild("Leaderboards");
-        if (ob != null)
+        Transform leaderboards = GameObject.Find("Canvas").transform.FindDeepChild("Leaderboards");
+        if (leaderboards != null)
         {
-            LeaderboardsPopup leaderboardsPopup = ob.GetComponent<LeaderboardsPopup>();
+            LeaderboardsPopup leaderboardsPopup = leaderboards.GetComponent<LeaderboardsPopup>();
             leaderboardsPopup.OnLeaderboards(data);
         }
     }
 
     public void OnSquadLeaderboards(JSONObject data)
     {
-        GameObject ob = GameObject.Find("Canvas").transform.FindDeepChild("SquadLeaderboards").gameObject;
-        if (ob != null)
+        GameObject squadLeaderboards = GameObject.Find("Canvas").transform.FindDeepChild("SquadLeaderboards").gameObject;
+        if (squadLeaderboards != null)
         {
-            SquadLeaderboardPopup leaderboardsPopup = ob.GetComponent<SquadLeaderboardPopup>();
+            SquadLeaderboardPopup leaderboardsPopup = squadLeaderboards.GetComponent<SquadLeaderboardPopup>();
             leaderboardsPopup.OnLeaderboard(data);
         }
     }
 
     public void OnGoonLeaderboards(JSONObject data)
     {
-        GameObject ob = GameObject.Find("Canvas").transform.FindDeepChild("GoonLeaderboards").gameObject;
-        if (ob != null)
+        GameObject goonLeaderboards = GameObject.Find("Canvas").transform.FindDeepChild("GoonLeaderboards").gameObject;
+        if (goonLeaderboards != null)
         {
-            GoonLeaderboardPopup leaderboardsPopup = ob.GetComponent<GoonLeaderboardPopup>();
+            GoonLeaderboardPopup leaderboardsPopup = goonLeaderboards.GetComponent<GoonLeaderboardPopup>();
             leaderboardsPopup.OnLeaderboard(data);
         }
     }
@@ -859,8 +859,8 @@ public static class NetworkUtils
     {
         string key = "BOO";
 
-        Encoding ascii = new UTF8Encoding();
-        byte[] toMd5 = ascii.GetBytes (data + key);
+        Encoding utf8 = new UTF8Encoding();
+        byte[] toMd5 = utf8.GetBytes (data + key);
         
         System.Security.Cryptography.HashAlgorithm provider = (System.Security.Cryptography.HashAlgorithm)System.Security.Cryptography.CryptoConfig.CreateFromName("MD5");
         
