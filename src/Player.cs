@@ -467,12 +467,12 @@ public class Player {
 
     public bool CanReduceSafeTime(Safe.Type safeType)
     {
-        int numSafesTmp = 0;
+        int maxReducedTimeSafes = 0;
         if (Singleton<GameContext>.Instance.Config.ContainsCustomKey("reduced_time_safes"))
         {
-            numSafesTmp = Singleton<GameContext>.Instance.Config.GetCustomInt("reduced_time_safes");
+            maxReducedTimeSafes = Singleton<GameContext>.Instance.Config.GetCustomInt("reduced_time_safes");
         }
-        return safeType == Safe.Type.Regular && numReducedTimeSafes < numSafesTmp;
+        return safeType == Safe.Type.Regular && numReducedTimeSafes < maxReducedTimeSafes;
     }
 
     public void RecordReducedTimeSafe()
@@ -730,7 +730,7 @@ public class Player {
 		if(rollingFakeMatchResults.Count == 0)
 			return 0.5f;
 		
-		return (float)rollingFakeMatchResults.Count(w => w) / (float)rollingFakeMatchResults.Count;
+		return (float)rollingFakeMatchResults.Count(w => w) / rollingFakeMatchResults.Count;
 	}
 
 	public bool IsAchievementRewarded(string achievementId)
@@ -916,9 +916,9 @@ public class Player {
 		data.AddField("activeDeck", activeDeck);
 		data.AddField("currentDeck", currentDeckJson);
 		int unlockedCards = 0;
-		foreach (KeyValuePair<string, Card> values in cards)
+		foreach (KeyValuePair<string, Card> card in cards)
 		{
-			if (values.Value.unlocked)
+			if (card.Value.unlocked)
 			{
 				unlockedCards++;
 			}
@@ -932,12 +932,12 @@ public class Player {
 		JSONObject achievementsJson = Singleton<ViceAchievements>.Instance.Serialize();
         data.AddField("achievements", achievementsJson);
 
-		JSONObject arr = new JSONObject(JSONObject.Type.ARRAY);
+		JSONObject rewardedAchievementsJson = new JSONObject(JSONObject.Type.ARRAY);
 		for(int i = 0; i < rewardedAchievements.Count; ++i)
 		{
-			arr.list.Add(JSONObject.CreateStringObject(rewardedAchievements[i]));
+			rewardedAchievementsJson.list.Add(JSONObject.CreateStringObject(rewardedAchievements[i]));
 		}
-		data.AddField("rewardedAchievements", arr);
+		data.AddField("rewardedAchievements", rewardedAchievementsJson);
 
 		data.AddField("lastFreeGreenChipsCollection", lastFreeGreenChipsCollection);
         data.AddIntAsString("lastDoubleSlotsRewardTimestamp", lastDoubleSlotsRewardTimestamp);
@@ -953,19 +953,19 @@ public class Player {
 
 		data.AddField("shop", shopHelper.Serialize());
 
-		JSONObject invArr = new JSONObject(JSONObject.Type.ARRAY);
+		JSONObject friendInvitesJson = new JSONObject(JSONObject.Type.ARRAY);
 		for(int i = 0; i < friendInvites.Count; ++i)
 		{
-			invArr.list.Add(JSONObject.CreateStringObject(friendInvites[i]));
+			friendInvitesJson.list.Add(JSONObject.CreateStringObject(friendInvites[i]));
 		}
-		data.AddField("friendInvites", invArr);
+		data.AddField("friendInvites", friendInvitesJson);
 
-		JSONObject rwArr = new JSONObject(JSONObject.Type.ARRAY);
+		JSONObject rewardedFriendInvitesJson = new JSONObject(JSONObject.Type.ARRAY);
 		for(int i = 0; i < rewardedFriendInvites.Count; ++i)
 		{
-			rwArr.list.Add(JSONObject.CreateStringObject(rewardedFriendInvites[i]));
+			rewardedFriendInvitesJson.list.Add(JSONObject.CreateStringObject(rewardedFriendInvites[i]));
 		}
-		data.AddField("rewardedFriendInvites", rwArr);
+		data.AddField("rewardedFriendInvites", rewardedFriendInvitesJson);
 
 		data.AddField("introCutscene", isIntroPlayed);
 		data.AddField("currentFtuePart", (int)Singleton<FtueFlow>.Instance.currentPart);
@@ -1060,12 +1060,12 @@ public class Player {
 		}
 
 		rewardedAchievements.Clear();
-		JSONObject jsonRarr = data["rewardedAchievements"];
-		if (jsonRarr != null && jsonRarr.IsArray)
+		JSONObject jsonRewardedAchievements = data["rewardedAchievements"];
+		if (jsonRewardedAchievements != null && jsonRewardedAchievements.IsArray)
 		{
-			for(int i = 0; i < jsonRarr.list.Count; ++i)
+			for(int i = 0; i < jsonRewardedAchievements.list.Count; ++i)
 			{
-				rewardedAchievements.Add(jsonRarr.list[i].str);
+				rewardedAchievements.Add(jsonRewardedAchievements.list[i].str);
 			}
 		}
 
@@ -1091,22 +1091,22 @@ public class Player {
 		data.GetField(ref hasClaimedPortraitChips, "hasClaimedPortraitChips");
 
 		friendInvites.Clear();
-		JSONObject jsonFarr = data["friendInvites"];
-		if (jsonFarr != null && jsonFarr.IsArray)
+		JSONObject jsonFriendInvites = data["friendInvites"];
+		if (jsonFriendInvites != null && jsonFriendInvites.IsArray)
 		{
-			for(int i = 0; i < jsonFarr.list.Count; ++i)
+			for(int i = 0; i < jsonFriendInvites.list.Count; ++i)
 			{
-				friendInvites.Add(jsonFarr.list[i].str);
+				friendInvites.Add(jsonFriendInvites.list[i].str);
 			}
 		}
 
 		rewardedFriendInvites.Clear();
-		JSONObject jsonRFarr = data["rewardedFriendInvites"];
-		if (jsonRFarr != null && jsonRFarr.IsArray)
+		JSONObject jsonRewardedFriendInvites = data["rewardedFriendInvites"];
+		if (jsonRewardedFriendInvites != null && jsonRewardedFriendInvites.IsArray)
 		{
-			for(int i = 0; i < jsonRFarr.list.Count; ++i)
+			for(int i = 0; i < jsonRewardedFriendInvites.list.Count; ++i)
 			{
-				rewardedFriendInvites.Add(jsonRFarr.list[i].str);
+				rewardedFriendInvites.Add(jsonRewardedFriendInvites.list[i].str);
 			}
 		}
 
