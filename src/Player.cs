@@ -630,11 +630,11 @@ public class Player {
 			winner = HasWonCoopMatch(matchResult, playerId);
 		}
 
-		foreach(JSONObject obj in matchData["playersResult"].list)
+		foreach(JSONObject playerResult in matchData["playersResult"].list)
 		{
-			if(obj["userid"].str == Singleton<GameContext>.Instance.Network.GetCredentials().userid)
+			if(playerResult["userid"].str == Singleton<GameContext>.Instance.Network.GetCredentials().userid)
 			{
-				SetReputation((int)obj["rating"].n, matchType);
+				SetReputation((int)playerResult["rating"].n, matchType);
 			}
 		}
 
