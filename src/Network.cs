@@ -143,9 +143,9 @@ public class Network
     }
     
     //GAME API
-    public void SpinSlots3Reel(int bidId){
+    public void SpinSlots3Reel(int betId){
         JSONObject data = new JSONObject();
-        data.AddField("betid", bidId);
+        data.AddField("betid", betId);
         
         socket.Emit("spinRoll3",data);
     }
