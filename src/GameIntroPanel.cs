@@ -50,10 +50,9 @@ public class GameIntroPanel : MonoBehaviour
 		GameObject canvas = GameObject.Find ("Canvas");
 		// The prefab path depends on the game type name, so each type needs its own panel prefab.
 		GameObject gameIntro = GSResources.Load<GameObject>("Prefabs/UI/Battle/GameIntroPanels/GameIntroPanel" + type.ToString());
-		GameObject instance = GameObject.Instantiate(gameIntro, canvas.transform, false) as GameObject;
+		GameObject instance = GameObject.Instantiate(gameIntro, canvas.transform, false);
 		
-		GameIntroPanel panel = instance.GetComponent<GameIntroPanel>();
-		return panel;
+		return instance.GetComponent<GameIntroPanel>();
 	}
 
 	private void UpdatePanelInfo(MatchController.GameType type)
@@ -83,12 +82,12 @@ public class GameIntroPanel : MonoBehaviour
 
 			// The local player is shown in the Player0 slots and the opponent, index 1 minus it,
 			// in Player1; this assumes exactly two players.
-			int othePlayerIndex = Singleton<GameContext>.Instance.mc.myPlayer;
-			playerRedName.text = Singleton<GameContext>.Instance.mc.players[othePlayerIndex].name;
-			playerBlueName.text =  Singleton<GameContext>.Instance.mc.players[1-othePlayerIndex].name;
+			int myPlayerIndex = Singleton<GameContext>.Instance.mc.myPlayer;
+			playerRedName.text = Singleton<GameContext>.Instance.mc.players[myPlayerIndex].name;
+			playerBlueName.text =  Singleton<GameContext>.Instance.mc.players[1-myPlayerIndex].name;
 
-			playerRedLevel.text = Singleton<GameContext>.Instance.mc.players[othePlayerIndex].level.ToString();
-			playerBlueLevel.text = Singleton<GameContext>.Instance.mc.players[1 - othePlayerIndex].level.ToString();
+			playerRedLevel.text = Singleton<GameContext>.Instance.mc.players[myPlayerIndex].level.ToString();
+			playerBlueLevel.text = Singleton<GameContext>.Instance.mc.players[1 - myPlayerIndex].level.ToString();
 		}
 	}
 }
