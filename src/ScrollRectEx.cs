@@ -58,7 +58,7 @@ public class ScrollRectEx : ScrollRect
   {
     // The event goes to the parents and to this rect, because the drag direction is not known
     // until OnBeginDrag.
-    this.DoForParents<IInitializePotentialDragHandler>((Action<IInitializePotentialDragHandler>) (parent => parent.OnInitializePotentialDrag(eventData)));
+    this.DoForParents<IInitializePotentialDragHandler>(parent => parent.OnInitializePotentialDrag(eventData));
     base.OnInitializePotentialDrag(eventData);
   }
 
@@ -67,7 +67,7 @@ public class ScrollRectEx : ScrollRect
     if (!isDragEnabled)
       return;
     if (this.routeToParent)
-      this.DoForParents<IDragHandler>((Action<IDragHandler>) (parent => parent.OnDrag(eventData)));
+      this.DoForParents<IDragHandler>(parent => parent.OnDrag(eventData));
     else
       base.OnDrag(eventData);
   }
@@ -78,14 +78,14 @@ public class ScrollRectEx : ScrollRect
       return;
     // The route is chosen once per drag from the first delta. For example, delta (10, 3) on a
     // vertical-only list goes to the parents. Equal axes stay here.
-    if (!this.horizontal && Math.Abs(eventData.delta.x) > (double) Math.Abs(eventData.delta.y))
+    if (!this.horizontal && Math.Abs(eventData.delta.x) > Math.Abs(eventData.delta.y))
       this.routeToParent = true;
-    else if (!this.vertical && Math.Abs(eventData.delta.x) < (double) Math.Abs(eventData.delta.y))
+    else if (!this.vertical && Math.Abs(eventData.delta.x) < Math.Abs(eventData.delta.y))
       this.routeToParent = true;
     else
       this.routeToParent = false;
     if (this.routeToParent)
-      this.DoForParents<IBeginDragHandler>((Action<IBeginDragHandler>) (parent => parent.OnBeginDrag(eventData)));
+      this.DoForParents<IBeginDragHandler>(parent => parent.OnBeginDrag(eventData));
     else
       base.OnBeginDrag(eventData);
   }
@@ -95,7 +95,7 @@ public class ScrollRectEx : ScrollRect
     if (!isDragEnabled)
       return;
     if (this.routeToParent)
-      this.DoForParents<IEndDragHandler>((Action<IEndDragHandler>) (parent => parent.OnEndDrag(eventData)));
+      this.DoForParents<IEndDragHandler>(parent => parent.OnEndDrag(eventData));
     else
       base.OnEndDrag(eventData);
     // The flag is reset so the next drag decides afresh.
