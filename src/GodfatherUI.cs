@@ -634,8 +634,8 @@ public class GodfatherUI : MonoBehaviour
         var gf = GameContext.Instance.Player.gf;
         // Gift markers are read from fresh week data here, with true passed in, while
         // RefreshMySquadTab passes false.
-        mySquadNotifs.SetActive(gf.GetGangWeekData(true).Values.Any(g => { bool value = true; return g.gift == value; }));
-        gfSquadNotifs.SetActive(gf.DoHaveGiftFromGodfather() || gf.GetGFGangWeekData().Values.Any(g => { bool value = true; return g.gift == value; }));
+        mySquadNotifs.SetActive(gf.GetGangWeekData(true).Values.Any(g => g.gift));
+        gfSquadNotifs.SetActive(gf.DoHaveGiftFromGodfather() || gf.GetGFGangWeekData().Values.Any(g => g.gift));
 
         // The same unseen count is also shown on the main menu's clans button.
         GameContext.Instance.ui.GetMenuButtons().SetNotification(MenuButtons.MenuPages.Clans, numUnseenNotifications);
@@ -714,7 +714,7 @@ public class GodfatherUI : MonoBehaviour
 
             if (string.IsNullOrEmpty(www.error))
             {
-                Texture2D texture = www.texture as Texture2D;
+                Texture2D texture = www.texture;
                 // The pivot sits at the centre of the full texture.
                 avatar.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
             }
