@@ -249,8 +249,7 @@ public class GoonsPanel : MonoBehaviour {
     }
 
     private void AddRandomGoons() {
-        var count = 16;
-        for (var i = 0; i < count; i++) {
+        for (var i = 0; i < GOON_COUNT; i++) {
             myGoons.Add(Instantiate(goonPrefab, goonGrid, false).GetComponent<GoonCard>());
         }
         goonGrid.GetComponent<LooseGridLayout>().UpdateChildren(false);
