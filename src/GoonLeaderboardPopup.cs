@@ -226,7 +226,7 @@ public class GoonLeaderboardPopup : SmartContentAdapter
             name = Singleton<GameContext>.Instance.Player.name;
         }
         int position = (int)data["position"].n;
-        int count = (int)data["wins"].n;
+        int wins = (int)data["wins"].n;
         int cards = (int)data["cards"].n;
         int cash = (int)data["cash"].n;
         string userid = data.GetField("userid").str;
@@ -243,11 +243,11 @@ public class GoonLeaderboardPopup : SmartContentAdapter
         {
             if (myStats != null)
             {
-                myStats.Update(name, position, cards, count, level, userid, cash, filter, me);
+                myStats.Update(name, position, cards, wins, level, userid, cash, filter, me);
             }
             else
             {
-                myStats = new SquadLeaderboardPopup.PlayerInfo(name, position, cards, count, level, userid, cash, filter, me);
+                myStats = new SquadLeaderboardPopup.PlayerInfo(name, position, cards, wins, level, userid, cash, filter, me);
             }
             pInfo = myStats;
             if (position > 0 && position < _LIMIT)
@@ -255,7 +255,7 @@ public class GoonLeaderboardPopup : SmartContentAdapter
         }
         else
         {
-            pInfo = new SquadLeaderboardPopup.PlayerInfo(name, position, cards, count, level, userid, cash, filter, me);
+            pInfo = new SquadLeaderboardPopup.PlayerInfo(name, position, cards, wins, level, userid, cash, filter, me);
             leaderboards[filter].Add(pInfo);
         }
 
