@@ -58,16 +58,16 @@ public class GoonStat : MonoBehaviour {
             this.chips.text = goon.chips.ToString();
             this.level.text = goon.level.ToString();
             this.rep.text = goon.rep.ToString();
-            long result = 0;
+            long timestamp = 0;
             // The default timestamp is an empty string, which fails to parse and leaves the time
             // blank.
-            if (long.TryParse(goon.timestamp, out result))
+            if (long.TryParse(goon.timestamp, out timestamp))
             {
                 long currentTimestamp = GameContext.Instance.Time;
                 // The difference between GameContext.Instance.Time and the stored value is passed
                 // on, e.g. 1000 - 400 gives 600. The cast to int wraps if the gap exceeds the int
                 // range.
-                time.text = SafeUtils.GetHighestFormattedTime((int)(currentTimestamp - result));
+                time.text = SafeUtils.GetHighestFormattedTime((int)(currentTimestamp - timestamp));
             }
             else
             {
