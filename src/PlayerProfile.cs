@@ -160,9 +160,9 @@ public class PlayerProfile : UnityEngine.MonoBehaviour {
     /// Fills crew slots in the order the dictionary enumerates, one child per deck card; the grid
     /// is hidden when the deck is empty.
     /// </summary>
-    private void UpdateCrew(Profile player) {
+    private void UpdateCrew(Profile profile) {
         int index = 0;
-        foreach (KeyValuePair<string, int> card in player.battleDeck) {
+        foreach (KeyValuePair<string, int> card in profile.battleDeck) {
             // GetChild throws when the deck holds more cards than the grid has children, so the
             // grid must have at least as many slots as a deck.
             Transform crewImg = crewGrid.transform.GetChild(index);
@@ -197,12 +197,12 @@ public class PlayerProfile : UnityEngine.MonoBehaviour {
         Text valueText = obj.Find("ValueText").GetComponent<Text>();
         long value;
         bool useFloat = false;
-        int toInt = 2;
+        int decimals = 2;
 
         switch (stat) {
             case HqStat.Damage:
                 value = building.GetComponent<AttackModule>().damage;
-                toInt = 0;
+                decimals = 0;
                 useFloat = true;
                 break;
             case HqStat.Range:
@@ -213,15 +213,15 @@ public class PlayerProfile : UnityEngine.MonoBehaviour {
                 break;
             default:
                 value = building.GetMaxHealth();
-                toInt = 0;
+                decimals = 0;
                 useFloat = true;
                 break;
         }
 
         if (useFloat) {
-            valueText.text = System.Math.Round((double)Lockstep.FixedMath.ToFloat(MapObject.BoostByLevel(value, level)), toInt).ToString();
+            valueText.text = System.Math.Round(Lockstep.FixedMath.ToFloat(MapObject.BoostByLevel(value, level)), decimals).ToString();
         } else {
-            valueText.text = Lockstep.FixedMath.GetString(value, toInt);
+            valueText.text = Lockstep.FixedMath.GetString(value, decimals);
         }
     }
 
