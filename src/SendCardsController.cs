@@ -312,8 +312,8 @@ public class SendCardsController : MonoBehaviour
                         var key = rarity.ToLower();
                         if (json.HasField(key))
                         {
-                            var rewards = new Rewards((int)json[key]["cash"].n, (int)json[key]["xp"].n);
-                            this.rewards.Add((Rarity)Enum.Parse(typeof(Rarity), rarity), rewards);
+                            var reward = new Rewards((int)json[key]["cash"].n, (int)json[key]["xp"].n);
+                            rewards.Add((Rarity)Enum.Parse(typeof(Rarity), rarity), reward);
                         }
 
                     }
@@ -332,8 +332,8 @@ public class SendCardsController : MonoBehaviour
 
     private void SetAllSendButtonsInteractible(bool interactible)
     {
-        foreach (Transform i in cardsPanel.transform)
-            i.FindDeepChild("SendButton").GetComponent<Button>().interactable = interactible;
+        foreach (Transform card in cardsPanel.transform)
+            card.FindDeepChild("SendButton").GetComponent<Button>().interactable = interactible;
 
         foreach (Transform selectedCard in selectedCardContainer.transform)
             selectedCard.FindDeepChild("SendButton").GetComponent<Button>().interactable = interactible;
