@@ -206,13 +206,13 @@ public class UI : MonoBehaviour {
             if (safe == null || safes.Count() == 0) {
                 return;
             }
-            var si = safes.FirstOrDefault(i => i != null && i.HasSafe() && i.safe == safe);
+            var safeItem = safes.FirstOrDefault(i => i != null && i.HasSafe() && i.safe == safe);
             bool isSafeInLastPosition = false;
-            if (si != null) {
+            if (safeItem != null) {
                 // Safe items at sibling index 2 or 3 count as the right-hand slots, so the button
                 // moves to the left x position to stay on screen; index 0 or 1 uses the right x
                 // position.
-                isSafeInLastPosition = si.transform.GetSiblingIndex() > 1;
+                isSafeInLastPosition = safeItem.transform.GetSiblingIndex() > 1;
             }
             var pos = speedupSafeButton.transform.localPosition;
             pos.x = isSafeInLastPosition ? speedupSafePos[0] : speedupSafePos[1];
@@ -450,8 +450,8 @@ public class UI : MonoBehaviour {
         // The slot is looked up by the safe's index in the controller's list, so the panel order
         // must still match that list; an index of -1, for a safe not in the list, makes GetChild
         // throw.
-        int iof = Singleton<GameContext>.Instance.Player.safeController.safes.FindIndex(s => s == safe);
-        var safeItem = GameObject.Find("SafePanel").transform.GetChild(iof).GetComponent<SafeItem>();
+        int safeIndex = Singleton<GameContext>.Instance.Player.safeController.safes.FindIndex(s => s == safe);
+        var safeItem = GameObject.Find("SafePanel").transform.GetChild(safeIndex).GetComponent<SafeItem>();
         safeItem.InitItem(null);
         // The emptied slot moves to the end so occupied slots stay in front, matching the list
         // order after removal.
@@ -574,8 +574,8 @@ public class UI : MonoBehaviour {
         if (mainMenu && mainMenu.activeSelf) {
             mainMenu.GetComponent<CanvasGroup>().alpha = 0.0f;
 
-            var bg3d = mainMenu.transform.FindDeepChild("BattleBG/Battle/CulledPanel/ParticlesDust").gameObject;
-            bg3d.SetActive(false);
+            var dustParticles = mainMenu.transform.FindDeepChild("BattleBG/Battle/CulledPanel/ParticlesDust").gameObject;
+            dustParticles.SetActive(false);
             Singleton<GameContext>.Instance.Player.safeController.SwitchAllSafeParticles(false);
             SetModeUnlockParticlesVisible(MatchController.GameType.Deathmatch, false);
             SetModeUnlockParticlesVisible(MatchController.GameType.Coop, false);
@@ -587,8 +587,8 @@ public class UI : MonoBehaviour {
         if (mainMenu && mainMenu.activeSelf) {
             mainMenu.GetComponent<CanvasGroup>().alpha = 1.0f;
 
-            var bg3d = mainMenu.transform.FindDeepChild("BattleBG/Battle/CulledPanel/ParticlesDust").gameObject;
-            bg3d.SetActive(true);
+            var dustParticles = mainMenu.transform.FindDeepChild("BattleBG/Battle/CulledPanel/ParticlesDust").gameObject;
+            dustParticles.SetActive(true);
             Singleton<GameContext>.Instance.Player.safeController.SwitchAllSafeParticles(true);
             SetModeUnlockParticlesVisible(MatchController.GameType.Deathmatch, true);
             SetModeUnlockParticlesVisible(MatchController.GameType.Coop, true);
