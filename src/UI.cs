@@ -256,7 +256,7 @@ public class UI : MonoBehaviour {
         string subject = "Join my Goon Squad!".T("SHARE_INVITE_SUBJECT");
         // The banner is written to persistent storage because the share call takes a file path
         // rather than a texture; the file is overwritten on each share.
-        System.IO.File.WriteAllBytes(imgPath, (image).EncodeToPNG());
+        System.IO.File.WriteAllBytes(imgPath, image.EncodeToPNG());
         NativeShare.Share(displayMessage, imgPath, linkUrl, subject);
     }
 
@@ -736,7 +736,7 @@ public class UI : MonoBehaviour {
         // change during the count starts from the target.
         if (player.cash != shownCash) {
             cashTextIncr.SetCurrentValue(shownCash);
-            float value = (float) player.cash;
+            float value = player.cash;
             if (player.cash > shownCash) {
                 cashTextIncr.AddValue(topHudCashText, value, speed, "+0");
             } else {
@@ -750,7 +750,7 @@ public class UI : MonoBehaviour {
 
         if (player.chips != shownChips) {
             chipTextIncr.SetCurrentValue(shownChips);
-            float value = (float) player.chips;
+            float value = player.chips;
             if (player.chips > shownChips) {
                 chipTextIncr.AddValue(topHudChipText, value, speed, "+0");
             } else {
