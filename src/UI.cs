@@ -161,14 +161,14 @@ public class UI : MonoBehaviour {
 
         // Page 0 is the shop; leaving it with cash below the configured threshold (default 100)
         // shows the left-shop Tapjoy offer and asks for any earned Tapjoy currency.
-        if (page == 0) {
+        if (page == (int)MenuButtons.MenuPages.Shop) {
             if (Singleton<GameContext>.Instance.Player.cash < tapjoyLeftShopCashThreshold) {
                 var tapjoymanager = Singleton<GameContext>.Instance.tapjoyManager;
                 tapjoymanager.RequestUnavailableContents();
                 tapjoymanager.ShowPlacement(tapjoymanager.leftShopPlacement);
                 tapjoymanager.TrySoftGetTapjoyCurrency();
             }
-        } else if (page == 4) {
+        } else if (page == (int)MenuButtons.MenuPages.Clans) {
             godfatherUI.OnChangedFromPage();
         }
     }
@@ -176,16 +176,16 @@ public class UI : MonoBehaviour {
     public void OnPageChangedTo(int page) {
         // Page indices: 0 is the shop, 2 the main battle page, and 4 the Godfather page, matching
         // the handlers in OnPageChangedFrom.
-        if (page == 4) {
+        if (page == (int)MenuButtons.MenuPages.Clans) {
             godfatherUI.OnChangedToPage();
-        } else if (page == 2) {
+        } else if (page == (int)MenuButtons.MenuPages.Battle) {
             UpdateSpeedUpSafeButton();
 
             var tapjoymanager = Singleton<GameContext>.Instance.tapjoyManager;
             tapjoymanager.RequestUnavailableContents();
             tapjoymanager.ShowPlacement(tapjoymanager.mainMenuPlacement);
             tapjoymanager.TrySoftGetTapjoyCurrency();
-        } else if (page == 0) {
+        } else if (page == (int)MenuButtons.MenuPages.Shop) {
             var tapjoymanager = Singleton<GameContext>.Instance.tapjoyManager;
             tapjoymanager.ShowPlacement(tapjoymanager.shopMenuPlacement);
         }
@@ -227,13 +227,13 @@ public class UI : MonoBehaviour {
         // The scroll waits 0.1 seconds per page away from the shop, letting the page snap finish
         // first; from page 4 the delay is 0.4 seconds.
         float delay = menuButtons.snap.currentPage * 0.1f;
-        menuButtons.ChangePage(0);
+        menuButtons.ChangePage((int)MenuButtons.MenuPages.Shop);
         shopScroller.DOVerticalNormalizedPos(0.0f, 1.0f, false).SetDelay(delay);
     }
 
     public void GoToChips() {
         float delay = menuButtons.snap.currentPage * 0.1f;
-        menuButtons.ChangePage(0);
+        menuButtons.ChangePage((int)MenuButtons.MenuPages.Shop);
         // Normalized vertical position 0.3 scrolls to the chip offers, while 0.0 in GoToCash
         // scrolls to the bottom, where cash offers are.
         shopScroller.DOVerticalNormalizedPos(0.3f, 1.0f, false).SetDelay(delay);
