@@ -14,8 +14,8 @@ public class MenuButtons : MonoBehaviour
   /// <summary>
   /// Index 2 is Battle, the page the menu opens on.
   /// </summary>
-  private int activeButton = 2;
-  private int previousPage = 2;
+  private int activeButton = (int)MenuPages.Battle;
+  private int previousPage = (int)MenuPages.Battle;
 
   private Button[] buttons;
 
