@@ -69,8 +69,8 @@ public class CrewPanel : CrewController {
 		if (reset) {
 			ResetCollection ();
 		} else {
-			foreach (Transform obj in crewGrid.transform) {
-				foreach (Transform card in obj.transform) {
+			foreach (Transform slot in crewGrid.transform) {
+				foreach (Transform card in slot.transform) {
 					card.GetComponent<CardInfo> ().UpdateInfo ();
 				}
 			}
@@ -324,8 +324,8 @@ public class CrewPanel : CrewController {
 
 	// Clear all cards so we can rebuild
 	private void ClearGrids() {
-		foreach( Transform obj in crewGrid.transform ) {
-			foreach (Transform card in obj.transform) {
+		foreach( Transform slot in crewGrid.transform ) {
+			foreach (Transform card in slot.transform) {
 				GameObject.Destroy (card.gameObject);
 			}
 		}
