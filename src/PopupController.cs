@@ -28,9 +28,7 @@ public class PopupController : PanelController {
 	protected override void UpdateWindows() {
 		// Includes inactive children so popups that start hidden are registered too. Several
 		// popups may share a type.
-		var objs = GetComponentsInChildren<Popup>(true);
-
-		foreach(var p in objs) {
+		foreach(var p in GetComponentsInChildren<Popup>(true)) {
 			if(popups.ContainsKey(p.type)) {
 				popups[p.type].Add(p);
 			} else {
