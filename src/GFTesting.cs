@@ -41,14 +41,14 @@ public class GFTesting : MonoBehaviour {
     public void PostNotification()
     {
         // The text must exactly match a GFNetwork.Notifications name, or Enum.Parse throws.
-        GFNetwork.Notifications n = (GFNetwork.Notifications) System.Enum.Parse(typeof(GFNetwork.Notifications), this.notificationType.text);
+        GFNetwork.Notifications type = (GFNetwork.Notifications) System.Enum.Parse(typeof(GFNetwork.Notifications), this.notificationType.text);
         JSONObject data = null;
         // An empty payload sends null data rather than an empty JSON object.
         if (payload.text.Length > 0)
         {
             data = JSONObject.Create(payload.text);
         }
-        Singleton<GameContext>.Instance.Network.gfNetwork.PostNotification(this.otherUserId.text, n, data);
+        Singleton<GameContext>.Instance.Network.gfNetwork.PostNotification(this.otherUserId.text, type, data);
     }
 
     public void JoinGang()
