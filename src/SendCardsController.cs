@@ -306,8 +306,7 @@ public class SendCardsController : MonoBehaviour
                 var json = JSONObject.Create(rewardsData);
                 if (json != null)
                 {
-                    var rarities = Enum.GetNames(typeof(Rarity));
-                    foreach (var rarity in rarities)
+                    foreach (var rarity in Enum.GetNames(typeof(Rarity)))
                     {
                         var key = rarity.ToLower();
                         if (json.HasField(key))
