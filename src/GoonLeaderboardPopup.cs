@@ -54,13 +54,13 @@ public class GoonLeaderboardPopup : SmartContentAdapter
 
     private void OnEnable()
     {
-        foreach (var btn in transform.FindDeepChild("TopButtons"))
+        foreach (Transform btn in transform.FindDeepChild("TopButtons"))
         {
-            var element = ((Transform)btn).GetComponent<SquadLeaderboardSwitcherElement>();
-            element.onFilterSelected += new SquadLeaderboardSwitcherElement.OnFilterSelected(SetFilter);
+            var element = btn.GetComponent<SquadLeaderboardSwitcherElement>();
+            element.onFilterSelected += SetFilter;
         }
 
-        GetComponent<Popup>().Close += new ExPanel.OnClose(OnClose);
+        GetComponent<Popup>().Close += OnClose;
 
         // Reopening after a close refetches the current filter; re-enabling without a close does
         // not.
@@ -70,13 +70,13 @@ public class GoonLeaderboardPopup : SmartContentAdapter
 
     void OnDisable()
     {
-        foreach (var btn in transform.FindDeepChild("TopButtons"))
+        foreach (Transform btn in transform.FindDeepChild("TopButtons"))
         {
-            var element = ((Transform)btn).GetComponent<SquadLeaderboardSwitcherElement>();
-            element.onFilterSelected -= new SquadLeaderboardSwitcherElement.OnFilterSelected(SetFilter);
+            var element = btn.GetComponent<SquadLeaderboardSwitcherElement>();
+            element.onFilterSelected -= SetFilter;
         }
 
-        GetComponent<Popup>().Close -= new ExPanel.OnClose(OnClose);
+        GetComponent<Popup>().Close -= OnClose;
     }
 
     private void OnClose()
