@@ -306,14 +306,13 @@ public class SendCardsController : MonoBehaviour
                 var json = JSONObject.Create(rewardsData);
                 if (json != null)
                 {
-                    var rarities = Enum.GetNames(typeof(Rarity));
-                    foreach (var rarity in rarities)
+                    foreach (var rarity in Enum.GetNames(typeof(Rarity)))
                     {
                         var key = rarity.ToLower();
                         if (json.HasField(key))
                         {
-                            var rewards = new Rewards((int)json[key]["cash"].n, (int)json[key]["xp"].n);
-                            this.rewards.Add((Rarity)Enum.Parse(typeof(Rarity), rarity), rewards);
+                            var reward = new Rewards((int)json[key]["cash"].n, (int)json[key]["xp"].n);
+                            rewards.Add((Rarity)Enum.Parse(typeof(Rarity), rarity), reward);
                         }
 
                     }
@@ -332,8 +331,8 @@ public class SendCardsController : MonoBehaviour
 
     private void SetAllSendButtonsInteractible(bool interactible)
     {
-        foreach (Transform i in cardsPanel.transform)
-            i.FindDeepChild("SendButton").GetComponent<Button>().interactable = interactible;
+        foreach (Transform card in cardsPanel.transform)
+            card.FindDeepChild("SendButton").GetComponent<Button>().interactable = interactible;
 
         foreach (Transform selectedCard in selectedCardContainer.transform)
             selectedCard.FindDeepChild("SendButton").GetComponent<Button>().interactable = interactible;

@@ -161,14 +161,14 @@ public class UI : MonoBehaviour {
 
         // Page 0 is the shop; leaving it with cash below the configured threshold (default 100)
         // shows the left-shop Tapjoy offer and asks for any earned Tapjoy currency.
-        if (page == 0) {
+        if (page == (int)MenuButtons.MenuPages.Shop) {
             if (Singleton<GameContext>.Instance.Player.cash < tapjoyLeftShopCashThreshold) {
                 var tapjoymanager = Singleton<GameContext>.Instance.tapjoyManager;
                 tapjoymanager.RequestUnavailableContents();
                 tapjoymanager.ShowPlacement(tapjoymanager.leftShopPlacement);
                 tapjoymanager.TrySoftGetTapjoyCurrency();
             }
-        } else if (page == 4) {
+        } else if (page == (int)MenuButtons.MenuPages.Clans) {
             godfatherUI.OnChangedFromPage();
         }
     }
@@ -176,16 +176,16 @@ public class UI : MonoBehaviour {
     public void OnPageChangedTo(int page) {
         // Page indices: 0 is the shop, 2 the main battle page, and 4 the Godfather page, matching
         // the handlers in OnPageChangedFrom.
-        if (page == 4) {
+        if (page == (int)MenuButtons.MenuPages.Clans) {
             godfatherUI.OnChangedToPage();
-        } else if (page == 2) {
+        } else if (page == (int)MenuButtons.MenuPages.Battle) {
             UpdateSpeedUpSafeButton();
 
             var tapjoymanager = Singleton<GameContext>.Instance.tapjoyManager;
             tapjoymanager.RequestUnavailableContents();
             tapjoymanager.ShowPlacement(tapjoymanager.mainMenuPlacement);
             tapjoymanager.TrySoftGetTapjoyCurrency();
-        } else if (page == 0) {
+        } else if (page == (int)MenuButtons.MenuPages.Shop) {
             var tapjoymanager = Singleton<GameContext>.Instance.tapjoyManager;
             tapjoymanager.ShowPlacement(tapjoymanager.shopMenuPlacement);
         }
@@ -206,13 +206,13 @@ public class UI : MonoBehaviour {
             if (safe == null || safes.Count() == 0) {
                 return;
             }
-            var si = safes.FirstOrDefault(i => i != null && i.HasSafe() && i.safe == safe);
+            var safeItem = safes.FirstOrDefault(i => i != null && i.HasSafe() && i.safe == safe);
             bool isSafeInLastPosition = false;
-            if (si != null) {
+            if (safeItem != null) {
                 // Safe items at sibling index 2 or 3 count as the right-hand slots, so the button
                 // moves to the left x position to stay on screen; index 0 or 1 uses the right x
                 // position.
-                isSafeInLastPosition = si.transform.GetSiblingIndex() > 1;
+                isSafeInLastPosition = safeItem.transform.GetSiblingIndex() > 1;
             }
             var pos = speedupSafeButton.transform.localPosition;
             pos.x = isSafeInLastPosition ? speedupSafePos[0] : speedupSafePos[1];
@@ -227,13 +227,13 @@ public class UI : MonoBehaviour {
         // The scroll waits 0.1 seconds per page away from the shop, letting the page snap finish
         // first; from page 4 the delay is 0.4 seconds.
         float delay = menuButtons.snap.currentPage * 0.1f;
-        menuButtons.ChangePage(0);
+        menuButtons.ChangePage((int)MenuButtons.MenuPages.Shop);
         shopScroller.DOVerticalNormalizedPos(0.0f, 1.0f, false).SetDelay(delay);
     }
 
     public void GoToChips() {
         float delay = menuButtons.snap.currentPage * 0.1f;
-        menuButtons.ChangePage(0);
+        menuButtons.ChangePage((int)MenuButtons.MenuPages.Shop);
         // Normalized vertical position 0.3 scrolls to the chip offers, while 0.0 in GoToCash
         // scrolls to the bottom, where cash offers are.
         shopScroller.DOVerticalNormalizedPos(0.3f, 1.0f, false).SetDelay(delay);
@@ -256,7 +256,7 @@ public class UI : MonoBehaviour {
         string subject = "Join my Goon Squad!".T("SHARE_INVITE_SUBJECT");
         // The banner is written to persistent storage because the share call takes a file path
         // rather than a texture; the file is overwritten on each share.
-        System.IO.File.WriteAllBytes(imgPath, (image).EncodeToPNG());
+        System.IO.File.WriteAllBytes(imgPath, image.EncodeToPNG());
         NativeShare.Share(displayMessage, imgPath, linkUrl, subject);
     }
 
@@ -450,8 +450,8 @@ public class UI : MonoBehaviour {
         // The slot is looked up by the safe's index in the controller's list, so the panel order
         // must still match that list; an index of -1, for a safe not in the list, makes GetChild
         // throw.
-        int iof = Singleton<GameContext>.Instance.Player.safeController.safes.FindIndex(s => s == safe);
-        var safeItem = GameObject.Find("SafePanel").transform.GetChild(iof).GetComponent<SafeItem>();
+        int safeIndex = Singleton<GameContext>.Instance.Player.safeController.safes.FindIndex(s => s == safe);
+        var safeItem = GameObject.Find("SafePanel").transform.GetChild(safeIndex).GetComponent<SafeItem>();
         safeItem.InitItem(null);
         // The emptied slot moves to the end so occupied slots stay in front, matching the list
         // order after removal.
@@ -574,8 +574,8 @@ public class UI : MonoBehaviour {
         if (mainMenu && mainMenu.activeSelf) {
             mainMenu.GetComponent<CanvasGroup>().alpha = 0.0f;
 
-            var bg3d = mainMenu.transform.FindDeepChild("BattleBG/Battle/CulledPanel/ParticlesDust").gameObject;
-            bg3d.SetActive(false);
+            var dustParticles = mainMenu.transform.FindDeepChild("BattleBG/Battle/CulledPanel/ParticlesDust").gameObject;
+            dustParticles.SetActive(false);
             Singleton<GameContext>.Instance.Player.safeController.SwitchAllSafeParticles(false);
             SetModeUnlockParticlesVisible(MatchController.GameType.Deathmatch, false);
             SetModeUnlockParticlesVisible(MatchController.GameType.Coop, false);
@@ -587,8 +587,8 @@ public class UI : MonoBehaviour {
         if (mainMenu && mainMenu.activeSelf) {
             mainMenu.GetComponent<CanvasGroup>().alpha = 1.0f;
 
-            var bg3d = mainMenu.transform.FindDeepChild("BattleBG/Battle/CulledPanel/ParticlesDust").gameObject;
-            bg3d.SetActive(true);
+            var dustParticles = mainMenu.transform.FindDeepChild("BattleBG/Battle/CulledPanel/ParticlesDust").gameObject;
+            dustParticles.SetActive(true);
             Singleton<GameContext>.Instance.Player.safeController.SwitchAllSafeParticles(true);
             SetModeUnlockParticlesVisible(MatchController.GameType.Deathmatch, true);
             SetModeUnlockParticlesVisible(MatchController.GameType.Coop, true);
@@ -736,7 +736,7 @@ public class UI : MonoBehaviour {
         // change during the count starts from the target.
         if (player.cash != shownCash) {
             cashTextIncr.SetCurrentValue(shownCash);
-            float value = (float) player.cash;
+            float value = player.cash;
             if (player.cash > shownCash) {
                 cashTextIncr.AddValue(topHudCashText, value, speed, "+0");
             } else {
@@ -750,7 +750,7 @@ public class UI : MonoBehaviour {
 
         if (player.chips != shownChips) {
             chipTextIncr.SetCurrentValue(shownChips);
-            float value = (float) player.chips;
+            float value = player.chips;
             if (player.chips > shownChips) {
                 chipTextIncr.AddValue(topHudChipText, value, speed, "+0");
             } else {
